@@ -1,0 +1,5 @@
+public enum AllowLocaleName
+{
+    Russian,
+    English
+}

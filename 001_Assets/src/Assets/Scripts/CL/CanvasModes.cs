@@ -1,0 +1,14 @@
+namespace Assets.Scripts.CL
+{
+	/// <summary>
+	/// Canvas modes; Disabled stops interaction.
+	/// </summary>
+	public enum CanvasModes 
+	{ 
+		Edit, 
+		Play,
+		Report,
+		Demo,
+		Disabled
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.CL
+{
+	/// <summary>
+	/// Paged list view of file entries.
+	/// </summary>
+	public class FileListView : PagedDataView<FileListEntryData, FileListEntryGUI>
+    {
+
+    }
+}

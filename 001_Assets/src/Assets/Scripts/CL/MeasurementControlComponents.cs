@@ -1,0 +1,7 @@
+namespace Assets.Scripts.CL
+{
+    public class MeasurementControlComponents : WidgetComponentsTyped<MeasurementControlBlock>
+    {
+        
+    }
+}

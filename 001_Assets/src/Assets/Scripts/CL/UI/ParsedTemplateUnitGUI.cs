@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Assets.Scripts.CL.UI
+{
+    /// <summary>
+    ///     One element of a group list, that will be created on widget tab enter 
+    /// </summary>
+    public class ParsedTemplateUnitGUI : UnitOfGroupGUI<StudyBlockData>
+    {
+        /// <summary>
+        /// Clicking loads the stored block data onto the canvas.
+        /// </summary>
+        public override void OnClick()
+        {
+            CanvasCL.Instance.LoadBlock(data.blockData);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.CL.UI
+{
+    /// <summary>
+    /// View for specifying show mode for blocks in windows of edit mode
+    /// </summary>
+    public class ShowModeEditingView : MonoBehaviour, IEntityView<Block>
+    {
+        [SerializeField]
+        private Toggle showInReportToggle;
+
+        #region InitAndActivationMethods
+
+        public void InitAndActivateView(Block entity)
+        {
+            Init(entity);
+            ActivateView();
+        }
+
+        public void ActivateView()
+        {
+            gameObject.SetActive(true);
+        }
+
+        public void DeactivateView()
+        {
+            gameObject.SetActive(false);
+        }
+
+        #endregion InitAndActivationMethods
+
+        /// <summary>
+        /// Adds a listener on every call without removing earlier ones, so calling Init again for
+        /// another block leaves the old block subscribed. The listener is added before isOn is set,
+        /// so that assignment also calls SetShowInReportFlag.
+        /// </summary>
+        public void Init(Block entity)
+        {
+            showInReportToggle.onValueChanged.AddListener(entity.SetShowInReportFlag);
+            showInReportToggle.isOn = entity.ShowInReport == ShowInReport.Show;
+        }
+    }
+}

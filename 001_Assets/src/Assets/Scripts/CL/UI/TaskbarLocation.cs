@@ -1,0 +1,13 @@
+namespace Assets.Scripts.CL.UI
+{
+	/// <summary>
+	/// Edge of the screen where the taskbar sits.
+	/// </summary>
+	public enum TaskbarLocation
+	{
+		Bottom,
+		Top,
+		Left,
+		Right
+	}
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Assets.Scripts.CL.ListViews;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.CL.UI
+{
+    public abstract class ViewElementSetter : MonoBehaviour
+    {
+
+    /// <summary>
+    /// Places one filled element into the view; called only for elements that received non-null
+    /// data.
+    /// </summary>
+    protected abstract void SetNewElementInView<M, D>(M elementGUI)
+            where M : ViewElementGUI<D>
+            where D : class;
+        public virtual void SetUpView<M, D>(List<M> viewElements, List<D> dataElements)
+                where M : ViewElementGUI<D>
+                where D : class
+        {
+            for (int i = 0; i < viewElements.Count; i++)
+            {
+                // A view slot past the end of the data list gets null, which clears it and skips
+                // placement; extra data items beyond the view count are ignored.
+                D data = dataElements.Count > i ? dataElements[i] : default(D);
+                (viewElements[i] as DataHolderGUI<D>).SetData(data);
+
+                if (data != null)
+                {
+                    SetNewElementInView<M, D>(viewElements[i]);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Linq;
+using System.Collections;
+
+namespace Assets.Scripts.Naurasha
+{
+    /// <summary>
+    /// Progress bar for the running task. It fills from 0 over playTime minus waitOnEnd seconds,
+    /// then holds full for waitOnEnd seconds before dropping back to 0.
+    /// </summary>
+    public class TaskTimer : MonoBehaviour
+    {
+        public static TaskTimer taskTimer;
+
+        private Slider slider;              //Слайдер, отображающий прогресс выполнения задачи
+        private float startTime;            //Время запуска задачи
+        private float playTime;             //Рассчитанное время задачи
+        private static readonly float waitOnEnd = 0.5f;         //Время между показом слайдера и задачи и сбросом слайдера в ноль
+
+        private Image fill;
+
+        private Color speechColor;
+        private Color measureColor;
+
+        public enum Type
+        {
+            Speech,
+            Measure
+        }
+
+        #region Unity methods
+
+        private void Awake()
+        {
+            taskTimer = this;
+
+            slider = GetComponent<Slider>();            //Выборка слайдера
+            var tmArr = slider.GetComponentsInChildren<Image>();    //Выборка заливки
+            // Finds the fill image by the child name "Fill", so renaming that child breaks the
+            // colouring.
+            fill = tmArr.FirstOrDefault(t => t.name == "Fill");
+            
+            measureColor = new Color32(82, 151, 22, 255);
+            speechColor = new Color32(83, 108, 235, 255);
+        }
+
+        private void Update()
+        {
+            //Двигаем слайдер
+            if (!PauseController.instance.isPaused && playTime > waitOnEnd)
+            {
+                // The bar takes playTime − waitOnEnd seconds to cross the range. For example, with
+                // a playTime of 4 it advances 1/3.5 per second.
+                slider.value += Time.deltaTime / (playTime - waitOnEnd);
+                // The bar stops at (playTime − waitOnEnd)/playTime, which is 0.875 when playTime
+                // is 4. Since the bar climbs to 1 over the full span, it stops at about 0.875
+                // rather than full.
+                if (slider.value >= (playTime - waitOnEnd) / playTime)
+                {
+                    Stop();    //Останавливаем слайдер
+                }
+            }
+        }
+        #endregion
+
+
+        //Запуск слайдера
+        public void StartTimer(float time, Type type)
+        {
+            MissionControl.missionControl.ChangeSkipSpeedUpButtonSprite(true);
+            fill.color = GetTypeColor(type);
+            startTime = Time.time;
+            playTime = time;
+            slider.value = 0;
+        }
+
+
+        private void Stop()
+        {
+            MissionControl.missionControl.ChangeSkipSpeedUpButtonSprite(false);
+            playTime = 0;
+            startTime = 0;
+            slider.value = 1;
+            // The coroutine is started by name so the string must match Clear. The reset waits in
+            // real time, so pausing does not delay it.
+            StartCoroutine("Clear", waitOnEnd);
+        }
+
+        private IEnumerator Clear(float startDelay)
+        {
+            yield return new CustomWaitForSecondsRealtime(startDelay, () =>
+            {
+                slider.value = 0;
+            });
+        }
+
+        private Color GetTypeColor(Type type)
+        {
+            switch (type)
+            {
+                case Type.Speech:
+                    return speechColor;
+
+                default: return measureColor;
+            }
+        }
+    }
+}

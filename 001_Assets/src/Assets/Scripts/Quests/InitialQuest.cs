@@ -1,0 +1,13 @@
+using Assets.Scripts.Game;
+using UnityEngine;
+
+
+namespace Assets.Scripts.Quests
+{
+    /// <summary>
+    /// Adds nothing to SayQuest.
+    /// </summary>
+    public class InitialQuest : SayQuest
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BigEggButton : MonoBehaviour
+{
+    /// <summary>
+    /// Empty on purpose; it can still be wired as a UI event target.
+    /// </summary>
+    public void HideEgg()
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using Assets.Scripts.CL;
+using Assets.Scripts.CL.Studies;
+
+namespace CL.Studies
+{
+    /// <summary>
+    /// Laboratory entry: only DLC studies can be opened here; any other tab type throws.
+    /// </summary>
+    public class StudyUnitGUIAtLaboratory : StudyUnitGUIAtEnterWindow
+    {
+        protected override void ProcessData(CanvasMode mode, bool withProgressCheck)
+        {
+            if(data.TabType == StudiesTabEntryData.StudyTabType.DLC)
+            {
+                OpenDLCStudy(mode, withProgressCheck);
+            }
+            else
+            { 
+                throw new ArgumentOutOfRangeException(); 
+            }
+        }
+    }
+}

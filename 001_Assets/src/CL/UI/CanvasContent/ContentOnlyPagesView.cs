@@ -1,0 +1,8 @@
+using Assets.Scripts.CL.ListViews;
+
+namespace CL.UI.CanvasContent
+{
+    public class ContentOnlyPagesView : ListWithViewElementsSetter<PageOnContentData, PageOnContentGUI>
+    {
+    }
+}

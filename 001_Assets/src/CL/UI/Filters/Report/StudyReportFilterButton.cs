@@ -1,0 +1,16 @@
+using Assets.Scripts.CL;
+
+namespace CL.UI.Filters.Report
+{
+    /// <summary>
+    /// Report filter button whose default caption is its localized label.
+    /// </summary>
+    public class StudyReportFilterButton : ReportFilterButton
+    {
+        private const string LABEL = "newcl_label_1396";
+        protected override string GetDefaultName()
+        {
+            return LanguageControl.languagecontrol.GetbyIndex(LABEL);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace CardsApp.Lesson.Editor
+{
+    /// <summary>
+    /// Ways a lesson can be generated.
+    /// </summary>
+    public enum GeneratedTypes
+    {
+        ElementsRandom,
+        FineTuningElements
+    }
+}

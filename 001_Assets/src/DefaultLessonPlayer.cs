@@ -1,0 +1,7 @@
+/// <summary>
+/// Adds nothing to BaseLessonPlayer.
+/// </summary>
+public class DefaultLessonPlayer : BaseLessonPlayer
+{
+    
+}

@@ -1,0 +1,30 @@
+using DG.Tweening;
+using UnityEngine;
+
+public class FactGUIObolochka : Assets.Scripts.Naurasha.FactGUINaurasha
+{
+    public new static FactGUIObolochka Instance
+    {
+        get => FactGUI.Instance as FactGUIObolochka;
+    }
+
+    /// <summary>
+    /// The first instance becomes FactGUI.Instance. A duplicate is destroyed unless outOfAccount is
+    /// set, in which case the newest one takes over.
+    /// </summary>
+    protected override void Awake()
+    {
+        if (FactGUI.Instance == null)
+        {
+            FactGUI.Instance = this;
+        }
+        else if (!PreloaderContent.outOfAccount)
+        {
+            Destroy(gameObject);
+        }
+        else
+        {
+            FactGUI.Instance = this;
+        }
+    }
+}

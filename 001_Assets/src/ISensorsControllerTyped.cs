@@ -1,0 +1,18 @@
+using System;
+
+/// <summary>
+/// Gives access to the one sensor currently chosen by its type, with typed shortcuts for power,
+/// sound and pulse.
+/// </summary>
+public interface ISensorsControllerTyped {
+	event Action<bool> ResetSensorMaxValueEvent;
+	SensorType ActualSensorType { get; }
+	bool IsCurrentSensorConnected();
+	ISensor CurrentSensor { get; }
+	void SetActualSensorType(SensorType sensorType);
+	void ResetSensorMaxValue(bool enableSpeedUp);
+	DrasavoPowerSensor CurrentPowerSensor { get; }
+	DrasavoSoundSensor CurrentSoundSensor { get; }
+	DrasavoPulseSensor CurrentPulseSensor { get; }
+	bool SensorSimulated { get; }
+}

@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class InternationalDoubleValueTO : InternationalValueTO
+{
+    [SerializeField]
+    internal string language;
+
+    /// <summary>
+    /// Adds a password next to the value and language.
+    /// </summary>
+    [SerializeField]
+    internal string password;
+}

@@ -1,0 +1,9 @@
+using UnityEngine.Video;
+
+public class LessonPreviewDummyFactRequestGUI : LessonElementFactRequestGUI
+{
+    /// <summary>
+    /// Previews from this GUI play in the dummy preview player.
+    /// </summary>
+    protected override VideoPlayer videoPlayer => CardsAppSchoolController.Instance.DummyPreviewMediaPLayer;
+}

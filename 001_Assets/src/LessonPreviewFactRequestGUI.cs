@@ -1,0 +1,9 @@
+using UnityEngine.Video;
+
+public class LessonPreviewFactRequestGUI : LessonElementFactRequestGUI
+{
+    /// <summary>
+    /// Previews from this GUI play in the main preview player.
+    /// </summary>
+    protected override VideoPlayer videoPlayer => CardsAppSchoolController.Instance.PreviewMediaPLayer;
+}

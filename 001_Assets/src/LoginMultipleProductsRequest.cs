@@ -1,0 +1,14 @@
+using UnityEngine;
+
+    /// <summary>
+    /// Sends several login requests of one LoginRequest subtype in one body.
+    /// </summary>
+    public class LoginMultipleProductsRequest<T>where T : LoginRequest
+    {
+        public T[] loginRequest;
+
+        public LoginMultipleProductsRequest(T[] loginRequest)
+        {
+            this.loginRequest = loginRequest;
+        }
+    }

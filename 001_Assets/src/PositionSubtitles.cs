@@ -1,0 +1,4 @@
+/// <summary>
+/// Subtitles are placed either above or below.
+/// </summary>
+public enum PositionSubtitles { UpPosition, DownPosition }

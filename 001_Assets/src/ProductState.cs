@@ -1,0 +1,4 @@
+/// <summary>
+/// Gift is an owned state kept apart from Purchased.
+/// </summary>
+public enum ProductState { Purchased, NonPurchased, Gift }

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// Writes an AudioClip as a 16-bit PCM WAV file.
+/// </summary>
+public class SaveWav : MonoBehaviour
+{
+    private const int HEADER_SIZE = 44;
+    private const int RESCALE_FACTOR = 32767;
+    private const ushort ONE = 1;
+    private const int BPS = 16;
+    private const byte EMPTY_BYTE = (byte) 0;
+
+    public static void Save(string filepath, AudioClip clip)
+    {
+        if (!filepath.ToLower().EndsWith(".wav"))
+        {
+            filepath += ".wav";
+        }
+
+        // A 44-byte placeholder goes first so the header can be written after the data, once the
+        // file length is known.
+        using (var fileStream = CreateEmpty(filepath))
+        {
+            ConvertAndWrite(fileStream, clip);
+
+            WriteHeader(fileStream, clip);
+        }
+    }
+
+    private static FileStream CreateEmpty(string filepath)
+    {
+        var fileStream = new FileStream(filepath, FileMode.Create);
+        for (var index = 0; index < 44; ++index)
+            fileStream.WriteByte((byte) 0);
+
+        return fileStream;
+    }
+
+    private static void ConvertAndWrite(Stream fileStream, AudioClip clip)
+    {
+        // GetData with the sample count reads only that many floats; for a stereo clip only part
+        // of the interleaved data is read.
+        var array1 = new float[clip.samples];
+        clip.GetData(array1, 0);
+        var array2 = new short[array1.Length];
+        var numArray = new byte[array1.Length * 2];
+        for (var index = 0; index < array1.Length; ++index)
+        {
+            // Samples in -1..1 are scaled to 16-bit, e.g. 0.5 becomes 16383.
+            array2[index] = (short) (array1[index] * 32767f);
+            BitConverter.GetBytes(array2[index]).CopyTo(numArray, index * 2);
+        }
+
+        fileStream.Write(numArray, 0, numArray.Length);
+    }
+
+    private static void WriteHeader(Stream fileStream, AudioClip clip)
+    {
+        var frequency = clip.frequency;
+        var channels = clip.channels;
+        var samples = clip.samples;
+        fileStream.Seek(0L, SeekOrigin.Begin);
+        var bytes1 = Encoding.UTF8.GetBytes("RIFF");
+        fileStream.Write(bytes1, 0, 4);
+        // The RIFF size is the file length minus 8, e.g. a 1000-byte file stores 992.
+        var bytes2 = BitConverter.GetBytes(fileStream.Length - 8L);
+        fileStream.Write(bytes2, 0, 4);
+        var bytes3 = Encoding.UTF8.GetBytes("WAVE");
+        fileStream.Write(bytes3, 0, 4);
+        var bytes4 = Encoding.UTF8.GetBytes("fmt ");
+        fileStream.Write(bytes4, 0, 4);
+        var bytes5 = BitConverter.GetBytes(16);
+        fileStream.Write(bytes5, 0, 4);
+        var bytes6 = BitConverter.GetBytes((ushort) 1);
+        fileStream.Write(bytes6, 0, 2);
+        var bytes7 = BitConverter.GetBytes(channels);
+        fileStream.Write(bytes7, 0, 2);
+        var bytes8 = BitConverter.GetBytes(frequency);
+        fileStream.Write(bytes8, 0, 4);
+        // Byte rate at 16 bits: 44100 Hz stereo gives 44100 * 2 * 2 = 176400.
+        var bytes9 = BitConverter.GetBytes(frequency * channels * 2);
+        fileStream.Write(bytes9, 0, 4);
+        var bytes10 = BitConverter.GetBytes((ushort) (channels * 2));
+        fileStream.Write(bytes10, 0, 2);
+        var bytes11 = BitConverter.GetBytes(16);
+        fileStream.Write(bytes11, 0, 2);
+        var bytes12 = Encoding.UTF8.GetBytes("data");
+        fileStream.Write(bytes12, 0, 4);
+        // Data size is samples * channels * 2 bytes.
+        var bytes13 = BitConverter.GetBytes(samples * channels * 2);
+        fileStream.Write(bytes13, 0, 4);
+        fileStream.Flush();
+        fileStream.Close();
+    }
+}

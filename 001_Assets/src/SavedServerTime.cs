@@ -1,0 +1,76 @@
+using System;
+using System.Globalization;
+using Newtonsoft.Json;
+using UniRx.Async;
+
+/// <summary>
+/// Keeps the last known server time as a key-value pair in the hard-disk settings.
+/// </summary>
+public class SavedServerTime : OnlyHddSavable
+{
+    private Pair LastSavedTime;
+    
+    private const string LAST_SAVED_TIME_KEY = "LastSavedServerTime";
+    private DateTime currentServerTime;
+
+    public SavedServerTime()
+    {
+        // Starts at DateTime.MinValue, which is always earlier than any real server time.
+        LastSavedTime = new Pair(LAST_SAVED_TIME_KEY, DateTime.MinValue.ToString("dd.MM.yyyy H:mm:ss", CultureInfo.InvariantCulture));
+    }
+    
+    public override string SavableObject => JsonConvert.SerializeObject(LastSavedTime);
+
+    protected override void Start()
+    {
+    }
+
+    public override void ParseSavableObject()
+    {
+        try
+        {
+            string serverTime = JsonConvert.DeserializeObject<Pair>(SettingsController.Instance.OnlyHddObjectsAfterParse.Find( str =>
+                str.Contains(LAST_SAVED_TIME_KEY))).Value;
+
+            // A fresh server time from this session replaces the stored value.
+            if (currentServerTime != TimeChecker.customDateTime && currentServerTime !=
+                            DateTime.MinValue)
+            {
+                serverTime = currentServerTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture);
+            }
+            
+            LastSavedTime.SetValue(serverTime);
+           
+        }
+        catch (Exception e)
+        {
+            // With no stored value, or one that fails to parse, the value falls back to this
+            // session's time, which is MinValue if none was fetched.
+            LastSavedTime.SetValue( currentServerTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+        }
+    }
+
+    /// <summary>
+    /// Online it fetches the server time, stores it and returns it; offline it stores and returns
+    /// TimeChecker.customDateTime.
+    /// </summary>
+    public async UniTask<DateTime> GetLastServerTime()
+    {
+        if (await InternetChecker.CheckInternet())
+        {
+            currentServerTime = await TimeChecker.GetTimeFromServicesInThreadPool();
+            LastSavedTime.SetValue(currentServerTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+            
+            // Init is called after each update, presumably so the new value is saved.
+            Init();
+            
+            return currentServerTime;
+        }
+        
+        LastSavedTime.SetValue(TimeChecker.customDateTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+        
+        Init();
+        
+        return TimeChecker.customDateTime;
+    }
+}

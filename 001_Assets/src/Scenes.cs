@@ -1,0 +1,4 @@
+/// <summary>
+/// Scene kinds the app can load.
+/// </summary>
+public enum Scenes { Simple, Baloon, SchoolNorlalin }

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+
+public class SearchPupilSlidePicturesController : SearchFactsPicturesController
+{
+	/// <summary>
+	/// Runs after the cooldown wait succeeds; a call that loses the wait returns without touching
+	/// the slide view or the not-found notice.
+	/// </summary>
+	public override async void Search()
+	{
+		if (!await WaitCoolDown())
+		{
+			return;
+		}
+		CooldownSearch();
+		string text = filterInputField.text.Trim();
+		if (!string.IsNullOrEmpty(text))
+		{
+			HashSet<string> images = CustomMarkup.Instance.GetPicturesByTag(text);
+			List<FolderEntity> folders = GetFolders(text, images.ToArray());
+			List<string> allWord = ContainsPartOfWordData.FindAllWordInSearchRequest(text, ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
+			if (allWord.Any())
+			{
+				// Tag matches come first, then pictures of available tests and facts found by the
+				// same words are merged in; the set drops duplicates.
+				images.UnionWith((await TestsRepository.Instance.FilterByWordsInAvailable(allWord))
+					.SelectMany((TestData test) => test.Images)
+					.Distinct());
+				images.UnionWith((await FactsController.Instance.FilterByWordsInAvailable(allWord))
+					.Select((FactCard fact) => fact.image)
+					.Distinct());
+			}
+			PupilSlideManager.Instance.SetUpPicturesByInputList(images, folders);
+		}
+		else
+		{
+			// An empty request restores the full picture view instead of an empty result.
+			PupilSlideManager.Instance.SetUpPicturesView();
+		}
+		ManageNotFoundWindow();
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+using FullSerializer;
+
+/// <summary>
+/// Six-picture choice where one tap immediately checks the answer.
+/// </summary>
+public class SixPicturesOneRight : BaseTest
+{
+    public override void OnClickButtonTestAction(string imageId)
+    {
+        base.OnClickButtonTestAction(imageId);
+        TestController.Instance.CheckAnswers();
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Outcomes raised during a test.
+/// </summary>
+public enum TestEvent { WrongAnswer, Failed, GiveUp, Complete }

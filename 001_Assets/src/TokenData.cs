@@ -1,0 +1,10 @@
+using System;
+
+    /// <summary>
+    /// Body carrying only a token string.
+    /// </summary>
+    [Serializable]
+    public class TokenData
+    {
+        public string token;
+    }

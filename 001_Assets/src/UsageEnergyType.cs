@@ -1,0 +1,4 @@
+/// <summary>
+/// What energy can unlock.
+/// </summary>
+public enum UsageEnergyType { UnlockTheme, UnlockCard }

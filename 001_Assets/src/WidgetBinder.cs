@@ -1,0 +1,6 @@
+/// <summary>
+/// Binds Block data to WidgetView instances.
+/// </summary>
+public class WidgetBinder : Binder<Block, WidgetView>
+{
+}
