@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ClassesManagerWithoutScheduleAndResults;
+using static ClassesManagerWithoutScheduleAndResults;
 using UnityEngine;
 
 /// <summary>
@@ -30,7 +30,7 @@ public class AddPupilToClassGUI : PupilInClassGUI
     {
         AudioManager.ClickSound();
         // Sends a one-item list; the manager decides how it is added.
-        ClassesManager.AddPupilsToClass(new List<PupilInClassData> { pupilData });
+        ClassesManagerWithoutScheduleAndResults.ClassesManager.AddPupilsToClass(new List<PupilInClassData> { pupilData });
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ public class AddPupilToClassGUI : PupilInClassGUI
     {
         // Contains uses PupilInClassData equality. The add button and the marker are always shown
         // in opposite states.
-        var pupilInClass = ClassesManager.PupilsInCurrentClass.Contains(pupilData);
+        var pupilInClass = ClassesManagerWithoutScheduleAndResults.ClassesManager.PupilsInCurrentClass.Contains(pupilData);
         addToClassButton.SetActive(!pupilInClass);
         pupilInClassMarker.SetActive(pupilInClass);
     }

@@ -21,7 +21,7 @@ public class AppCardsSchoolGUI : CardGUI, IQuickAddToLesson
         Show(generateFor.Card, generateFor.SpriteShadowDeck);
     }
 
-    public override void Show(FactCard factCard, Sprite shadowDeck, bool afterForgot = false)
+    public override void Show(FactCard factCard, Sprite shadowDeck = null, bool afterForgot = false)
     {
         if (factCard == null) return;
         BaseShow(factCard, shadowDeck, afterForgot);

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using SensorsPC;
 
 
 [Serializable]

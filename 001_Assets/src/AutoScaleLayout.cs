@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.ModelData.Service;
 
 public class AutoScaleLayout : MonoBehaviour
 {

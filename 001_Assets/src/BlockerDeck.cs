@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Scripts.CL.UI;
 
 public class BlockerDeck : MonoBehaviour
 {

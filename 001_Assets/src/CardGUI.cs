@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AppContainer;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
@@ -129,7 +128,7 @@ public class CardGUI : BaseCardGUI
         InstallStateForCard(_factCard.state, shadowDeck, afterForgot);
     }
 
-    public virtual void Show(FactCard factCard, Sprite shadowDeck, bool afterForgot = false)
+    public virtual void Show(FactCard factCard, Sprite shadowDeck = null, bool afterForgot = false)
     {
         LoadingFact = false;
         BaseShow(factCard, shadowDeck, afterForgot);
@@ -347,7 +346,7 @@ public class CardGUI : BaseCardGUI
     /// card holds blockedGreyAnimation. A queued callback does nothing if the card became Listened
     /// by then.
     /// </summary>
-    protected virtual void StateGreyEffectsForFact(bool state, bool afterForgot)
+    protected virtual void StateGreyEffectsForFact(bool state, bool afterForgot = false)
     {
         ShowLostCardsEffects(state, afterForgot);
         if (state)

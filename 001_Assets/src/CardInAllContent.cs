@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Shapes2D;
-using Assets.SimpleLocalization;
 using UnityEngine;
 using UnityEngine.UI;
 

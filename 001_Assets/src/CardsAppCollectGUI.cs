@@ -33,7 +33,7 @@ public class CardsAppCollectGUI : CollectGUI
         // this GUI has its own type that differs from the current one.
         if (!collectData.GetPriorityData().questPriority && currentData != null)
         {
-            if (collectGuiType == CollectGuiType.None || currentData.collectGuiType == collectGuiType)
+            if (collectGuiType == CollectGuiType.AnyItems || currentData.collectGuiType == collectGuiType)
             {
                 return;
             }

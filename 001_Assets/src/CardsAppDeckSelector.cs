@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Quests;
-using Shapes2D;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;

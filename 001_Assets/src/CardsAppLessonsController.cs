@@ -443,12 +443,12 @@ public class CardsAppLessonsController : EncodedPersistable
         UploadNewLesson(CurrentLessonResponseData, successCallback);
     }
 
-    public void ForkCurrentLesson(Action successCallback)
+    public void ForkCurrentLesson(Action successCallback = null)
     {
         PostForkLesson(successCallback);
     }
 
-    public bool CheckUnSaveLesson(Action warningCallback)
+    public bool CheckUnSaveLesson(Action warningCallback = null)
     {
         // Moderators are never asked about unsaved changes, so this always returns false for them.
         if (!OfflineLicenseController.IsUserModerator)
@@ -685,7 +685,7 @@ public class CardsAppLessonsController : EncodedPersistable
         return LOAD_ALIEN_PRIVATE_LES_ERROR == serverDetails;
     }
 
-    public static void GetLesson(long lessonId, Action<LessonResponseData> callback, Action noInternetCallback, Action notFoundLesson)
+    public static void GetLesson(long lessonId, Action<LessonResponseData> callback, Action noInternetCallback = null, Action notFoundLesson = null)
     {
         LoadingProgress.isOn = true;
 

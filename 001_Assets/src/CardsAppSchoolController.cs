@@ -11,9 +11,8 @@ using TMPro;
 using Unity.VectorGraphics;
 using UnityEngine.Video;
 using System.Linq;
-using Exploder.Utils;
-using ModulesStat;
 using WindowTree;
+using Scripts.CL.UI;
 
 
 public class CardsAppSchoolController : ContentController
@@ -254,13 +253,13 @@ public class CardsAppSchoolController : ContentController
     private Button sendPublishButton;
 
     [Header("Extra MediaPlayers"), SerializeField]
-    private VideoPlayer previewMediaPLayer;
+    private UnityEngine.Video.VideoPlayer previewMediaPLayer;
 
-    public VideoPlayer PreviewMediaPLayer => previewMediaPLayer;
+    public UnityEngine.Video.VideoPlayer PreviewMediaPLayer => previewMediaPLayer;
 
     [SerializeField] 
-    private VideoPlayer dummyPreviewMediaPLayer;
-    public VideoPlayer DummyPreviewMediaPLayer => dummyPreviewMediaPLayer;
+    private UnityEngine.Video.VideoPlayer dummyPreviewMediaPLayer;
+    public UnityEngine.Video.VideoPlayer DummyPreviewMediaPLayer => dummyPreviewMediaPLayer;
 
     [Header("NPCs")] 
     [SerializeField]
@@ -1507,7 +1506,7 @@ public class CardsAppSchoolController : ContentController
     /// An empty current-lesson window opens record mode instead of showing an empty view. Hiding
     /// also stops the voice help and any cached speech.
     /// </summary>
-    public override void HideCurrentAnyPicturesView(bool hide)
+    public override void HideCurrentAnyPicturesView(bool hide = true)
     {
         switch (CurrentWindow) {
             case Windows.DecksWindow:
@@ -1538,7 +1537,7 @@ public class CardsAppSchoolController : ContentController
         }
     }
 
-    public void PlayAudioHelp(AudioHelpPlaces place, string npcName)
+    public void PlayAudioHelp(AudioHelpPlaces place, string npcName = "IRA_TEST_SPEAKER")
     {
         audioHelp.ShowAudioHelp(place, npcName);
     }
@@ -1561,8 +1560,8 @@ public class CardsAppSchoolController : ContentController
         string cardsAppName = TagRepository.Instance.DeckSounds[ThemeViewSchoolController.Instance.CurrentTheme];
         string cardsAppNameText = $"«{cardsAppName.GetLocalization()}»";
         var translatedDisableText = templateDisableText.InsertWordInTextAfterWord(
-            insertingWord: cardsAppNameText,
-            refWord: DISABLE_BUTTON_FOR_THEME_WORD.GetLocalization()
+            targetWord: cardsAppNameText,
+            afterWord: DISABLE_BUTTON_FOR_THEME_WORD.GetLocalization()
         );
         buttonTestToolTipHolder.SetDisableText(() => translatedDisableText);
     }

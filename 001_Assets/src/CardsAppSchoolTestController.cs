@@ -1,19 +1,11 @@
-using Actions;
 using ClosureTree;
-using IRA2.FSM;
 using Newtonsoft.Json;
-using SchoolCards.Engine;
-using SchoolCards.Billing;
-using SchoolCards.Lesson;
-using SchoolCards.Tests;
-using Speech;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx.Async;
 using UnityEngine;
-using HoverCardsSelect;
 using System.Threading;
 
 /// <summary>
@@ -334,8 +326,8 @@ public class CardsAppSchoolTestController : TestController
     private void CreateAndStartTest(TestData testData)
     {
         SetCurrentTest(BaseTest.CreateAndStart(
-            testData: testData,
-            callback: async res =>
+            data: testData,
+            onDone: async res =>
             {
                 AfterAnswerOnTest(res);
 
@@ -379,7 +371,7 @@ public class CardsAppSchoolTestController : TestController
                     }
                     RestartActiveTest();
                 }
-            }, caller: this));
+            }, owner: this));
     }
 
     private void StartActiveTest()

@@ -1,8 +1,5 @@
-using P31RestKit.Example;
-using SchoolCards.Engine;
 using System;
 using System.Linq;
-using Tests.HoverSelect;
 using UnityEngine;
 using UnityEngine.UI;
 

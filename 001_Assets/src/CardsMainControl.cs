@@ -1,5 +1,4 @@
 using Assets.Scripts.ModelData.Service;
-using Jalvato.ContactUsScripts;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -331,7 +330,7 @@ public class CardsMainControl : ObolochkaMainControl
             PauseController.instance.UnPause();
         }
 
-        EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.ENTER : UserEventType.EventType.EXIT, "OptionsMenu");
+        EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, "OptionsMenu");
         settingsWindow.SetActive(state);
     }
 
@@ -372,7 +371,7 @@ public class CardsMainControl : ObolochkaMainControl
     /// <summary>
     /// Marks the window as shown only when opening it.
     /// </summary>
-    public void ShowRateUsWindow(bool show)
+    public void ShowRateUsWindow(bool show = true)
     {
         if (show)
         {

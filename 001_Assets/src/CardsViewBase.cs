@@ -249,7 +249,7 @@ public abstract class CardsViewBase : ScrollListView
         return modelDataList;
     }
 
-    public virtual void SelectTheme(string tag, Sprite spriteShadowDeck, Action callback)
+    public virtual void SelectTheme(string tag, Sprite spriteShadowDeck, Action callback = null)
     {
         // The theme is set before loading starts, so OnThemeChanges fires first. The callback runs
         // without waiting for the load to finish.

@@ -55,7 +55,7 @@ public class CardsViewController : CardsViewFabric<CardGUI>
     {
         get
         {
-            if (VersionController.Instance.Build != Build.Naurasha)
+            if (VersionController.Instance.Build != Build.Taldania)
             {
                 return "elibrary";
             }
@@ -107,7 +107,7 @@ public class CardsViewController : CardsViewFabric<CardGUI>
             // decided.
             ToZero();
             _slider.gameObject.SetActive(_dataElements.Count >
-                                         (VersionController.Instance.Build == Build.Naurasha
+                                         (VersionController.Instance.Build == Build.Taldania
                                              ? VISIBLE_ON_WINDOW_CARDS_NAURASHA
                                              : VISIBLE_ON_WINDOW_CARDS));
         }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Doozy.Engine.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

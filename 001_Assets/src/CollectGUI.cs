@@ -66,7 +66,7 @@ public class CollectGUI : MonoBehaviour
         _model.SetActive(true);
     }
 
-    public void HardOn(string imagePath, int quantity)
+    public void HardOn(string imagePath, int quantity = 1)
     {
         // HardOn skips the priority checks; a quantity of zero is still shown.
         if (string.IsNullOrEmpty(imagePath) || quantity < 0) return;

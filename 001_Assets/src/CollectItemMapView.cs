@@ -1,7 +1,7 @@
-using Assets.Scripts.Taldania;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Assets.Scripts.Naurasha;
 
 /// <summary>
 /// Carousel that shows one collected-item card at a time, with prev/next arrows.

@@ -1,4 +1,3 @@
-using Assets.Scripts.Taldania;
 using Authorization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -29,7 +29,7 @@ public class ContentController : MonoBehaviour, IExtractFirstFrame
     
     [SerializeField] protected Canvas energyBarCanvas;
     [SerializeField] private GameObject blockedWindow;
-    [SerializeField] protected VideoPlayer videoPlayer;
+    [SerializeField] protected UnityEngine.Video.VideoPlayer videoPlayer;
     [SerializeField] protected Sprite brokenVideo;
 
     [Header("Effects")] 
@@ -132,7 +132,7 @@ public class ContentController : MonoBehaviour, IExtractFirstFrame
         // Themes cost 150 and cards 30; below that the count is energy divided by the one-lock
         // cost, otherwise the configured locks count. With ThemeOneLockCost 50 and 120 energy this
         // gives 2.
-        return type == UsageEnergyType.Theme 
+        return type == UsageEnergyType.UnlockTheme 
             ? SaveController.Instance.Energy < 150 
                 ? SaveController.Instance.Energy / ThemeOneLockCost 
                 : GetLocksCount
@@ -839,7 +839,7 @@ public class ContentController : MonoBehaviour, IExtractFirstFrame
 
     #region Show Elements
     
-    public virtual void HideCurrentAnyPicturesView(bool hide)
+    public virtual void HideCurrentAnyPicturesView(bool hide = true)
     {
         LessonPlayerController.Instance.HidePlayerUI(hide);
     }

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Statistics;
+using static Statistics;
 using System;
 using Newtonsoft.Json;
 using Authorization;
@@ -386,9 +386,9 @@ public class ContentVersionController : Persistable
         int versionFromBuiltInAsset = GetDictionaryVersion(fromBuiltInAsset: true);
 
         var needDownloadDictionary = await SoundResourceLoader.Instance.CheckNeedDownloadDictionary(
-            responseVersion: versionFromServer,
+            versionFromServer: versionFromServer,
             versionFromExternal: versionFromExternal,
-            versionFromBuiltInAsset: versionFromBuiltInAsset);
+            versionFromAsset: versionFromBuiltInAsset);
         
         // The dictionary is downloaded when CheckNeedDownloadDictionary returns false; a true
         // result only checks whether the external version must be applied.

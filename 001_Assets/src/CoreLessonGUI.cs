@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx.Async;
-using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Unity.VectorGraphics;
-using WaitExtractFirstFrame;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -20,7 +18,7 @@ public class CoreLessonGUI : DataBinded,IExtractFirstFrame
     [SerializeField] protected Text lessonName;
     [SerializeField] protected Text lessonId;
     [SerializeField] protected List<DeckImage> themes;
-    [SerializeField] protected VideoPlayer videoPlayer;
+    [SerializeField] protected UnityEngine.Video.VideoPlayer videoPlayer;
 
     public LessonResponseData lessonData { get; protected set; }
     

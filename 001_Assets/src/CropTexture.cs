@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Assets.Scripts.BusinessLogic;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.EventSystems;

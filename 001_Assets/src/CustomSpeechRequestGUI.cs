@@ -1,8 +1,6 @@
-using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
-using UI.Tooltip;
 using static PictureRepository;
 
 public abstract class CustomSpeechRequestGUI : DataBinded

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Newtonsoft.Json;
-using Statistics;
+using static Statistics;
 using Authorization;
 
 /// <summary>

@@ -6,7 +6,7 @@ using System.Text;
 using Authorization;
 using Newtonsoft.Json;
 using cyrovio.Server.Data;
-using Statistics;
+using static Statistics;
 using Statistics.Events.Server;
 using UnityEngine;
 
@@ -25,7 +25,7 @@ public class DLCsRepository : EncodedPersistable
     private const string PATH_LIN = "/dlcs.json";
 
     public List<string> MyDLCs { get; private set; } = new List<string>();
-    public Dictionary<string, FullNauraProduct> DLCsData { get; protected set; } = new Dictionary<string, FullNauraProduct>();
+    public Dictionary<string, FullDrasavoProduct> DLCsData { get; protected set; } = new Dictionary<string, FullDrasavoProduct>();
 
     public static DLCsRepository Instance { get; protected set; }
 
@@ -72,7 +72,7 @@ public class DLCsRepository : EncodedPersistable
     {
         // On this build, the simulation checker treats every DLC as available regardless of
         // licences.
-        bool isSimulation = VersionController.Instance.Build == Build.Naurasha
+        bool isSimulation = VersionController.Instance.Build == Build.Taldania
             && VersionController.Instance.Platform == Platform.Android
             && VersionController.Instance.SimulationSensors;
         availabilityChecker = isSimulation ? new NaurashaAndroidSimulationChecker() : new DefaultChecker();
@@ -112,7 +112,7 @@ public class DLCsRepository : EncodedPersistable
     public override void Parse(string json)
     {
         base.Parse(json);
-        Dictionary<string, FullNauraProduct> newData = JsonConvert.DeserializeObject<Dictionary<string, FullNauraProduct>>(Json);
+        Dictionary<string, FullDrasavoProduct> newData = JsonConvert.DeserializeObject<Dictionary<string, FullDrasavoProduct>>(Json);
         // A null result leaves the previous catalogue in place.
         if (newData != null)
         {
@@ -139,13 +139,13 @@ public class DLCsRepository : EncodedPersistable
 
     public override void DownLoad()
     {
-        ApiCall<BaseResponse<NauraProduct[]>> call = new ApiCall<BaseResponse<NauraProduct[]>>(Url, HttpMethod.GET, (BaseResponse<NauraProduct[]> resp) =>
+        ApiCall<BaseResponse<DrasavoProduct[]>> call = new ApiCall<BaseResponse<DrasavoProduct[]>>(Url, HttpMethod.GET, (BaseResponse<DrasavoProduct[]> resp) =>
         {
-            foreach (NauraProduct product in resp.data)
+            foreach (DrasavoProduct product in resp.data)
             {
                 // content arrives as Base64 of UTF-8 JSON. Entries are overwritten by id, and
                 // cached entries missing from the response stay.
-                DLCsData[product.id] = new FullNauraProduct(product, JsonConvert.DeserializeObject<NauraProductContent>(Encoding.UTF8.GetString(Convert.FromBase64String(product.content))));
+                DLCsData[product.id] = new FullDrasavoProduct(product, JsonConvert.DeserializeObject<DrasavoProductContent>(Encoding.UTF8.GetString(Convert.FromBase64String(product.content))));
             }
 
             // Saved before being marked updated, so the refreshed catalogue is already cached.
@@ -154,7 +154,7 @@ public class DLCsRepository : EncodedPersistable
         });
 
         statistics.SendInThreadPoolWithCustomParsing(call, (string resp) =>
-            BaseResponse<NauraProduct[]>.WrapOk(JsonConvert.DeserializeObject<NauraProduct[]>(resp))
+            BaseResponse<DrasavoProduct[]>.WrapOk(JsonConvert.DeserializeObject<DrasavoProduct[]>(resp))
         );
     }
 
@@ -220,7 +220,7 @@ public class DLCsRepository : EncodedPersistable
                 if (!DLCsRepository.Instance.DLCsData[dlc].content.product.Any(product => AuthorizationController.Instance.LicenseAvailable(product)))
                 {
                     string included = DLCsRepository.Instance.DLCsData[dlc].product.included;
-                    if (!string.IsNullOrEmpty(included) && DLCsRepository.Instance.DLCsData.TryGetValue(included, out FullNauraProduct val))
+                    if (!string.IsNullOrEmpty(included) && DLCsRepository.Instance.DLCsData.TryGetValue(included, out FullDrasavoProduct val))
                     {
                         return val.content.product.Any(product => AuthorizationController.Instance.LicenseAvailable(product));
                     }

@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Quests;
 
 public class DailyQuestContainer
 {

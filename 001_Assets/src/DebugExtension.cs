@@ -14,7 +14,7 @@ public static class DebugExtension
     /// <summary>
     /// The colored prefix string is concatenated on every call.
     /// </summary>
-    public static void LogWithAllocation(string message)
+    public static void LogWithAllocation(this string message)
     {
         Debug.Log("<color=#39EC1F>Отладка.</color>\n" + message);
     }

@@ -1,4 +1,3 @@
-using PrefabListViewLib;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

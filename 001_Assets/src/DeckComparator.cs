@@ -27,7 +27,7 @@ public sealed class DeckComparator : IComparer<string>
         }
 
         // y minus x sorts in descending order of card count.
-        return SaveController.Instance.GameDataContainer.CardsInDeck(y) -
-               SaveController.Instance.GameDataContainer.CardsInDeck(x);
+        return SaveController.Instance.GameDataContainer.GetCardsByTag(y).Count -
+               SaveController.Instance.GameDataContainer.GetCardsByTag(x).Count;
     }
 }

@@ -1,6 +1,5 @@
-using ExtensionMethods;
 using UnityEngine;
-using UI.Tooltip;
+using Scripts.CL.UI;
 
 public class DesktopCustomMarkupGUI : CustomMarkupGUI
 {

@@ -1,4 +1,3 @@
-using ExtensionMethods;
 
 public class DetailsElementCardGUI : LessonElementCardGUI
 {

@@ -1,6 +1,4 @@
-using UI.Tooltip;
 using UnityEngine;
-using ExtensionMethods;
 
 public class DetailsFactRequestGUI : PlayerElementFactGUIRequest
 {

@@ -1,8 +1,6 @@
 using System.Linq;
-using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
-using UI.Tooltip;
 
 public class DetailsPupilSlideGUI : LessonElementPupilSlideGUI
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Doozy.Engine.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.CL.UI;
-using Scripts.CL.UI.Board;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 /// Linux variant of the parallel serial sensor state; it reuses the Windows reading logic and
 /// changes only port naming, port filtering and how one answer is read.
 /// </summary>
-public class DrasavoLinuxParallelSensorState<T> : DrasavoWinParallelSensorState<T> where T : ISensorAssignment, new()
+public class DrasavoLinuxParallelSensorState<T> : NauraWinParallelSensorState<T> where T : ISensorAssignment, new()
 {
     private const string UNNEEDED_DEVICE_PREFIX = "ttyS";
 

@@ -1,4 +1,4 @@
-using LibraryFoldersImageController;
+using static LibraryFoldersImageController;
 using System;
 using TMPro;
 using UnityEngine;
@@ -163,7 +163,7 @@ public class ElementsLibraryPicturesManager : MonoBehaviour, IElementsLibraryPic
 
             folderFileDeleteButton.onClick.AddListener(() =>
             {
-                IFolderController.DeleteData(id, folderID);
+                LibraryFoldersImageController.IFolderController.DeleteData(id, folderID);
                 onFileDeleted.Invoke();
                 Hide();
             });
@@ -180,7 +180,7 @@ public class ElementsLibraryPicturesManager : MonoBehaviour, IElementsLibraryPic
 
         fileDeleteButton.onClick.AddListener(() =>
         {
-            IFolderController.DeleteFolder(folder.ID);
+            LibraryFoldersImageController.IFolderController.DeleteFolder(folder.ID);
             onFileDeleted.Invoke();
             Hide();
         });

@@ -46,10 +46,10 @@ public class EnableByCondition : MonoBehaviour {
 
     public bool IsSameCondition(Condition condition)
     {
-        bool isSameVersion = condition.version == Version.None || condition.version == VersionController.Instance.Version;
-        bool isSamePlatform = condition.platform == Platform.None || condition.platform == VersionController.Instance.Platform;
-        bool isSameBuild = condition.build == Build.None || condition.build == VersionController.Instance.Build;
-        bool isSameSync = condition.sync == Sync.None || condition.sync == VersionController.Instance.Sync;
+        bool isSameVersion = condition.version == Version.All || condition.version == VersionController.Instance.Version;
+        bool isSamePlatform = condition.platform == Platform.All || condition.platform == VersionController.Instance.Platform;
+        bool isSameBuild = condition.build == Build.All || condition.build == VersionController.Instance.Build;
+        bool isSameSync = condition.sync == Sync.All || condition.sync == VersionController.Instance.Sync;
         // Sensor state has no None wildcard, so it must match exactly.
         bool isSameSensors = condition.sensorStateName == VersionController.Instance.BaseSensorState;
         return isSameVersion && isSamePlatform && isSameBuild && isSameSync && isSameSensors;

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Assets.Scripts.Quests;
 using Ionic.Zip;
+using Authorization;
 
 /// <summary>
 /// Collects user events into one EventRecord per session. It writes each session as a JSON file in
@@ -71,10 +72,10 @@ public class EventProcessor : Persistable
 
 
 
-        externalPath = Application.persistentDataPath + EVENT_DIR_WIN + CurrentDate + "\\";
+        externalPath = Application.persistentDataPath + EVENT_DIR_LIN + CurrentDate + SLASH_LIN;
 
-        externalroot = Application.persistentDataPath + EVENT_DIR_WIN;
-        todayDir = Application.persistentDataPath + EVENT_DIR_WIN + CurrentDate;
+        externalroot = Application.persistentDataPath + EVENT_DIR_LIN;
+        todayDir = Application.persistentDataPath + EVENT_DIR_LIN + CurrentDate;
 
         Load();
     }

@@ -1,4 +1,3 @@
-using Assets.Scripts.Core.DataFramework;
 using System;
 using System.Collections.Generic;
 

@@ -26,12 +26,12 @@ public class FactCardsComparator : IComparer<FactCard>
         }
         else if (IsDlcEmptyOrFree(y)) return -1;
        
-        if (x.state >= FactCard.State.done)
+        if (x.state >= CardsState.Listened)
         {
-            if (y.state >= FactCard.State.done) return 0;
+            if (y.state >= CardsState.Listened) return 0;
             return 1;
         }
-        else return y.state >= FactCard.State.done ? -1 : 0;
+        else return y.state >= CardsState.Listened ? -1 : 0;
     }
     protected virtual bool IsDlcEmptyOrFree(FactCard fact) => string.IsNullOrEmpty(fact.dlc);
 }

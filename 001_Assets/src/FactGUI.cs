@@ -73,7 +73,7 @@ public class FactGUI : MonoBehaviour {
     public virtual void Show(Fact fact, Action<FactListenData> callback) {
         Fact = fact;
         svgImage.enabled = false;
-        AudioManager.instance.MuteAllSoundsWithExcepted(true, CLICK_SOUND_NAME);
+        AudioManager.instance.MuteAllSoundsWithExcepted(true, new[] { CLICK_SOUND_NAME });
         // The say callback is taken before the window's listener is registered so the interrupted
         // speech can be resumed, receiving fullListen, once this card closes.
         SetActiveFactWindow(true);
@@ -168,7 +168,7 @@ public class FactGUI : MonoBehaviour {
         }
         EventProcessor.Instance.AddEvent(UserEventType.EventType.In, SLIDESHOW_LOCATION_EVENT);
         svgImage.enabled = false;
-        AudioManager.instance.MuteAllSoundsWithExcepted(true, CLICK_SOUND_NAME);
+        AudioManager.instance.MuteAllSoundsWithExcepted(true, new[] { CLICK_SOUND_NAME });
         SetActiveFactWindow(true);
         QuestController.Instance.SkipCurrentSayWithCallback(out var sayCallback, true);
         // Random.Range with int arguments excludes the upper bound, giving an index from 0 to
@@ -621,8 +621,8 @@ public class FactGUI : MonoBehaviour {
         float time = 0;
         // The step uses time / timeAnimation as the lerp factor from the current colour, so the
         // fade speeds up and reaches the target by the end.
-        yield return new CustomWaitForBoolean(() => time < timeAnimation, onEnter: () => svgImage.color = target, 
-            executed: () => {
+        yield return new CustomWaitForBoolean(() => time < timeAnimation, from: () => svgImage.color = target, 
+            progress: () => {
                 time += Time.deltaTime;
                 svgImage.color = Color.Lerp(svgImage.color, target, time / timeAnimation);
             });

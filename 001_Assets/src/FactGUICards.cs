@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Scripts.Quests;
-using DG.Tweening;
 using UnityEngine;
 
 public class FactGUICards : FactGUI

@@ -1,6 +1,3 @@
-using Assets.Scripts.Lessons.LessonPlayer.BrowsingLesson;
-using Assets.Scripts.SimpleEvents;
-using Assets.Scripts.SimpleEvents.DetailsEvents;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityEngine;
 
 public class FactGUIExpedition : Assets.Scripts.Naurasha.FactGUINaurasha

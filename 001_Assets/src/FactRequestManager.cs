@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CardsSchool;
 using UnityEngine;
 using UnityEngine.UI;
 using Unity.VectorGraphics;

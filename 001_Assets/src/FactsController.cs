@@ -358,7 +358,7 @@ public class FactsController : Persistable, IUploadedContentRepository
                 {
                     if (!string.IsNullOrEmpty(fact.image) && !allPicturesInAvailableFacts.Contains(fact.image))
                     {
-                        return fact.state >= CardsState.Listen;
+                        return fact.state >= CardsState.Listened;
                     }
                     return false;
                 }).Select((FactCard card) => card.image).Distinct());
@@ -664,7 +664,7 @@ public class FactsController : Persistable, IUploadedContentRepository
         foreach (var card in SaveController.Instance.GameDataContainer.Cards)
         {
 
-            if (card.state >= CardsState.Repeated)
+            if (card.state >= CardsState.Listened)
             {
                 foreach (var theme in card.tags.Where(thm => themeDictionary.ContainsKey(thm)))
                 {
@@ -673,7 +673,7 @@ public class FactsController : Persistable, IUploadedContentRepository
             }
         }
 
-        // A theme is marked complete when the number of its saved cards at Repeated or above
+        // A theme is marked complete when the number of its saved cards at Listened or above
         // equals the number of cards loaded for it. A theme with no cards in either counts as
         // complete at 0 == 0.
         foreach (var pair in themeDictionary.Where(pair => pair.Value.Count == GetFactsByTag(pair.Key).Count))
@@ -1017,9 +1017,9 @@ public class FactsController : Persistable, IUploadedContentRepository
     {
         SaveController saveController = SaveController.Instance;
         CardsData card = saveController.GameDataContainer.GetCard(fact._id);
-        // A state only moves forward, except that Repeated and higher can always be written. A
+        // A state only moves forward, except that Listened and higher can always be written (a forgotten card listened again). A
         // card with no save entry is ignored.
-        if (card == null || (cardsState < CardsState.Repeated && cardsState <= card.state))
+        if (card == null || (cardsState < CardsState.Listened && cardsState <= card.state))
         {
             return;
         }

@@ -1,4 +1,4 @@
-using Statistics;
+using static Statistics;
 using UnityEngine;
 
 public class FactsLoader : ContentLoader<FactsLoader, FactsController>

@@ -379,7 +379,7 @@ public class FileExplorerManager : MonoBehaviour {
     /// <summary>
     /// Запуск окна сохранения файла
     /// </summary>
-    public void ShowSaveExplorer(byte[] file, string extension, Action success) {
+    public void ShowSaveExplorer(byte[] file, string extension, Action success = null) {
         ShowedFileExplorer = true;
         StartCoroutine(ShowSaveDialogCoroutine(file, extension, success));
     }

@@ -99,18 +99,11 @@ public class FireBaseController : MonoBehaviour
     /// </summary>
     private async UniTask<string> GetToken()
     {
-        var uri = $"{Statistics.statistics.BASE_URL}{GET_TOKEN_URL}";
-        var req = new Statistics.ApiCall(uri, Statistics.HttpMethod.GET, true);
-        string response = await Statistics.statistics.SendApiCall(req);
-
-        var responseJson = Statistics.DecodeResponse(response);
-        if ( (string) responseJson["value"] == "ok")
-        {
-            return (string) responseJson["data"];
-        }
-        
-        Debug.LogError((string) responseJson["details"]);
-        return "";
+        string token = "";
+        await Statistics.statistics.SendInThreadPoolWithAwaiting(new Statistics.ApiCall<StringDataResponse>(GET_TOKEN_URL, Statistics.HttpMethod.GET,
+            response => token = response.data,
+            (response, status) => Debug.LogError(response.details)));
+        return token;
     }
 
 
@@ -155,7 +148,7 @@ public class FireBaseController : MonoBehaviour
 
         // Cast<string> throws if any list entry is not a string.
         var hardwareList = ((List<object>) response[HARDWARES]).Cast<string>().ToList();
-        return hardwareList.Count == 0 || hardwareList.Contains(Statistics.HardwareId);
+        return hardwareList.Count == 0 || hardwareList.Contains(Authorization.AuthorizationController.HardwareId);
     }
     
     /// <summary>
@@ -173,7 +166,7 @@ public class FireBaseController : MonoBehaviour
             DocumentReference docRef = FirebaseFirestore
                 .GetInstance(FirebaseAppInstance)
                 .Collection(SETTINGS)
-                .Document(Statistics.statistics.Username);
+                .Document(Authorization.OfflineLicenseController.Username);
 
             // Listen to snapshot events.
             docRef.Listen(snapshot =>
@@ -219,7 +212,7 @@ public class FireBaseController : MonoBehaviour
         {
             var firestore = FirebaseFirestore.GetInstance(FirebaseAppInstance);
             
-            DocumentReference docRef = firestore.Collection(SETTINGS).Document(Statistics.statistics.Username);
+            DocumentReference docRef = firestore.Collection(SETTINGS).Document(Authorization.OfflineLicenseController.Username);
 
             DocumentSnapshot snapshot = await docRef.GetSnapshotAsync(Source.Default);;
             if (snapshot.Exists)
@@ -297,7 +290,7 @@ public class FireBaseController : MonoBehaviour
                             // documents must be named by numeric class id.
                             PupilsManager.Instance.UpdateLessonFromFirebase((long)response[LESSON], Convert.ToInt64(snapshot.Id), (string)response[TIME], () =>
                             {
-                                SaveController.Instance.RebuildLessonNotification();
+                                ContentController.Instance.RebuildLessonNotification();
                             });
                         }
                     }
@@ -330,7 +323,7 @@ public class FireBaseController : MonoBehaviour
 
     public void SendTokenToServer(string token)
     {
-        Statistics.CheckInternetWithCallback((internetConnect)=>
+        InternetChecker.CheckInternetWithCallback((internetConnect)=>
         {
             if (!internetConnect)
             {
@@ -340,22 +333,13 @@ public class FireBaseController : MonoBehaviour
             
             //endpoint has blank name cause requestPath doesn't end with '/'
             var endpoint = "";
-            Statistics.statistics.SendAndCallback(new Statistics.ApiCall($"{Statistics.statistics.BASE_URL}{endpoint}", Statistics.HttpMethod.POST, false,
+            Statistics.statistics.SendInThreadPool(new Statistics.ApiCall<BaseResponse>(endpoint, Statistics.HttpMethod.POST,
                     JsonUtility.ToJson(new TokenRequest{token = token}), (response)=>
                 {
-                    if (string.IsNullOrEmpty(response))
-                    {
-                        Debug.LogError("Send firebase token. Response empty");
-                        return;
-                    }
-
-                    if (Statistics.ConnectionFailed(response))
-                    {
-                        LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage((string) Statistics.DecodeResponse(response)["details"]));
-                        return;
-                    }
-
-                    Debug.Log("Success send firebase token. Response: "+response);
+                    Debug.Log("Success send firebase token. Response: " + response.value);
+                }, (response, status) =>
+                {
+                    LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(response.details));
                 }));
         }, null);
     }

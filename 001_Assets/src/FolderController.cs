@@ -1,26 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Language;
 using UnityEngine;
 using UnityEngine.Events;
-
-public interface IFolderController
-{
-    void SetSpriteForFolder(FolderEntity data, FolderUI folderUI);
-    bool FindSomeDataInFolder(FolderEntity folder);
-    IReadOnlyList<FolderEntity> GetSubfolders(FolderEntity folder);
-    IReadOnlyList<string> GetDataFolder(FolderEntity folder, Predicate<string> predicate);
-    FolderEntity FindFolderByID(string id, FolderEntity root = null);
-    FolderEntity GetFolderParent(FolderEntity folder);
-    List<FolderEntity> GetAllRootFolders();
-    List<ClosureTree.Node<FolderEntity>> GetAllRootNodesFolders();
-    IEnumerable<FolderEntity> FindFoldersByPartsOfWord(string partOfWord);
-    void DeleteFolder(string id);
-    FolderEntity CreateCustomFolder(FolderSnapshot snapshot, FolderEntity root = null);
-    void DeleteData(string dataID, string folderID);
-    void DeleteData(string dataID);
-}
 
 public abstract class FolderController : MonoBehaviour, IFolderController
 {

@@ -2,6 +2,7 @@ using Unity.VectorGraphics;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using Scripts.CL.UI;
 
 public class FolderUI : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using DrasavoSensorLibrary;
 using System;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using RG.Enums;
 
 [Serializable]
 public class GameData : IComparable

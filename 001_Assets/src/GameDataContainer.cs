@@ -181,7 +181,7 @@ public class GameDataContainer
     /// held only gains a level, with no theme progress added again.
     /// </summary>
     public CardsDataSnapshot AddFact(Fact fact) {
-        if (!HasCardInSave(fact._id, out var cardData)) { //If the player doesn't have this fact
+        if (!HasCardInSave(fact._id, out CardsData cardData)) { //If the player doesn't have this fact
             // Fixed placeholder date string; the field keeps this same value for every new card.
             cardData = new CardsData(CardsState.Earned, fact.tags, "01/01/2000 12:00:00 AM", fact._id, 1, 0);
             cards.Add(cardData);

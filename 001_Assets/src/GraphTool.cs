@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts.CL;
 
 /// <summary>
 /// Base for tools that act on clicks and moves inside a graph's tool zone.

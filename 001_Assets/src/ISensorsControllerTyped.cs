@@ -11,8 +11,8 @@ public interface ISensorsControllerTyped {
 	ISensor CurrentSensor { get; }
 	void SetActualSensorType(SensorType sensorType);
 	void ResetSensorMaxValue(bool enableSpeedUp);
-	DrasavoPowerSensor CurrentPowerSensor { get; }
-	DrasavoSoundSensor CurrentSoundSensor { get; }
-	DrasavoPulseSensor CurrentPulseSensor { get; }
+	NauraPowerSensor CurrentPowerSensor { get; }
+	NauraSoundSensor CurrentSoundSensor { get; }
+	NauraPulseSensor CurrentPulseSensor { get; }
 	bool SensorSimulated { get; }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Scripts.CL.UI;
 
 public class IntPropertyInputField : PropertyInputField<int>
 {

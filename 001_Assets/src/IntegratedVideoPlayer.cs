@@ -12,7 +12,7 @@ using UniRx.Async;
 public class IntegratedVideoPlayer : MonoBehaviour
 {
     [SerializeField]
-    private VideoPlayer videoPlayer = default;
+    private UnityEngine.Video.VideoPlayer videoPlayer = default;
     [SerializeField]
     private GameObject videoWindow = default;
 
@@ -38,7 +38,7 @@ public class IntegratedVideoPlayer : MonoBehaviour
     /// Playback position as a 0..1 fraction, e.g. 12 s into a 30 s clip gives 0.4.
     /// </summary>
     public float NTime => (float)Time / Duration;
-    public VideoPlayer VideoPlayer => videoPlayer;
+    public UnityEngine.Video.VideoPlayer VideoPlayer => videoPlayer;
 
     private List<string> currentPlayList = new List<string>();
 
@@ -116,7 +116,7 @@ public class IntegratedVideoPlayer : MonoBehaviour
     /// </summary>
     private void AddAfterPlayVideo(Action afterPlayVideo)
     {
-        void AfterFinish(VideoPlayer videoPlayer)
+        void AfterFinish(UnityEngine.Video.VideoPlayer videoPlayer)
         {
             afterPlayingVideo();
             videoPlayer.loopPointReached -= AfterFinish;
@@ -200,7 +200,7 @@ public class IntegratedVideoPlayer : MonoBehaviour
     /// Runs on every decoded frame, which requires sendFrameReadyEvents. It updates the slider and
     /// the clock, e.g. 75 s into a 200 s clip shows "01:15 | 03:20".
     /// </summary>
-    void FrameReady(VideoPlayer videoPlayer, long frame)
+    void FrameReady(UnityEngine.Video.VideoPlayer videoPlayer, long frame)
     {
         // Before preparation the length and frame count are not yet known.
         if (!videoPlayer.isPrepared)

@@ -23,7 +23,7 @@ public interface IBrowseLessonElement
     Button NextElement { get; }
     Button PrevElement { get; }
     int ElementPositionInLesson { get; }
-    bool HideCurrentElement(bool goToNext);
+    bool HideCurrentElement(bool goToNext = true);
     void NextLessonOnClick();
     void PrevLessonOnClick();
 }
@@ -104,7 +104,7 @@ public interface IFileWithAdditionalAsyncInit
 /// </summary>
 public interface IGetTime
 {
-    (bool, DateTime) GetTime();
+    (bool getSuccess, DateTime dateTime) GetTime();
 }
 
 public interface IGraphUILinker
@@ -123,14 +123,6 @@ public interface IGraphUILinker
     void PauseMeasurement();
     void ContinueMeasurement();
     void SwitchSlopeType();
-}
-
-public interface IHasPlacedImagesTest
-{
-    string GetPlacedImage(int i, TestData testData);
-    int GetPlacedIndex(int i, TestData testData);
-    void ShuffelPlacedImage(TestData testData);
-    void SetUpGUI();
 }
 
 public interface IHiddenElement
@@ -256,11 +248,6 @@ public interface IQuickAddToLesson
 {
     void AddToLesson();
     void NotAddToLesson();
-}
-
-public interface IReconfigurateLibraryFoldersImage
-{
-    void ReConfigurateFolders(List<string> avaibleDecks, bool avaibleLogopedia);
 }
 
 public interface IRunTimer

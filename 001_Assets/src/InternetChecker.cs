@@ -1,4 +1,3 @@
-using APIService;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -42,6 +41,12 @@ public static class InternetChecker
 
 	private static string GetUrlForDrasavoConnectChecking()
 	{
+		// A build whose server setting points at this machine checks its connection with that
+		// server.
+		if (Statistics.LocalServer)
+		{
+			return Statistics.statistics.BASE_URL + "/";
+		}
 		if (VersionController.Instance.Version == Version.JapanSchool)
 		{
 			return "https://secondary-service.example";
@@ -99,9 +104,9 @@ public static class InternetChecker
 		catch (WebException ex)
 		{
 			Debug.LogError("Check internet. Url: " + GetUrlForDrasavoConnectChecking() + " Exception: " + ex.Message);
-			// Only a web error from the service tries the public sites; any other error counts as
-			// offline.
-			connect = await CheckingAllInternetGiantsSync().ConfigureAwait(continueOnCapturedContext: false);
+			// Only a web error from the service tries the public sites (not with a server on this
+			// machine); any other error counts as offline.
+			connect = !Statistics.LocalServer && await CheckingAllInternetGiantsSync().ConfigureAwait(continueOnCapturedContext: false);
 		}
 		catch (Exception ex)
 		{

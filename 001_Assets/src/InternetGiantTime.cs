@@ -14,7 +14,9 @@ public abstract class InternetGiantTime : IGetTime
     {
         try
         {
-            using (var response = WebRequest.Create(url).GetResponse())
+            // A build whose server setting points at this machine takes the time (the Date header)
+            // from that server.
+            using (var response = WebRequest.Create(Statistics.LocalServer ? Statistics.statistics.BASE_URL + "/" : url).GetResponse())
             {
                 var todaysDates = response.Headers["date"];
                 var getSuccess = true;

@@ -1,5 +1,4 @@
 using System;
-using IntanceObjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

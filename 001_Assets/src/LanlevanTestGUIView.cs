@@ -1,5 +1,4 @@
 using System;
-using Brarenix.Games.TestsGame;
 using UnityEngine;
 
 /// <summary>

@@ -18,7 +18,7 @@ public class LessonElementFactRequestGUI : DataBinded, IExtractFirstFrame
     protected string factImageId;
     protected string videoPath;
 
-    protected virtual VideoPlayer videoPlayer
+    protected virtual UnityEngine.Video.VideoPlayer videoPlayer
         => FactRequestManager.Instance.VideoMediaPlayer;
 
     public FactRequestGUIData ElementWithPosition { get; protected set; }

@@ -34,7 +34,7 @@ public class LessonElementPupilSlideGUI : DataBinded
 
         public int LessonPosition => lessonPosition;
 
-        public PupilSlideGUIData(SerializablePicturesData<PupilSlideData> data, int position)
+        public PupilSlideGUIData(SerializablePicturesData<PupilSlideData> data, int position = -1)
         {
             // The data is copied on construction so edits made through this wrapper do not reach
             // the caller's instance.

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TMPro;
-using Trees;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -64,7 +63,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
     [SerializeField] protected InputField createTagField;
     [SerializeField] protected Button saveCreatedTag;
     [Header("Video")]
-    [SerializeField] protected VideoPlayer videoPlayerImage;
+    [SerializeField] protected UnityEngine.Video.VideoPlayer videoPlayerImage;
     [SerializeField] protected IntegratedVideoPlayer videoPlayerGUI;
     [Header("WebCam")]
     [SerializeField] protected WebCamManager webCamManager;
@@ -121,7 +120,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
     public int RequestPositionInLesson => requestPositionInLesson;
     public bool EditorShowed => editorWindow.activeSelf;
     public Sprite DefaultImage => defaultSprite;
-    public VideoPlayer VideoMediaPlayer => videoPlayerImage;
+    public UnityEngine.Video.VideoPlayer VideoMediaPlayer => videoPlayerImage;
 
     public const string MICRO_VOICE_CREATING_MARKER = "_MicroVoiceCreated";
 
@@ -185,13 +184,13 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
 
     public void RequestEditorSetActive(bool show)
     {
-        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.SHOW : UserEventType.EventType.HIDE, requestType + "Editor");
+        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, requestType + "Editor");
         editorWindow.SetActive(show);
     }
 
     protected void RequestPlayerSetActive(bool show)
     {
-        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.SHOW : UserEventType.EventType.HIDE, requestType + "Player");
+        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, requestType + "Player");
         playerWindow.SetActive(show);
     }
 
@@ -346,6 +345,12 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
     /// </summary>
     private static readonly char[] ForbiddenSymbolsForCreateVoice = new char[] { '&', ';', '%'};
     protected bool containsForbiddenSymbols;
+
+    /// <summary>
+    /// Also keeps the answer in containsForbiddenSymbols for the record button's hint.
+    /// </summary>
+    protected bool ContainsForbiddenSymbols(string text)
+        => containsForbiddenSymbols = !string.IsNullOrEmpty(text) && text.IndexOfAny(ForbiddenSymbolsForCreateVoice) >= 0;
     protected Language createdVoiceTextLanguage;
 
     protected void TrySetCurrentTextLanguage(string text, Image image)
@@ -578,7 +583,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
 
     protected virtual void ShowWarningCreateVoice(bool show) => warningCreateVoice.SetActive(show);
 
-    public void ShowCreateTagWindow(string id, System.Action onClickCallback)
+    public void ShowCreateTagWindow(string id, System.Action onClickCallback = null)
     {
         createTagWindow.SetActive(true);
         // Reuses the existing tag for this id if there is one; otherwise the field starts empty.
@@ -1068,7 +1073,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
             }, JsonUtility.FromJson<CreateCustomFileLinkResponse>);
     }
 
-    public virtual void UpLoadPicture(string filePath, byte[] bytes, bool correctFileSize, bool needFilterFilename)
+    public virtual void UpLoadPicture(string filePath, byte[] bytes, bool correctFileSize, bool needFilterFilename = true)
     {
         if (!correctFileSize)
         {

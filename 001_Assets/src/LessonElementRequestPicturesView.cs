@@ -259,8 +259,8 @@ public class LessonElementRequestPicturesView : LessonLogoListView
         if (openedFolder != null)
         {
             var parentFolder = LibraryFoldersImageController.IFolderController.GetFolderParent(openedFolder);
-            // A parent of type NONE counts as the root, so the caller's global view opens instead.
-            if (parentFolder != null && parentFolder.Type != EntityType.NONE)
+            // A parent of type AdminRoot counts as the root, so the caller's global view opens instead.
+            if (parentFolder != null && parentFolder.Type != FolderTypes.AdminRoot)
             {
                 OpenFolder(parentFolder);
                 return;

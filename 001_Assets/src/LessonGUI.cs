@@ -1,11 +1,9 @@
-using Core.Extensions;
 using Ionic.Zlib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Authorization;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

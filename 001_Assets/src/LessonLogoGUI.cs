@@ -24,7 +24,7 @@ public class LessonLogoGUI : DataBinded, IExtractFirstFrame
 
     protected const string IMPOSSIBLE_PLAY_VIDEO = "interface_label_901";
 
-    protected virtual VideoPlayer videoPlayer => FactRequestManager.Instance.VideoMediaPlayer;
+    protected virtual UnityEngine.Video.VideoPlayer videoPlayer => FactRequestManager.Instance.VideoMediaPlayer;
 
     protected bool IsCustomImage => PictureRepository.Instance.IsCustomImage(LogoId);
 

@@ -1,4 +1,3 @@
-using Noterrator;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx.Async;

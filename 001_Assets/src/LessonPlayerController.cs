@@ -724,7 +724,7 @@ public class LessonPlayerController : MonoBehaviour
 			return new CompleteElementData(complete, new string[] { textAnswer, speechAnswer, pictureAnswer });
 		}
 
-		public static CompleteElementData CardAnswer(bool complete)
+		public static CompleteElementData CardAnswer(bool complete = true)
 		{
 			return new CompleteElementData(complete, new [] { CARD_ELEMENT_DATA });
         }

@@ -287,7 +287,7 @@ public class LessonPleerIntro : OnlyHddSavable
     /// </summary>
     /// <param name="type">Тип урока.</param>
     /// <param name="afterIntro">Действие, завершиющееся вместе с диалогом. Обычно начало урока.</param>
-    public void ShowLessonInfo([NotNull] string type, [CanBeNull] Action afterIntro)
+    public void ShowLessonInfo([NotNull] string type, [CanBeNull] Action afterIntro = null)
     {
         // The window is activated before the texts and toggle are set so they are filled on an
         // active object.

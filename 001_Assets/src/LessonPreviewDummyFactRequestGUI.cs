@@ -5,5 +5,5 @@ public class LessonPreviewDummyFactRequestGUI : LessonElementFactRequestGUI
     /// <summary>
     /// Previews from this GUI play in the dummy preview player.
     /// </summary>
-    protected override VideoPlayer videoPlayer => CardsAppSchoolController.Instance.DummyPreviewMediaPLayer;
+    protected override UnityEngine.Video.VideoPlayer videoPlayer => CardsAppSchoolController.Instance.DummyPreviewMediaPLayer;
 }

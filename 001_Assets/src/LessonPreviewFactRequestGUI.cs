@@ -5,5 +5,5 @@ public class LessonPreviewFactRequestGUI : LessonElementFactRequestGUI
     /// <summary>
     /// Previews from this GUI play in the main preview player.
     /// </summary>
-    protected override VideoPlayer videoPlayer => CardsAppSchoolController.Instance.PreviewMediaPLayer;
+    protected override UnityEngine.Video.VideoPlayer videoPlayer => CardsAppSchoolController.Instance.PreviewMediaPLayer;
 }

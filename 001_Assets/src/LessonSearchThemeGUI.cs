@@ -1,4 +1,5 @@
 using UnityEngine;
+using Scripts.CL.UI;
 
 /// <summary>
 ///     Элемент темы полей поиска уроков.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Scripts.CL.UI;
 
 /// <summary>
 /// One theme tile: shows the theme image and tooltip and offers either a remove or an add button.

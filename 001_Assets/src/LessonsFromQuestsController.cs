@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AssemblyCSharp;
 using UniRx.Async;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using Domain.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using UnityEngine;
     {
         public T[] loginRequest;
 
-        public LoginMultipleProductsRequest(T[] loginRequest)
+        public LoginMultipleProductsRequest(params T[] loginRequest)
         {
             this.loginRequest = loginRequest;
         }

@@ -1,3 +1,4 @@
+using Assets.Scripts.Naurasha;
 /// <summary>
 /// Inside the lab, saving settings restarts the current mission and unpauses the game.
 /// </summary>

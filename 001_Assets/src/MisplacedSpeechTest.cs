@@ -1,4 +1,4 @@
-using SpeechCashe;
+using static SpeechCashe;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -18,9 +18,9 @@ public class MissionBox : MissionLoadingTextGUI
         // In the Obolochka build no click handler is attached.
         if (VersionController.Instance.Build != Build.Obolochka)
         {
-            if (TaldaniaMainControl.instance.blockedScene.Contains(mission))
+            if (NaurashaMainControl.instance.blockedScene.Contains(mission))
             {
-                missionButton.onClick.AddListener(() => TaldaniaMainControl.instance.ShowBlockedWindow(true));
+                missionButton.onClick.AddListener(() => NaurashaMainControl.instance.ShowBlockedWindow(true));
                 shadow.SetActive(true);
             }
             else
@@ -124,7 +124,7 @@ public class MissionBox : MissionLoadingTextGUI
 
     public string GetCurrentLocation() => GetLocation(mission);
 
-    public void StartMission() => TaldaniaMainControl.instance.StartMission(mission);
+    public void StartMission() => NaurashaMainControl.instance.StartMission(mission);
 
     void SetButtonInteraction(bool interactable) => missionButton.interactable = interactable;
     void SetShadowActive(bool active) => shadow.SetActive(active);

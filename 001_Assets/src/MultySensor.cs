@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.CL;
 using Assets.Scripts.CL.UI;
-using Assets.Scripts.CL.UI.ExternalSensorsManager.ExternalSensorsGUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -219,7 +219,7 @@ public class NPC : Talking {
 	/// <summary>
 	/// The callback always runs, at once when there is nothing to say, otherwise after the speech.
 	/// </summary>
-	public bool React( int index, System.Action callback ) {
+	public bool React( int index, System.Action callback = null ) {
 		if ( skipReactCondition || questSpeeches == null || questSpeeches.reactions.Count <= index ) {
 			callback?.Invoke();
 			return false;
@@ -283,7 +283,7 @@ public class NPC : Talking {
 		this.questSpeeches = new QuestSpeeches( questSpeeches );
 	}
 
-	public virtual void Appear( System.Action callback ) {
+	public virtual void Appear( System.Action callback = null ) {
 		animations.Appear( callback );
 	}
 

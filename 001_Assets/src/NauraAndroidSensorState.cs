@@ -52,13 +52,13 @@ public class NauraAndroidSensorState<T> : NauraWinSensorState<T>
         SensorsController.ManagedInstance.ClearAllReadings();
         SensorsController.ManagedInstance.SendWithToken(new SensorRequest(
             request: () => TERMINATERespond(null),
-            requestFinishedHandler: (answer) =>
+            callback: (answer) =>
             {
                 UnityEngine.Debug.LogError($"Terminate finished");
             },
-            sensor: SensorsController.TypedInstance.ActualSensorType,
+            sensorType: SensorsController.TypedInstance.ActualSensorType,
             requestType: SensorRequest.RequestType.Terminate,
-            cancellationTokenSource: new System.Threading.CancellationTokenSource()));
+            cancellationToken: new System.Threading.CancellationTokenSource()));
         SensorsController.ManagedInstance.AfterStopReading();
     }
 

@@ -76,7 +76,7 @@ public class NauraDemoState : ISensorsState
     {
         SensorsController.ManagedInstance.SendWithToken(new SensorRequest(
             request: GetCurrentValueRespond,
-            requestFinishedHandler: (answer) =>
+            callback: (answer) =>
             {
                 if (SensorsController.ERRORS.Contains(answer))
                 {
@@ -90,9 +90,9 @@ public class NauraDemoState : ISensorsState
 
                 GetCurrentValue();
             },
-            sensor: SensorsController.TypedInstance.ActualSensorType,
+            sensorType: SensorsController.TypedInstance.ActualSensorType,
             requestType: SensorRequest.RequestType.GetCurrentValue,
-            cancellationTokenSource: cancellationToken));
+            cancellationToken: cancellationToken));
     }
 
     public virtual void StopReading(ISensor sensor)

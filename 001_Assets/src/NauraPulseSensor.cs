@@ -1,4 +1,3 @@
-using Assets.Scripts.Naurasha.SimulationManager;
 using System.Collections.Generic;
 using System.Linq;
 

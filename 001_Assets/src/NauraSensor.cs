@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GarvoTro;
-using GarvoTro.SDKParams;
+using static GarvoTro.SDKParams;
 using UnityEngine;
 
 public partial class NauraSensor : ISensor
@@ -147,6 +147,54 @@ public partial class NauraSensor : ISensor
             default:
                 return "unknown";
         }
+    }
+
+    /// <summary>
+    /// The measuring range of the sensor's type (the same ranges the emulator slider offers); one
+    /// channel per sensor object, so the channel argument is not used.
+    /// </summary>
+    public Vector2 GetValueRange(int channel)
+    {
+        switch (Type)
+        {
+            case SensorType.Temperature: return new Vector2(-20, 110);
+            case SensorType.Light: return new Vector2(0, 1050);
+            case SensorType.Sound: return new Vector2(0, 2);
+            case SensorType.Electricity: return new Vector2(-5, 5);
+            case SensorType.Magnet: return new Vector2(-40.5f, 40.5f);
+            case SensorType.Ph: return new Vector2(1, 13);
+            case SensorType.Pulse: return new Vector2(0, 150);
+            case SensorType.Power: return new Vector2(0, 200);
+            default: return new Vector2(0, 100);
+        }
+    }
+
+    /// <summary>
+    /// Units of the sensor's type; the sound sensor gives a unitless loudness index.
+    /// </summary>
+    public string GetUnits(int channel)
+    {
+        switch (Type)
+        {
+            case SensorType.Temperature: return "°C";
+            case SensorType.Light: return "lx";
+            case SensorType.Electricity: return "V";
+            case SensorType.Magnet: return "mT";
+            case SensorType.Ph: return "pH";
+            case SensorType.Pulse: return "bpm";
+            case SensorType.Power: return "kPa";
+            case SensorType.Humidity: return "%";
+            case SensorType.ElectroConductivity: return "mS/cm";
+            case SensorType.Oxygen: return "%";
+            case SensorType.CarbonDioxide: return "ppm";
+            case SensorType.IonizingRadiation: return "µSv/h";
+            default: return string.Empty;
+        }
+    }
+
+    public string GetCaption(int channel)
+    {
+        return GetSensorName();
     }
 
     public string GetCaptionAndUnitsLabel(int channel)

@@ -84,6 +84,15 @@ public partial class NauraSimulationState<T> : NauraDemoState where T : ISensors
     }
 
     /// <summary>
+    /// Lets the hardware state look for devices once; clk reports what it found.
+    /// </summary>
+    private void CheckTStateConnected()
+    {
+        SensorsController.ManagedInstance.SendGetConnected(new SensorRequest(nextSensorState.GetConnectedRespond, clk,
+            SensorsController.TypedInstance.ActualSensorType, SensorRequest.RequestType.GetConnected, cancellationToken));
+    }
+
+    /// <summary>
     /// Polling callback: reports found or not-found sensors to the simulation, then checks again
     /// after the delay until the simulation exits.
     /// </summary>
@@ -104,7 +113,7 @@ public partial class NauraSimulationState<T> : NauraDemoState where T : ISensors
             UnityEngine.Debug.Log("Датчики не обнаружены");
             simulationApi.notFoundSensor();
         }
-        await Task.Delay(DELAY_GET_CONNECTED);
+        await System.Threading.Tasks.Task.Delay(DELAY_GET_CONNECTED);
 
         CheckTStateConnected();
     }

@@ -25,7 +25,7 @@ public class NauraWinParallelSensorState<T> : NauraWinSensorState<T>, IParallelS
         var disconnectedPortTasks = new List<Task>();
         foreach (var device in disconnectedDevices)
         {
-            disconnectedPortTasks.Add(SensorsController.ManagedInstance.TryRemovePortAfterDelay(device.Key));
+            disconnectedPortTasks.Add(SensorsController.ManagedInstance.TryRemovePortAfterDelay(device.Key, 0));
         }
 
         await Task.WhenAll(disconnectedPortTasks);
@@ -356,7 +356,7 @@ public class NauraWinParallelSensorState<T> : NauraWinSensorState<T>, IParallelS
     /// Stops polling, terminates the stream, switches the port to command baud, and replaces the
     /// sensor object under the same ID before reading again.
     /// </summary>
-    public void SwitchHardwarePort(string sensorID, SensorType sensorType)
+    public override void SwitchHardwarePort(string sensorID, SensorType sensorType)
     {
         if (!TryStopReadingThread(sensorID))
         {

@@ -97,7 +97,7 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
     /// <summary>
     /// Dictionary for storing objects with waiting(not finished awaiting responses) awaitingSensors until reconnection
     /// </summary>
-    static private ConcurrentDictionary<string, ExtendedNauraSensorData> awaitingSensors = new ConcurrentDictionary<string, ExtendedNauraSensorData>();
+    static private ConcurrentDictionary<string, ExtendedDrasavoSensorData> awaitingSensors = new ConcurrentDictionary<string, ExtendedDrasavoSensorData>();
 
     protected const int DELAY_SENSOR_TIME_1 = 300;
 
@@ -398,6 +398,13 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
                 SensorsController.ManagedInstance.DisconnectSensor(sensor.Value.ID, true);
             }
         }
+    }
+
+    /// <summary>
+    /// Each channel of a multi-channel device is its own sensor here, so there is no port to switch.
+    /// </summary>
+    public virtual void SwitchHardwarePort(string sensorID, SensorType sensorType)
+    {
     }
 
     public virtual void StopGetConnected()
@@ -806,7 +813,7 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
             {
                 // A mono sensor whose type is already connected is parked and reports false, so no
                 // reading is started for it.
-                awaitingSensors.TryAdd(port, new ExtendedNauraSensorData(0, port, splitString[4], serialPort, splitString, new List<SensorType> { sensorType }, Convert.ToInt32(splitString[5])));
+                awaitingSensors.TryAdd(port, new ExtendedDrasavoSensorData(0, port, splitString[4], serialPort, splitString, new List<SensorType> { sensorType }, Convert.ToInt32(splitString[5])));
                 return false;
             }
         }
@@ -852,7 +859,7 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
             // disconnects.
             if (succeed_sensor.Item2.SensorData.GetSpecificData<NauraSensorData>().comPort != port)
             {
-                awaitingSensors.TryAdd(port, new ExtendedNauraSensorData(0, port, splitAnswer[4], serialPort, splitAnswer, sensorTypes, Convert.ToInt32(splitAnswer[5])));
+                awaitingSensors.TryAdd(port, new ExtendedDrasavoSensorData(0, port, splitAnswer[4], serialPort, splitAnswer, sensorTypes, Convert.ToInt32(splitAnswer[5])));
                 Debug.LogError($"Added multisensor to awaiting {type.ToString()}");
             }
         }

@@ -24,9 +24,8 @@ public class NaurashaCardGUI : CardGUI
     protected override void OnFactClosedBeforehand(CardsState state)
     {
         base.OnFactClosedBeforehand(state);
-		// Relies on the enum order: states before ForgottenAfterFirst get the unlistened back
-		// again.
-		if (state < CardsState.ForgottenAfterFirst)
+		// Relies on the enum order: states before Forgotten get the unlistened back again.
+		if (state < CardsState.Forgotten)
 		{
 			unListenedCardBack.SetActive(true);
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Spam;
 using UnityEngine.UI;
 
 public class NaurashaMainControl : GameMainControl
@@ -208,6 +207,11 @@ public class NaurashaMainControl : GameMainControl
     {
         blockedWindow.SetActive(state);
     }
+
+    /// <summary>
+    /// The menu is blocked while its blocked window is shown.
+    /// </summary>
+    public bool blocked => blockedWindow.activeSelf;
 
     public override void InitSettings()
     {

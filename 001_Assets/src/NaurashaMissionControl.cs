@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Chat;
 
 public class NaurashaMissionControl : MissionControl
 {

@@ -10,6 +10,12 @@ public class NistTime : IGetTime
 
     public (bool getSuccess, DateTime dateTime) GetTime()
     {
+        // A build whose server setting points at this machine asks no outside time server.
+        if (Statistics.LocalServer)
+        {
+            return (false, TimeChecker.customDateTime);
+        }
+
         try
         {
             using (var client = new TcpClient(NIST_URL, 13))

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Assets.Scripts.Loader.TagClasses;
 using System.Linq;
 using System.Globalization;
 

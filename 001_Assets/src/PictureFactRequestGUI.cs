@@ -14,7 +14,7 @@ public class PictureFactRequestGUI : CustomMarkupPictureGUI
     
     private Fact factByImage;
 
-    protected override VideoPlayer videoPlayer => PupilSlideManager.Instance.VideoMediaPlayer;
+    protected override UnityEngine.Video.VideoPlayer videoPlayer => PupilSlideManager.Instance.VideoMediaPlayer;
 
     public override void SetData(object data)
     {

@@ -10,7 +10,7 @@ public class PicturePupilSlideGUI : CustomMarkupPictureGUI
     [SerializeField] private GameObject reCroppingPicture;
     [SerializeField] private GameObject playVideo;
 
-    protected override VideoPlayer videoPlayer => FactRequestManager.Instance.VideoMediaPlayer;
+    protected override UnityEngine.Video.VideoPlayer videoPlayer => FactRequestManager.Instance.VideoMediaPlayer;
 
     public override void SetData(object data)
     {

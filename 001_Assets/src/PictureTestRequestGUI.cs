@@ -10,7 +10,7 @@ public class PictureTestRequestGUI : CustomMarkupPictureGUI
 {
     [SerializeField] private GameObject reCroppingPicture;
 
-    protected override VideoPlayer videoPlayer => TestRequestManager.Instance.VideoMediaPlayer;
+    protected override UnityEngine.Video.VideoPlayer videoPlayer => TestRequestManager.Instance.VideoMediaPlayer;
 
     public override void SetData(object data)
     {

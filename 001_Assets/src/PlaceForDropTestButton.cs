@@ -289,7 +289,7 @@ public class PlaceForDropTestButton : PlaceForDrop
         greenLight.Hide();
     }
 
-    public void GreenLight(bool active)
+    public void GreenLight(bool active = true)
     {
         greenLight.SetActive(active);
     }

@@ -85,18 +85,18 @@ public class Project
 
         // The Naurasha build keeps items and project state, so that build can repeat a step
         // without losing anything.
-        if(VersionController.Instance.Build != Build.Naurasha)
+        if(VersionController.Instance.Build != Build.Taldania)
             SaveController.Instance.GetGameDataFromSave.RemoveThings(projectItems);
 
         if (IsLastStep)
         {
             CompleteCurrentProject();
-            if(VersionController.Instance.Build != Build.Naurasha)
+            if(VersionController.Instance.Build != Build.Taldania)
                 ClearData();
         }
         else
         {
-            if(VersionController.Instance.Build != Build.Naurasha)
+            if(VersionController.Instance.Build != Build.Taldania)
                 AddCurrentStepThing();
         }
 

@@ -63,7 +63,7 @@ public class ProjectPageController : MonoBehaviour
         // With no active project, or in the Naurasha build once any project is completed, the page
         // shows the finished result instead of progress.
         if (!SaveController.Instance.GetGameDataFromSave.HasActiveProject ||
-            VersionController.Instance.Build == Build.Naurasha && SaveController.Instance.GetGameDataFromSave.completedProjects != 0)
+            VersionController.Instance.Build == Build.Taldania && SaveController.Instance.GetGameDataFromSave.completedProjects != 0)
         {
             ShowFinish();
             completedImage.SetProject(SaveController.Instance.GetGameDataFromSave.LastCraft);
@@ -241,7 +241,7 @@ public class ProjectPageController : MonoBehaviour
         // plays too, but only if no running quest is of type "Say".
         if (SaveController.Instance.GetGameDataFromSave.IsProjectLastStep)
         {
-            if (VersionController.Instance.Build != Build.Naurasha &&
+            if (VersionController.Instance.Build != Build.Taldania &&
                 QuestController.Instance.RunningQuests.All(quest => quest.Quest.Data.type != "Say"))
             {
                 SpeechCashe.speechCashe.Play("maincontrol_speech_75", null);
@@ -259,7 +259,7 @@ public class ProjectPageController : MonoBehaviour
     {
         // Outside the Naurasha build, when all items are present and only energy is short, an
         // energy speech plays instead of the missing-items one.
-        if (VersionController.Instance.Build != Build.Naurasha && energySlider.value < energySlider.maxValue && HasAllItems)
+        if (VersionController.Instance.Build != Build.Taldania && energySlider.value < energySlider.maxValue && HasAllItems)
             SpeechCashe.speechCashe.Play("maincontrol_speech_106", null);
         else
             SpeechCashe.speechCashe.Play("maincontrol_speech_73", null);

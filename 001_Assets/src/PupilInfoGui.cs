@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
+using Assets.Scripts.CL;
 
 /// <summary>
 /// Edits one pupil's record on a working copy (localPupilData); pupilData stays the last saved

@@ -1,7 +1,4 @@
-using Assets.Scripts.Models.LessonModels;
 using Assets.Scripts.Quests;
-using Assets.Scripts.Regions;
-using Models.LessonModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

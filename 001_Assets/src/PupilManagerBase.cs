@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
+using Assets.Scripts.CL;
 
 /// <summary>
 /// Singleton that drives pupil registration, listing, editing and deletion, sending each change to

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AndroidMicrophoneControl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UniRx.Async;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using InterfaseSerialization;
 using UnityEngine;
 using Newtonsoft.Json;
 

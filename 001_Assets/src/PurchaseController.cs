@@ -9,7 +9,6 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UniRx.Async;
 using System.Globalization;
-using GAF.Structs;
 
 public class PurchaseController : MonoBehaviour, IStoreListener
 {

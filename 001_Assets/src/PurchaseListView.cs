@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Assets.Scripts.Taldania;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Naurasha;
 
 /// <summary>
 /// Shop list; purchaseGuis keys entries by set id so each set appears only once.

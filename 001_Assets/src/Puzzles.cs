@@ -29,7 +29,7 @@ public class CardsAppCoursesController : CoursesController
           Destroy(gameObject);
     }
 
-    public override void CreateCurrentCourse(CourseData course)
+    public override void CreateCurrentCourse(CourseData course = null)
     {
         base.CreateCurrentCourse(course);
     }
@@ -426,7 +426,7 @@ public class CoursesController : EncodedPersistable
     /// A null course keeps any existing current course and creates an empty one only when there is
     /// none. Otherwise the current course becomes a copy of the given one.
     /// </summary>
-    public virtual void CreateCurrentCourse(CourseData course)
+    public virtual void CreateCurrentCourse(CourseData course = null)
     {
         if (course == null)
         {

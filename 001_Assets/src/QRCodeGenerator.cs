@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using ZXing;
+using ZXing.Common;
 using ZXing.QrCode;
 
 /// <summary>
@@ -9,23 +10,16 @@ using ZXing.QrCode;
 public class QRCodeGenerator
 {
     private const int CREATE_QR_CODE_SIDE_SIZE = 256;
-    private static readonly IBarcodeReader reader = new BarcodeReader();
+    private static readonly BarcodeReaderGeneric reader = new BarcodeReaderGeneric();
 
     public static Texture2D Encode(string text, int sideSize)
     {
-        var writer = new BarcodeWriter
-        {
-            Format = BarcodeFormat.QR_CODE,
-            Options = new QrCodeEncodingOptions
-            {
-                Width = CREATE_QR_CODE_SIDE_SIZE,
-                Height = CREATE_QR_CODE_SIDE_SIZE
-            }
-        };
+        var matrix = new MultiFormatWriter().encode(text, BarcodeFormat.QR_CODE, CREATE_QR_CODE_SIDE_SIZE, CREATE_QR_CODE_SIDE_SIZE,
+            new QrCodeEncodingOptions { Width = CREATE_QR_CODE_SIDE_SIZE, Height = CREATE_QR_CODE_SIDE_SIZE }.Hints);
         // The QR is always rendered at 256 by 256 and only then resized to sideSize.
         var texture = new Texture2D(CREATE_QR_CODE_SIDE_SIZE, CREATE_QR_CODE_SIDE_SIZE);
 
-        texture.SetPixels32(writer.Write(text));
+        texture.SetPixels32(ToPixels(matrix));
         texture.Apply();
         return texture.ResizeToRecommendedParameters(sideSize);
     }
@@ -49,7 +43,7 @@ public class QRCodeGenerator
         Result result;
         try
         {
-            result = reader.Decode(pixels, width, height);
+            result = reader.Decode(new RGBLuminanceSource(ToBytes(pixels), width, height, RGBLuminanceSource.BitmapFormat.RGBA32));
         }
         catch
         (Exception e)
@@ -59,5 +53,30 @@ public class QRCodeGenerator
         }
 
         return result == null ? "" : result.Text;
+    }
+
+    /// <summary>
+    /// Rows of the code from the top, black on white.
+    /// </summary>
+    private static Color32[] ToPixels(BitMatrix matrix)
+    {
+        var pixels = new Color32[matrix.Width * matrix.Height];
+        for (int y = 0; y < matrix.Height; y++)
+            for (int x = 0; x < matrix.Width; x++)
+                pixels[y * matrix.Width + x] = matrix[x, y] ? new Color32(0, 0, 0, 255) : new Color32(255, 255, 255, 255);
+        return pixels;
+    }
+
+    private static byte[] ToBytes(Color32[] pixels)
+    {
+        var bytes = new byte[pixels.Length * 4];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            bytes[i * 4] = pixels[i].r;
+            bytes[i * 4 + 1] = pixels[i].g;
+            bytes[i * 4 + 2] = pixels[i].b;
+            bytes[i * 4 + 3] = pixels[i].a;
+        }
+        return bytes;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Quests;
 using Authorization;
-using Metrics.Scripts;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -217,7 +216,7 @@ public class QuestController : MonoBehaviour
         return NPCs.Any((NPC npc) => npc.IsTalkingNow);
     }
 
-    public static ValueTuple<bool, NPC> GetTalkingNPC()
+    public static (bool npcTalking, NPC npc) GetTalkingNPC()
     {
         NPC npc = NPCs.FirstOrDefault((NPC talking) => talking.IsTalkingNow);
         return new ValueTuple<bool, NPC>(npc != null, npc);
@@ -726,7 +725,7 @@ public class QuestController : MonoBehaviour
                 ChangeStage();
             else
                 ChangeState();
-        }, dailyQuestCompleted ? EnergyRewardType.DailyQuest : EnergyRewardType.Quest);
+        }, dailyQuestCompleted ? EnergyRewardType.ForDailyQuest : EnergyRewardType.ForQuest);
     }
 
     /// <summary>

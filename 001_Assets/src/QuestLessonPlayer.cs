@@ -128,12 +128,12 @@ public class QuestLessonPlayer : BaseLessonPlayer
 		if (element.type == "PupilSlide")
 		{
 			QuestController.GetNPC("IRA_TEST_SPEAKER").SetOnClickNPC(PupilSlideManager.Instance.OnClickIRAAudioHelp);
-			LessonPlayerController.Instance.ShowMainQuestPracticeElement(show: true);
+			LessonPlayerController.Instance.ShowMainQuestPracticeElement(pupilSlide: true);
 		}
 		else
 		{
 			QuestController.GetNPC("IRA_TEST_SPEAKER").SetOnClickNPC(null);
-			LessonPlayerController.Instance.ShowMainQuestPracticeElement(show: false);
+			LessonPlayerController.Instance.ShowMainQuestPracticeElement(pupilSlide: false);
 			// For an index not in allTestDatas, Find returns the default tuple and a null TestData
 			// is passed on.
 			TestController.Instance.TestByAvailableTests(allTestDatas.Find(((int, TestData) data) => data.Item1 == LessonPlayerController.Instance.CurrentLessonElementIndex).Item2, delegate

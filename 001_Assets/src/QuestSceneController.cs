@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Assets.Scripts.Quests;
 using Newtonsoft.Json;
-using Statistics;
+using static Statistics;
 using UnityEngine;
 
 /// <summary>

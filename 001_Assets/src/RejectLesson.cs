@@ -1,4 +1,4 @@
-public class RejectLesson : PublishLesson
+public class RejectLesson : PublishRequest
 {
     public RejectReason review;
 

@@ -160,7 +160,22 @@ public static class ResponseParser
         IsEmailBlocked,
         UnexpectedError,
         WebException,
-        IOException
+        IOException,
+        ErrorResponse,
+        ParseError,
+        BadStatusFromReceived,
+        None,
+        NoInternetConnection,
+        ServerUnreachable,
+        JSON,
+        OK,
+        Ok,
+        Incorrect,
+        ResponseIncorrect,
+        FailJson,
+        NoError,
+        DefaultError,
+        Parsed
     }
 
     /// <summary>

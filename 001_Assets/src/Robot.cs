@@ -1,4 +1,3 @@
-using InterfaseSerialization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Unity.VectorGraphics;
+using Scripts.CL.UI;
 
 /// <summary>
 /// Represents the GUI for an S3 image, which can be clicked to perform an action.

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Amazon.S3.Model;
 using Newtonsoft.Json;
-using ResourcesWorker;
-using TagsData;
 using Task = System.Threading.Tasks.Task;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,12 +2,8 @@ using System.Collections.Generic;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Data;
-using Data.FileData;
 using System.Linq;
 using System.IO;
-using UnityCommons;
-using Data.CardData;
 using UnityEngine;
 using Authorization;
 using System.Globalization;
@@ -93,7 +89,7 @@ public class SaveController : EncodedPersistable
                     return "cards";
                 case Build.Obolochka:
                     return "vnr";
-                case Build.Naurasha:
+                case Build.Taldania:
                     return "school";
                 case Build.Robot:
                     return "robot";
@@ -212,7 +208,7 @@ public class SaveController : EncodedPersistable
 
     public List<CardsData> AllUnListenCard()
     {
-        return GameDataContainer.Cards.FindAll(delegate (CardsData card) { return (CardsData.State)card.state < CardsData.State.Remembered && (CardsData.State)card.state > CardsData.State.ForgottenWaiting; });
+        return GameDataContainer.Cards.FindAll(delegate (CardsData card) { return card.state < CardsState.Listened && card.state > CardsState.Closed; });
     }
 
     public int CardsByThemeCount(string theme)
@@ -300,7 +296,7 @@ public class SaveController : EncodedPersistable
         Versions.Version newVersion = Statistics.statistics.AppVersion;
         // Only a newer app version is recorded and raises an update event.
         if (GetGameDataFromSave.appVersion >= newVersion) return;
-        EventProcessor.Instance.AddEvent(UserEventType.EventType.Update, newVersion.ToString(), new EventDetails(GetGameDataFromSave.appVersion));
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.Update, newVersion.ToString(), new EventDetails(GetGameDataFromSave.appVersion?.ToString()));
         GetGameDataFromSave.appVersion = newVersion;
         SettingsController.GameSettings.appVersion = newVersion;
     }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using Newtonsoft.Json;
 using UniRx.Async;
+using Authorization;
 
 /// <summary>
 /// Keeps the last known server time as a key-value pair in the hard-disk settings.

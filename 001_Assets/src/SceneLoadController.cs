@@ -47,7 +47,7 @@ public class SceneLoadController : MonoBehaviour
     {
         switch (VersionController.Instance.Build)
         {
-            case Build.Naurasha:
+            case Build.Taldania:
                 StartCoroutine(SetBackGroundAsync(Style.classic));
                 break;
             case Build.Robot:

@@ -17,7 +17,7 @@ public class ScheduleClassGUI : DataBinded, IExtractFirstFrame
     [SerializeField] private Text lessonEndDateTime;
     [SerializeField] private Button upLesson;
     [SerializeField] private Button downLesson;
-    [SerializeField] private VideoPlayer videoPlayer;
+    [SerializeField] private UnityEngine.Video.VideoPlayer videoPlayer;
     [SerializeField] private GameObject startDateRedWarning;
 
     private const string DELETE_WARNING = "interface_label_631";

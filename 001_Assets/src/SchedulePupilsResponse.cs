@@ -11,6 +11,10 @@ public class SchedulePupilsResponse : BaseResponse
 {
     public ScheduleResponseData[] data;
 
+    public SchedulePupilsResponse()
+    {
+    }
+
     public SchedulePupilsResponse(JObject jScheduleResponseObj)
     {
         value = jScheduleResponseObj.Value<string>("value");

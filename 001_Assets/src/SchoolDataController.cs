@@ -23,7 +23,7 @@ public class SchoolDataController : MonoBehaviour
         private set
         {
             // Every visibility change through this setter is logged as an open or close event.
-            EventProcessor.Instance.AddEvent(value ? UserEventType.EventType.Open : UserEventType.EventType.Close, "SchoolData");
+            EventProcessor.Instance.AddEvent(value ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, "SchoolData");
             window.SetActive(value);
         }
     }
@@ -32,7 +32,7 @@ public class SchoolDataController : MonoBehaviour
     {
         get
         {
-            return dataFields.Any(field => !field.ValueValid);
+            return dataFields.Any(dataField => !dataField.ValueValid);
         }
     }
 

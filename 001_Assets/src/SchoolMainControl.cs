@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using InterfaseSerialization;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Assets.Scripts.Naurasha;
 
 /// <summary>
 /// Main menu variant whose catalog, school-data and teacher buttons appear only after

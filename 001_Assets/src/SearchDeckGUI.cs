@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Scripts.CL.UI;
 
 public class SearchDeckGUI : DataBinded
 {

@@ -80,7 +80,7 @@ public class SearchLessonsController : SearchLessonById
     /// empty fields.
     /// </summary>
     public List<string> TagsInputFieldTexts =>
-        tagsSearch.Select(field => field.text.TrimEnd(' ')).ToList();
+        tagsSearch.Select(tagField => tagField.text.TrimEnd(' ')).ToList();
 
     /// <summary>
     /// Falls back to the first field when the selected index is out of range, e.g. the initial 0 or

@@ -316,7 +316,7 @@ public class SearchTestsController : SearchContentController
 	{
 		ResetTestFilter();
 		HideInputField();
-		SetActiveNotFoundMessage(value: false);
+		SetActiveNotFoundMessage(show: false);
 		ClearThemesSearch();
 		SetCurrentPlayerType(TestData.TestTypes.NotValidType);
 		onFinishSearch();
@@ -338,12 +338,12 @@ public class SearchTestsController : SearchContentController
 			// answer-check button is then turned off.
 			if (foundContentView.DataElements.Count < 1)
 			{
-				SetActiveNotFoundMessage(value: true);
+				SetActiveNotFoundMessage(show: true);
 				TestView.Instance.SetActiveCheckAnswerButton(buttonActive: false);
 			}
 			else
 			{
-				SetActiveNotFoundMessage(value: false);
+				SetActiveNotFoundMessage(show: false);
 			}
 		}
 	}
@@ -397,7 +397,7 @@ public class SearchTestsController : SearchContentController
 			where dataBinded.guiData == null
 			select dataBinded).First().SetData(new SearchDeckGUI.SearchDeckGUIData(theme));
 			UpdateActiveStatusForTypes();
-			themesView.AllThemesShow(isShow: false);
+			themesView.AllThemesShow(show: false);
 			Search();
 		}
 	}

@@ -1,4 +1,3 @@
-using LanguageCustomization;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -50,11 +49,11 @@ public class SendFeedback : MonoBehaviour
         AudioManager.ClickSound();
         UpdateNotificationControl.Instance.Show(false);
         // Closes any open fact and pauses a running mission before showing the form.
-        Assets.Scripts.Taldania.MissionControl.CloseFact();
+        Assets.Scripts.Naurasha.MissionControl.CloseFact();
 
-        if (Assets.Scripts.Taldania.MissionControl.missionControl != null)
+        if (Assets.Scripts.Naurasha.MissionControl.missionControl != null)
         {
-            Assets.Scripts.Taldania.MissionControl.missionControl.PauseGame();
+            Assets.Scripts.Naurasha.MissionControl.missionControl.PauseGame();
             StopAllCoroutines();
         }
         messageWindow.SetActive(true);
@@ -66,9 +65,9 @@ public class SendFeedback : MonoBehaviour
         LoadingProgress.isOn = false;
         CloseBlockedWindow();
 
-        if (Assets.Scripts.Taldania.MissionControl.missionControl != null)
+        if (Assets.Scripts.Naurasha.MissionControl.missionControl != null)
         {
-            Assets.Scripts.Taldania.MissionControl.missionControl.TryUnPauseOnSettingsClose();
+            Assets.Scripts.Naurasha.MissionControl.missionControl.TryUnPauseOnSettingsClose();
         }
     }
 
@@ -198,9 +197,9 @@ public class SendFeedback : MonoBehaviour
         ClearInvolvedFields();
         messageWindow.SetActive(false);
 
-        if (Assets.Scripts.Taldania.MissionControl.missionControl != null)
+        if (Assets.Scripts.Naurasha.MissionControl.missionControl != null)
         {
-            Assets.Scripts.Taldania.MissionControl.missionControl.TryUnPauseOnSettingsClose();
+            Assets.Scripts.Naurasha.MissionControl.missionControl.TryUnPauseOnSettingsClose();
         }
     }
 
@@ -210,9 +209,9 @@ public class SendFeedback : MonoBehaviour
         CloseBlockedWindow();
         Debug.LogError("Send message result: " + noOk.details);
 
-        if (Assets.Scripts.Taldania.MissionControl.missionControl != null)
+        if (Assets.Scripts.Naurasha.MissionControl.missionControl != null)
         {
-            Assets.Scripts.Taldania.MissionControl.missionControl.TryUnPauseOnSettingsClose();
+            Assets.Scripts.Naurasha.MissionControl.missionControl.TryUnPauseOnSettingsClose();
         }
     }
 

@@ -4,7 +4,6 @@ using System.ComponentModel.Design;
 using Assets.Scripts.Naurasha;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Experimental.PlayerLoop;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
-using FullSerializer;
 
 /// <summary>
 /// Drag-to-slot ordering exercise. Subclasses swap the placed-image logic and GUI layout through

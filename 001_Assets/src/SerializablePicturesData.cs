@@ -2,6 +2,63 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 
+/// <summary>
+/// One element of a lesson (a fact, a test, an own fact or test request, a pupil slide): its id,
+/// its type ("Fact", "Test", "FactRequest", "TestRequest", "PupilSlide"), its label (the theme
+/// tag or the description), the library pictures, the own pictures and the sounds.
+/// </summary>
+[System.Serializable]
+public class SerializablePicturesData
+{
+    public string _id;
+    public string type;
+    public string label;
+    public List<string> images;
+    public List<string> customImages;
+    public List<string> sounds;
+
+    /// <summary>
+    /// Copy: the lists are new, so editing the copy leaves the source as it is.
+    /// </summary>
+    public SerializablePicturesData(SerializablePicturesData data)
+        : this(data._id, data.type, data.label, data.images, data.customImages, data.sounds)
+    {
+    }
+
+    [JsonConstructor]
+    public SerializablePicturesData(string _id, string type, string label, List<string> images, List<string> customImages = null, List<string> sounds = null)
+    {
+        this._id = _id;
+        this.type = type;
+        this.label = label;
+        this.images = images == null ? new List<string>() : new List<string>(images);
+        this.customImages = customImages == null ? new List<string>() : new List<string>(customImages);
+        this.sounds = sounds == null ? new List<string>() : new List<string>(sounds);
+    }
+
+    public void UpdateImages(List<string> newImages)
+    {
+        images = newImages;
+    }
+
+    public override int GetHashCode()
+    {
+        return (_id ?? "").GetHashCode() ^ (type ?? "").GetHashCode();
+    }
+
+    /// <summary>
+    /// Same id, type, label and the same pictures and sounds in the same order.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+        if (obj == null || obj.GetType() != GetType()) return false;
+        var other = (SerializablePicturesData)obj;
+        return _id == other._id && type == other.type && label == other.label
+            && images.SequenceEqual(other.images) && customImages.SequenceEqual(other.customImages)
+            && sounds.SequenceEqual(other.sounds);
+    }
+}
+
 [System.Serializable]
 public class SerializablePicturesData<T>
     : SerializablePicturesData where T : class, ICreateInstanceDelegate<T>

@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
-using Assets.Scripts.Naurasha.TaskEditor;
 using UnityEngine;
 using Newtonsoft.Json;
 using UniRx.Async;
-using Assets.Scripts.Naurasha.UpdateResourceHandlers;
 using Assets.Scripts.Naurasha;
 
 /// <summary>
@@ -277,7 +275,7 @@ public class SettingsController : EncodedPersistable
     protected virtual void CreateGameSettings()
     {
         gameSettings = global::GameSettings.GetEmpty();
-        if (VersionController.Instance.Build == Build.Naurasha)
+        if (VersionController.Instance.Build == Build.Taldania)
         {
             var textData = JsonConvert.DeserializeObject<GameSettings>(EncodedPersistable.Decode(_customAsset.text));
             if (textData != null)
@@ -496,7 +494,7 @@ public class SettingsController : EncodedPersistable
     /// </summary>
     public void TryUpdateSettings(DefferedSettingsData data)
     {
-        if(VersionController.Instance.Build != Build.Naurasha)
+        if(VersionController.Instance.Build != Build.Taldania)
         {
             UpdateSettingsByNewEntities(data.settings, data.save, data.time);
         }
@@ -536,7 +534,7 @@ public class SettingsController : EncodedPersistable
         Save();
         SaveController.Instance.SaveObject();
         ConnectionStatus.Instance.ShowGreenMessage("new settings received");
-        if (VersionController.Instance.Build == Build.Naurasha)
+        if (VersionController.Instance.Build == Build.Taldania)
         {
             SoundResourceLoader.Instance.GetMyCustomSpeeches();
             MissionLoadingHolder.CheckMissionsToBlock();
@@ -561,7 +559,7 @@ public class SettingsController : EncodedPersistable
         SaveSettingsRequest saveRequest;
         // Device list is sent only on Naurasha builds outside JapanSchool and only after
         // Synchronize set it.
-        if (devices != null && VersionController.Instance.Build == Build.Naurasha && VersionController.Instance.Version != Version.JapanSchool)
+        if (devices != null && VersionController.Instance.Build == Build.Taldania && VersionController.Instance.Version != Version.JapanSchool)
         {
             saveRequest = new SaveSettingsRequestWithHardwares(EncodedJson, SaveController.Instance.EncodedJson, devices);
         }

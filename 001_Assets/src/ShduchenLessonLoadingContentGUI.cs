@@ -21,7 +21,7 @@ public class ShduchenLessonLoadingContentGUI : LessonLoadingContentGUI
 	/// Loading is set up only when unloaded media exist; otherwise the callback is never stored and
 	/// no download events are linked.
 	/// </summary>
-	public void SetUpNotLoadingLessonContent(MediaLessonResponseData lessonData, Action successLoading)
+	public void SetUpNotLoadingLessonContent(MediaLessonResponseData lessonData, Action successLoading = null)
 	{
 		lessonWithMedia = lessonData;
 		var (flag, num) = ShowNotLoadingLessonContent();
@@ -34,6 +34,15 @@ public class ShduchenLessonLoadingContentGUI : LessonLoadingContentGUI
 			loadingCustomImagesGUI.SetLoadingInfo(num);
 			LinkDownloadSources();
 		}
+	}
+
+	/// <summary>
+	/// No lesson: nothing is shown as missing.
+	/// </summary>
+	public void SetUpNotLoadingLessonContent()
+	{
+		lessonWithMedia = null;
+		Array.ForEach(lessonNotLoadedObjects, obj => obj.SetActive(false));
 	}
 
 	/// <summary>

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;
-using UnityEngine.Windows;
 
 /// <summary>
 /// Login and registration screen for e-mail accounts and machine-id sign-in. It also handles

@@ -1,4 +1,4 @@
-using Assets.Scripts.Naurasha.MissionControl;
+using static Assets.Scripts.Naurasha.MissionControl;
 using Authorization;
 using System;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FullSerializer;
 
 /// <summary>
 /// Six-picture form of the any-right choice.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FullSerializer;
 
 /// <summary>
 /// Six-picture choice where one tap immediately checks the answer.

@@ -1,4 +1,3 @@
-using Assets.Scripts.Loader.TagClasses;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;

@@ -1223,7 +1223,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
 
     #region Download voice-overs
 
-    public void DownloadCustomClip(string url, string id, Language language, Action successCallback, Action unSuccessCallback, string text, int limitOfAttempts = 300)
+    public void DownloadCustomClip(string url, string id, Language language, Action successCallback, Action unSuccessCallback, string text = null, int limitOfAttempts = 300)
     {
         if (ResponseParser.ResponseNullOrEmpty(url) || ResponseParser.ResponseNullOrEmpty(id))
         {

@@ -1,5 +1,5 @@
-using Assets.Scripts.Taldania;
 using UnityEngine;
+using Assets.Scripts.Naurasha;
 
 public class SpaceHubControl : MonoBehaviour
 {

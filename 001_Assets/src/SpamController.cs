@@ -46,7 +46,7 @@ public class SpamController : Persistable
     {
         Authorization.AuthorizationController.Instance.AuthorizeCompleted += OnAuth;
 
-        if (VersionController.Instance.Build == Build.Naurasha)
+        if (VersionController.Instance.Build == Build.Taldania)
         {
             // Only this build re-applies the billboard when a picture link updates; other builds
             // only fetch it in ShowVitrine.
@@ -58,7 +58,7 @@ public class SpamController : Persistable
 
     private void OnDisable()
     {
-        if (VersionController.Instance.Build == Build.Naurasha)
+        if (VersionController.Instance.Build == Build.Taldania)
         {
             PictureRepository.Instance.UpdateFromLinkCallback -= SetVitrineNaurasha;
         }

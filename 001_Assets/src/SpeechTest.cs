@@ -1,4 +1,3 @@
-using Core.Routine.Commands;
 using System;
 using System.Collections;
 using System.Collections.Generic;

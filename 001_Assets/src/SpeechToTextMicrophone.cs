@@ -17,8 +17,7 @@ public class SpeechToTextMicrophone : BaseMicrophone, ISpeechListener
 
     private void CreateRecognation()
     {
-        // recognation is never assigned in this class, so this call requires it to have been set
-        // elsewhere first.
+        recognation = Application.platform == RuntimePlatform.IPhonePlayer ? new IOSRecognation() : new AndroidRecognation();
         recognation.CheckSupported(HandleNotSupportedRecognizer);
     }
 

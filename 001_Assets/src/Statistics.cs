@@ -78,7 +78,7 @@ public class Statistics : MonoBehaviour
     /// Japan Address
     /// </summary>
     public const string JAPAN_PRODUCTION_URL = "jp-server.example";
-    public const string Localhost = "localhost";
+    public const string Localhost = "127.0.0.1";
     [SerializeField] private string serverPort = "8080";
 
     protected void SetBaseUrl()
@@ -121,11 +121,16 @@ public class Statistics : MonoBehaviour
         return PROTOCOL_HTTPS + address;
     }
 
-    public Version AppVersion { get; private set; }
+    public Versions.Version AppVersion { get; private set; }
 
     public string ServerAddressTypeString { get => serverAddressType.ToString(); }
     public string ServerString { get => server.ToString(); }
     public string ServerPortString { get => serverPort.ToString(); }
+
+    /// <summary>
+    /// The server setting points at a server on this machine.
+    /// </summary>
+    public static bool LocalServer => statistics != null && statistics.server == Server.Localhost;
 
     public enum HttpMethod
     {
@@ -545,7 +550,7 @@ public class Statistics : MonoBehaviour
         }
 
         Debug.Log("ApiCall: " + apiCall.url + " response: " + apiCall.response);
-        await MainThreadInvoker.InvokeAsync(() => ResponseParser.Parse(
+        await MainThreadInvoker.InvokeAsync(() => ResponseParser.Parse<T>(
             apiCall.response,
             status =>
             {

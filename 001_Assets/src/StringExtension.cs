@@ -183,7 +183,7 @@ public static class StringExtension
         return !Regex.IsMatch(str, "^[a-zA-Z0-9,. -_?!]*$");
     }
 
-    public static string RemoveChars(this string str, char[] oldChar)
+    public static string RemoveChars(this string str, params char[] oldChar)
     {
         return string.Join("",
             str.ToCharArray().

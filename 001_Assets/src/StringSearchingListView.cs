@@ -1,8 +1,8 @@
-using Assets.Scripts.Taldania;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Naurasha;
 
 /// <summary>
 /// Speech list filtered by the text in inputFilter. Every data assignment rebuilds all entries.
@@ -79,8 +79,8 @@ public class StringSearchingListView : FilteredListView<string>
     public void UpdateList()
     {
         // Reloads from the editor's voice-over list and clears the current speech choice.
-        DataElements = Assets.Scripts.Taldania.TaskEditor.Instance.LocalVoiceOver.Cast<object>().ToList();
-        Assets.Scripts.Taldania.TaskEditor.Instance.ChooseSpeechFor(null);
+        DataElements = TaskEditor.Instance.LocalVoiceOver.Cast<object>().ToList();
+        TaskEditor.Instance.ChooseSpeechFor(null);
     }
 
     public void OnFilterEdit()

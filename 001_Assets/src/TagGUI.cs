@@ -149,7 +149,7 @@ public class TagGUI : DataBinded
             get { return addedTag; }
         }
 
-        public TagGUIData(string tag, bool addedTag)
+        public TagGUIData(string tag, bool addedTag = false)
         {
             // Tags are trimmed and capitalised, so " math" and "Math" become the same tag.
             this.tag = tag.Trim().FirstCharToUpper();

@@ -92,7 +92,7 @@ public class TaskEditor : MonoBehaviour
     [HideInInspector] public TaskTypeGUI device;
     [HideInInspector] public CustomTaskData customTask;
     [HideInInspector] public SpeechEditGUI speechEditGui;
-    DescriptionData _descriptionData = new DescriptionData();
+    DescriptionData _descriptionData;
 
     public static TaskEditor Instance { get; private set; }
 
@@ -229,13 +229,13 @@ public class TaskEditor : MonoBehaviour
         // every window hidden.
         if (activeWindowIndex > -1) {
             this.editorWindows[activeWindowIndex].SetActive(false);
-            Statistics.statistics.AddEvent(UserEventType.EventType.Out, WINDOW_EVENT + activeWindowIndex.ToString());
+            EventProcessor.Instance.AddEvent(UserEventType.EventType.Out, WINDOW_EVENT + activeWindowIndex.ToString());
         }
         if (showWindowIndex < 0 || showWindowIndex >= this.editorWindows.Count) {
             return;
         }
         this.editorWindows[showWindowIndex].SetActive(true);
-        Statistics.statistics.AddEvent(UserEventType.EventType.In, WINDOW_EVENT + showWindowIndex.ToString());
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.In, WINDOW_EVENT + showWindowIndex.ToString());
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ public class TaskEditor : MonoBehaviour
         if (SchoolMainControl.instance.blocked) return;
         MissionControl.CloseFact();
         SettingsController.Instance.SaveObject();
-        Statistics.statistics.AddEvent(UserEventType.EventType.In, TASK_EDITOR_EVENT);
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.In, TASK_EDITOR_EVENT);
         addTaskButton.gameObject.SetActive(false);
         IsEditMode = false;
         BrowsingEditorWindowByIndex(0);
@@ -255,7 +255,7 @@ public class TaskEditor : MonoBehaviour
         if (MissionControl.missionControl != null) {
             MissionControl.missionControl.PauseGame();
             // Throws if no scene button matches the current scene.
-            this.scenesButtons.First((RadioButton child) => child.Value == QuestController.Instance.currentScene).CurrentTasksForScene();
+            this.scenesButtons.First((RadioButton child) => child.Value == QuestController.Instance.CurrentScene).CurrentTasksForScene();
         } else {
             ChoseScene("Robot");
         }
@@ -358,7 +358,7 @@ public class TaskEditor : MonoBehaviour
     public void ChooseSpeechFor(SpeechEditGUI gui = null) {
         if (gui != null) this.speechEditGui = gui;
         this.speechChooseWindow.SetActive(true);
-        ToggleHint.HideAll();
+        ToggleHint.HideAll(null);
         foreach (var expression in SettingsController.GameSettings.customTexts.Where(expression => expression.type == TextType.speech.ToString()).ToList()) {
             // Only the first list item with a matching id is updated. The break stops after it
             // whether it was hidden or shown.
@@ -447,34 +447,17 @@ public class TaskEditor : MonoBehaviour
         recordButton.interactable = false;
         playButton.interactable = false;
         saveSpeechButton.interactable = false;
-        ToggleHint.HideAll();
+        ToggleHint.HideAll(null);
     }
 
     public void ChangeCurrentTask() {
-        // Runs after the lab restarts. It marks every other task in the location as skipped and
-        // makes the edited task current. Free mode and a disconnected sensor then override the
-        // current task with freeMode or checkMode, in that order of precedence, the later one
-        // winning.
+        // Runs after the lab restarts: the lab goes back to all lessons with no repeats and moves
+        // on to the edited task.
         CloseTaskEditorWithCallback(delegate {
-            foreach(Task t in LocationController.Tasks) {
-                if(t._taskData._id == customTask.taskData._id) {
-                    TaskManager.taskManager.currentTask = t;
-                    PlayerSettings.SetIsTaskSkip(t._taskData._id, false);
-                } else {
-                    PlayerSettings.SetIsTaskSkip(t._taskData._id, true);
-                }
-            }
-            TaskManager.taskManager.currentLessonId = 0;
-            TaskManager.taskManager.repeatCount = 0;
             if (SettingsPanel.settingsPanel != null) {
                 SettingsPanel.settingsPanel.FiltersOn = false;
             }
-            if (TaskManager.taskManager.isRunFreeMode)
-                TaskManager.taskManager.currentTask = TaskManager.taskManager.freeMode;
-            if (!SensorsController.sensorsController.CurrentSensor.IsConnected)
-                TaskManager.taskManager.currentTask = TaskManager.taskManager.checkMode;
-
-            TaskManager.taskManager.StopIntroductionMode();
+            TaskManager.taskManager.CloseEditorWithNewTask(customTask);
             SettingsController.Instance.SaveObject();
         });
     }
@@ -484,13 +467,12 @@ public class TaskEditor : MonoBehaviour
     }
 
     private void CloseTaskEditorWithCallback(Action callback = null) {
-        Statistics.statistics.AddEvent(UserEventType.EventType.Out, TASK_EDITOR_EVENT);
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.Out, TASK_EDITOR_EVENT);
         LoadingProgress.isOn = true;
         changeTypeFlag = false;
         if (this.IsEditMode) {
             ClearInputField();
         }
-        LocationController.RefreshAll();
         SchoolMainControl.instance.SilentUnMuteMusic();
         
         if(device != null) device.ResetList();
@@ -520,17 +502,10 @@ public class TaskEditor : MonoBehaviour
         {
             return !GameDataController.gameDataComtroller.ReadinessControllerById(TaskManager.taskManager.Location);
         });
-        // When every task in the location is skipped, the skip list is cleared and the index reset
-        // to 0, so the restarted lab has a task to run.
-        if (LocationController.Tasks.Count(task => task.isSkip == false) == 0)
-        {
-            SettingsController.GameSettings.scippedTasks = new List<string>();
-            TaskManager.taskManager.CurrentTaskNum = 0;
-        }
-
         MissionControl.missionControl.UnPauseGame();
         SpeechCashe.speechCashe.Stop();
-        TaskManager.taskManager.Init();
+        // Rebuilds the lab's tasks, the custom ones from the saved settings.
+        TaskManager.taskManager.Init(false);
         // The callback from ChangeCurrentTask runs inside this delayed block, before
         // UpdateCurrentTask and Restart. Its choice of current task and skip flags is then the
         // state the restart uses.
@@ -555,7 +530,7 @@ public class TaskEditor : MonoBehaviour
         }
 
         SlideUp();
-        SubtitlesBox.subtitlesBox.SetShowSubs(true);
+        SubtitlesBox.SetShowSubs(true);
         LoadingProgress.isOn = false;
         var currentSceneButton = ActiveSceneRadioButton;
         if (currentSceneButton != null)
@@ -565,7 +540,7 @@ public class TaskEditor : MonoBehaviour
     }
 
     public void PlayCustomSpeech() {
-        SoundResourceLoader.Instance.PlayCustomClip();
+        SpeechCashe.speechCashe.Play(this.inputTextId.text, null);
     }
     
     public void ChangeStateButtonInThirdWin(bool state) {
@@ -579,14 +554,14 @@ public class TaskEditor : MonoBehaviour
         SettingsController.Instance.AddCustomText(this.currentSpeech);
         this.speechEditGui.SetId(currentSpeech._id);
         AddToLocalVoiceOver(currentSpeech._id);
-        SoundResourceLoader.Instance.MuteCustomClip();
+        SpeechCashe.speechCashe.Stop();
         this.speechAddWindow.SetActive(false);
     }
 
     public void RecordCustomSpeech() {
         LoadingProgress.isOn = true;
         MasterSettings.Instance.ShowBlockedWindow(true);
-        Statistics.CheckInternetWithCallback(internetConnect =>
+        InternetChecker.CheckInternetWithCallback(internetConnect =>
         {
             if (!internetConnect)
             {
@@ -602,9 +577,9 @@ public class TaskEditor : MonoBehaviour
     /// <summary>
     /// Asks the server to synthesize the entered text, shows the queue position while the server
     /// works, then downloads the clip. The play and save buttons are enabled only when a clip
-    /// arrives. async void: exceptions thrown after an await are handled only by the catch below.
+    /// arrives.
     /// </summary>
-    private async void RecordVoice()
+    private void RecordVoice()
     {
         LoadingProgress.isOn = true;
         var request = new CreateVoiceRequest
@@ -615,77 +590,54 @@ public class TaskEditor : MonoBehaviour
         };
         // Serialised with JsonUtility, so only public fields of CreateVoiceRequest are sent.
         var json = JsonUtility.ToJson(request);
-        var res = await Statistics.statistics.SendPostAsync(json, Statistics.statistics.BASE_URL + CREATE_VOICE_URL, true);
+        var apiCall = new Statistics.ApiCall<JobsPairResponse>(CREATE_VOICE_URL, Statistics.HttpMethod.POST, json,
+            response => LoadVoice(response.data),
+            (response, status) =>
+            {
+                Debug.LogError("Not create voice: " + this.inputText.text + " " + status);
+                ShowErrorMessage();
+            });
+        Statistics.statistics.SendInThreadPoolWithCustomParsing(apiCall, answer => new JobsPairResponse(JsonConvert.DeserializeObject<JobsPair>(answer)));
+    }
 
-        if (string.IsNullOrEmpty(res))
+    private async void LoadVoice(JobsPair responseObj)
+    {
+        // The response must carry both Key (the new speech id written into inputTextId) and
+        // Value (passed to the clip download). Without either the recording cannot continue.
+        if (responseObj == null || string.IsNullOrEmpty(responseObj.Value) || string.IsNullOrEmpty(responseObj.Key))
         {
-            Debug.LogError("Not create voice: " + this.inputText.text + " response empty");
+            Debug.LogError("Response obj key or value null: " + this.inputText.text);
             ShowErrorMessage();
             return;
         }
-        if (Statistics.ConnectionFailed(res))
+        Debug.Log("jobs: " + responseObj.Jobs);
+        // Counts down Jobs, showing one message per 0.5 s. Example: Jobs = 3 shows "… 4", "…
+        // 3", "… 2" over about 1.5 s. Jobs = 0 skips the loop.
+        for (var count = responseObj.Jobs; count > 0; count--)
+        {
+            LoadingProgress.instance.RedProgramMessageShow(
+                LanguageControl.languagecontrol.GetbyIndex(RECORD_VOICE_IN_QUEUE) + " " + (count + 1),
+                null, 3, false);
+            await UniTask.Delay(500);
+        }
+        LoadingProgress.instance.CloseMessage();
+        LoadingProgress.instance.StaffGreenMessageShow(true, "common_caption_42", true);
+        SoundResourceLoader.Instance.DownloadCustomClip(responseObj.Value, responseObj.Key, LanguageControl.languagecontrol.Language, () =>
+        {
+            playButton.interactable = true;
+            saveSpeechButton.interactable = true;
+            recordButton.interactable = false;
+            MasterSettings.Instance.ShowBlockedWindow(false);
+            LoadingProgress.instance.CloseMessage();
+        }, () =>
         {
             Debug.LogError("Not create voice: " + this.inputText.text + " connection failed");
             ShowErrorMessage();
-            return;
-        }
-        try
-        {
-            var responseObj = JsonUtility.FromJson<JobsPair>(res);
-            // The response must carry both Key (the new speech id written into inputTextId) and
-            // Value (passed to the clip download). Without either the recording cannot continue.
-            if (Statistics.ResponseNullOrEmpty(responseObj.Value) || Statistics.ResponseNullOrEmpty(responseObj.Key))
-            {
-                Debug.LogError("Response obj key or value null: "  + res);
-                ShowErrorMessage();
-                return;
-            }
-            Debug.Log("jobs: " + responseObj.Jobs);
-            // Counts down Jobs, showing one message per 0.5 s. Example: Jobs = 3 shows "… 4", "…
-            // 3", "… 2" over about 1.5 s. Jobs = 0 skips the loop. Convert.ToInt32 throws on
-            // non-numeric text, which lands in the catch.
-            for (var count = Convert.ToInt32(responseObj.Jobs); count > 0; count--)
-            {
-                LoadingProgress.instance.RedProgramMessageShow(
-                    LanguageControl.languagecontrol.GetbyIndex(RECORD_VOICE_IN_QUEUE) + " " + (count + 1),
-                    null, 3, false);
-                await UniTask.Delay(500);
-            }
-            LoadingProgress.instance.CloseMessage();
-            LoadingProgress.instance.StaffGreenMessageShow(true, "common_caption_42", true);
-            SoundResourceLoader.Instance.DownloadCustomClip(responseObj.Value, responseObj.Key, LanguageControl.languagecontrol.Language, clip =>
-            {
-                if (clip != null)
-                {
-                    playButton.interactable = true;
-                    saveSpeechButton.interactable = true;
-                    recordButton.interactable = false;
-                    MasterSettings.Instance.ShowBlockedWindow(false);
-                    LoadingProgress.instance.CloseMessage();
-                }
-                else
-                {
-                    Debug.LogError("Not create voice: " + this.inputText.text + " connection failed");
-                    ShowErrorMessage();
-                }
-            }, this.inputText.text, 120);
-            // Remembering the recorded text lets OnSpeechEdit disable Record and enable Save only
-            // while the input still matches what was voiced.
-            recordedSpeechText = this.inputText.text;
-            this.inputTextId.text = responseObj.Key;
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("Record voice error: " + e);
-            // An expired-session response triggers a token refresh and retries the whole request
-            // once the refresh callback fires.
-            if (Statistics.IsResponseWithExpired(res))
-            {
-                Statistics.statistics.RefreshAndCallback(RecordVoice);
-                return;
-            }
-            ShowErrorMessage();
-        }
+        }, this.inputText.text, 120);
+        // Remembering the recorded text lets OnSpeechEdit disable Record and enable Save only
+        // while the input still matches what was voiced.
+        recordedSpeechText = this.inputText.text;
+        this.inputTextId.text = responseObj.Key;
     }
 
     /// <summary>
@@ -712,16 +664,20 @@ public class TaskEditor : MonoBehaviour
     {
         LoadingProgress.isOn = true;
         LoadingProgress.instance.StaffRedMessageShow(true, "interface_label_316", MasterSettings.Instance.BlockedWindow, true);
-        Statistics.CheckInternetWithCallback(internetConnect =>
+        InternetChecker.CheckInternetWithCallback(internetConnect =>
         {
             if (!internetConnect)
             {
                 LoadingProgress.instance.StaffRedMessageShow(false, "interface_label_318", MasterSettings.Instance.BlockedWindow, true);
                 return;
             }
-            SoundResourceLoader.Instance.DeleteCustomClip(inputTextId.text, deletingVoice =>
+            SoundResourceLoader.Instance.DeleteCustomClip(inputTextId.text, () =>
             {
-                if(deletingVoice) SettingsController.Instance.DeleteCustomText(inputTextId.text);
+                SettingsController.Instance.DeleteCustomText(inputTextId.text);
+                LoadingProgress.isOn = false;
+                LoadingProgress.instance.StaffRedMessageShow(false, "interface_label_318", MasterSettings.Instance.BlockedWindow, true);
+            }, _ =>
+            {
                 LoadingProgress.isOn = false;
                 LoadingProgress.instance.StaffRedMessageShow(false, "interface_label_318", MasterSettings.Instance.BlockedWindow, true);
             });
@@ -1080,7 +1036,7 @@ public class TaskEditor : MonoBehaviour
     public void CloseSoundWindow() {
         var borders = FindObjectsOfType<MeasurementBorderGUI>();
         foreach (var border in borders) {
-            border.CloseSoundList();
+            border.CloseSoundList(false);
         }
     }
 
@@ -1134,7 +1090,7 @@ public class TaskEditor : MonoBehaviour
 
     public void OnSpeechesSet() {
         BrowsingEditorWindowByIndex(4);
-        ToggleHint.HideAll();
+        ToggleHint.HideAll(null);
         labImage5.sprite = labImage3.sprite;
         taskType5.text = taskType.text;
         taskDescription5.text = taskDescription.text;
@@ -1172,7 +1128,7 @@ public class TaskEditor : MonoBehaviour
 
     public void OnBreakersSet() {
         BrowsingEditorWindowByIndex(5);
-        ToggleHint.HideAll();
+        ToggleHint.HideAll(null);
         // _backs is set once this window has been filled. Coming back to it again must not rebuild
         // the id, so the method returns after only switching the window.
         if(_backs) {
@@ -1300,7 +1256,7 @@ public class TaskEditor : MonoBehaviour
             SettingsController.Instance.UpdateCustomText(this.currentLabel);
             SettingsController.Instance.SaveObject();
         }
-        Statistics.statistics.AddEvent(IsEditMode ? UserEventType.EventType.TaskEdit : UserEventType.EventType.TaskSave, customTask.taskData.type, new TextsEventDetails(LanguageControl.languagecontrol.GetbyIndex(customTask.taskData.speeches[0]), LanguageControl.languagecontrol.GetbyIndex(customTask.taskData.label)));
+        EventProcessor.Instance.AddEvent(IsEditMode ? UserEventType.EventType.EditTask : UserEventType.EventType.CreateTask, customTask.taskData.type, new TextsEventDetails(LanguageControl.languagecontrol.GetbyIndex(customTask.taskData.speeches[0]), LanguageControl.languagecontrol.GetbyIndex(customTask.taskData.label)));
         string beginGratz = IsEditMode ? LanguageControl.languagecontrol.GetbyIndex("common_caption_52") : LanguageControl.languagecontrol.GetbyIndex("common_caption_49");
         GratzText.text = beginGratz + "\r\n" + _laboratory;
         
@@ -1331,7 +1287,6 @@ public class TaskEditor : MonoBehaviour
         if (currentSceneButton != null) {
             currentSceneButton.CurrentTasksForScene();
         }
-        LocationController.RefreshAll();
         IsEditMode = false;
     }
     
@@ -1424,26 +1379,13 @@ public class TaskEditor : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// CustomWaitForBoolean keeps waiting while the predicate returns true, so this resumes once
-    /// IsAuthorized becomes true.
-    /// </summary>
-    private IEnumerator DoWhenAuthorised()
-    {
-        yield return new CustomWaitForBoolean(() =>
-        {
-            return !Statistics.statistics.IsAuthorized;
-        });
-        SoundResourceLoader.Instance.DeleteUnUsingCustomSpeeches();
-    }
-    
     private const string borderSoundKey = "description-border_label_19";
 
     /// <summary>
     /// Singleton setup: the first instance wins and later ones destroy their own GameObject, except
     /// when PreloaderContent.outOfAccount is set, where the newest instance replaces Instance and
-    /// stays alive. Return right after Destroy so a duplicate never starts the authorisation
-    /// coroutine.
+    /// stays alive. The custom speeches are brought up to date by SoundResourceLoader once the user
+    /// is authorised.
     /// </summary>
     private void Awake() {
         if (Instance == null) {
@@ -1456,9 +1398,6 @@ public class TaskEditor : MonoBehaviour
                 return;
             }
         }
-        // Waits until Statistics reports the user as authorised, then asks SoundResourceLoader to
-        // delete custom speeches that are no longer used.
-        StartCoroutine(DoWhenAuthorised());
     }
 
     /// <summary>

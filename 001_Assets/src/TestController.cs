@@ -516,7 +516,7 @@ public class TestController : MonoBehaviour, ISpeechListener, IPausable
     }
 
     protected void AfterAnswerOnTest(TestResult result, 
-        System.Action passedAction, System.Action failedAction)
+        System.Action passedAction = null, System.Action failedAction = null)
     {
         switch (result.status)
         {
@@ -1046,7 +1046,7 @@ public class TestController : MonoBehaviour, ISpeechListener, IPausable
     }
 
 
-    public void IRAPlaySpeechAfterDelay(string id, System.Action<bool> afterSay, System.Action<SpeechCashe.SpeechCacheObject> beforeSay)
+    public void IRAPlaySpeechAfterDelay(string id, System.Action<bool> afterSay, System.Action<SpeechCashe.SpeechCacheObject> beforeSay = null)
     {
         playDelaySpeechIRACoroutine = StartCoroutine(IRAPlaySpeechAfterDelayIE(id, afterSay, beforeSay));
     }
@@ -1077,7 +1077,7 @@ public class TestController : MonoBehaviour, ISpeechListener, IPausable
         IRAPlaySpeech(id, afterSay, beforeSay);
     }
 
-    public void IRAPlaySpeech(string id, System.Action<bool> afterSay, System.Action<SpeechCashe.SpeechCacheObject> beforeSay)
+    public void IRAPlaySpeech(string id, System.Action<bool> afterSay = null, System.Action<SpeechCashe.SpeechCacheObject> beforeSay = null)
     {
         QuestController.ShutEveryoneExceptOne("IRA_TEST_SPEAKER");
         

@@ -300,15 +300,15 @@ public class TestImageRequestGUI : DataBinded
 
         public bool IsCustomImage => isCustomImage;
 
-        public TestImageRequestData(string imageId, bool isCustomImage, Sprite sprite, bool rightAnswer, int imageIndex,
-            TestData.TestTypes testType, bool placedImage)
+        public TestImageRequestData(string imageId, bool isCustomImage, Sprite sprite, bool rightAnswer, int index,
+            TestData.TestTypes type, bool placedImage)
         {
             this.imageId = imageId;
             this.isCustomImage = isCustomImage;
             this.sprite = sprite;
             this.rightAnswer = rightAnswer;
-            this.imageIndex = imageIndex;
-            currentTestType = testType;
+            imageIndex = index;
+            currentTestType = type;
             this.placedImage = placedImage;
         }
 

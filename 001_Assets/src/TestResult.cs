@@ -19,7 +19,7 @@ public class TestResult
     public readonly Status status;
     public List<string> answer;
 
-    public TestResult(bool passed, int attempts, float mark, string id, Status status, List<string> answer)
+    public TestResult(bool passed, int attempts, float mark, string id, Status status, List<string> answer = null)
     {
         this.passed = passed;
         this.attempts = attempts;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Assets.Scripts.Quests;
-using Assets.Scripts.UI.Browsing;
-using Cysharp.Threading.Tasks;
 using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.Events;
@@ -356,7 +354,7 @@ public class TestView : MonoBehaviour
         hint.SetActive(show);
 
     public void ClearIds() => ids.Clear();
-    public void SetUp(BaseTest test, bool showCheckAnswerBut)
+    public void SetUp(BaseTest test, bool multischoice = false)
     {
         ShowTrueOrFalseButs(test.TestData.TestType == TestData.TestTypes.TrueOrFalse
             || test.TestData.TestType == TestData.TestTypes.FalseOrTrue);
@@ -364,7 +362,7 @@ public class TestView : MonoBehaviour
         ShowNoHasMicroPermission(false);
         ShowErrorSTT(false);
         quest.text = test.Quest;
-        SetActiveCheckAnswerButton(showCheckAnswerBut);
+        SetActiveCheckAnswerButton(multischoice);
     }
     public void SetUpSequenceTest(BaseTest test)
     {
@@ -428,7 +426,7 @@ public class TestView : MonoBehaviour
             grid.cellSize = new Vector2(part, part);
     }
     
-    public void ShowImage(string id, int imagesCount)
+    public void ShowImage(string id, int imagesCount = 1)
     {
         // ids.Count is the index of the next free button, so images must hold at least as many
         // buttons as the test has images. The start animation only plays for a button that was
@@ -440,7 +438,7 @@ public class TestView : MonoBehaviour
         ids.Add((id, ids.Count));
     }
     
-    public void ShowImageNoAnimation(string id, int imagesCount)
+    public void ShowImageNoAnimation(string id, int imagesCount = 1)
     {
         images[ids.Count].ShowTestButton(true);
         images[ids.Count].SetUp(id, ids.Count, imagesCount);
@@ -703,7 +701,7 @@ public class TestView : MonoBehaviour
         checkAnswerButtonText.color = state ? Color.white : DisableColor;
     }
 
-    public void SetActiveCheckAnswerButton(bool show) => checkAnswerButton.gameObject.SetActive(show);
+    public void SetActiveCheckAnswerButton(bool buttonActive) => checkAnswerButton.gameObject.SetActive(buttonActive);
 
     public void SetActiveMapButton() => 
         showMapButton.gameObject.SetActive(LessonPlayerController.PlayingLesson == null);
@@ -938,6 +936,41 @@ public class TestView : MonoBehaviour
         
     public PlaceForDropTestButton GetDraggableSequencePlaceForDrop => currentPlaceForDropSequence
         .FirstOrDefault(image => image.PlacePosition == DraggableSequenceElement);
+
+    /// <summary>
+    /// The vertical sequence test works on the current arrays too: the button dragged and the
+    /// button picked by a click are both the one at DraggableSequenceElement.
+    /// </summary>
+    public SequenseTestButton GetDraggableVerticalSequenceTestButton => GetDraggableSequenceTestButton;
+
+    public SequenseTestButton GetActiveVerticalSequenceTestButton => GetDraggableSequenceTestButton;
+
+    public void OnClickVerticalSequenceTestButton(string imageId, int positionFromData) =>
+        OnClickSequenceTestButton(imageId, positionFromData);
+
+    /// <summary>
+    /// Feedback for a placement the vertical test has already recorded: a right answer settles the
+    /// picture in its place and hides the button; a wrong one blinks both red.
+    /// </summary>
+    public void CheckCorrectSequenceAnswer(SequenseTestButton button, PlaceForDropTestButton place, bool correct)
+    {
+        if (button == null)
+            return;
+        if (correct)
+        {
+            place.BlinkGreenLight();
+            place.ShowCorrectImage(true, button.id, button.AliasImage);
+            button.HideLights();
+            button.ShowTestButton(false);
+        }
+        else
+        {
+            place.BlinkRedLight();
+            button.RedLight();
+            StartCoroutine(button.HideLightsIEnumerator(3f));
+        }
+        StartCoroutine(place.HideLightsIEnumerator(3f));
+    }
 
     /// <summary>
     /// The first pick lights a place. Picking the same place again unlights it and resets. A pick

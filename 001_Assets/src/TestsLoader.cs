@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Statistics;
+using static Statistics;
 using UnityEngine;
 
 public class TestsLoader : ContentLoader<TestsLoader, TestsRepository>

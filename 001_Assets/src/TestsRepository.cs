@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Authorization;
 using ClosureTree;
-using Statistics;
+using static Statistics;
 using UnityEngine;
 using UniRx.Async;
 

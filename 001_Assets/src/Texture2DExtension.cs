@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class Texture2DExtension
 {
-    public static Texture2D OverlayAndGlueTexture2D(Texture2D texture2D, Texture2D overlayingTexture2D)
+    public static Texture2D OverlayAndGlueTexture2D(this Texture2D texture2D, Texture2D overlayingTexture2D)
     {
         Texture2D combination = new Texture2D(texture2D.width, texture2D.height);
 
@@ -59,7 +59,7 @@ public static class Texture2DExtension
         return ResizeToRecommendedParameters(texture2D, width, height);
     }
 
-    public static Texture2D ResizeToRecommendedParameters(Texture2D texture2D, int width, int height)
+    public static Texture2D ResizeToRecommendedParameters(this Texture2D texture2D, int width, int height)
     {
         var dst = new Texture2D(width, height, TextureFormat.RGBA32, false, false);
         var rt = new RenderTexture(width, height, 16);

@@ -727,7 +727,7 @@ public class ThemeViewController : CardsViewFabric<CardGUI>
     /// Deck locks are refreshed only while the theme window is closed. ReloadStateCards refreshes
     /// cards only while it is open.
     /// </summary>
-    public virtual void ReloadStateDecks(int energy, int amount)
+    public virtual void ReloadStateDecks(int energy = 0, int amount = 0)
     {
         if(window.activeSelf)
         { 

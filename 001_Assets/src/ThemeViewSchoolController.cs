@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Scripts.CL.UI;
 
 /// <summary>
 /// Theme screen for the school mode: shows facts and tests of the current topic page by page, a
@@ -212,7 +213,7 @@ public class ThemeViewSchoolController : ThemeViewController
     /// CurrentTheme. The loading window stays up for a fixed ENTRANCE_THEME_DELAY of 1000 ms, not
     /// until the data is ready.
     /// </summary>
-    public override async void SelectTheme(string theme, Sprite spriteShadowDeck, Action callbackAfterSay)
+    public override async void SelectTheme(string theme, Sprite spriteShadowDeck, Action callbackAfterSay = null)
     {
         CardsAppSchoolController.Instance.FinishSearch();
 

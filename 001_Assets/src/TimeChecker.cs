@@ -195,6 +195,9 @@ public class TimeChecker : MonoBehaviour
         }
     }
 
+    public static System.Threading.Tasks.Task<DateTime> GetTimeFromServicesInThreadPool() =>
+        System.Threading.Tasks.Task.Run(GetTimeFromServices);
+
     /// <summary>
     /// Sources are tried in list order; the first that answers wins, and its result is treated as
     /// UTC.

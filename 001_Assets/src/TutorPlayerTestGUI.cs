@@ -2,7 +2,7 @@ public class TutorPlayerTestGUI : CardsAppSchoolTestGUI
 {
 	public override void SetFinishTestCallback()
 	{
-		LessonManageGUIController.Instance.GUIByType("Test").ShowCardsAppSchoolUI(isShow: false);
+		LessonManageGUIController.Instance.GUIByType("Test").ShowCardsAppSchoolUI(show: false);
 		// The callback clears itself and hides the test view only on a pass, so a failed attempt
 		// keeps the view open for another try.
 		CardsAppSchoolTestController.Instance.SetFromLessonCallback(delegate(TestResult complete)

@@ -1,4 +1,6 @@
 using UnityEngine;
+using Assets.Scripts.CL;
+using Assets.Scripts.CL.UI;
 
 /// <summary>
 /// A merged rectangle of table cells, given by inclusive corner coordinates. GUI methods need

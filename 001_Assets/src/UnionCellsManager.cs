@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CL.Blocks.CustomTable;
 using UnityEngine;
+using Assets.Scripts.CL;
+using Assets.Scripts.CL.UI;
 
 /// <summary>
 /// Keeps the list of merged cells and the current two-cell selection, and moves unions when rows or

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Game;
 using TMPro;
-using Tasks.UI;
 using UniRx.Async;
 using UnityEngine;
 using RealTask = System.Threading.Tasks.Task;

@@ -31,7 +31,7 @@ public readonly struct UpdateResourceKey
     }
 
 
-    public static (UpdateResourceKey key, bool delegateIsUsed) PictureKey(string id)
+    public static (UpdateResourceKey id, bool delegateIsUsed) PictureKey(string id)
     {
         // The flag is false for a null or empty id and is computed before the id is rewritten.
         var delegateIsUsed = !string.IsNullOrEmpty(id);
@@ -40,7 +40,7 @@ public readonly struct UpdateResourceKey
         return (new UpdateResourceKey(id, Language.Russian), delegateIsUsed);
     }
 
-    public static (UpdateResourceKey key, bool delegateIsUsed) CreateKey(string id, Language language)
+    public static (UpdateResourceKey key, bool success) CreateKey(string id, Language language)
     {
         var delegateIsUsed = !string.IsNullOrEmpty(id);
         return (new UpdateResourceKey(id, language), delegateIsUsed);

@@ -1,5 +1,4 @@
 using System;
-using DoctorScientist.Wardrobe;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,7 +1,7 @@
 using UnityEngine;
-using Assets.Scripts.Taldania;
 
 using System.Linq;
+using Assets.Scripts.Naurasha;
 
 public class VersionObjectForActiveLanguage : VersionObject
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts.CL.UI;
 
 public class VerticalWidgetResizer : WidgetResizer
 {

@@ -34,7 +34,7 @@ public static class VideoPlayerUtility
     /// <summary>
     /// createdSprite receives either a sprite with an empty string or null with an error message.
     /// </summary>
-    public static void CreateVideoPreview(VideoPlayer videoPlayer, string videoPath, Action<Sprite, string> createdSprite)
+    public static void CreateVideoPreview(UnityEngine.Video.VideoPlayer videoPlayer, string videoPath, Action<Sprite, string> createdSprite)
     {
         if (IsSupportedVideoFormat(videoPath) == false)
         {
@@ -49,7 +49,7 @@ public static class VideoPlayerUtility
     {
         private const int DELAY_EXTRACT_FIRST_FRAME = 100; //100 ms
 
-        public static void PickAnyFrame(string videoPath, VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
+        public static void PickAnyFrame(string videoPath, UnityEngine.Video.VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
         {
             videoPlayer.enabled = true;
             videoPlayer.Stop();
@@ -68,13 +68,13 @@ public static class VideoPlayerUtility
 
             videoPlayer.Prepare();
 
-            void OnPrepared(VideoPlayer player)
+            void OnPrepared(UnityEngine.Video.VideoPlayer player)
             {
                 VideoPlayerPrepared(player, createdSprite);
                 Unsubscribe();
             }
 
-            void OnError(VideoPlayer player, string error)
+            void OnError(UnityEngine.Video.VideoPlayer player, string error)
             {
                 Debug.LogError($"Failed extract first frame. VideoPlayer error: {error}");
                 createdSprite?.Invoke(null, error);
@@ -90,14 +90,14 @@ public static class VideoPlayerUtility
             }
         }
 
-        private static void VideoPlayerPrepared(VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
+        private static void VideoPlayerPrepared(UnityEngine.Video.VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
         {
             videoPlayer.Pause();
 
             FirstFrameReady(videoPlayer, createdSprite);
         }
 
-        private static async void FirstFrameReady(VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
+        private static async void FirstFrameReady(UnityEngine.Video.VideoPlayer videoPlayer, Action<Sprite, string> createdSprite)
         {
             // Waits 100 ms after pausing so the first frame is in the texture before it is read.
             await Task.Delay(DELAY_EXTRACT_FIRST_FRAME);

@@ -6,7 +6,6 @@ using System.Linq;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Android;
-using UnityEngine.Scripting;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 

@@ -1,3 +1,5 @@
+using Assets.Scripts.CL;
+using Assets.Scripts.CL.UI;
 /// <summary>
 /// Binds Block data to WidgetView instances.
 /// </summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.CL.UI;
 
 public class WidgetConfigureDeviceListView : FlexibleSizeDataView<DeviceEntryData, DeviceEntryGUI>
 {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
-using Utils;
 using Debug = UnityEngine.Debug;
 
 namespace Authorization
@@ -20,6 +19,7 @@ namespace Authorization
         private readonly string _path;
         private const string PATH = "/common/license";
         private const string DIR = "/common";
+        public const string SYSTEM_DATE_FORMAT = "dd.MM.yyyy H:mm:ss";
         private Dictionary<string, LocalLicenseRecord> localLicenses;
         private ILicenseProvider licenseProvider;
 
@@ -309,7 +309,7 @@ namespace Authorization
         {
             // Overwrites the whole file with a JSON list of encrypted records, the format Load
             // tries first.
-            File.WriteAllText(_path, localLicenses.Values.Select(license => license.Encrypted).ToList().ToJson());
+            File.WriteAllText(_path, JsonUtilityWrapper.ToJson(localLicenses.Values.Select(license => license.Encrypted).ToList()));
         }
     }
 

@@ -137,13 +137,13 @@ namespace GarvoTro
                 },
                 (answer) =>
                 {
-                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_SUCCESS)
+                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_OK)
                     {
                         // Values is not null-checked: a success status with null Values would
                         // throw here, so success is assumed to always carry an array.
                         if (answer.Values.Length > 0 && answer.Values[0].Length > 0)
                         {
-                            sdkSensor.SetNewValues(answer.Values[0].ToList());
+                            sdkSensor.SetNewValues(answer.Values[0].ToList(), 0);
                         }
                         // Each successful answer schedules the next request, so polling continues
                         // until an error status or cancellation; there is no loop, only this chain
@@ -176,7 +176,7 @@ namespace GarvoTro
                 () => { return RequestValueFromVirtualChannel(sdkSensor, virtualChannel, DELAY_SENSOR_TIME_1); },
                 (answer) =>
                 {
-                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_SUCCESS)
+                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_OK)
                     {
                         if (answer.Values.Length > 0 && answer.Values[0].Length > 0)
                         {
@@ -240,7 +240,7 @@ namespace GarvoTro
                 },
                 (answer) =>
                 {
-                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_SUCCESS)
+                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_OK)
                     {
                         if (answer.Values.Length > 0 && answer.Values[0].Length > 0)
                         {
@@ -286,11 +286,11 @@ namespace GarvoTro
                 },
                 (answer) =>
                 {
-                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_SUCCESS)
+                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_OK)
                     {
                         if (answer.Values.Length > 0 && answer.Values[0].Length > 0)
                         {
-                            sdkSensor.SetNewValues(answer.Values[0].ToList());
+                            sdkSensor.SetNewValues(answer.Values[0].ToList(), 0);
                         }
                         // After the plain reading the chain moves to the first virtual channel;
                         // GetValuesChainedFromVirtualChannel returns here once all are read,
@@ -324,7 +324,7 @@ namespace GarvoTro
                 },
                 (answer) =>
                 {
-                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_SUCCESS)
+                    if (answer.Status == GarvoTroApi.GarvoTroStatus.SE_OK)
                     {
                         if (answer.Values.Length > 0 && answer.Values[0].Length > 0)
                         {

@@ -226,7 +226,7 @@ namespace GarvoTro
             var sensorType = SensorData.GetSensorType(model);
             this.SensorData = SensorData.CreateDefault(sensorType);
 
-            DrasavoSensorData specData = DrasavoSensorData.CreateDefault();
+            NauraSensorData specData = NauraSensorData.CreateDefault();
             this.SensorData.specificData = specData;
             this.SensorData.sensorName = model;
         }

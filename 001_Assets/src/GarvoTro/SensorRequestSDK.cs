@@ -9,14 +9,14 @@ namespace GarvoTro
     /// </summary>
     public struct SensorRequestSDK
     {
-        public (GarvoTroApi.GarvoTroStatus, float[][]) response;
-        public Func<Task<(GarvoTroApi.GarvoTroStatus, float[][])>> request;
-        public Action<(GarvoTroApi.GarvoTroStatus, float[][])> callback;
+        public (GarvoTroApi.GarvoTroStatus Status, float[][] Values) response;
+        public Func<Task<(GarvoTroApi.GarvoTroStatus Status, float[][] Values)>> request;
+        public Action<(GarvoTroApi.GarvoTroStatus Status, float[][] Values)> callback;
         public string sensorID;
         public int channel;
         public CancellationToken cancellationToken;
 
-        public SensorRequestSDK(Func<Task<(GarvoTroApi.GarvoTroStatus, float[][])>> request, Action<(GarvoTroApi.GarvoTroStatus, float[][])> callback, string sensorID, int channel, CancellationToken cancellationToken)
+        public SensorRequestSDK(Func<Task<(GarvoTroApi.GarvoTroStatus Status, float[][] Values)>> request, Action<(GarvoTroApi.GarvoTroStatus Status, float[][] Values)> callback, string sensorID, int channel, CancellationToken cancellationToken)
         {
             this.request = request;
             this.callback = callback;

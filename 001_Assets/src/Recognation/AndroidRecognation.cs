@@ -30,7 +30,7 @@ namespace Recognation
                                                                       var (errorType, errorMessage) = HandlerRecognizerErrors.DefineErrorRecognizer(error);
                                                                       switch (errorType)
                                                                       {
-                                                                          case HandlerRecognizerErrors.ErrorTypes.unSupported:
+                                                                          case HandlerRecognizerErrors.ErrorTypes.Unsupported:
                                                                               Debug.LogError("Can't create Android Recognation because it's unsupported: " + errorMessage);
                                                                               // The callback can then run twice: false from here
                                                                               // and again the result of TryCreate below.

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Assets.Scripts.Home_edition.StatisticsServer;
 using Assets.Scripts.Obolochka.GameStage.Controllers;
-using EdelweissEngine;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -441,7 +441,22 @@ namespace UserEventType
 
         StopRecording,
 
-        ChooseWebCamera
+        ChooseWebCamera,
+
+        /// <summary>
+        /// Окно открыто
+        /// </summary>
+        Opened,
+
+        /// <summary>
+        /// Окно закрыто
+        /// </summary>
+        Closed,
+
+        /// <summary>
+        /// Ушёл из теста, не выполнив и не сдавшись
+        /// </summary>
+        NotFinished
 
     }
 }

@@ -1,4 +1,4 @@
-using CardsAppSchoolController;
+using static CardsAppSchoolController;
 using UnityEngine.Events;
 
 namespace WindowTree

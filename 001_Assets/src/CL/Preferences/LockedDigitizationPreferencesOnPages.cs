@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.CL;
 using GarvoTro;
-using GarvoTro.SDKParams;
-using DrasavoWrapperFramework;
+using static GarvoTro.SDKParams;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.CL;
-using Assets.Scripts.CL.Tables;
 using Newtonsoft.Json;
 using GarvoTro;
 using UnityEngine;

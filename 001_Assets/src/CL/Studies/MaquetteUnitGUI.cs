@@ -1,7 +1,6 @@
 using CL.UI.ListView;
 using Assets.Scripts.CL;
 using Assets.Scripts.CL.Maquettes;
-using CL.Utils;
 using Debug = UnityEngine.Debug;
 
 namespace CL.Studies

@@ -52,8 +52,8 @@ namespace CL.Studies
         {
             // The loading indicator is cleared only in onFinish; if that never runs, it stays on.
             LoadingProgress.isOn = true;
-            TemporaryStudyRepository.Instance.GetStudyWithMedia(data.ID, checkModeratedDraft: false, onSuccess: null,
-                onFinish: (study) =>
+            TemporaryStudyRepository.Instance.GetStudyWithMedia(data.ID, getDraft: false, badResponse: null,
+                successResponse: (study) =>
                 {
                     // The ID is set again on the loaded study so it matches the list entry it was
                     // opened from.

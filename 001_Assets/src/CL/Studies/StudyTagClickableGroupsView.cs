@@ -6,7 +6,7 @@ namespace CL.Studies
 	/// <summary>
 	/// Clickable list of tag groups, typed to StudyTagData.
 	/// </summary>
-	public class StudyTagClickableGroupsView : ClickableListView<StudyTagData, StudyTagGroupGUI>
+	public class StudyTagClickableGroupsView : TabClickableGroupsListView<StudyTagData, StudyTagGroupGUI>
 	{
 	}
 }

@@ -1,5 +1,4 @@
 using Assets.Scripts.CL;
-using Assets.Scripts.CL.Studies;
 using Assets.Scripts.CL.UI;
 
 namespace CL.Studies

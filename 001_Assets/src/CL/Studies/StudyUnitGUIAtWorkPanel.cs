@@ -23,9 +23,9 @@ namespace CL.Studies
         /// <summary>
         /// Listeners are cleared before adding so that reused GUI items never call a handler twice.
         /// </summary>
-        protected override void InitGUI()
+        protected override void UpdateGUI()
         {
-            base.InitGUI();
+            base.UpdateGUI();
 
             // Ordinary entries open through OnClick; moderator entries use their own buttons and
             // leave the main button with no listener.
@@ -73,7 +73,7 @@ namespace CL.Studies
         {
             if(data.TabType== StudiesTabEntryData.StudyTabType.ForModerator)
             {
-                return rectOfModeratorPrefabDummy.rect.width - GetPaddingsSum();
+                return rectOfModeratorPrefabDummy.rect.width - GetSidePaddingsSum();
             }    
 
             return base.GetGUIWidthWithNoText();

@@ -14,7 +14,6 @@ using CL.UI.Filters;
 using Ionic.Zip;
 using CL.UI.Tabs;
 using CL.UI;
-using CL.Content;
 
 namespace CL.Tags
 {
@@ -466,7 +465,7 @@ namespace CL.Tags
 				// Extracted files are kept for the session and deleted on delayed quit; each call
 				// adds more handlers to the static event.
 				Statistics.OnDelayedQuitPressed += () => {
-					_ = SafeTaskRunner.Run(async () =>
+					SafeTaskRunner.Run(async () =>
 					{
 						await Task.Delay(100);
 						File.Delete(file);

@@ -1,6 +1,7 @@
 using CL.Tags;
 using CL.UI.Filters;
 using UnityEngine;
+using Assets.Scripts.CL;
 
 namespace CL.Tags
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.CL;
-using Assets.Scripts.CL.Utils;
 using UnityEngine;
 
 namespace CL.UI
@@ -26,7 +25,7 @@ namespace CL.UI
             {
                 // The content version is preferred over a draft for label, ID and tags; the author
                 // comes from the repository entry itself.
-                var localStudy = study.GetStudyWithContentPriority();
+                var localStudy = study.GetStudyWithContentPriority(false);
                 studiesAtDLC.Add(new StudiesTabEntryData
                 (
                     localStudy.Label,
@@ -51,7 +50,7 @@ namespace CL.UI
             
             foreach (var studyData in DLCRepository)
             {
-                var localStudy = studyData.GetStudyWithContentPriority();
+                var localStudy = studyData.GetStudyWithContentPriority(false);
 
                 studies.Add( 
                     new StudiesTabEntryData(localStudy.Label,

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.CL;
 using Newtonsoft.Json;
-using Assets.Scripts.CL.Plans;
-using Assets.Scripts.Core;
 using Assets.Scripts.CL.UI;
 
 namespace CL.UI
@@ -85,7 +83,7 @@ namespace CL.UI
                 return;
             }
 
-            var result = CanvasCL.Instance.CanvasMode != CanvasCL.Mode.Demo;
+            var result = !CanvasCL.Mode.Resolve(ModeCheck.IsDemo);
             ToolsTabController.Instance.UpdateWorkPanelOffset(result);
         }
 
@@ -116,7 +114,7 @@ namespace CL.UI
                         // the updated content.
                         DeviceTabController.Instance.UpdateGroupList();
                         workPanelOffsetBy = DeviceTabController.Instance.GetContentRectHeight();
-                        result = CanvasCL.Instance.CanvasMode != CanvasCL.Mode.Demo;
+                        result = !CanvasCL.Mode.Resolve(ModeCheck.IsDemo);
                     }
                     break;
                 case MainTabButtonsType.Tools:
@@ -125,7 +123,7 @@ namespace CL.UI
                     {
                         ToolsTabController.Instance.UpdateTabState();
                         workPanelOffsetBy = ToolsTabController.Instance.GetContentRectHeight();
-                        result = CanvasCL.Instance.CanvasMode != CanvasCL.Mode.Demo;
+                        result = !CanvasCL.Mode.Resolve(ModeCheck.IsDemo);
                     }
                     break;
                 case MainTabButtonsType.Templates:
@@ -149,7 +147,7 @@ namespace CL.UI
                     {
                         MaquetteTabController.Instance.UpdateUnitsOfGroupList();
                         workPanelOffsetBy = MaquetteTabController.Instance.GetContentRectHeight();
-                        result = CanvasCL.Instance.CanvasMode != CanvasCL.Mode.Demo;
+                        result = !CanvasCL.Mode.Resolve(ModeCheck.IsDemo);
                     }
                     break;
             }

@@ -3,7 +3,6 @@ using Assets.Scripts.CL;
 using CL.UI.Tabs;
 using UnityEngine;
 using UnityEngine.Assertions;
-using Assets.Scripts.CL.Offline;
 using Assets.Scripts.CL.UI;
 using Authorization;
 using CL.UI;

@@ -78,7 +78,7 @@ namespace CL.UI
 
         protected override void GetStudiesForDLC(List<StudiesTabEntryData> unitsDatas)
         {
-            foreach (StudyResponseData studyData in ClDlcRepositoryContainer.Instance.GetAllStudies())
+            foreach (StudyResponseData studyData in ClDlcRepositoryContainer.Instance.GetStudiesOfAllDlcs())
             {
                 Study study = studyData.GetStudyWithContentPriority(true);
                 unitsDatas.Add(

@@ -147,7 +147,7 @@ namespace CL.UI
             foreach (var studyData in studyResponseDatas)
             {
                 Study study = studyData.GetStudyWithDraftPriority(false);
-                datas.Add(new StudiesTabEntryData(study.Label, study.ID, studyData.author, StudiesTabEntryData.StudyTabType.New, study.Tags));
+                datas.Add(new StudiesTabEntryData(study.Label, study.ID, studyData.author, StudiesTabEntryData.StudyTabType.NewForModerator, study.Tags));
             }
 
             unitsOfGroupActiveView.DataElements = datas;

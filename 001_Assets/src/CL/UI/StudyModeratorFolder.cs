@@ -6,7 +6,7 @@ namespace CL.UI
     /// Folder button that opens its folder in the moderator window before running the base click
     /// handling.
     /// </summary>
-    public class StudyModeratorFolder : TabGroupGUI<TabGroupData>
+    public class StudyModeratorFolder : Assets.Scripts.CL.StudyGroupGUI
     {
         public override void OnClick()
         {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using CL.GraphRendering.VisualGraphTools.WindowBackgroundTools;
 using UnityEngine;
 
-namespace CL.UI
+namespace Assets.Scripts.CL
 {
     /// <summary>
     /// Places value labels along the vertical axis from max at the top to min at the bottom, with a
@@ -18,7 +18,7 @@ namespace CL.UI
         
         private const float TOLERANCE = 0.00001f;
         
-        public void InitAxisValuesByRange(float min, float max, int amountOfLines)
+        public void SetAxisValuesByRange(float min, float max, int amountOfLines)
         {
             this.amountOfLines = amountOfLines;
             UpdateAxisValuesByRange(min, max);
@@ -83,7 +83,7 @@ namespace CL.UI
                 
                 Vector2 valueMarginRightTop = new Vector2(0, anchorMax);
                 Vector2 valueMarginLeftBottom = new Vector2(0, anchorMin);
-                graphAxisValuesView.DataElements.Add(new GraphAxisValueData(value.GetShortStringFromFloat(3),
+                graphAxisValuesView.DataElements.Add(new GraphAxisValueData(FloatShortener.GetShortStringFromFloat(value, 3),
                     valueMarginRightTop, valueMarginLeftBottom, GetOffsetCoeffs(), useAsZeroDash));
             }
 

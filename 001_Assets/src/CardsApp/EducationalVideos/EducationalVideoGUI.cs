@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using YouTube.DataHolders;
 
 namespace CardsApp.EducationalVideos
 {

@@ -118,7 +118,7 @@ namespace CardsApp.EducationalVideos
 
         void HandleVideoResponse(Video[] videos)
         {
-            VideoStates state = hasInternet ? VideoStates.Online : VideoStates.Offline;
+            VideoStates state = hasInternet ? VideoStates.HasInternetConnection : VideoStates.NoInternetConnection;
             educationalVideos.Clear();
             foreach (var video in videos)
             {
@@ -239,7 +239,7 @@ namespace CardsApp.EducationalVideos
             List<EducationalVideo> newVideos = new List<EducationalVideo>();
             // The state follows hasInternet at the time of the call, so the same saved list shows
             // as Offline after a failed check.
-            VideoStates state = hasInternet ? VideoStates.Online : VideoStates.Offline;
+            VideoStates state = hasInternet ? VideoStates.HasInternetConnection : VideoStates.NoInternetConnection;
             foreach (var video in videos)
             {
                 EducationalVideo newVideo = new EducationalVideo(video.Title, video.Description, video.URL, video.IconURL, state, null, HandleClickVideo);

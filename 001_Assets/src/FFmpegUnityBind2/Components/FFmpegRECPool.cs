@@ -7,13 +7,13 @@ namespace FFmpegUnityBind2.Components
     internal class FFmpegRECPool : MonoBehaviour
     {
         [SerializeField]
-        List<FFmpegREC> recorders;
+        List<FFmpegRECforWebcam> recorders;
 
         /// <summary>
         /// Returns the first live Idle recorder. Otherwise it clones the first entry and keeps the
         /// clone in the pool. An empty list makes First throw.
         /// </summary>
-        public FFmpegREC GetWhichIdle()
+        public FFmpegRECforWebcam GetWhichIdle()
         {
             var recorder = recorders.FirstOrDefault(r => r && r.State == FFmpegRECState.Idle);
             if (recorder)

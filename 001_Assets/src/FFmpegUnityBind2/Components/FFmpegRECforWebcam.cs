@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TALVITOR.MTCamera;
 using FFmpegUnityBind2.Internal;
 using UnityEngine;
 using static UnityEngine.Screen;
@@ -123,7 +122,7 @@ namespace FFmpegUnityBind2.Components
         {
             if (State != FFmpegRECState.Idle)
             {
-                Debug.LogWarning($"{nameof(FFmpegREC)} State is {State}.");
+                Debug.LogWarning($"{nameof(FFmpegRECforWebcam)} State is {State}.");
                 return;
             }
             this.webCamTexture = webCamTexture;
@@ -319,9 +318,9 @@ namespace FFmpegUnityBind2.Components
 
             try
             {
-                // Writers keep running while the state is below Saving, and after that until the
+                // Writers keep running while the state is below Processing, and after that until the
                 // queue is empty.
-                while (State < FFmpegRECState.Saving || frames.Count > 0)
+                while (State < FFmpegRECState.Processing || frames.Count > 0)
                 {
                     if (cancellation.IsCancellationRequested)
                     {

@@ -1,4 +1,3 @@
-using TALVITOR.Utility;
 using Newtonsoft.Json;
 using UnityEngine;
 using static TALVITOR.Tags.DataStore;

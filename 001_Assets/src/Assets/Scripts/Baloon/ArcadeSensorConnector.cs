@@ -107,7 +107,7 @@ namespace Assets.Scripts.Baloon
 
             if (SensorsController.TypedInstance.SensorSimulated)
             {
-                SensorEmulatorController.Instance.ShowHint();
+                SensorEmulatorController.Instance.ShowHint(true);
             }
         }
 
@@ -174,7 +174,7 @@ namespace Assets.Scripts.Baloon
                 }
                 else
                 {
-                    SensorType = DrasavoSensor.ConvertStringToType(levelSensorType);
+                    SensorType = NauraSensor.ConvertStringToType(levelSensorType);
                     if (SensorsController.TypedInstance.SensorSimulated)
                     {
                         SensorEmulatorController.Instance.ShowHint(false);

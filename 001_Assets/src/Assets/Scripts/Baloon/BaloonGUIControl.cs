@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Quiz;
 using Assets.Scripts.Baloon;
 
 namespace Assets.Scripts.Baloon

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Profile;
 
 namespace Assets.Scripts.Baloon
 {

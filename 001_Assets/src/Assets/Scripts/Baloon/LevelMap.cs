@@ -3,8 +3,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using Pelredex.Tools;
-using Pelredex.ProfanityFilter;
 using UniRx.Async;
 using System.Linq;
 
@@ -527,7 +525,7 @@ namespace Assets.Scripts.Baloon
             {
                 case Build.Obolochka:
                     return containersVNR;
-                case Build.Naurasha:
+                case Build.Taldania:
                     return containersNaurasha;
                 case Build.Magnet:
                     return containersMagnet;
@@ -584,7 +582,7 @@ namespace Assets.Scripts.Baloon
             SetControlsInteractable(false);
             QuestController.ShutUpEveryoneNPC();
             // The Naurasha build always returns to Main, whatever destination is passed in.
-            if (VersionController.Instance.Build == Build.Naurasha)
+            if (VersionController.Instance.Build == Build.Taldania)
             {
                 EventProcessor.Instance.AddEvent(UserEventType.EventType.Out, "Map");
                 EventProcessor.Instance.AddEvent(UserEventType.EventType.In, "Main");
@@ -666,7 +664,7 @@ namespace Assets.Scripts.Baloon
             {
                 switch (VersionController.Instance.Build)
                 {
-                    case Build.Naurasha:
+                    case Build.Taldania:
                         ExitMap("Main");
                         break;
                     case Build.Obolochka:
@@ -710,7 +708,7 @@ namespace Assets.Scripts.Baloon
 
         private Dictionary<string, LevelMapData> FilterMaps(Dictionary<string, LevelMapData> levelsmap)
         {
-            if (VersionController.Instance.Build != Build.Naurasha)
+            if (VersionController.Instance.Build != Build.Taldania)
             {
                 // Only maps whose stage has been reached are kept, plus the saved map even when
                 // its stage is higher. They are ordered by fromStage, and that order sets mapIndex

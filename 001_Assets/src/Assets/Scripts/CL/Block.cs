@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Scripts.CL.UI;
-using CL.Serializable;
 using CL.UI;
 using CL.UI.BlockToolbar;
 using CL.UI.CanvasContent;
@@ -100,7 +99,7 @@ namespace Assets.Scripts.CL
             
             // A new block is registered with the cell field after its parent and label are set,
             // because it has no saved location yet.
-            CanvasCL.Instance.CurrentCellField.OnWidgetAdded(this, blockIsCreatedBeforeCellCalculation: false);
+            CanvasCL.Instance.CurrentCellField.OnWidgetAdded(this, isCustom: false);
             
             // The attachment map is created before ConfigureInnerObjects, so it exists before any
             // subclass setup runs.
@@ -116,7 +115,7 @@ namespace Assets.Scripts.CL
             // A loaded block gets its saved location before it is registered, and the flag tells
             // the cell field the block came before the cell calculation.
             SetLocationAndUpdateCanvasContent(blockData.Location);
-            CanvasCL.Instance.CurrentCellField.OnWidgetAdded(this, blockIsCreatedBeforeCellCalculation: true);
+            CanvasCL.Instance.CurrentCellField.OnWidgetAdded(this, isCustom: true);
             
             if (blockData.IsForPupilEditing)
             {

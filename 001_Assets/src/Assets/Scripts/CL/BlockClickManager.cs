@@ -1,5 +1,4 @@
 using Assets.Scripts.CL.UI;
-using CL.UI.SpecialView;
 using UnityEngine;
 
 namespace Assets.Scripts.CL

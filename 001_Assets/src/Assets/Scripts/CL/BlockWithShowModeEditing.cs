@@ -13,10 +13,10 @@ namespace Assets.Scripts.CL
         {
             this.showModeEditingView = showModeEditingView;
         }
-        public override void SetObjectStatesOnActivation(bool show)
+        protected override void SetObjectStatesOnActivation(bool show)
         {
             base.SetObjectStatesOnActivation(show);
-            bool showState = editMode && show;
+            bool showState = CanvasCL.Mode.Resolve(ModeCheck.IsEdit) && show;
             // The view must be set through InitShowModeView before activation.
             showModeEditingView.gameObject.SetActive(showState);
         }

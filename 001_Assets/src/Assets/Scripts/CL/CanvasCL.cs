@@ -528,7 +528,7 @@ public class CanvasCL : MonoBehaviour, IAutoScrollable {
         OnCanvasCleared();
     }
 
-    public async Task<(Study, FilesForReport)> GetDataForReport() {
+    public async Task<(Study study, FilesForReport files)> GetDataForReport() {
         var gatheredDataForReport = await CurrentCellField.GetDataForReport();
         // The report pairs the current study's metadata with freshly gathered block data and the
         // files collected for the report.
@@ -644,7 +644,7 @@ public class CanvasCL : MonoBehaviour, IAutoScrollable {
     public Block AddBlockByData(BlockData blockData) {
         // -1 is passed as the study ID when no stored study is on the field.
         var studyID = (CurrentStudy.Item1 && CurrentStudy.Item2.HasStudy()) ? (CurrentStudy.Item2.GetID()) : -1;
-        return StudyRebuilder.Instance.LoadBlock(blockData, studyID, CurrentCellField, blocksRoot, new List<int>())
+        return StudyRebuilder.Instance.LoadBlock(blockData, studyID, CurrentCellField, blocksRoot, new List<int>(), 0)
             .GetBlock();
     }
 

@@ -611,7 +611,7 @@ namespace Assets.Scripts.CL
         /// Snapshot of each block's cell location and pixel anchor, to be given back to
         /// RestoreStateButKeepOneWidget.
         /// </summary>
-        public List<(CanvasWidget, LocationOnCanvas, Vector2)> GetFieldState()
+        public List<(CanvasWidget canvasWidget, LocationOnCanvas location, Vector2 globalPosition)> GetFieldState()
         {
             List<(CanvasWidget, LocationOnCanvas, Vector2)> locations = new List<(CanvasWidget, LocationOnCanvas, Vector2)>();
             foreach (Block block in GetAddedBlocks())
@@ -1338,7 +1338,7 @@ namespace Assets.Scripts.CL
             // be found again.
             while (anyBlock && block.GetBlockType() == "endpage")
             {
-                block.ManualOnDestroy(destroyObject: true);
+                block.ManualOnDestroy(triggerEvent: true);
                 UnityEngine.Object.Destroy(block.gameObject);
                 (anyBlock, block) = GetRightBottomBlockOnCanvas();
             }

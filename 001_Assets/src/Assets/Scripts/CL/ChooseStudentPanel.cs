@@ -1,6 +1,5 @@
 using Assets.Scripts.CL;
 using CL.Reports;
-using Shared;
 using System.Collections.Generic;
 using System.Diagnostics;
 using TMPro;

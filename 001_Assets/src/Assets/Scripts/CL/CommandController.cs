@@ -17,7 +17,7 @@ namespace Assets.Scripts.CL
 
         private void Awake()
         {
-            SingletonHelper.TrySetInstance(ref Instance, this, newInstance => Instance = newInstance);
+            SingletonHelper.TrySetInstance(Instance, this, newInstance => Instance = newInstance);
         }
 
         private void Start()

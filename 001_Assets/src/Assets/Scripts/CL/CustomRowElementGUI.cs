@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using CL.Blocks.CustomTable;
 using TMPro;
+using Scripts.CL.UI;
 
 //элемент-ячейка, используется для CustomTable
 namespace Assets.Scripts.CL

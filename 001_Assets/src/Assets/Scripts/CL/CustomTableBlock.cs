@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Assets.Scripts.CL.Data;
-using Assets.Scripts.CL.Manager;
 using Assets.Scripts.CL.UI;
-using CanvasCL;
+using static Assets.Scripts.CL.CanvasCL;
 using CL;
 using CL.Blocks.CustomTable;
 using CL.Blocks.CustomTable.FromTableToGraph;
@@ -623,7 +621,7 @@ namespace Assets.Scripts.CL
             // touching it grow; otherwise they shift down.
             var lastRowIndex = tableView.AmountOfRows - 1;
             unionCellsManager.TryShiftOrIncreaseUnionsByRow(index,
-                index == lastRowIndex ? ModifyTableStates.Increase : ModifyTableStates.Shift);
+                index == lastRowIndex ? ModifyTableStates.Insert : ModifyTableStates.Add);
             IncreaseBackgroundHeightAndUpdateCellsSizeAndPositions();
             AddRowBorderAndResizeUnionCells();
         }
@@ -686,7 +684,7 @@ namespace Assets.Scripts.CL
                 base.AddColumn(index);
                 var lastColumnIndex = tableView.AmountOfColumns - 1;
                 unionCellsManager.TryShiftOrIncreaseUnionsByColumn(index,
-                    index == lastColumnIndex ? ModifyTableStates.Increase : ModifyTableStates.Shift);
+                    index == lastColumnIndex ? ModifyTableStates.Insert : ModifyTableStates.Add);
                 IncreaseBackgroundWidthAndUpdateCellsSizeAndPositions();
                 AddNewColumnBorderAndResizeUnionCells();
             }
@@ -744,7 +742,7 @@ namespace Assets.Scripts.CL
 
         private bool CheckIsIncreasingWidthEnable()
         {
-            Vector2Int deltaInSteps = GetWidthDeltaInPixelsAndSteps().increasingInSteps;
+            Vector2Int deltaInSteps = GetWidthDeltaInPixelsAndSteps().Item2;
             return CheckIsWidgetWidthInBoundsIfExpand(deltaInSteps);
         }
 

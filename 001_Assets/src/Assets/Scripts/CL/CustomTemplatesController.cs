@@ -2,7 +2,6 @@ using Assets.Scripts.CL.UI;
 using CL.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PrefabTest;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

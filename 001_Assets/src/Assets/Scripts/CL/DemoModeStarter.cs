@@ -1,6 +1,5 @@
 using CL.UI;
 using CL.UI.UIMechanics;
-using TemplateControllers;
 using UnityEngine;
 using Assets.Scripts.CL.UI;
 

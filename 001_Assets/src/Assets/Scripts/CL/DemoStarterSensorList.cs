@@ -1,4 +1,3 @@
-using CL.Sensor;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -254,7 +254,7 @@ namespace Assets.Scripts.CL
                         SetUpdated();
                         throw new PersistableInitException("Not valid tag repository response!!!");
                     }),
-                resp => CheckData(resp) ? BaseResponse<string>.WrapOk(resp) : BaseResponse<string>.WrapNoOk());
+                resp => CheckData(resp) ? BaseResponse<string>.WrapOk(resp) : BaseResponse<string>.WrapNoOk(resp));
         }
 
         /// <summary>

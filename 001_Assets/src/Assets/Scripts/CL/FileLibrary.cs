@@ -35,7 +35,7 @@ namespace Assets.Scripts.CL
         [SerializeField]
         private IntegratedVideoPlayer integratedVideoPlayer;
         [SerializeField]
-        private VideoPlayer videoPlayerImage;
+        private UnityEngine.Video.VideoPlayer videoPlayerImage;
         [SerializeField]
         private FileLibraryFilter filter;
         [SerializeField]
@@ -57,7 +57,7 @@ namespace Assets.Scripts.CL
 
         public static IFileLibrary Instance { get; private set; }
 
-        public VideoPlayer MediaPlayer { get => videoPlayerImage; }
+        public UnityEngine.Video.VideoPlayer MediaPlayer { get => videoPlayerImage; }
 
         #region Init
         void Awake()

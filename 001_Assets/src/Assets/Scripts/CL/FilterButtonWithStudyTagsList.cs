@@ -3,6 +3,7 @@ using CL.Tags;
 using CL.UI.Filters;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using TALVITOR.Tags;
 
 namespace  Assets.Scripts.CL
 {

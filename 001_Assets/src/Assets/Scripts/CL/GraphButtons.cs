@@ -1,6 +1,5 @@
 using Assets.Scripts.CL.UI;
 using CL.UI;
-using ExtensionMethods;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -147,7 +147,7 @@ namespace Assets.Scripts.CL
             }).Item2;
         }
 
-        public override (bool found, ChosenSensorData chosenSensorData, List<int> ChannelsNum)
+        public override (bool, ChosenSensorData, List<int>)
             GetChosenSensorData()
         {
             return TryInvokeOnSensorLogicDefaultResult(graphFunc => graphFunc.GetChosenSensorData()).Item2;

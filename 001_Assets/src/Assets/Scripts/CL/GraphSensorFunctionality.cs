@@ -619,7 +619,7 @@ namespace Assets.Scripts.CL
             // Bounds are stored in screen units: the rect size in canvas units times the canvas
             // scale.
             Bounds = new BoundPositions(renderersParentObject.rect.height * CanvasCL.Instance.CanvasScale,
-                renderersParentObject.rect.width * CanvasCL.Instance.CanvasScale);
+                renderersParentObject.rect.width * CanvasCL.Instance.CanvasScale, 0, 0);
             
             // A silent call recomputes Bounds without reinitialising the window controller, which
             // resize handling then updates through OnBoundsChanged.
@@ -1008,7 +1008,7 @@ namespace Assets.Scripts.CL
             // With only the chosen renderer on the graph there are no other curves to sample.
             if (GetTotalRenderersCount() == 1)
             {
-                return (new TimeSliceData(chosenTimeData.xRatio, chosenTimeData.absTime, chosenTimeData.screenIndex,
+                return (new TimeSliceData(chosenTimeData.timeSec, chosenTimeData.timeMS, chosenTimeData.foundIndex,
                         valuesByXRatio.ToArray()),
                     fromChosen.Item2);
             }
@@ -1025,7 +1025,7 @@ namespace Assets.Scripts.CL
                 }
             });
             
-            return (new TimeSliceData(chosenTimeData.xRatio, chosenTimeData.absTime, chosenTimeData.screenIndex,
+            return (new TimeSliceData(chosenTimeData.timeSec, chosenTimeData.timeMS, chosenTimeData.foundIndex,
                     valuesByXRatio.ToArray()),
                 fromChosen.Item2);
         }
@@ -1046,7 +1046,7 @@ namespace Assets.Scripts.CL
                 }
             });
             
-            return new TimeSliceData(timeData.xRatio, timeData.absTime, timeData.screenIndex, valuesByXRatio.ToArray());
+            return new TimeSliceData(timeData.timeSec, timeData.timeMS, timeData.foundIndex, valuesByXRatio.ToArray());
         }
         
         public virtual (bool, float) TryFindRelTimeOnGraph(long relTime, int pointIndex)
@@ -1182,21 +1182,21 @@ namespace Assets.Scripts.CL
 
         protected virtual void SetThicknessOfAxisLines(float newThickness)
         {
-            windowController.SetThicknessOfAxes(newThickness, isSilent: false);
+            windowController.SetThicknessOfAxes(newThickness, isSilent: false, affectSecondAxis: false);
         }
         protected virtual void SetThicknessOfAxisLinesSilent(float newThickness)
         {
-            windowController.SetThicknessOfAxes(newThickness, isSilent: true);
+            windowController.SetThicknessOfAxes(newThickness, isSilent: true, affectSecondAxis: false);
         }
 
         private void SetThicknessOfChosenRenderer(float newThickness)
         {
-            chosenRenderer.Item2.SetThicknessOfRenderer(newThickness);
+            chosenRenderer.Item2.SetThicknessOfRenderer(newThickness, false);
         }
 
         private void SetThicknessOfChosenRendererSilent(float newThickness)
         {
-            chosenRenderer.Item2.SetThicknessOfRenderer(newThickness, silent: true);
+            chosenRenderer.Item2.SetThicknessOfRenderer(newThickness, isSilent: true);
         }
 
         private void SetChosenRendererSlopeType(bool isSloped)

@@ -1,7 +1,7 @@
 #region
 
 using System;
-using Assets.Scripts.CL.GraphRendering.GraphRendererVirtual;
+using static Assets.Scripts.CL.GraphRendering.GraphRendererVirtual;
 using Assets.Scripts.CL.UI;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -28,7 +28,7 @@ namespace Assets.Scripts.CL
         /// 501 entries.
         /// </summary>
         public (long, long) AbsTimesEdges => (absTimesMS.First(), absTimesMS.Last());
-        public (long, long) RelTimesEdges => (relTimesMS.First(), relTimesMS.Last());
+        public (long start, long end) RelTimesEdges => (relTimesMS.First(), relTimesMS.Last());
 
         protected long measurementStartTime;
         protected long lastUpdateTime;

@@ -11,7 +11,7 @@ namespace Assets.Scripts.CL
     /// Base class for study filters; its pointer events feed the manager's hover pop-up and its
     /// reset button reports back to the manager.
     /// </summary>
-    public abstract class LaboratoryFilter : Filter<LaboratoryFilters, StudyTagData>, IPointerEnterHandler, IPointerExitHandler
+    public abstract class LaboratoryFilter : Filter<StudyTagsFilters, StudyTagData>, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] private Transform filterVariantsWindowParent;
 
@@ -22,7 +22,7 @@ namespace Assets.Scripts.CL
         /// No-op defaults keep the callbacks callable before InitEvents runs.
         /// </summary>
         private Action<LaboratoryFilter> OnFilterReset = _ => { };
-        private Action<LaboratoryFilters> OnButtonEnter = _ => { };
+        private Action<StudyTagsFilters> OnButtonEnter = _ => { };
         private Action OnButtonExit = () => { };
 
         public Transform GetVariantsWindowParent()
@@ -40,7 +40,7 @@ namespace Assets.Scripts.CL
         }
 
         public void InitEvents(Action<LaboratoryFilter> onFilterReset,
-            Action<LaboratoryFilters> onButtonEnter, Action onButtonExit)
+            Action<StudyTagsFilters> onButtonEnter, Action onButtonExit)
         {
             OnFilterReset = onFilterReset;
             OnButtonEnter = onButtonEnter;
@@ -68,7 +68,7 @@ namespace Assets.Scripts.CL
         /// The empty entry has empty id and label and type None, so it never matches a real tag.
         /// </summary>
         protected override (bool, StudyTagData) GetEmptyData() =>
-            (false, new StudyTagData(string.Empty, string.Empty, LaboratoryFilters.None));
+            (false, new StudyTagData(string.Empty, string.Empty, StudyTagsFilters.None));
 
         public void CreateListOfFilterTags()
         {

@@ -10,7 +10,7 @@ namespace Assets.Scripts.CL
     /// Add-on course browser: results come from the chosen add-on, then the search text, then the
     /// chosen tags.
     /// </summary>
-    public class LaboratoryTagsManagerWindow : FilterWindow<FilterButtonWithStudyTagsList, StudyTagsFilters, StudyTagData, StudyTagsFilterManager>
+    public class LaboratoryTagsManagerWindow : FilterWindow<FilterButtonWithStudyTagsList, StudyTagsFilters, StudyTagData, global::CL.Tags.StudyTagsFilterManager>
     {
         public static LaboratoryTagsManagerWindow Instance { get; private set; }
         

@@ -1,5 +1,4 @@
 using Assets.Scripts.CL.UI;
-using CL.Sensor;
 using System.Collections.Generic;
 using UnityEngine;
 

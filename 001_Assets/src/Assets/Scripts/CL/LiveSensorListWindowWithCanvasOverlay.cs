@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.CL
 {
-    public class LiveSensorListWindowWithCanvasOverlay : SensorsListWindowWithCanvasOverlay
+    public class LiveSensorListWindowWithCanvasOverlay : SensorsListWindow
     {
         [SerializeField]
         private SensorListBuilder sensorListBuilder;

@@ -1,6 +1,5 @@
 using Assets.Scripts.CL.Database;
 using Assets.Scripts.CL.UI;
-using CL.GraphRendering.DemonstrationMeasurements;
 using CL.UI;
 using CL.UI.Account;
 using System;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Statistics;
+using static Statistics;
 using Authorization;
 using Assets.Scripts.CL.UI;
 

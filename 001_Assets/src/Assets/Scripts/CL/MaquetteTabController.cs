@@ -60,10 +60,8 @@ namespace Assets.Scripts.CL
             foreach (StudyResponseData studyResponse in studyList)
             {
                 Study study = studyResponse.GetStudyWithDraftPriority(false);
-                // An entry is marked opened only when a template is open and its study id matches.
                 entries.Add(new StudiesTabEntryData(study.Label, study.ID, studyResponse.author,
-                    StudiesTabEntryData.StudyTabType.Maquette, study.Tags, false,
-                    currentOpenedMaquette.Item1 && currentOpenedMaquette.Item2 == study.ID));
+                    StudiesTabEntryData.StudyTabType.Maquette, study.Tags, false));
             }
 
             return entries;
@@ -75,7 +73,7 @@ namespace Assets.Scripts.CL
             var study = MaquettesStudyRepository.Instance.GetStudyList()[maquetteID].GetStudyWithDraftPriority(false, out var r);
             UpdateNewOpenedMaquette(study.ID);
             // Loads the study in demo mode; the empty string is passed through unchanged.
-            CanvasCL.Instance.LoadStudyWithContentCheck(study, r, "", CanvasCL.Mode.Demo, true);
+            CanvasCL.Instance.LoadStudyWithMediaCheck(study, r, "", new DemoMode());
         }
 
         /// <summary>

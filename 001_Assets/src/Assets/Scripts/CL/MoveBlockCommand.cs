@@ -11,8 +11,8 @@ namespace Assets.Scripts.CL
     /// </summary>
     public class MoveBlockCommand : Command
     {
-        private State stateBeforeMovement;
-        private State stateAfterMovement;
+        private CellField.State stateBeforeMovement;
+        private CellField.State stateAfterMovement;
 
         private Func<bool> moveBlockFunc;
 
@@ -31,12 +31,12 @@ namespace Assets.Scripts.CL
 
         public override void Undo()
         {
-            CanvasCL.Instance.CurrentCellField.RestoreLocationsState(stateBeforeMovement);
+            CanvasCL.Instance.CurrentCellField.RestoreLocationsState(stateBeforeMovement, false);
         }
 
         public override Task Redo()
         {
-            CanvasCL.Instance.CurrentCellField.RestoreLocationsState(stateAfterMovement);
+            CanvasCL.Instance.CurrentCellField.RestoreLocationsState(stateAfterMovement, false);
             return Task.CompletedTask;
         }
 

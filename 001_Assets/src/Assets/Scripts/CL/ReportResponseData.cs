@@ -1,5 +1,4 @@
 using System;
-using AOT;
 using Newtonsoft.Json.Linq;
 
 namespace Assets.Scripts.CL

@@ -1,5 +1,4 @@
 using CL.Reports;
-using CL.Schools;
 using UnityEngine;
 using CL.UI.Filters;
 

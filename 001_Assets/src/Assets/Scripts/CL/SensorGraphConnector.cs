@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GarvoTro;
-using GarvoTro.SDKParams;
+using static GarvoTro.SDKParams;
 using UnityEngine;
 
 namespace Assets.Scripts.CL
@@ -236,6 +236,17 @@ namespace Assets.Scripts.CL
             foreach (var processor in sensorOutputProcessors)
             {
                 processor.TryUpdateValues(sensorOutputData);
+            }
+        }
+
+        /// <summary>
+        /// Hands a pool made by a processor to the readers of the processors of that channel.
+        /// </summary>
+        public void BroadcastValuePoolFromProcessor(SensorTimedValuePool pool)
+        {
+            foreach (var processor in sensorOutputProcessors.Where(p => p.SensorDataForWidget == pool.SensorData).ToList())
+            {
+                processor.BroadcastValuePool(pool);
             }
         }
 

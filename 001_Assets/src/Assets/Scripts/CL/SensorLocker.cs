@@ -183,7 +183,7 @@ namespace Assets.Scripts.CL
             var sensorsForLock = lockable.GetAllAttachedLiveSensorsWithActiveChannels();
             foreach (var sensorToLockData in sensorsForLock.Keys)
             {
-                if (sensorToLockData.Type == PackType.Magnitude)
+                if (!sensorToLockData.SensorData.PacketMode)
                     TryAddLockedSensor(sensorToLockData.SensorData.Code, sensorToLockData.Metadata.SensorLabel, sensorsForLock[sensorToLockData]);
             }
 

@@ -1,5 +1,4 @@
 using Assets.Scripts.CL;
-using CoreAR;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -192,7 +192,7 @@ namespace Assets.Scripts.CL
             SetNotInitializedStateToBlock(false);
         }
 
-        public virtual (bool, ChosenSensorData) TryGetChosenSensorData()
+        public virtual (bool found, ChosenSensorData chosenSensorData) TryGetChosenSensorData()
         {
             var s = widgetSensorFunctionality.GetChosenSensorData();
             return (s.Item1, s.Item2);

@@ -34,5 +34,10 @@ namespace Assets.Scripts.CL
             ownRect.offsetMax = Vector2.zero;
             ownRect.offsetMin = Vector2.zero;
         }
+
+        protected void SendEvent(UserEventType.EventType eventType, string location, string details)
+        {
+            EventProcessor.Instance.AddEvent(eventType, location, new EventDetails(details));
+        }
     }
 }

@@ -58,7 +58,7 @@ namespace Assets.Scripts.CL
             {
                 // Content priority for DLC studies, compared with draft priority for authored ones
                 // below.
-                var aloneStudy = study.GetStudyWithContentPriority();
+                var aloneStudy = study.GetStudyWithContentPriority(false);
                 unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label,
                     (long) aloneStudy.ID, study.author, StudiesTabEntryData.StudyTabType.DLC, aloneStudy.Tags));
             }
@@ -93,7 +93,7 @@ namespace Assets.Scripts.CL
                     study.author, StudiesTabEntryData.StudyTabType.Authored, aloneStudy.Tags));
             }
             
-            foreach (var study  in ClDlcRepositoryContainer.Instance.GetAllStudies())
+            foreach (var study  in ClDlcRepositoryContainer.Instance.GetStudiesOfAllDlcs())
             {
                 var aloneStudy = study.GetStudyWithContentPriority(false);
                 unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label,

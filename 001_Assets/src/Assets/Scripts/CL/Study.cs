@@ -383,7 +383,7 @@ namespace Assets.Scripts.CL
             int maxID = -1;
             foreach (BlockData block in BlocksData)
             {
-                int id = block.TryGetID().id;
+                int id = block.TryGetID().Item2;
                 if (id > maxID) maxID = id;
             }
             return maxID;

@@ -223,7 +223,7 @@ namespace Assets.Scripts.CL
                 while (blocks.Count > 0)
                 {
                     Block block = blocks[0];
-                    block.ManualOnDestroy();
+                    block.ManualOnDestroy(false);
                     GameObject.Destroy(block.gameObject);
                     blocks.RemoveAt(0);
                     block.OnRemovedFromStudyField();
@@ -412,10 +412,10 @@ namespace Assets.Scripts.CL
         private void AggregateBlockDataToLists(BlockReportData data, List<BlockData> blocks, FilesForReport files)
         {
             blocks.Add(data.Block);
-            if (data.PictureID.IsValid)
-                files.AddPicture(data.PictureID.Value, data.FilePaths);
-            if (data.AudioID.IsValid)
-                files.AddAudio(data.AudioID.Value, data.FilePaths);
+            if (data.PictureID.present)
+                files.AddPicture(data.PictureID.id, data.FilePaths);
+            if (data.AudioID.present)
+                files.AddAudio(data.AudioID.id, data.FilePaths);
             if (data.Measurements.Count > 0)
                 files.AddMeasurements(data.Measurements, data.FilePaths);
         }

@@ -59,7 +59,7 @@ namespace Assets.Scripts.CL
                 LoadBlock(block, study.ID, cellField, blocksRoot, new List<int>(), 0);
             }
 
-            if (CanvasCL.Instance.CurrentStudy.scrollView.IsPagingActive())
+            if (CanvasCL.Instance.CurrentStudy.Item2.IsPagingActive())
             {
                 // This assumes the study has at least one block, because First() throws on an
                 // empty list.
@@ -116,7 +116,7 @@ namespace Assets.Scripts.CL
 
             foreach (var block in report.BlocksData)
             {
-                if (block.GetShowInReportStatus() == ShowInReport.InEveryReport)
+                if (block.GetShowInReportStatus() == ShowInReport.Show)
                 {
                     LoadBlock(block, report.ID, cellField, blocksRoot, emptyLines, heightTitleLine);
                 }
@@ -165,7 +165,7 @@ namespace Assets.Scripts.CL
 
             foreach (var block in study.BlocksData)
             {
-                if (block.GetShowInReportStatus() == ShowInReport.InEveryReport)
+                if (block.GetShowInReportStatus() == ShowInReport.Show)
                 {
                     for (var line = block.Location.PosY; line < (block.Location.PosY + block.Location.Height); line++)
                     {

@@ -25,7 +25,7 @@ namespace Assets.Scripts.CL
             }
         }
 
-        private void UpdateGUI()
+        protected virtual void UpdateGUI()
         {
             // Label is looked up by id, not taken from the stored label.
             label.text = LanguageControl.languagecontrol.GetbyIndex(data.Id);

@@ -37,7 +37,7 @@ namespace Assets.Scripts.CL
         private List<StudyTagData> activeTagList = new List<StudyTagData>();
 
         private List<LaboratoryFilter> laboratoryFilters;
-        private LaboratoryFilters currentChosenFilter;
+        private StudyTagsFilters currentChosenFilter;
 
         public static StudyTagsFilterManager Instance { get; private set; }
 
@@ -102,15 +102,15 @@ namespace Assets.Scripts.CL
             }
         }
 
-        private void FillListAndTurnOnPopupWindowAndPinned(LaboratoryFilters type)
+        private void FillListAndTurnOnPopupWindowAndPinned(StudyTagsFilters type)
         {
             FillList(type);
             filterVariantsPopWindow.TurnOnWindow(true);
         }
-        private void FillListAndTurnOnPopupWindow(LaboratoryFilters type)
+        private void FillListAndTurnOnPopupWindow(StudyTagsFilters type)
         {
             FillList(type);
-            filterVariantsPopWindow.TurnOnWindow();
+            filterVariantsPopWindow.TurnOnWindow(false);
         }
         private void TurnOfPopupWindowWithDelay()
         {
@@ -165,14 +165,14 @@ namespace Assets.Scripts.CL
             {
                 // Subject and class only refresh the results once both are chosen; module and
                 // topic refresh straight away.
-                case LaboratoryFilters.Subject:
+                case StudyTagsFilters.Subject:
                     if(classFilter.Exist) UpdateSearchWindowResults();
                     break;
-                case LaboratoryFilters.Class:
+                case StudyTagsFilters.Class:
                     if (subjectFilter.Exist) UpdateSearchWindowResults();
                     break;
-                case LaboratoryFilters.Module:
-                case LaboratoryFilters.Topic:
+                case StudyTagsFilters.Module:
+                case StudyTagsFilters.Topic:
                     UpdateSearchWindowResults();
                     break;
             }
@@ -195,24 +195,24 @@ namespace Assets.Scripts.CL
         /// Module variants depend on the chosen subject and class, and topic variants on the chosen
         /// module, so a later list narrows as earlier filters are set.
         /// </summary>
-        private void FillList(LaboratoryFilters filterType)
+        private void FillList(StudyTagsFilters filterType)
         {
             currentChosenFilter = filterType;
             switch (filterType)
             {
-                case LaboratoryFilters.Subject:
+                case StudyTagsFilters.Subject:
                     activeTagList = subjectFilter.GetListOfTags();
                     SetNewParentToFilterVariantsWindow(subjectFilter);
                     break;
-                case LaboratoryFilters.Class:
+                case StudyTagsFilters.Class:
                     activeTagList = classFilter.GetListOfTags();
                     SetNewParentToFilterVariantsWindow(classFilter);
                     break;
-                case LaboratoryFilters.Module:
+                case StudyTagsFilters.Module:
                     activeTagList = moduleFilter.GetFilteredListOfTags(subjectFilter.Id, classFilter.Id);
                     SetNewParentToFilterVariantsWindow(moduleFilter);
                     break;
-                case LaboratoryFilters.Topic:
+                case StudyTagsFilters.Topic:
                     activeTagList = topicFilter.GetFilteredListOfTags(moduleFilter.Id);
                     SetNewParentToFilterVariantsWindow(topicFilter);
                     break;
@@ -295,7 +295,7 @@ namespace Assets.Scripts.CL
         /// <summary>
         /// Returns None when no filter carries the given tag.
         /// </summary>
-        public LaboratoryFilters GetTypeOfFilterByTag(string filterTag)
+        public StudyTagsFilters GetTypeOfFilterByTag(string filterTag)
         {
             foreach (LaboratoryFilter filter in laboratoryFilters)
             {
@@ -304,7 +304,7 @@ namespace Assets.Scripts.CL
                     return filter.GetTypeOfHolder();
                 }
             }
-            return LaboratoryFilters.None;
+            return StudyTagsFilters.None;
         }
         /// <summary>
         /// Collects labels, not ids, and only for filters that hold a choice.

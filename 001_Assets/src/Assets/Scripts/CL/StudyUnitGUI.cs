@@ -50,14 +50,14 @@ namespace Assets.Scripts.CL
         protected void OpenDLCStudy(CanvasMode mode, bool withProgressCheck)
         {
             var result = ClDlcRepositoryContainer.Instance.TryFindStudy(data.ID);
-            if (result.success)
+            if (result.isFound)
             {
-                Study study = ClDlcRepositoryContainer.Instance.GetDlcRepository(result.dlcId).StudyById(data.ID).GetStudyWithContentPriority(false, out bool personal);
+                Study study = ClDlcRepositoryContainer.Instance.GetDlcRepository(result.id).StudyById(data.ID).GetStudyWithContentPriority(false, out bool personal);
 
                 if (withProgressCheck)
-                    OpenStudyWithProgressCheck(study, personal, result.dlcId, mode);
+                    OpenStudyWithProgressCheck(study, personal, result.id, mode);
                 else
-                    CanvasCL.Instance.LoadStudyWithMediaCheck(study, personal, result.dlcId, mode);
+                    CanvasCL.Instance.LoadStudyWithMediaCheck(study, personal, result.id, mode);
             }
             else
             {

@@ -189,7 +189,7 @@ namespace Assets.Scripts.CL
                 {
                     noInternetCallback?.Invoke();
                     Debug.LogError("Study was not loaded. No internet connection. Study id: " + studyID);
-                    LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"), onCompletePointer: null, 3f);
+                    LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"), null, 3f);
                     return;
                 }
 
@@ -213,7 +213,7 @@ namespace Assets.Scripts.CL
                             else
                             {
                                 Debug.LogError("Didn't get study: " + studyID + " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
-                                LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details), onCompletePointer: null, delayTime: 3f);
+                                LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details), null, 3f);
                             }
                             
                             onFailedCallback?.Invoke();
@@ -326,7 +326,7 @@ namespace Assets.Scripts.CL
         protected void FailedLoadingStudy()
         {
             StopCoroutine(nameof(UnBlockAfterFailedDownloadStudy));
-            LoadingProgress.instance.RedProgramMessageShow(FAILED_DOWNLOAD_STUDY_CONTENT, onCompletePointer: null, delayTime: 3f);
+            LoadingProgress.instance.RedProgramMessageShow(FAILED_DOWNLOAD_STUDY_CONTENT, null, 3f);
             
             LoadingProgress.isOn = false;
         }
@@ -336,7 +336,7 @@ namespace Assets.Scripts.CL
             // Real time is used, so the wait is not affected by Time.timeScale.
             yield return new WaitForSecondsRealtime(1200f);
             LoadingProgress.isOn = false;
-            LoadingProgress.instance.RedProgramMessageShow(FAILED_DOWNLOAD_STUDY_CONTENT, onCompletePointer: null, delayTime: 3f);
+            LoadingProgress.instance.RedProgramMessageShow(FAILED_DOWNLOAD_STUDY_CONTENT, null, 3f);
             ContentController.Instance.SetActiveDecksAndThemeWindow(true);
         }
     }

@@ -376,7 +376,7 @@ namespace Assets.Scripts.CL
 				}
 			}
 		}
-		public (LinkManager.LinkType, string) GetLinkInfo(int linkID)
+		public (LinkManager.LinkType linkType, string data) GetLinkInfo(int linkID)
 		{
 			if (links.TryGetValue(linkID, out string text))
 			{

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CL.Graph;
 using UnityEngine;
 
 namespace Assets.Scripts.CL

@@ -13,7 +13,7 @@ namespace Assets.Scripts.CL
 
         protected override bool ForXAxis => false;
 
-        protected (bool, TimeDisplay) TryCreateFixedTimeDisplay(float xMaskRatio, float yMaskRatio)
+        protected (bool CanBeCreated, TimeDisplay Display) TryCreateFixedTimeDisplay(float xMaskRatio, float yMaskRatio)
         {
             // Times are looked up only by the Y ratio; X only decides where the readout is drawn.
             List<ValueSliceData> listOfValues = graphComponents.GetSensorFunctionality().GetTimesByYRatio(yMaskRatio);

@@ -12,7 +12,7 @@ namespace Assets.Scripts.CL
         public long RelativeTime;
         public int PointIndex;
 
-        public (GraphRendererBase, NullableTimedValue, long)[] Values;
+        public (GraphRendererBase renderer, NullableTimedValue Value, long time)[] Values;
 
         public TimeSliceData(float timeInSec, long relativeTime, int pointIndex, (GraphRendererBase, NullableTimedValue, long)[] values)
         {

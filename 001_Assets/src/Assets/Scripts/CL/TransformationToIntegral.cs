@@ -45,7 +45,7 @@ namespace Assets.Scripts.CL
             var parentPoints = parentRenderer.GetPointsOnScreen(0);
             // With fewer than 501 points, or packet data, integration starts from zero on the
             // visible points and no history is loaded.
-            if (parentPoints.timesSpan.Count < 501 || parentRenderer.IsPacket)
+            if (parentPoints.times.Count < 501 || parentRenderer.IsPacket)
             {
                 awaitingHistoricalValues = false;
                 return;
@@ -60,10 +60,10 @@ namespace Assets.Scripts.CL
             parentRenderer.ForceSaveValues(() =>
             {
                 // Loads values up to one millisecond past the newest visible time.
-                DataRepository.LoadValuesRequestInfo requestInfo = new DataRepository.LoadValuesRequestInfo(true, parentPoints.timesSpan[^1] + 1,
+                DataRepository.LoadValuesRequestInfo requestInfo = new DataRepository.LoadValuesRequestInfo(true, parentPoints.times[^1] + 1,
                     measurement, parentRenderer.IsForReport);
 
-                DataRepository.Instance.GetValuesForMeasurementWithConditionAsync(sessionID, requestInfo, OnInitialDataReceived);
+                DataRepository.Instance.GetValuesForMeasurementWithConditionAsync(sessionID, requestInfo, OnInitialDataReceived, -1);
             });
         }
 
@@ -76,7 +76,7 @@ namespace Assets.Scripts.CL
                 return;
             }
             var parentPoints = parentRenderer.GetPointsOnScreen(0);
-            var maxTimeForParent = parentPoints.timesSpan[0];
+            var maxTimeForParent = parentPoints.times[0];
             // The history must reach the first visible point, or the integral can't join the
             // visible curve.
             if (times[^1] < maxTimeForParent)
@@ -112,7 +112,7 @@ namespace Assets.Scripts.CL
                 initialValue += integralVal;
             }
 
-            PerformInitialCalculation(parentPoints.timesSpan, parentPoints.valuesSpan, initialValue);
+            PerformInitialCalculation(parentPoints.times, parentPoints.values, initialValue);
             awaitingHistoricalValues = false;
         }
 

@@ -27,7 +27,7 @@ namespace Assets.Scripts.CL
         /// Item1 tells whether anything is attached; in pairs mode it is set while Item2 may stay
         /// null.
         /// </summary>
-        protected (bool, ChosenSensorData) chosenSensorData = (false, null);
+        protected (bool state, ChosenSensorData data) chosenSensorData = (false, null);
         protected abstract BlockType blockType { get; }
 
         protected Func<string, bool> tryAttachLockedSensorFunc;
@@ -403,7 +403,7 @@ namespace Assets.Scripts.CL
                 // ones.
                 await Task.WhenAll(savingTasks);
                 string message = LanguageControl.languagecontrol.GetbyIndex(MEASUREMENTS_EXPORTED_TO_DIR_LABEL) + ": " + chosenPaths[0];
-                LoadingProgress.instance.GreenProgramMessageShow(message, programResponseTime: 2.5f, hideOnTap: false);
+                LoadingProgress.instance.GreenProgramMessageShow(message, delay: 2.5f, convertInputText: false);
                 LoadingProgress.isOn = false;
             });
         }

@@ -37,7 +37,7 @@ namespace Assets.Scripts.CL
         /// Returns the newest packet whose time is at or before the target, or false when there are
         /// no packets or the target is before the first one.
         /// </summary>
-        public override (bool hasValue, SensorTimedPacket packet) TryGetPacketByTime(
+        public override (bool, SensorTimedPacket) TryGetPacketByTime(
             long absTime, 
             long relTime, 
             bool useAbsTime,
@@ -148,7 +148,7 @@ namespace Assets.Scripts.CL
             displayingPacketIndex = packets.Count - 1;
         }
 
-        public override (bool successful, long newMeasuredTimeToFocus) TryScroll(int offsetInEntries)
+        public override (bool, long) TryScroll(int offsetInEntries)
         {
             return offsetInEntries < 0 ? TryScrollToPast() : TryScrollToFuture();
         }

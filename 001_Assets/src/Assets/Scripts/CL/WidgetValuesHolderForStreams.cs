@@ -121,7 +121,7 @@ namespace Assets.Scripts.CL
         /// <summary>
         /// Возвращает массив, состоящий из строго последовательных через msForPoint (!) меток времени-значений
         /// </summary>
-        public override void GetValuesInTimeRange(long startTime, long lastTimeNeeded, long maxTimeTotal, long msForPoint, Action<List<(long time, float? val)>> callback)
+        public override void GetValuesInTimeRange(long startTime, long lastTimeNeeded, long maxTimeTotal, long msForPoint, Action<List<(long, float?)>> callback)
         {
             if (timesAndValuesBuffer.Count == 0)
             {

@@ -29,6 +29,21 @@ namespace Assets.Scripts.CL
         }
 
         public override bool IsPacket => false;
+
+        /// <summary>
+        /// Table values are a stream, never a packet, as for slices in stream mode.
+        /// </summary>
+        public override SensorTimedPacket GetPacketFromPairs()
+        {
+            Debug.LogError("Tried to get packet from table values!");
+            return null;
+        }
+
+        public override (List<long>, List<float?>) GetResampledPacketFromPairs()
+        {
+            Debug.LogError("Tried to get packet from table values!");
+            return (null, null);
+        }
         
         public override string GetCaptionAndUnits()
         {
@@ -105,7 +120,7 @@ namespace Assets.Scripts.CL
             var widgetStorableData = new SensorDataForWidget(GetHashCode().ToString(), 
                 FROM_CUSTOM_TABLE_MARK, -1, false);
             var measurementMetadata = new MeasurementMetadata(id, GetCaption(), units, 
-                GetLabel(), valueRange.x, valueRange.y);
+                GetLabel(), valueRange.x, valueRange.y, 0, 0);
             sensorData = new ChosenSensorData(GraphRendering.ValueTypes.LoadedFromTable,
                 Database.DataRepository.Instance.CurrentSessionID,
                 widgetStorableData, -1, id, measurementMetadata);

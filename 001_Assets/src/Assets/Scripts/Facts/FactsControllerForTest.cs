@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using EdelweissEngine;
 using Assets.Scripts.Home_edition.StatisticsServer;
 using Assets.Scripts.Obolochka.GameStage.Controllers;
 using Assets.Scripts.Facts;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Basic.Sensors;
 
 namespace Assets.Scripts.Naurasha
 {

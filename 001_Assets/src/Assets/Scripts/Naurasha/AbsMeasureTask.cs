@@ -1,4 +1,3 @@
-using Assets.Scripts.Basic.Sensors;
 using System;
 
 namespace Assets.Scripts.Naurasha

@@ -1,5 +1,3 @@
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Naurasha.TaskUIManipulation;
 
 namespace Assets.Scripts.Naurasha {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Assets.Scripts.MP;
 using UnityEngine;
 
 namespace Assets.Scripts.Naurasha {

@@ -1,4 +1,3 @@
-using Assets.Scripts.CheckMode;
 using UnityEngine;
 
 namespace Assets.Scripts.Naurasha {

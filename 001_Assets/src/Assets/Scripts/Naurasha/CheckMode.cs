@@ -31,11 +31,11 @@ namespace Assets.Scripts.Naurasha {
         public static TaskData CreateCheckModeTaskData(string type)
         {
             return new TaskData(type,
-                caption_id: "common_caption_15",
+                label: "common_caption_15",
                 speeches: new[] { "temperature_speech_66", "temperature_speech_67", "temperature_speech_2" },
-                breakerType: Task.TYPE_CHECK_MODE,
-                trackingDataList: new List<double>(),
-                taskBreakersData: new List<TaskBreakerData>());
+                filterType: Task.TYPE_CHECK_MODE,
+                measurementBorders: new List<double>(),
+                breakers: new List<TaskBreakerData>());
         }
 
         protected override void OnStart()

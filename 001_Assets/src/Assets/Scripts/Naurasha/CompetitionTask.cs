@@ -1,4 +1,3 @@
-using Assets.Scripts.Common.Engine;
 
 namespace Assets.Scripts.Naurasha {
     /// <summary>

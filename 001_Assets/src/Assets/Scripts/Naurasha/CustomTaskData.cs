@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Basic.Sensors;
 
 namespace Assets.Scripts.Naurasha
 {
@@ -55,7 +54,7 @@ namespace Assets.Scripts.Naurasha
         public static CustomTaskData GetEmpty() =>
             new CustomTaskData("", STATUS_DRAFT,
                 new TaskData(BASE_ID, "", new string[0], FILTER_TYPE, new List<double>(), new List<TaskBreakerData>()),
-                SettingsController.GameSettings != null ? SettingsController.GameSettings._language : Language.RU, false);
+                SettingsController.GameSettings != null ? SettingsController.GameSettings._language : Language.Russian, false);
         
         /// <summary>
         /// Rebuilds breakers from scratch: none for speech and info types, one for single-measure

@@ -1,4 +1,3 @@
-using Assets.Scripts.Naurasha.Authorization;
 
 namespace Assets.Scripts.Naurasha
 {

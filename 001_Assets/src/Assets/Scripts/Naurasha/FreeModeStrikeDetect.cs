@@ -1,5 +1,3 @@
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Naurasha.TaskUIManipulation;
 using UnityEngine;
 
 namespace Assets.Scripts.Naurasha {

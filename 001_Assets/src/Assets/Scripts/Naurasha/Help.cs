@@ -44,7 +44,7 @@ namespace Assets.Scripts.Naurasha
             // Keeps pages tagged for all builds or for this build, so indexes here differ from
             // pageNum.
             currentBuildData = pages
-                .FindAll(help => help.GetComponent<VersionObject>().Build == Builds.ALL
+                .FindAll(help => help.GetComponent<VersionObject>().Build == Build.All
                     || help.GetComponent<VersionObject>().Build == VersionController.Instance.Build);
             if (VersionController.Instance.RewardInLabs == false)
             {

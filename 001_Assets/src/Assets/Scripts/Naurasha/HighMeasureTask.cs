@@ -1,4 +1,3 @@
-using Assets.Scripts.Common.Engine;
 using UnityEngine;
 
 namespace Assets.Scripts.Naurasha {

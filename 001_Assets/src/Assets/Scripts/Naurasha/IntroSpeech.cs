@@ -1,7 +1,4 @@
 using System;
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Ui.Trees;
-using Assets.Scripts.Ui.Trees.Utils;
 
 namespace Assets.Scripts.Naurasha
 {

@@ -1,9 +1,3 @@
-using Assets.Scripts.Authorization;
-using Assets.Scripts.Common.Collections;
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Puzzle;
-using Assets.Scripts.Ui.Trees;
-using Assets.Scripts.Ui.Trees.Utils;
 using System;
 using UnityEngine;
 

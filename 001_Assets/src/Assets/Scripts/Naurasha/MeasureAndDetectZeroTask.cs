@@ -1,5 +1,3 @@
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Naurasha.TaskControllers;
 using System;
 using UnityEngine;
 

@@ -634,9 +634,9 @@ namespace Assets.Scripts.Naurasha
                 CloseFact();
                 // The theme sprite is loaded from Resources at "image/decks/" plus the location
                 // name, e.g. location "x" loads "image/decks/x".
-                CardsViewController.Instance.SelectTheme(TaskManager.taskManager.Location, Resources.Load<Sprite>("image/decks/" + TaskManager.taskManager.Location));
+                CardsViewController.Instance.SelectTheme(TaskManager.taskManager.Location, Resources.Load<Sprite>("image/decks/" + TaskManager.taskManager.Location), null);
 
-                DeckSelector.SelectDeck(TaskManager.taskManager.Location);
+                DeckSelector.SelectDeck(TaskManager.taskManager.Location, true);
 
                 PauseGame();
             }, () => {

@@ -1,4 +1,3 @@
-using Scripts.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

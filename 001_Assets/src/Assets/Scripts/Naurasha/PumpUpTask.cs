@@ -1,5 +1,3 @@
-using Assets.Scripts.Common.Engine;
-using Assets.Scripts.Naurasha.TaskUIManipulation;
 using System;
 
 namespace Assets.Scripts.Naurasha {

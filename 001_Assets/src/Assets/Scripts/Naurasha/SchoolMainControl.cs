@@ -1,4 +1,3 @@
-using RENSATO.Scripts.Helpers;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

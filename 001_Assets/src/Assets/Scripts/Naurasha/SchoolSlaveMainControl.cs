@@ -1,4 +1,3 @@
-using RENSATO.Scripts.Helpers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

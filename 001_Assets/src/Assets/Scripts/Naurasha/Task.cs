@@ -360,7 +360,7 @@ namespace Assets.Scripts.Naurasha {
             }
 
             EventProcessor.Instance.AddEvent(
-                isSuccessfull ? UserEventType.EventType.Success : UserEventType.EventType.Fail, labelEn,
+                isSuccessfull ? UserEventType.EventType.Succeeded : UserEventType.EventType.Fail, labelEn,
                 eventDatails.GetFinal(exitType.ToString()));
         }
 

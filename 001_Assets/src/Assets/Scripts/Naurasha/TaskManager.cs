@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using MissionBox;
-using Naurasha.MissionBox;
+using static MissionBox;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -13,9 +13,9 @@ namespace Assets.Scripts.Naurasha
     public class TutorHelp : MonoBehaviour
     {
         [SerializeField]
-        private List<HelpData> HelpDatasPages;
+        private List<SchoolHelpData> HelpDatasPages;
         [SerializeField]
-        private List<HelpData> HelpDatas;
+        private List<SchoolHelpData> HelpDatas;
         [SerializeField]
         private GameObject helpPrev;
         [SerializeField]
@@ -59,7 +59,7 @@ namespace Assets.Scripts.Naurasha
             }
         }
 
-        private void ChangeColor(HelpData helpData,Color color)
+        private void ChangeColor(SchoolHelpData helpData,Color color)
         {
             helpData.page.GetComponentInChildren<Text>().color = color;
             var nc = helpData.page.GetComponentInChildren<Toggle>().colors;
@@ -70,7 +70,7 @@ namespace Assets.Scripts.Naurasha
             helpData.page.GetComponentInChildren<Toggle>().colors = nc;
         }
 
-        public void SelectPagesByTags(HelpData currentHelpData)
+        public void SelectPagesByTags(SchoolHelpData currentHelpData)
         {
             // Guards against re-entry: changing isOn below fires toggle callbacks that call back
             // into this method.
@@ -80,12 +80,12 @@ namespace Assets.Scripts.Naurasha
             // so one page always stays selected.
             if (!HelpDatas.Any((helpdata) => helpdata.page.GetComponentInChildren<Toggle>().isOn))
             {
-                HelpData _helpdata = HelpDatas.Find((help) => help.Thispage.activeSelf);
+                SchoolHelpData _helpdata = HelpDatas.Find((help) => help.Thispage.activeSelf);
 
                 _helpdata.page.GetComponentInChildren<Toggle>().isOn = true;
                 ChangeColor(_helpdata, thisPageColor);
                 _helpdata.Thispage.SetActive(true);
-                HelpDatasPages.Find((help) => help.pag == _helpdata.pag).page.SetActive(true);
+                HelpDatasPages.Find((help) => help.pageNum == _helpdata.pageNum).page.SetActive(true);
 
                 return;
             }
@@ -93,20 +93,20 @@ namespace Assets.Scripts.Naurasha
             _runselect = true;
             
             string currenttag = currentHelpData.tag;
-            int currentpag = currentHelpData.pag;
+            int currentpag = currentHelpData.pageNum;
 
             CurrentPage = currentpag;
 
             if (currentHelpData.page.GetComponentInChildren<Toggle>().isOn)
             {
                 ChangeColor(currentHelpData, thisPageColor);
-                HelpDatasPages.Find((data) => {return data.tag == currenttag && data.pag == currentpag;}).page.SetActive(true);
+                HelpDatasPages.Find((data) => {return data.tag == currenttag && data.pageNum == currentpag;}).page.SetActive(true);
                 currentHelpData.Thispage.SetActive(true);
             }
             else
             {
                 ChangeColor(currentHelpData, customColor);
-                HelpDatasPages.Find((data) => {return data.tag == currenttag && data.pag == currentpag;}).page.SetActive(false);
+                HelpDatasPages.Find((data) => {return data.tag == currenttag && data.pageNum == currentpag;}).page.SetActive(false);
                 currentHelpData.Thispage.SetActive(false);
             }
 
@@ -126,16 +126,16 @@ namespace Assets.Scripts.Naurasha
 
             if (CurrentPage != 0)
             {
-                HelpDatas.Find((help) => help.pag == CurrentPage).page.GetComponentInChildren<Toggle>().isOn = false;
-                ChangeColor(HelpDatas.Find((help) => help.pag == CurrentPage), customColor);
-                HelpDatas.Find((help) => help.pag == CurrentPage).Thispage.SetActive(false);
-                HelpDatasPages.Find((help) => help.pag == CurrentPage).page.SetActive(false);
+                HelpDatas.Find((help) => help.pageNum == CurrentPage).page.GetComponentInChildren<Toggle>().isOn = false;
+                ChangeColor(HelpDatas.Find((help) => help.pageNum == CurrentPage), customColor);
+                HelpDatas.Find((help) => help.pageNum == CurrentPage).Thispage.SetActive(false);
+                HelpDatasPages.Find((help) => help.pageNum == CurrentPage).page.SetActive(false);
             }
             
-            HelpDatas.Find((help) => help.pag == page).page.GetComponentInChildren<Toggle>().isOn = true;
-            ChangeColor(HelpDatas.Find((help) => help.pag == page), thisPageColor);
-            HelpDatas.Find((help) => help.pag == page).Thispage.SetActive(true);
-            HelpDatasPages.Find((help) => help.pag == page).page.SetActive(true);
+            HelpDatas.Find((help) => help.pageNum == page).page.GetComponentInChildren<Toggle>().isOn = true;
+            ChangeColor(HelpDatas.Find((help) => help.pageNum == page), thisPageColor);
+            HelpDatas.Find((help) => help.pageNum == page).Thispage.SetActive(true);
+            HelpDatasPages.Find((help) => help.pageNum == page).page.SetActive(true);
 
             CurrentPage = page;
 
@@ -144,7 +144,7 @@ namespace Assets.Scripts.Naurasha
         
         public void ShowHelpWindow(bool state)
         {
-            EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.Open : UserEventType.EventType.Close, "Teachers help");
+            EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.In : UserEventType.EventType.Out, "Teachers help");
             if (state)
             {
                 UpdateNotificationControl.Instance.Show(false);

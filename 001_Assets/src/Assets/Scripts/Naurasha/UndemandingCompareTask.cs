@@ -1,4 +1,3 @@
-using Assets.Scripts.Reactions;
 using UnityEngine;
 
 namespace Assets.Scripts.Naurasha {

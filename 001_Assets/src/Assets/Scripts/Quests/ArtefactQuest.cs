@@ -1,4 +1,3 @@
-using Assets.Scripts.Quests.Data.Npc;
 
 namespace Assets.Scripts.Quests
 {

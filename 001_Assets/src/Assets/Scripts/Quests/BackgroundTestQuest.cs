@@ -1,4 +1,3 @@
-using Assets.Scripts.Stat;
 
 namespace Assets.Scripts.Quests
 {

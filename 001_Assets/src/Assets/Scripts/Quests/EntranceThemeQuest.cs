@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Scripts.Quests.Data.Npc.Conditions;
 
 namespace Assets.Scripts.Quests
 {

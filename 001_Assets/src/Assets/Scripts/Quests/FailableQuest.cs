@@ -1,6 +1,4 @@
-using Assets.Scripts.Game;
 using UnityEngine;
-using GameStagesControllers;
 
 namespace Assets.Scripts.Quests
 {

@@ -1,5 +1,3 @@
-using CanvasMenuGUIAssets.Scripts.Menus.LessonMenu;
-using Constants.AppConstants.GeneralConstants;
 
 namespace Assets.Scripts.Quests
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using GameStagesControllers;
 
 namespace Assets.Scripts.Quests
 {

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Core;
-using Core.StateManagement;
 using UnityEngine;
-using ImplicitCoroutines;
-using Scripts.Quests;
 
 namespace Assets.Scripts.Quests
 {

@@ -1,5 +1,4 @@
 using System;
-using Core.StateManagement;
 
 namespace Assets.Scripts.Quests
 {
@@ -13,7 +12,7 @@ namespace Assets.Scripts.Quests
         {
             PrepareFunction();
         }
-        public void Complete(object result)
+        public void Complete(object result = null)
         {
             CompleteFunction(result);
         }

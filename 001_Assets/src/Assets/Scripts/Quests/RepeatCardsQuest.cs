@@ -1,4 +1,3 @@
-using Core.StateManagement;
 
 namespace Assets.Scripts.Quests
 {

@@ -1,4 +1,3 @@
-using ImplicitCoroutines;
 using UnityEngine;
 
 namespace Assets.Scripts.Quests

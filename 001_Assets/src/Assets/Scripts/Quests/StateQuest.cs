@@ -1,4 +1,3 @@
-using ImplicitCoroutines;
 
 namespace Assets.Scripts.Quests
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using ImplicitCoroutines;
 
 namespace Assets.Scripts.Quests
 {

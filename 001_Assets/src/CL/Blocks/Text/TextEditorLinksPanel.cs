@@ -8,7 +8,7 @@ namespace CL.Blocks.Text
     //Навык 1 уровня
     public class TextEditorLinksPanel : MonoBehaviour
     {
-        [SerializeField] CL.UI.UIMechanics.PopupWindow popupWindow;
+        [SerializeField] CL.UI.UIMechanics.HoverPopupWindow popupWindow;
         [SerializeField] CL.UI.UIMechanics.HoverWatcher hoverButtonWatcher;
         private void Awake()
         {

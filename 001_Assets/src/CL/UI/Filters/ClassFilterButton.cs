@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Scripts.CL;
 using CL.Tags;
+using TALVITOR.Tags;
 
 namespace CL.UI.Filters
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.CL;
 using CL.Tags;
+using TALVITOR.Tags;
 
 namespace CL.UI.Filters
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CL.Authorization;
+using Authorization;
 
 namespace CL.UI.Tabs
 {

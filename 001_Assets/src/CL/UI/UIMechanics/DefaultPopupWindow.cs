@@ -9,7 +9,7 @@ namespace CL.UI.UIMechanics
     //Навык 2 уровня
     public class DefaultPopupWindow : MonoBehaviour
     {
-        [SerializeField] PopupWindow popupWindow;
+        [SerializeField] HoverPopupWindow popupWindow;
         [SerializeField] HoverWatcher hoverButtonWatcher;
         private void Awake()
         {

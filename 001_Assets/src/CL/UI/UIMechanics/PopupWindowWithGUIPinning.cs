@@ -9,7 +9,7 @@ namespace CL.UI.UIMechanics
     /// </para>
     /// </summary>
     //Навык 2 уровня
-    public class PopupWindowWithGUIPinning : PopupWindow
+    public class PopupWindowWithGUIPinning : HoverPopupWindow
     {
         [UnityEngine.SerializeField] Assets.Scripts.CL.ButtonWithExtendedGUIUpdate pinButton;
         private void Awake()

@@ -1,4 +1,3 @@
-using CLCardsAppToServerLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -52,7 +52,7 @@ namespace CardsApp.Lesson.Editor
         protected LessonResponseData CreateNewLesson() => LessonResponseData.CreateNewLesson();
 
         /// <summary>
-        /// Generation runs as a coroutine on data.Data.Mono, so that component must be active.
+        /// Generation runs as a coroutine on data.Mono, so that component must be active.
         /// onDone fires after the queue drains and the lesson is shuffled.
         /// </summary>
         public void Create(DataForGeneration data)
@@ -82,7 +82,7 @@ namespace CardsApp.Lesson.Editor
             // as soon as the queue is empty.
             this.FillQueueGenerationElements();
 
-            this.data.Mono.StartCoroutine(this.GenerateElementsFromQueue());
+            data.Mono.StartCoroutine(this.GenerateElementsFromQueue());
         }
 
         protected virtual void FillQueueGenerationElements()

@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using ClientStructs;
 
 namespace CardsApp.Lesson.Editor
 {

@@ -1,4 +1,3 @@
-using UI.ToolTip;
 
 namespace Scripts.CL.UI
 {

@@ -1,4 +1,3 @@
-using UI.ToolTip;
 using UnityEngine;
 
 namespace Scripts.CL.UI

@@ -1,5 +1,4 @@
 using System;
-using UI.ToolTip;
 using UnityEngine;
 
 namespace Scripts.CL.UI

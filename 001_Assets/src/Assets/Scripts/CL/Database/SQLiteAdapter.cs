@@ -1250,7 +1250,7 @@ namespace Assets.Scripts.CL.Database
         public (bool, string) ExportToCSV(string pathToFile, string outputDir)
         {
             string filename = Path.GetFileNameWithoutExtension(pathToFile);
-            string outputPath = outputDir + "\\" + filename + CSV_EXTENSION;
+            string outputPath = Path.Combine(outputDir, filename + CSV_EXTENSION);
             if (File.Exists(outputPath))
             {
                 return (false, outputPath);

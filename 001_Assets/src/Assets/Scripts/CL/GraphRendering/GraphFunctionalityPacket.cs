@@ -2,7 +2,6 @@ using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ExtensionMethods;
 
 namespace Assets.Scripts.CL.GraphRendering
 {
@@ -196,7 +195,7 @@ namespace Assets.Scripts.CL.GraphRendering
         }
 
 
-        public override (bool success, float relPos) TryFindRelTimeOnGraph(long relTime, int pointIndex)
+        public override (bool, float) TryFindRelTimeOnGraph(long relTime, int pointIndex)
         {
             // Position is taken from the point index alone, over 500 points; index 250 gives 0.5,
             // and relTime plays no part.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.CL.Database;
-using Assets.Scripts.CL.GraphRendering.GraphButtons;
 using CL.Blocks.Graph.GraphConfigurations;
 using CL.GraphRendering.VisualGraphTools.WindowBackgroundTools;
 using UnityEngine;
@@ -429,7 +428,7 @@ namespace Assets.Scripts.CL.GraphRendering
 
         private bool AnyEmptyLiveGraphAttached()
         {
-            return RealGraphRenderers.Any(r => r.Type == GraphSource.LIVE && r.IsEmpty);
+            return RealGraphRenderers.Any(r => r.Type == ValueTypes.Live && r.IsEmpty);
         }
 
         protected override void ToPast()

@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CL.BaseDrawingSettings.Drawers.Structures;
-using CL.FrontEnd.Formulas;
-using CL.FrontEnd.HandlingUnit;
-using CL.FrontEnd.Measure;
-using CL.GraphRendering.Data;
 using CL.GraphRendering.VisualGraphTools.WindowAxisTools;
-using CL.MeasureSession.Data;
 using CL.UI;
 using UnityEngine;
-using CL.UnsortedPartOfProject.Managers;
 
 namespace Assets.Scripts.CL.GraphRendering {
     [RequireComponent(typeof(RectTransform))]

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.CL.GraphRendering.VisualGraphTools.WindowBackgroundTools;
 using CL.GraphRendering;
 using CL.GraphRendering.VisualGraphTools;
 using CL.GraphRendering.VisualGraphTools.WindowBackgroundTools;

@@ -3,8 +3,6 @@ using System.Linq;
 using Assets.Scripts.CL.Database;
 using CL.GraphRendering.VisualGraphTools;
 using CL.GraphRendering.VisualGraphTools.WindowAxisTools;
-using Trees.CL.BasicFeaturesPanel;
-using Trees.CL.GraphRendering;
 using UnityEngine;
 
 namespace Assets.Scripts.CL.GraphRendering
@@ -114,7 +112,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 mappedValues, thickness * CanvasCL.Instance.CanvasScale,
                 rootElement,
                 ConnectedColor,
-                isSloped: isSloped);
+                sloped: isSloped);
             line.Draw(false);
         }
 
@@ -159,6 +157,35 @@ namespace Assets.Scripts.CL.GraphRendering
         public override bool IsShowingLoadedValues
         {
             get { return false; }
+        }
+
+        public override (string, string, bool) GetMeasurementFile()
+        {
+            return DataRepository.Instance.CreateMeasurementFile(GetSessionID(), GetMeasurementIdentifier());
+        }
+
+        /// <summary>
+        /// Stops at the last shown time, as StopMeasurement does, and answers once the values are
+        /// saved.
+        /// </summary>
+        public override void StopOnGettingReport(Action callback)
+        {
+            long stopTime = timesToShow.Count > 0 ? timesToShow.Last() : DateTimeOffset.Now.ToUnixTimeMilliseconds() - 300;
+            valuesHolder.OnStop(callback, stopTime);
+            SwitchPause(new PausedState(this));
+        }
+
+        /// <summary>
+        /// A paused packet graph loads nothing, so only the shown packet is drawn again.
+        /// </summary>
+        public override void ManualUpdateInStoppedMeasurement()
+        {
+            Redraw(false);
+        }
+
+        protected override void ProvokeRedraw()
+        {
+            Redraw(true);
         }
 
         protected override void ResetValuesToShow(bool afterSwitch)

@@ -1,6 +1,5 @@
 using Assets.Scripts.CL.UI;
 using Assets.Scripts.CL.GraphRendering;
-using Assets.Scripts.CL.AnalysisLogic;
 using Assets.Scripts.CL.Database;
 using System;
 using System.Linq;
@@ -38,6 +37,19 @@ namespace Assets.Scripts.CL.GraphRendering
         }
 
         public override bool IsForReport => isForReport;
+
+        public override (string, string, bool) GetMeasurementFile()
+        {
+            return DataRepository.Instance.CreateMeasurementFile(SessionID, measurementIdentifier);
+        }
+
+        /// <summary>
+        /// The stored time span, as for a loaded stream.
+        /// </summary>
+        public override long GetSessionLength()
+        {
+            return savedMeasurementData.MaxTimeTotal - savedMeasurementData.MinTimeTotal;
+        }
 
 
         public override string GetMeasurementIdentifier()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CL.GraphRendering.VisualGraphTools;
 using UnityEngine;
-using VisualGraphTools;
 
 namespace Assets.Scripts.CL.GraphRendering
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Scripts.CL.Database;
 using CL.GraphRendering.VisualGraphTools;
 using CL.GraphRendering.VisualGraphTools.WindowAxisTools;
-using Trees.CL.BasicFeaturesPanel;
 using UnityEngine;
 
 namespace Assets.Scripts.CL.GraphRendering
@@ -281,7 +280,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 mappedValues, thickness * CanvasCL.Instance.CanvasScale,
                 rootElement,
                 ConnectedColor,
-                isSloped: isSloped);
+                sloped: isSloped);
             line.Draw(false);
         }
 

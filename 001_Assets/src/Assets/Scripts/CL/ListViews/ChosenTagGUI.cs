@@ -5,7 +5,7 @@ namespace Assets.Scripts.CL.ListViews
     /// </summary>
     public class ChosenTagGUI : ViewElementGUI<ChosenTagData>
     {
-        protected override void InitGUI()
+        protected override void UpdateGUI()
         {
             labelText.SetText(data.Label);
         }

@@ -10,7 +10,7 @@ namespace Assets.Scripts.CL.ListViews
     where D:class 
     where M:ViewElementGUI<D>
     {
-        [SerializeField] protected ViewElementsSetter viewElementsSetter;
+        [SerializeField] protected ViewElementSetter viewElementsSetter;
 
         public override void SetUpView()
         {

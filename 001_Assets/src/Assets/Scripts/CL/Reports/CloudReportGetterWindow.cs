@@ -8,7 +8,7 @@ using CL.UI.Tabs;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Statistics;
+using static Statistics;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
@@ -188,7 +188,7 @@ namespace Assets.Scripts.CL.Reports
 		        return;
 	        }
 
-	        var request = new CloudReportRequest(studyId, pupilId, period);
+	        var request = new CloudReportRequest(studyId, pupilId, period, 0, 100);
 	        RequestReports(request);
         }
 
@@ -438,12 +438,12 @@ namespace Assets.Scripts.CL.Reports
 			        File.Delete(zipFile);
 		        }
 	        }
-	        DataRepository.Instance.PreloadReportMeasurements(Directory.EnumerateFiles(dirPath).ToList());
+	        DataRepository.Instance.PreloadReportMeasurements(Directory.EnumerateFiles(dirPath).ToList(), false);
 	        foreach (var file in Directory.EnumerateFiles(dirPath).ToList())
 	        {
 		        // Each extracted file is deleted shortly after a delayed quit is pressed, one
 		        // handler per file.
-		        Statistics.Statistics.OnDelayedQuitPressed += () =>
+		        Statistics.OnDelayedQuitPressed += () =>
 		        {
 			        SafeTaskRunner.Run(async () =>
 			        {

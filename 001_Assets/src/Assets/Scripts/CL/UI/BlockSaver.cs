@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using CL.UI;
-using Assets.Scripts.FileManagement;
 
 namespace Assets.Scripts.CL.UI
 {

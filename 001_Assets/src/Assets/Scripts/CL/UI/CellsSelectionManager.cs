@@ -399,6 +399,15 @@ namespace Assets.Scripts.CL.UI
             ResizeUnionCells();
         }
 
+        /// <summary>
+        /// A resize of the widget: the change is not known, so the layouts are always rebuilt.
+        /// </summary>
+        public void OnWindowResized()
+        {
+            layoutGroupOfRows.FindAndRebuildLayoutGroupsImmediate();
+            ResizeUnionCells();
+        }
+
 
 
     }

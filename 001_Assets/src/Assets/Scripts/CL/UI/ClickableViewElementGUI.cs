@@ -4,7 +4,7 @@ namespace Assets.Scripts.CL.UI
     using UnityEngine;
     using UnityEngine.UI;
 
-    public abstract class ClickableViewElementGUI<T> : ViewElementGUI<T> where T : class
+    public abstract class ClickableViewElementGUI<T> : ListViews.ViewElementGUI<T> where T : class
     {
         [SerializeField]
         protected Button button;

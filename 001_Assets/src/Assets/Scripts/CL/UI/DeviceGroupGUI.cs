@@ -8,9 +8,9 @@ namespace Assets.Scripts.CL.UI
         [SerializeField] private Image imageSensor;
 
 
-        protected override void InitGUI()
+        protected override void UpdateGUI()
         {
-            base.InitGUI();
+            base.UpdateGUI();
             // Assigned after base.InitGUI, which sets up the fields shared by all groups.
             imageSensor.sprite = data.SensorImage;
         }

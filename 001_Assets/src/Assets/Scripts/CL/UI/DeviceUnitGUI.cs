@@ -18,9 +18,9 @@ namespace Assets.Scripts.CL.UI
             }
         }
 
-        protected override  void InitGUI()
+        protected override void UpdateGUI()
         {
-            base.InitGUI();
+            base.UpdateGUI();
 
             // Assumes data is set by now, since this dereferences it without a null check.
             cardImage.sprite = data.CardImage;
@@ -38,7 +38,7 @@ namespace Assets.Scripts.CL.UI
 
             if (result)
             {
-                widgetSensorFunctionality.InitSensorWidgetAndStartImmediately(data.DeviceGroupData.Id, data.ID);
+                widgetSensorFunctionality.AttachLiveSensor(new SensorDataForWidget(data.DeviceGroupData.Id, data.ID));
             }
         }
     }

@@ -8,7 +8,7 @@ namespace Assets.Scripts.CL.UI
     /// </summary>
     public abstract class ListView<D, M> : FlexibleSizeDataView<D, M> where M: ViewElementGUI<D> where D : class
     {
-        [SerializeField] protected ViewElementsSetter viewElementsSetter;
+        [SerializeField] protected ViewElementSetter viewElementsSetter;
 
         public override void SetUpView()
         {

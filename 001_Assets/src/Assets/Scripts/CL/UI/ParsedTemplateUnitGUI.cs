@@ -12,7 +12,7 @@ namespace Assets.Scripts.CL.UI
         /// </summary>
         public override void OnClick()
         {
-            CanvasCL.Instance.LoadBlock(data.blockData);
+            CanvasCL.Instance.AddBlockByData(data.blockData);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Assets.Scripts.CL.UI
             // Each new run takes a fresh measurement index and a start time in Unix milliseconds.
             int measurementIndex = WidgetValuesHolder.GetNextMeasurementIndex();
             long nowMilliseconds = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-            measurementInWindow = new MeasurementInWindowInfo(nowMilliseconds, measurementIndex);
+            measurementInWindow = new MeasurementInWindowInfo(nowMilliseconds, measurementIndex, false);
 
             sensorValueDisplayer.SetSensor(chosenSensorData.data, measurementInWindow);
             sensorValueDisplayer.gameObject.SetActive(true);
@@ -227,7 +227,7 @@ namespace Assets.Scripts.CL.UI
             SetWindowElements(sensorName);
         }
 
-        public override (bool isActiveSensor, bool isAttachState) OnSensorStateChanged(ISensor sensor, bool state)
+        public override (bool, bool) OnSensorStateChanged(ISensor sensor, bool state)
         {
             // An empty card tries to take a newly connected locked sensor. The second return value
             // reports that this is an attach case.
@@ -336,6 +336,24 @@ namespace Assets.Scripts.CL.UI
             measurementInWindow.Stop();
 
             return false;
+        }
+
+        /// <summary>
+        /// A card shows one current value, so slices of a graph can't be shown on it.
+        /// </summary>
+        protected override void AssignMeasurementFromPairsHolder(WidgetValuesHolderFromPairs pairsHolder)
+        {
+            Debug.LogError("Slices can't be shown on a sensor card");
+        }
+
+        public override HashSet<string> GetSessionMeasurementIDs()
+        {
+            var result = new HashSet<string>();
+            if (chosenSensorData.state)
+            {
+                result.Add(chosenSensorData.data.Session + chosenSensorData.data.MeasurementIdentifier);
+            }
+            return result;
         }
 
         protected override IEnumerable<IReportableWidgetComponent> GetReportableComponents()

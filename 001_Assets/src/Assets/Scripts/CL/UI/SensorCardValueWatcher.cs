@@ -72,7 +72,7 @@ namespace Assets.Scripts.CL.UI
             // Asks for values from one millisecond before the last stored time, so at most the
             // final sample falls in the window; with a max time of 5000 the filter starts at 4999.
             var info = new DataRepository.LoadValuesRequestInfo(false, maxTime - 1,
-                chosenSensorData.MeasurementIdentifier, isLoadWithTimeFilter: true, -1);
+                chosenSensorData.MeasurementIdentifier, CanvasCL.Mode.Resolve(ModeCheck.IsReport), -1);
 
             // The trailing 1 goes with the single-value request; the callback reads only the first
             // value.
@@ -176,7 +176,7 @@ namespace Assets.Scripts.CL.UI
         /// Needs a values holder to be present, because the measurement identifier is taken from
         /// its metadata.
         /// </summary>
-        public (string path, string name, bool withId) GetMeasurementFile()
+        public (string filePath, string fileName, bool isLocalFile) GetMeasurementFile()
         {
             return DataRepository.Instance.CreateMeasurementFile(chosenSensorData.Session,
                 valuesHolder.MeasurementMetadata.MeasurementIdentifier);

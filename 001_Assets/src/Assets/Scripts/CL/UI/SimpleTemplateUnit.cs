@@ -26,7 +26,8 @@ namespace Assets.Scripts.CL.UI
                     }
                     else
                     {
-                        await CanvasCL.Instance.CreateAndConfigureBlock(block, data.CustomBlockData, data.Label);
+                        await CanvasCL.Instance.CreateAndConfigureBlock(block, data.CustomBlockData, data.Label,
+                            CanvasCL.Instance.IsStudyAvailable ? CanvasCL.Instance.CurrentStudyID : -1);
                     }
 
                     return block;

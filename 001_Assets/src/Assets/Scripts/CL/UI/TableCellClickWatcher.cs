@@ -57,7 +57,7 @@ namespace Assets.Scripts.CL.UI
         {
             // Ctrl+click only extends the selection; it must return before the input field is
             // focused, or it would also start text editing.
-            if (Input.GetKey(KeyCode.LeftControl) && CanvasCL.Instance.CanvasMode == ModePicker.CanvasModes.Edit)
+            if (Input.GetKey(KeyCode.LeftControl) && CanvasCL.Mode.Resolve(ModeCheck.IsEdit))
             {
                 onNewCellSelected.Invoke(this);
                 return;
@@ -88,13 +88,13 @@ namespace Assets.Scripts.CL.UI
             // Scrolling stays off while the pointer is held, so a drag across cells selects them
             // instead of scrolling the canvas.
             CanvasScrollRectController.Instance.TurnOffScrolling();
-            if (CanvasCL.Instance.CanvasMode == ModePicker.CanvasModes.Edit)
+            if (CanvasCL.Mode.Resolve(ModeCheck.IsEdit))
                 cooldownCoroutine = StartCoroutine(CooldownForStartHoldSelecting());
         }
 
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (CanvasCL.Instance.CanvasMode == ModePicker.CanvasModes.Edit)
+            if (CanvasCL.Mode.Resolve(ModeCheck.IsEdit))
                 StopCoroutine(cooldownCoroutine);
             CanvasScrollRectController.Instance.TurnOnScrolling();
         }

@@ -45,17 +45,18 @@ namespace Assets.Scripts.CL.UI
         /// <summary>
         /// Nothing is logged and no tab is changed when the chosen tab refuses to activate.
         /// </summary>
-        protected void SetTabStateAndTurnOffOthers(T mainTabContent)
+        protected bool SetTabStateAndTurnOffOthers(T mainTabContent)
         {
             if (!mainTabContent.TryActivateTab())
             {
-                return;
+                return false;
             }
 
             SendEvent(UserEventType.EventType.OpenTab, $"Open: {mainTabContent} tab");
             // The other tabs are turned off after the new tab is active, so the chosen one is
             // never switched off.
             TurnOffAllTabsExceptChangedTab(mainTabContent);
+            return true;
         }
 
         private void TurnOffAllTabsExceptChangedTab(T changedMainTabContent)

@@ -124,7 +124,7 @@ namespace Assets.Scripts.CL.UI
 					return;
 				}
 
-				LinkManager.Instance.OpenTextTooltipWindow(OnNewTextTooltipConfirmed);
+				LinkManager.Instance.OpenTextTooltipWindow(OnNewTextTooltipConfirmed, false, string.Empty, null);
 			}
 			else
 			{

@@ -1,4 +1,4 @@
-using CanvasCL;
+using static Assets.Scripts.CL.CanvasCL;
 using UnityEngine;
 
 namespace Assets.Scripts.CL.UI

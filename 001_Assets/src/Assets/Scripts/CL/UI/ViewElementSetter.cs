@@ -13,12 +13,20 @@ namespace Assets.Scripts.CL.UI
     /// data.
     /// </summary>
     protected abstract void SetNewElementInView<M, D>(M elementGUI)
-            where M : ViewElementGUI<D>
+            where M : DataHolderGUI<D>
             where D : class;
+        private int amountOfElementsInView;
+
+        /// <summary>
+        /// Rows taken by the elements placed in the last SetUpView, one element a row here.
+        /// </summary>
+        public virtual int GetAmountOfActiveRows() => amountOfElementsInView;
+
         public virtual void SetUpView<M, D>(List<M> viewElements, List<D> dataElements)
-                where M : ViewElementGUI<D>
+                where M : DataHolderGUI<D>
                 where D : class
         {
+            amountOfElementsInView = 0;
             for (int i = 0; i < viewElements.Count; i++)
             {
                 // A view slot past the end of the data list gets null, which clears it and skips
@@ -28,6 +36,7 @@ namespace Assets.Scripts.CL.UI
 
                 if (data != null)
                 {
+                    amountOfElementsInView++;
                     SetNewElementInView<M, D>(viewElements[i]);
                 }
             }

@@ -1,8 +1,8 @@
 using System.IO;
 using System.Net;
-using EdelweissEngine;
 using UnityEngine;
 using static UnityEngine.JsonUtility;
+using Authorization;
 
 #pragma warning disable FT0002
 

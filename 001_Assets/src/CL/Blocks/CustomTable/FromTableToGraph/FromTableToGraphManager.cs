@@ -298,7 +298,9 @@ namespace CL.Blocks.CustomTable.FromTableToGraph
                 "defaultLabel",
                 true,
                 pairs,
-                customTableBlock));
+                customTableBlock,
+                abscissaCells[0].GetCoordinates().Y,
+                orginataCells[0].GetCoordinates().Y));
 
             return true;
         }

@@ -1,0 +1,323 @@
+// Stand-in for the game's web server: answers the start, account, settings, content, feedback and
+// statistics requests over HTTP on 127.0.0.1, keeps what it is sent (in memory, and as files when a
+// data folder is given), and always refuses a licence, a product key, a registration, a token refresh,
+// a trial or a purchase. Nobody can log in, so nothing that needs a user (/game/my) is answered.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+
+namespace GameServer
+{
+    public sealed class GameServerStandIn
+    {
+        public const string UPDATES_BUCKET = "/updates/";
+
+        public const string UNAUTHORIZED = "class net.example.util.exceptions.statuses.UnauthorizedException";
+
+        /// <summary>
+        /// One request as the server got it.
+        /// </summary>
+        public sealed class Received
+        {
+            public string Method;
+            public string Path;
+            public string Query;
+            public string Body;
+            public string Authorization;
+        }
+
+        private sealed class StoredSettings
+        {
+            public string Settings;
+            public string Save;
+            public long ServerTime;
+        }
+
+        private static readonly string[] RefusedPaths =
+        {
+            "/pub/persons/login", "/pub/refresh", "/pub/create/token", "/game/apply/", "/game/purchase/", "/game/dlc/gift"
+        };
+
+        private readonly string dataFolder;
+        private readonly ConcurrentQueue<Received> received = new ConcurrentQueue<Received>();
+        private readonly ConcurrentDictionary<string, string> content = new ConcurrentDictionary<string, string>();
+        private StoredSettings storedSettings;
+        private readonly ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)> builds =
+            new ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)>();
+        private HttpListener listener;
+        private Task loop;
+        private int fileNumber;
+
+        /// <summary>
+        /// The content version the server reports (/game/quests/version...).
+        /// </summary>
+        public int ContentVersion { get; set; } = 1;
+
+        public int DictionaryVersion { get; set; } = 1;
+
+        public int Port { get; private set; }
+
+        public string BaseUrl => "http://127.0.0.1:" + Port;
+
+        public IReadOnlyList<Received> Requests => received.ToArray();
+
+        public GameServerStandIn(string dataFolder = null)
+        {
+            this.dataFolder = dataFolder;
+        }
+
+        /// <summary>
+        /// What a GET of this path (without the query) answers, e.g. a content file.
+        /// </summary>
+        public void SetContent(string path, string json) => content[path] = json;
+
+        /// <summary>
+        /// A build in the updates bucket (/updates/), with its S3 tags (product, appVersion, os...).
+        /// </summary>
+        public void AddBuild(string key, DateTime lastModified, IDictionary<string, string> tags) => builds[key] = (lastModified, tags);
+
+        public void Start(int port)
+        {
+            Port = port;
+            listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            loop = Task.Run(Listen);
+        }
+
+        public void Stop()
+        {
+            listener?.Stop();
+            listener?.Close();
+            try
+            {
+                loop?.Wait(2000);
+            }
+            catch (AggregateException)
+            {
+            }
+            listener = null;
+        }
+
+        private async Task Listen()
+        {
+            while (listener != null && listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                _ = Task.Run(() => Handle(context));
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            var request = context.Request;
+            string body;
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                body = reader.ReadToEnd();
+            }
+
+            var item = new Received
+            {
+                Method = request.HttpMethod,
+                Path = request.Url.AbsolutePath,
+                Query = request.Url.Query,
+                Body = body,
+                Authorization = request.Headers["Authorization"]
+            };
+            received.Enqueue(item);
+            Keep(item);
+
+            int status;
+            string answer;
+            try
+            {
+                (status, answer) = Answer(item);
+            }
+            catch (Exception e)
+            {
+                (status, answer) = (400, Envelope("error", e.Message));
+            }
+
+            var bytes = Encoding.UTF8.GetBytes(answer);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = answer.StartsWith("<") ? "application/xml" : "application/json";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.OutputStream.Close();
+        }
+
+        private (int, string) Answer(Received item)
+        {
+            string path = item.Path;
+
+            if (RefusedPaths.Any(path.StartsWith) || path.Contains("login") || path.Contains("register"))
+            {
+                return (401, Envelope("error", UNAUTHORIZED));
+            }
+
+            if (path == "/game/my")
+            {
+                return (401, Envelope("error", UNAUTHORIZED));
+            }
+
+            if (item.Method == "GET")
+            {
+                // The connection check of a build pointed at this machine.
+                if (path == "/")
+                {
+                    return (200, Envelope("ok", ""));
+                }
+
+                if (path.StartsWith(UPDATES_BUCKET))
+                {
+                    return Bucket(path.Substring(UPDATES_BUCKET.Length), item.Query);
+                }
+
+                if (content.TryGetValue(path, out var stored))
+                {
+                    return (200, stored);
+                }
+
+                if (path.StartsWith("/game/quests/version"))
+                {
+                    return (200, Version("content version", ContentVersion));
+                }
+
+                if (path == "/game/course/dictionary/version")
+                {
+                    return (200, Version("dictionary version", DictionaryVersion));
+                }
+
+                if (path == "/game/course/dictionary/all")
+                {
+                    return (200, "{\"version\":" + DictionaryVersion + ",\"expressions\":[]}");
+                }
+
+                if (path.StartsWith("/game/settings/"))
+                {
+                    return (200, GetSettings(path));
+                }
+
+                return (404, Envelope("error", "not found: " + path));
+            }
+
+            if (item.Method == "POST" && path == "/game/settings")
+            {
+                return (200, SaveSettings(item));
+            }
+
+            // Feedback, sensors, key restore, statistics records...: kept, and acknowledged.
+            return (200, item.Method == "PUT" ? "" : Envelope("ok", ""));
+        }
+
+        /// <summary>
+        /// /game/settings/[product/]serverTime: the settings last uploaded (one user, as nobody can
+        /// log in), new when uploaded at or after the device's serverTime (its last sync plus one).
+        /// </summary>
+        private string GetSettings(string path)
+        {
+            var parts = path.Substring("/game/settings/".Length).Split('/', StringSplitOptions.RemoveEmptyEntries);
+            long deviceTime = parts.Length > 0 && long.TryParse(parts[parts.Length - 1], out long t) ? t : 0;
+
+            var answer = new JsonObject();
+            var stored = storedSettings;
+            if (stored != null)
+            {
+                answer["settings"] = stored.Settings;
+                answer["save"] = stored.Save;
+                answer["serverTime"] = stored.ServerTime;
+                answer["isNew"] = stored.ServerTime >= deviceTime;
+            }
+            else
+            {
+                answer["settings"] = "";
+                answer["save"] = "";
+                answer["serverTime"] = Now();
+                answer["isNew"] = false;
+            }
+
+            return answer.ToJsonString();
+        }
+
+        private string SaveSettings(Received item)
+        {
+            var request = JsonNode.Parse(item.Body);
+            storedSettings = new StoredSettings
+            {
+                Settings = (string)request?["settings"],
+                Save = (string)request?["save"],
+                ServerTime = Now()
+            };
+            return Envelope("ok", "");
+        }
+
+        /// <summary>
+        /// The S3 answers the update check reads: the object listing, and an object's tags.
+        /// </summary>
+        private (int, string) Bucket(string key, string query)
+        {
+            XNamespace s3 = "http://s3.amazonaws.com/doc/2006-03-01/";
+            if (key.Length == 0)
+            {
+                var listing = new XElement(s3 + "ListBucketResult", new XElement(s3 + "Name", "updates"),
+                    builds.Select(build => new XElement(s3 + "Contents",
+                        new XElement(s3 + "Key", build.Key),
+                        new XElement(s3 + "LastModified", build.Value.Item1.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)),
+                        new XElement(s3 + "ETag", "\"" + build.Key.GetHashCode().ToString("x8") + "\""),
+                        new XElement(s3 + "Size", 0),
+                        new XElement(s3 + "StorageClass", "STANDARD"))));
+                return (200, listing.ToString());
+            }
+
+            if (query == "?tagging" && builds.TryGetValue(key, out var found))
+            {
+                var tagging = new XElement(s3 + "Tagging", new XElement(s3 + "TagSet",
+                    found.Item2.Select(tag => new XElement(s3 + "Tag", new XElement(s3 + "Key", tag.Key), new XElement(s3 + "Value", tag.Value)))));
+                return (200, tagging.ToString());
+            }
+
+            return (404, "<Error><Code>NoSuchKey</Code></Error>");
+        }
+
+        private void Keep(Received item)
+        {
+            if (string.IsNullOrEmpty(dataFolder))
+            {
+                return;
+            }
+
+            Directory.CreateDirectory(dataFolder);
+            int number = Interlocked.Increment(ref fileNumber);
+            string name = $"{number:D5}-{item.Method}{item.Path.Replace('/', '_')}.txt";
+            File.WriteAllText(Path.Combine(dataFolder, name), item.Method + " " + item.Path + item.Query + "\n\n" + item.Body);
+        }
+
+        private static long Now() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
+        private static string Version(string id, int version) =>
+            "{\"_id\":\"" + id + "\",\"version\":" + version.ToString(CultureInfo.InvariantCulture) + "}";
+
+        private static string Envelope(string value, string details) =>
+            new JsonObject { ["value"] = value, ["details"] = details, ["delay"] = 0 }.ToJsonString();
+    }
+}
