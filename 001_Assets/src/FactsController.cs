@@ -1017,8 +1017,8 @@ public class FactsController : Persistable, IUploadedContentRepository
     {
         SaveController saveController = SaveController.Instance;
         CardsData card = saveController.GameDataContainer.GetCard(fact._id);
-        // A state only moves forward, except that Listened and higher can always be written (a forgotten card listened again). A
-        // card with no save entry is ignored.
+        // A state only moves forward, except that Listened and higher can always be written, so a
+        // forgotten card listened again is Listened once more. A card with no save entry is ignored.
         if (card == null || (cardsState < CardsState.Listened && cardsState <= card.state))
         {
             return;

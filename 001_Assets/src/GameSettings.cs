@@ -113,7 +113,7 @@ public class GameSettings
     /// One more than the highest number ending the ids of the custom texts of this type, so a new
     /// id never repeats an old one ("custom_label_4" gives 5; none gives 1).
     /// </summary>
-    public int GetTextIndex(TaskEditor.TextType type)
+    public int GetTextIndex(Enum type)
     {
         int max = 0;
         foreach (var text in customTexts.Where(text => text.type == type.ToString() && text._id != null))

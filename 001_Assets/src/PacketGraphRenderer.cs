@@ -20,7 +20,7 @@ public abstract class PacketGraphRenderer : GraphRendererReal
 
     protected void AfterValuesMappedDrawAll()
     {
-        UpdatePointsAndDrawLine(forceUpdatePoints: false);
+        UpdatePointsAndDrawLine(false);
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ public abstract class PacketGraphRenderer : GraphRendererReal
     {
         // Live graphs search only among live packets; recorded ones search the whole session.
         bool useLiveSearch = Type == ValueTypes.Live;
-        var sessionReady = valuesHolder.TryGetPacketByTime(absTime: absTime, relTime: relTime, isLiveSearch: useLiveSearch, isStartScrollSearch:false, searchPacketOnlyInLivePackets: useLiveSearch);
+        var sessionReady = valuesHolder.TryGetPacketByTime(absTime: absTime, relTime: relTime, useAbsTime: useLiveSearch, saveIndex: false, isLive: useLiveSearch);
         if(sessionReady.Item1 == false)
             return;
         
@@ -151,7 +151,7 @@ public abstract class PacketGraphRenderer : GraphRendererReal
         bool useLiveSearch = Type == ValueTypes.Live;
         // Live search is always on here, and isStartScrollSearch marks this as a scroll start,
         // unlike TryUpdatePacketByTime.
-        var sessionReady = valuesHolder.TryGetPacketByTime(absTime: absTime, relTime: -1, isLiveSearch: true, isStartScrollSearch:true, searchPacketOnlyInLivePackets: useLiveSearch);
+        var sessionReady = valuesHolder.TryGetPacketByTime(absTime: absTime, relTime: -1, useAbsTime: true, saveIndex: true, isLive: useLiveSearch);
         if(sessionReady.Item1 == false)
             return;
         

@@ -4,7 +4,6 @@ using System;
 
 using static UnityEngine.SceneManagement.SceneManager;
 using static UnityEngine.GameObject;
-using static UnityEngine.PlayerPrefs;
 using static UnityEngine.Screen;
 using static UnityEngine.Object;
 using Newtonsoft.Json;

@@ -319,7 +319,7 @@ public class SettingsController : EncodedPersistable
     public List<string> GetLocalVoiceOver()
     {
         return gameSettings.customTexts
-                        .Where(expression => expression.type == TextType.speech.ToString())
+                        .Where(expression => expression.type == "speech")
                         .Select(expression => expression._id)
                         .ToList();
     }

@@ -118,6 +118,9 @@ public class VersionController : MonoBehaviour
     /// </summary>
     public bool LoginPasswordProduct => MainProduct == global::StatisticsProduct.naurasha_home;
 
+    /// <summary>
+    /// The enum knows one desktop platform: every desktop player (Linux too) counts as Windows.
+    /// </summary>
     public Platform Platform
     {
         get

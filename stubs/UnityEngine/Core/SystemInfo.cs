@@ -63,7 +63,7 @@ namespace UnityEngine
         public static string deviceModel => ReadFirst("/sys/class/dmi/id/product_name") ?? "PC";
         public static string deviceName => Environment.MachineName;
         public static DeviceType deviceType => DeviceType.Desktop;
-        public static string operatingSystem => RuntimeInformation.OSDescription;
+        public static string operatingSystem => RuntimeInformation.OSDescription + (Environment.Is64BitOperatingSystem ? " 64bit" : "");
         public static int processorCount => Environment.ProcessorCount;
         public static string processorType => CpuInfo("model name") ?? RuntimeInformation.ProcessArchitecture.ToString();
 

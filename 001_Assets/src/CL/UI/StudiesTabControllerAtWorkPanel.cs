@@ -170,7 +170,7 @@ namespace CL.UI
 
         private bool NeedModeratorGroups()
         {
-            return Statistics.statistics.UserModerator;
+            return Authorization.OfflineLicenseController.IsUserModerator;
         }
 
         private void TryInitModeratorGroups()

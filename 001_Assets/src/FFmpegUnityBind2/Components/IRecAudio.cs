@@ -1,4 +1,3 @@
-using FFmpegUnityBind2.Components.RecAudio;
 using FFmpegUnityBind2.Internal;
 using UnityEngine;
 

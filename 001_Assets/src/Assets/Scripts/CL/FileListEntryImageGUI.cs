@@ -33,7 +33,7 @@ namespace Assets.Scripts.CL
         /// </summary>
         private async void SetImage(string id)
         {
-            var picture = await Assets.Scripts.CL.PictureRepository.Instance.TryGetCustomImageAndPutToCache(id, image);
+            var picture = await global::PictureRepository.Instance.TryGetCustomImageAndPutToCache(id, image);
             image.sprite = picture.sprite;
         }
 

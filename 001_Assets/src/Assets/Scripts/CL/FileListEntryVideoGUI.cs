@@ -40,7 +40,7 @@ namespace Assets.Scripts.CL
         /// </summary>
         private async void SetPreview()
         {
-            var videoPath = Assets.Scripts.CL.PictureRepository.Instance.FullPathToCustomFile(data.fileID);
+            var videoPath = global::PictureRepository.Instance.FullPathToCustomFile(data.fileID);
 
             var (inCache, cachedPreview) = PictureRepository.Instance.GetFromCache(data.fileID, previewImage);
             if (inCache)

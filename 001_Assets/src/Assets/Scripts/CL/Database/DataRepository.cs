@@ -100,7 +100,7 @@ namespace Assets.Scripts.CL.Database
         /// </summary>
         /// <param name="measurementIdentifier"></param>
         /// <returns></returns>
-        public static (int, SensorDataForWidget, long) DecodeMeasurementIdentifier(string measurementIdentifier)
+        public static (int measurementIndex, SensorDataForWidget sensorData, long measurementStartTime) DecodeMeasurementIdentifier(string measurementIdentifier)
         {
             // Index 0 is always empty because the identifier starts with "_", so fields begin at
             // index 1; a sensor code containing "_" would shift every later field.

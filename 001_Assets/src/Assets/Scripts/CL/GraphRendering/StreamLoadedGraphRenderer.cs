@@ -168,7 +168,7 @@ namespace Assets.Scripts.CL.GraphRendering
             DataRepository.Instance.GetValuesForMeasurementAsync(SessionID, measurementIdentifier,
                                                                  OnGotInitialDataForScrollingWithDiscretization,
                                                                  firstTimeToGetFromDB, lastTimeToGetFromDB,
-                                                                 IsForReport);
+                                                                 IsForReport, -1);
         }
         /// <summary>
         /// Callback for the database fetch. It condenses raw samples into fixed-time buckets and
@@ -191,7 +191,7 @@ namespace Assets.Scripts.CL.GraphRendering
             
             var (discretizedTimes, discretizedValues) = DiscretizeValuesByTimestamps(times, values,
                                                                                      numberOfBuckets,
-                                                                                     lastTimeToAdd);
+                                                                                     lastTimeToAdd, false);
             if (discretizedTimes.Count == 0)
             {
                 Debug.LogError($"Discretized zero values");

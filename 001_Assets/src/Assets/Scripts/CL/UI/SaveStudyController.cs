@@ -730,7 +730,7 @@ namespace Assets.Scripts.CL.UI
             public void Init()
             {
                 saveStudyController.clDLCs = DLCsRepository.Instance
-                    .GetDlcsForProducts(StatisticsProduct.cl_school)[StatisticsProduct.cl_school];
+                    .GetDlcsForProducts(new[] { StatisticsProduct.cl_school })[StatisticsProduct.cl_school];
                 saveStudyController.clDLCs.Insert(0, "");
                 saveStudyController.addDlcDropdown.ClearOptions();
                 saveStudyController.addDlcDropdown.AddOptions(saveStudyController.clDLCs);
@@ -781,7 +781,7 @@ namespace Assets.Scripts.CL.UI
             public void Init()
             {
                 saveStudyController.clDLCs = DLCsRepository.Instance
-                    .GetDlcsForProducts(StatisticsProduct.cl_school)[StatisticsProduct.cl_school];
+                    .GetDlcsForProducts(new[] { StatisticsProduct.cl_school })[StatisticsProduct.cl_school];
                 saveStudyController.clDLCs.Insert(0, "");
                 saveStudyController.addDlcDropdown.ClearOptions();
                 saveStudyController.addDlcDropdown.AddOptions(saveStudyController.clDLCs);
