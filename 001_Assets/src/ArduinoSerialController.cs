@@ -50,18 +50,27 @@ public class ArduinoSerialController : MonoBehaviour
         stopThread = false;
         serialReadThread = new Thread(Communicate);
         serialReadThread.Start();
-        ports = SerialPort.GetPortNames();
+        ports = PortNames();
     }
 
     /// <summary>
-    /// Must run on the main thread; it aborts the read thread and starts a fresh one with a new
+    /// The serial ports to scan for the robot.
+    /// </summary>
+    protected virtual string[] PortNames()
+    {
+        return SerialPort.GetPortNames();
+    }
+
+    /// <summary>
+    /// Must run on the main thread; it stops the read thread and starts a fresh one with a new
     /// port scan.
     /// </summary>
     void Restart()
     {
         OnDeviceDisconnected?.Invoke();
         port.Close();
-        serialReadThread.Abort();
+        stopThread = true;
+        serialReadThread.Join();
         Connect();
     }
 
@@ -90,9 +99,9 @@ public class ArduinoSerialController : MonoBehaviour
         {
             try
             {
-                // Four-character names such as COM3 open as is; longer names need the
-                // device-namespace prefix.
-                if (portName.Length == 4)
+                // Four-character names such as COM3 and device paths such as /dev/ttyACM0 open as
+                // is; longer Windows names need the device-namespace prefix.
+                if (portName.Length == 4 || portName.StartsWith("/"))
                 {
                     port = new SerialPort(portName, baudRate);
                 }
@@ -123,7 +132,7 @@ public class ArduinoSerialController : MonoBehaviour
         }
         // Pause before rescanning so a missing robot does not spin the thread at full speed.
         Thread.Sleep(300);
-        ports = SerialPort.GetPortNames();
+        ports = PortNames();
 
         return false;
     }

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Debug = UnityEngine.Debug;
 
 public class ArtecController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Assets.Scripts.ModelData.Service;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -14,6 +14,6 @@ public class CodeRunEventDetails : SimpleEventDetails
     public void AddOccasion(CodeRunOccasion occasion)
     {
         occasions.Add(occasion);
-        SetDuration();
+        SetDuration(float.NaN);
     }
 }

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using Authorization;
 using Newtonsoft.Json;
-using cyrovio.Server.Data;
 using static Statistics;
-using Statistics.Events.Server;
 using UnityEngine;
 
 /// <summary>

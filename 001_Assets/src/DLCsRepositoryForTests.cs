@@ -31,7 +31,7 @@ public class DLCsRepositoryForTests : DLCsRepository
     public override void DownLoad()
     {
         DrasavoProduct[] dlcs = JsonConvert.DeserializeObject<DrasavoProduct[]>(
-            StatisticsForTest.statisticsForTest.SendGet(StatisticsForTest.statisticsForTest.BASE_URL + _GET_ALL_DLC));
+            StatisticsForTest.statisticsForTest.SendGet(StatisticsForTest.statisticsForTest.BASE_URL + GET_ALL_DLC));
 
         foreach (DrasavoProduct dlc in dlcs)
         {

@@ -1,4 +1,3 @@
-using Assets.Lib.GAF.Core.Scripts.MicroJSON;
 
 /// <summary>
 /// Check mode for free experiment, where there is no task list to manage.

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UniRx;
 
 /// <summary>
 /// Tracks content queued for download, whether from pictures, speech or DLC names.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FMSolution.FMDetector;
 
 public class JapanSchoolMissionControl : MissionControl
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -59,7 +60,7 @@ public class LessonRequestCustomFilesSettings : OnlyHddSavable
             // The first saved string naming every key of this editor is its entry.
             var saved = SettingsController.Instance.OnlyHddObjectsAfterParse
                 .First(str => Keys.All(name => str.Contains(Key(name))));
-            var values = Statistics.DecodeResponse(saved);
+            var values = JObject.Parse(saved);
             foreach (var name in Keys)
                 activation[Key(name)] = (bool?)values[Key(name)] ?? true;
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
+using Newtonsoft.Json.Linq;
 
 public class LessonRequestImagesSettings : OnlyHddSavable
 {
@@ -87,9 +88,9 @@ public class LessonRequestImagesSettings : OnlyHddSavable
             // throws and the catch enables everything.
             var str = objects.First(st => st.Contains(myImages) && st.Contains(programImages) && st.Contains(myVideos));
 
-            var myImagesValue = Statistics.DecodeResponse(str)[myImages];
-            var programVideosValue = Statistics.DecodeResponse(str)[programImages];
-            var myVideosValue = Statistics.DecodeResponse(str)[myVideos];
+            var myImagesValue = JObject.Parse(str)[myImages];
+            var programVideosValue = JObject.Parse(str)[programImages];
+            var myVideosValue = JObject.Parse(str)[myVideos];
 
             // A missing key gives null, and a null flag defaults to shown.
             ActivationImages[myImages] = (bool?)myImagesValue ?? true;

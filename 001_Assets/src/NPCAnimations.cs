@@ -180,8 +180,7 @@ public class NPCAnimations : MonoBehaviour, ITalking, IAnimated {
 
 	public void StartMove( Action callback = null ) {
 		if ( npcBodyManager != null ) {
-			if ( npcBodyManager.StartPositionNPC == GravityFloat.StartPosition.Down ||
-				npcBodyManager.StartPositionNPC == GravityFloat.StartPosition.Free ) {
+			if ( npcBodyManager.StartPositionNPC == GravityFloat.StartPosition.Down ) {
 				StartCoroutine( Fall( callback ) );
 			}
 			else {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Threading;
-using InterfaseSerialization;
 using System;
 using System.IO;
 using System.Collections.Generic;

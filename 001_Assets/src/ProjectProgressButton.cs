@@ -14,7 +14,7 @@ public class ProjectProgressButton : MonoBehaviour
     public static readonly string[] arcadeLoading = { "quest_label_28", "quest_label_29", "quest_label_30" };
 
     private GameData.ProjectState _projectState;
-    private bool IsEnabled => _projectState != GameData.ProjectState.Locked;
+    private bool IsEnabled => _projectState != GameData.ProjectState.None;
 
     /// <summary>
     /// Called once at start so the state is right before any thing is added.

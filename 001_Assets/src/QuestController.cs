@@ -1305,7 +1305,7 @@ public class QuestController : MonoBehaviour
     public void AddArtifact(ArtifactType artifactType, GameObject partOfArtifact)
     {
         Action onQuestComplete = null;
-        ExecuteInRunningQuests<ArtefactQuest>(quest => onQuestComplete = quest.GetArtefact(artifactType));
+        ExecuteInRunningQuests<ArtefactQuest>(quest => onQuestComplete = quest.GetArtefact(artifactType, 1));
         switch (artifactType)
         {
             case ArtifactType.Four:

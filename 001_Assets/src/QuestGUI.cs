@@ -232,7 +232,7 @@ public class QuestGUI : MonoBehaviour
         return Name;
 	}
 
-    public void SetCurrentQuestLabel(string label)
+    public void SetCurrentQuestLabel(string label = null)
     {
         if (!ShowQuestLabel)
         {

@@ -1,4 +1,3 @@
-using GAF.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

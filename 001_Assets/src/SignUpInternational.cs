@@ -15,6 +15,7 @@ using UnityEngine.UI;
 /// </summary>
 public class SignUpInternational : MonoBehaviour, ISignUP
 {
+    public static SignUpInternational Instance => ISignUP.Instance as SignUpInternational;
     [Header("Login window")] [SerializeField]
     protected GameObject loginWindow;
 

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 public class SignUpWithKeyOnly : MonoBehaviour, ISignUP
 {
+    public static SignUpWithKeyOnly Instance => ISignUP.Instance as SignUpWithKeyOnly;
     [SerializeField] protected InputField productKeyField;
     [SerializeField] protected CheckboxOnOff checkboxProductKey;
     [SerializeField] protected Button okButton;

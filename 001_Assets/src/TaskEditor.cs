@@ -7,6 +7,7 @@ using UniRx.Async;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Assets.Scripts.Naurasha;
 
 public class TaskEditor : MonoBehaviour
 {
@@ -496,11 +497,11 @@ public class TaskEditor : MonoBehaviour
             yield break;
         }
 
-        // Waits while the game data controller still reports this location as not ready.
+        // Waits while the location repository has not loaded this location's data yet.
         // TaskManager.Init must not run on data that is still loading.
         yield return new CustomWaitForBoolean(() =>
         {
-            return !GameDataController.gameDataComtroller.ReadinessControllerById(TaskManager.taskManager.Location);
+            return LocationRepository.Instance.CurrentController(TaskManager.taskManager.Location).LocationData == null;
         });
         MissionControl.missionControl.UnPauseGame();
         SpeechCashe.speechCashe.Stop();

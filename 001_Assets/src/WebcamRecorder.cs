@@ -22,7 +22,7 @@ public class WebcamRecorder : MonoBehaviour
     public void StartCapturing(WebCamTexture webCamTexture, Action onFinish, bool audio = true)
     {
         // The audio source is always the microphone.
-        fFmpegRec.StartREC(RecAudioSource.Mic, webCamTexture, onFinish, Handlers);
+        fFmpegRec.StartREC(FFmpegUnityBind2.Components.RecAudioSource.Mic, webCamTexture, onFinish, Handlers);
     }
 
     public void StopCapturing(bool audio = true)

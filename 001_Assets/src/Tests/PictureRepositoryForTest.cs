@@ -56,7 +56,7 @@ namespace Tests
         /// </summary>
         protected override void TryAddToWaiting(MongoDbData data)
         {
-            var updateResourceKey = UpdateResourceKey.PictureKey(ChangeExtensionToPNG(data._id));
+            var updateResourceKey = UpdateResourceKey.PictureKey(ChangeExtensionToPNG(data._id)).id;
 
             if (WaitingForUpdate.ContainsKey(updateResourceKey)
                 && WaitingForUpdate[updateResourceKey].version >= data.version)
@@ -95,15 +95,15 @@ namespace Tests
         {
             return urlPairs.items
                 .Where(pair => !string.IsNullOrEmpty(pair.Value) && !string.IsNullOrEmpty(pair.Key) &&
-                    WaitingForUpdate.ContainsKey(UpdateResourceKey.PictureKey(pair.Key)) &&
+                    WaitingForUpdate.ContainsKey(UpdateResourceKey.PictureKey(pair.Key).id) &&
                     (
                         !FromResourcesPictureList.Dictionary.ContainsKey(pair.Key) ||
-                        FromResourcesPictureList.Dictionary[pair.Key] < WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key)].version
+                        FromResourcesPictureList.Dictionary[pair.Key] < WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key).id].version
                         ) &&
                         (
                         !PictureExistHdd(pair.Key) ||
                         !PictureList.Dictionary.ContainsKey(pair.Key) ||
-                        PictureList.Dictionary[pair.Key] < WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key)].version
+                        PictureList.Dictionary[pair.Key] < WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key).id].version
                         )
 
                 )
@@ -127,7 +127,7 @@ namespace Tests
 
             // Entries with no pending update are dropped and the rest continue with the attempt
             // count reset.
-            if (!WaitingForUpdate.ContainsKey(UpdateResourceKey.PictureKey(pair.Key)))
+            if (!WaitingForUpdate.ContainsKey(UpdateResourceKey.PictureKey(pair.Key).id))
             {
                 Debug.Log("Not found key in waitingForUpdate: " + pair.Key);
                 pictures.Remove(pair);
@@ -150,9 +150,9 @@ namespace Tests
                 {
                     // The version is recorded before the pending entry is removed, since it is
                     // read from that entry.
-                    UpdatePictureInEntities(pair.Key, WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key)].version);
+                    UpdatePictureInEntities(pair.Key, WaitingForUpdate[UpdateResourceKey.PictureKey(pair.Key).id].version);
 
-                    WaitingForUpdate.Remove(UpdateResourceKey.PictureKey(pair.Key));
+                    WaitingForUpdate.Remove(UpdateResourceKey.PictureKey(pair.Key).id);
                     pictures.Remove(pair);
                     DownloadPictures(pictures);
                 }
@@ -177,9 +177,9 @@ namespace Tests
             try
             {
                 // An empty pictures path means the current directory.
-                var basePath = string.IsNullOrEmpty(PicturesPath) ? "." + Path.DirectorySeparatorChar : PicturesPath;
-                var fullBase = Path.GetFullPath(basePath);
-                var fullPath = Path.GetFullPath(path);
+                var basePath = string.IsNullOrEmpty(PicturesPath) ? "." + System.IO.Path.DirectorySeparatorChar : PicturesPath;
+                var fullBase = System.IO.Path.GetFullPath(basePath);
+                var fullPath = System.IO.Path.GetFullPath(path);
                 return fullPath.Length > fullBase.Length && fullPath.StartsWith(fullBase, System.StringComparison.Ordinal);
             }
             catch (System.Exception)

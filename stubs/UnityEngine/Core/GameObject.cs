@@ -87,6 +87,7 @@ namespace UnityEngine
             if (typeof(EventSystems.UIBehaviour).IsAssignableFrom(componentType) || typeof(Canvas).IsAssignableFrom(componentType))
                 UseRectTransform();
             var c = (Component)Activator.CreateInstance(componentType, true);
+            SerializedDefaults.Fill(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))

@@ -76,6 +76,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => m_Parameters[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Parameters[id] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public float GetFloat(int id) => Get<float>(id);
 

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.CL;
-using Assets.Scripts.CL.Studies;
 
 namespace CL.Studies
 {

@@ -1,5 +1,4 @@
 using Assets.Scripts.CL;
-using Assets.Scripts.CL.Studies;
 using UnityEngine;
 using UnityEngine.UI;
 

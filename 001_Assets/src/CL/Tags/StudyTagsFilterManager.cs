@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Scripts.CL;
 using CL.UI.Filters;
 using UnityEngine;
+using TALVITOR.Tags;
 
 namespace CL.Tags
 {

@@ -57,7 +57,7 @@ namespace CL.UI
         {
             // Already signed in: load studies at once; otherwise wait until the username check
             // reports back.
-            if (Statistics.statistics.IsAuthorized)
+            if (Authorization.AuthorizationController.Instance.IsAuthorized)
             {
                 GetStudiesOnAuth(true, true);
                 return;

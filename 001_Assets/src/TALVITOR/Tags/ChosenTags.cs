@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using UnityEngine;
-using static TALVITOR.Tags.DataStore;
 
 namespace TALVITOR.Tags
 {

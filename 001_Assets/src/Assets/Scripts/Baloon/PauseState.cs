@@ -21,9 +21,9 @@ namespace Assets.Scripts.Baloon
             Freeze();
 
             BaloonGUIControl.Instance.Show(
-                playButtonEnable: true,
-                cardsButtonEnabled: !(AirBaloonController.instance.Helth <= 0),
-                pauseButtonEnabled: true
+                showRestart: true,
+                showPlay: !(AirBaloonController.instance.Helth <= 0),
+                showCancel: true
             );
         }
 
@@ -56,7 +56,7 @@ namespace Assets.Scripts.Baloon
             {
                 NPC ira = QuestController.GetNPC("IRA");
                 if (ira.IsTalkingQueueEmpty)
-                    ira.SayQuest();
+                    ira.SayQuest(null);
             }
         }
 

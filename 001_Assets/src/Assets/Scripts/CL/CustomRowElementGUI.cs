@@ -343,7 +343,7 @@ namespace Assets.Scripts.CL
             data.CellActions.AddOrRemoveCellFromGatherer(this);
         }
 
-        public Assets.Scripts.CL.UI.CellCoordinates GetCoordinates()
+        public CellCoordinates GetCoordinates()
         {
             return data.RowElementInfo.CellCoordinates;
         }

@@ -21,7 +21,7 @@ namespace Assets.Scripts.Facts
         /// </summary>
         public int DownloadForTest(string jsonPath)
         {
-            var всеПродукты = StatisticsForTest.statisticsForTest.AllLoggedInProducts.ToArray();
+            var всеПродукты = Authorization.AuthorizationController.Instance.AllLoggedInProducts.ToArray();
             var factsObject = new FactsObject(){items = new List<Fact>()};
             for (int i = 0; i < всеПродукты.Length; i++)
             {
@@ -39,7 +39,7 @@ namespace Assets.Scripts.Facts
 			var newFacts = JsonConvert.SerializeObject(factsObject);
 
             Parse(newFacts);
-            JSONRepository.Instance.Save(Json, jsonPath);
+            JSONRepository.Instance.Save(Json, jsonPath, TextAsset);
             IsUpdated = true;
             return factsObject.items.Count;
         }

@@ -1,3 +1,4 @@
+using Authorization;
 
 namespace Assets.Scripts.Naurasha
 {

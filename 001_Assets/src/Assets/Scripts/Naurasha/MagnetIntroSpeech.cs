@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Authorization;
 
 namespace Assets.Scripts.Naurasha {
     public class MagnetIntroSpeech : IntroSpeech {

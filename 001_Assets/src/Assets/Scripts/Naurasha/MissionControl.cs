@@ -1,7 +1,4 @@
-using RENSATO.Scripts.Helpers;
-using RENSATO.Scripts.Tools;
 using System;
-using UniRx;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;

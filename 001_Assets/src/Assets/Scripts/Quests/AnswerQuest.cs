@@ -26,7 +26,7 @@ namespace Assets.Scripts.Quests
         {
             // A failed answer ends the quest only while this quest is the highest-priority one.
             // Otherwise the failure is ignored here.
-            if (resultStatus == TestResult.Status.Fail)
+            if (resultStatus == TestResult.Status.Failed)
             {
                 if (QuestController.Instance.GetHighPriorityQuestContainer().Quest.Id == Id)
                 {

@@ -30,7 +30,7 @@ namespace Assets.Scripts.Quests
             // Can go below zero when count exceeds the remainder; completion still fires.
             if (RemainCollectQuantity <= 0)
             {
-                return () => Npc.React(QuestData.Condition.Responce.Win, () => CompletePriorityQuest(null));
+                return () => Npc.React(0, () => CompletePriorityQuest(null));
             }
 
             return null;

@@ -49,7 +49,7 @@ namespace Assets.Scripts.Quests
                 // Unsubscribing first stops later updates from completing the quest twice.
                 UnSubscribe();
                 QuestController.ShutUpEveryoneNPC();
-                Npc.React(0, () => CompletePriorityQuest());
+                Npc.React(0, () => CompletePriorityQuest(null));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Assets.Scripts.Quests
         {
             if (CheckCurrentValue())
             {
-                Npc.React(0, () => CompletePriorityQuest());
+                Npc.React(0, () => CompletePriorityQuest(null));
             }
             else
             {

@@ -27,7 +27,7 @@ namespace Assets.Scripts.Quests
             // Uses <= so extra pickups past zero still complete the quest.
             if (RemainCollectQuantity <= 0)
             {
-                Npc.React(0, () => CompletePriorityQuest()); 
+                Npc.React(0, () => CompletePriorityQuest(null)); 
             }
         }
     }

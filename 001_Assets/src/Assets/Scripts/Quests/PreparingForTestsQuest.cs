@@ -32,7 +32,7 @@ namespace Assets.Scripts.Quests
             if (ReadinessOfUser)
             {
                 QuestController.Instance.StopWaitingTerminators(this);
-                CompletePriorityQuest();
+                CompletePriorityQuest(null);
                 Quest.enoughCardsQuantity = false;
                 return true;
             }

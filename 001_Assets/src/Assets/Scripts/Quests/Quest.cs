@@ -10,7 +10,7 @@ namespace Assets.Scripts.Quests
     {
         public QuestData Data { get; protected set; }
         public NPC Npc { get; private set; }
-        public virtual QuestData.Reward RewardFromCondition { get { return null; } }
+        public virtual QuestData.Reward RewardFromCondition { get { return default; } }
 
         protected Action<Action, Quest> onComplete;
         protected Action<Action, Quest> onFailQuest;

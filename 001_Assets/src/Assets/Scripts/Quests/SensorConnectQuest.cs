@@ -44,7 +44,7 @@ namespace Assets.Scripts.Quests
             
             Debug.LogError($"Completed SensorConnectQuest");
             UnSubscribe();
-            Npc.React();
+            Npc.React(0);
             base.CompletePriorityQuest(null);
         }
 
@@ -78,7 +78,7 @@ namespace Assets.Scripts.Quests
             }
             
             UnSubscribe();
-            Npc.React();
+            Npc.React(0);
             base.CompleteQuest(null);
         }
 

@@ -132,7 +132,7 @@ namespace Assets.Scripts.Quests
                 questComplete = false;
                 return;
             }
-            if (resultStatus == TestResult.Status.CompleteSuccess)
+            if (resultStatus == TestResult.Status.Passed)
             {
                 AddTestToCompleteList(testData._id);
                 var writeCompleteQuestData = true;

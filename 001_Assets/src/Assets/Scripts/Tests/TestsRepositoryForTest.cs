@@ -19,7 +19,7 @@ namespace Assets.Scripts.Tests
         /// </summary>
         public int DownloadForTest(string jsonPath)
         {
-            var всеПродукты = StatisticsForTest.statisticsForTest.AllLoggedInProducts.ToArray();
+            var всеПродукты = Authorization.AuthorizationController.Instance.AllLoggedInProducts.ToArray();
             var testsObject = new TestsObject(){items = new System.Collections.Generic.List<TestData>()};
             var countProducts = всеПродукты.Length;
             for (int i = 0; i < всеПродукты.Length; i++)
@@ -42,7 +42,7 @@ namespace Assets.Scripts.Tests
             var newTests = JsonUtility.ToJson(testsObject);
 
             Parse(newTests);
-            JSONRepository.Instance.Save(Json, jsonPath);
+            JSONRepository.Instance.Save(Json, jsonPath, TextAsset);
             IsUpdated = true;
             return testsObject.items.Count;
         }

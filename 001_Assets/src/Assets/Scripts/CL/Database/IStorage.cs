@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UniRx;
 using Assets.Scripts.CL.GraphRendering;
 using UniRx.Async;
 

@@ -190,8 +190,8 @@ namespace Assets.Scripts.CL.UI
             DecreaseBackgroundHeight();
             // Clears the time and value texts of the last row before removing it, so the shared
             // models keep no stale readings.
-            SetTimeText(CountOfFillingRows - 1, "");
-            ClearValueTexts(CountOfFillingRows - 1);
+            SetTimeText(CountOfFillingRows, "");
+            ClearValueTexts(CountOfFillingRows);
             DeleteLastRow();
         }
 

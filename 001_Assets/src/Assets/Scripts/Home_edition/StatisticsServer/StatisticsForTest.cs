@@ -27,19 +27,13 @@ namespace Assets.Scripts.Home_edition.StatisticsServer
             SetBaseUrl();
 
             ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
-            // In offline mode the certificate callback is still set but no license controller is
-            // created and authorization is left unchanged.
-            if (isOffline == true)
-            {
-                return;
-            }
-            _licenseController = new OfflineLicenseController( Application.persistentDataPath );
-            IsAuthorized = true;
+            // The licence is checked and authorization set by AuthorizationController, as in the
+            // program.
         }
 
         /// <summary>
-        /// Returns false if creating the license controller throws a null reference; otherwise
-        /// marks the session authorized.
+        /// Returns false if reading the licences of dataPath throws a null reference; otherwise
+        /// whether AuthorizationController has authorized the session.
         /// </summary>
         public bool SetupForTest(string[] buildProducts, bool isJapan, string dataPath)
         {
@@ -56,21 +50,18 @@ namespace Assets.Scripts.Home_edition.StatisticsServer
                     break;
             }
 
-            HardwareId = SerializeSystemInfo.GetId();
-            products = buildProducts;
-
             ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
 
             try
             {
-                _licenseController = new OfflineLicenseController(dataPath);
+                new OfflineLicenseController(dataPath);
             }
             catch (System.NullReferenceException)
             {
                 return false;
             }
 
-            return IsAuthorized = true;
+            return AuthorizationController.Instance.IsAuthorized;
         }
 
         /// <summary>
@@ -81,7 +72,7 @@ namespace Assets.Scripts.Home_edition.StatisticsServer
             var url = !targetUrl.Contains("http") ? GetFullUrl(targetUrl) : targetUrl;
             try
             {
-                var request = GetRequestWithAuth(url);
+                var request = GetRequestWithAuth(url, null);
 
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {

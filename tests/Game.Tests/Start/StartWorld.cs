@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Authorization;
+using GameServer;
+using Player;
+using UnityEngine;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// A fresh engine, a data folder of its own and the game server stand-in on a free port of
+    /// 127.0.0.1; the app-wide singletons of the start are built on request, as the Preloader
+    /// scene holds them.
+    /// </summary>
+    internal sealed class StartWorld : IDisposable
+    {
+        private const string DATA_VARIABLE = "UNITY_STUB_DATA";
+
+        private readonly string previousData;
+        private readonly string dataFolder;
+
+        public GameServerStandIn Server { get; }
+        public int Port { get; }
+
+        public StartWorld()
+        {
+            EngineLoop.Reset();
+            previousData = Environment.GetEnvironmentVariable(DATA_VARIABLE);
+            dataFolder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable(DATA_VARIABLE, dataFolder);
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Server = new GameServerStandIn();
+            Server.Start(Port);
+        }
+
+        /// <summary>
+        /// Main-thread calls, language, build, server address, files, events, authorization and
+        /// settings, as the Preloader scene's object holds them.
+        /// </summary>
+        public GameObject Singletons(BuildConfig buildConfig = BuildConfig.Taldania)
+        {
+            var root = new GameObject("Singletons");
+            root.SetActive(false);
+            root.AddComponent<MainThreadInvoker>();
+            var language = root.AddComponent<LanguageControl>();
+            PreloaderScene.Set(language, "language", Language.Russian);
+            PreloaderScene.Set(language, "languageIdentifierXML", new TextAsset(""));
+            PreloaderScene.Set(root.AddComponent<VersionController>(), "buildConfig", buildConfig);
+            var statistics = root.AddComponent<Statistics>();
+            PreloaderScene.Set(statistics, "server", Statistics.Server.Localhost);
+            PreloaderScene.Set(statistics, "serverAddressType", Statistics.ServerAddressType.Http);
+            PreloaderScene.Set(statistics, "serverPort", Port.ToString());
+            root.AddComponent<JSONRepository>();
+            root.AddComponent<EventProcessor>();
+            root.AddComponent<AuthorizationController>();
+            PreloaderScene.Set(root.AddComponent<SettingsController>(), "_customAsset", new TextAsset("{}"));
+            root.SetActive(true);
+            return root;
+        }
+
+        /// <summary>
+        /// Runs frames (and lets the background requests go on) until done, for at most the time
+        /// given.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done, int milliseconds = 10000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!done())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                EngineLoop.Frame();
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable(DATA_VARIABLE, previousData);
+            try
+            {
+                Directory.Delete(dataFolder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
