@@ -10,7 +10,7 @@ public class AuthTutorKeyboardListener : KeyboardListener
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             actionDone = true;
-            TeachersController.Instance.CloseCurrentWindow();
+            TeachersController.Instance.CloseLoginWindow();
         }
         else
         {

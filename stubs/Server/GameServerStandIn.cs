@@ -1,6 +1,6 @@
 // Stand-in for the game's web server: answers the start, account, settings, content, feedback and
-// statistics requests over HTTP on 127.0.0.1, keeps what it is sent (in memory, and as files when a
-// data folder is given), and always refuses a licence, a product key, a registration, a token refresh,
+// statistics requests and the school edition's lessons, lesson search and classes over HTTP on 127.0.0.1,
+// keeps what it is sent (in memory, and as files when a data folder is given), and always refuses a licence, a product key, a registration, a token refresh,
 // a trial or a purchase. Nobody can log in, so nothing that needs a user (/game/my) is answered.
 using System;
 using System.Collections.Concurrent;
@@ -51,6 +51,10 @@ namespace GameServer
         private readonly string dataFolder;
         private readonly ConcurrentQueue<Received> received = new ConcurrentQueue<Received>();
         private readonly ConcurrentDictionary<string, string> content = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<long, JsonObject> lessons = new ConcurrentDictionary<long, JsonObject>();
+        private readonly ConcurrentDictionary<long, JsonObject> classes = new ConcurrentDictionary<long, JsonObject>();
+        private readonly ConcurrentDictionary<long, HashSet<long>> pupils = new ConcurrentDictionary<long, HashSet<long>>();
+        private long lastId;
         private StoredSettings storedSettings;
         private readonly ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)> builds =
             new ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)>();
@@ -180,6 +184,11 @@ namespace GameServer
                 return (401, Envelope("error", UNAUTHORIZED));
             }
 
+            if (!content.ContainsKey(path) && Cards(item) is { } cards)
+            {
+                return cards;
+            }
+
             if (item.Method == "GET")
             {
                 // The connection check of a build pointed at this machine.
@@ -216,6 +225,12 @@ namespace GameServer
                 if (path.StartsWith("/game/settings/"))
                 {
                     return (200, GetSettings(path));
+                }
+
+                // The tags of the content: those set with SetContent, else none.
+                if (path == "/game/course/tags")
+                {
+                    return (200, "{\"_id\":\"tags\",\"version\":" + ContentVersion + ",\"items\":[]}");
                 }
 
                 return (404, Envelope("error", "not found: " + path));
@@ -272,6 +287,122 @@ namespace GameServer
         }
 
         /// <summary>
+        /// The school edition's lessons and classes, kept as one user's (nobody can log in): a lesson or
+        /// class sent is stored under a new id and answered back; the search answers the stored public
+        /// lessons whose title holds the label and that have the author and every theme, tag and option
+        /// asked for; a class, and the school, list the pupils added by id (their names are never sent).
+        /// Null for any other request.
+        /// </summary>
+        private (int, string)? Cards(Received item)
+        {
+            string call = item.Method + " " + item.Path;
+            JsonNode request = null;
+            JsonNode Request() => request ??= JsonNode.Parse(item.Body);
+            long id = long.TryParse(item.Path.Substring(item.Path.LastIndexOf('/') + 1), out long last) ? last : -1;
+
+            if (call == "POST /game/lesson" || call == "PUT /game/lesson/" + id && lessons.ContainsKey(id))
+            {
+                var lessonContent = Request()["content"].DeepClone();
+                id = item.Method == "POST" ? Interlocked.Increment(ref lastId) : id;
+                lessonContent["id"] = id;
+                lessons[id] = new JsonObject
+                {
+                    ["id"] = id, ["author"] = "", ["school"] = "", ["updated"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
+                    ["personal"] = (bool?)Request()["personal"] ?? false, ["origin"] = "", ["forks"] = 0, ["views"] = 0, ["content"] = lessonContent
+                };
+                return (200, Ok(lessons[id].DeepClone()));
+            }
+
+            if (call == "GET /game/lessons/" + id && lessons.TryGetValue(id, out var lesson))
+            {
+                return (200, Ok(lesson.DeepClone()));
+            }
+
+            if (call == "PUT /game/lessons/search")
+            {
+                string label = (string)Request()["label"] ?? "";
+                string author = (string)Request()["author"] ?? "";
+                int limit = (int?)Request()["limit"] ?? 0;
+                var found = lessons.Values.OrderBy(stored => (long)stored["id"]).Where(stored =>
+                        !(bool)stored["personal"]
+                        && ((string)stored["content"]["label"] ?? "").Contains(label, StringComparison.OrdinalIgnoreCase)
+                        && (author.Length == 0 || (string)stored["author"] == author)
+                        && new[] { "themes", "tags", "options" }.All(filter =>
+                            Strings(Request()[filter]).All(wanted => Strings(stored["content"][filter]).Contains(wanted, StringComparer.OrdinalIgnoreCase))))
+                    .Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
+                return (200, new JsonArray(found.Select(stored => stored.DeepClone()).ToArray()).ToJsonString());
+            }
+
+            if (call == "GET /game/classes")
+            {
+                return (200, Ok(new JsonArray(classes.Values.OrderBy(stored => (long)stored["id"]).Select(stored => stored.DeepClone()).ToArray())));
+            }
+
+            if (call == "POST /game/classes")
+            {
+                id = Interlocked.Increment(ref lastId);
+                classes[id] = new JsonObject { ["id"] = id, ["name"] = (string)Request()["name"], ["properties"] = new JsonObject(), ["school"] = "", ["teacher"] = "" };
+                pupils[id] = new HashSet<long>();
+                return (200, Ok(classes[id].DeepClone()));
+            }
+
+            if (call == "PUT /game/classes" && classes.TryGetValue((long)Request()["id"], out var renamed))
+            {
+                renamed["name"] = (string)Request()["name"];
+                return (200, Envelope("ok", ""));
+            }
+
+            if (call == "PUT /game/classes/students" && pupils.TryGetValue((long)Request()["classId"], out var added))
+            {
+                lock (added)
+                {
+                    added.UnionWith(Strings(Request()["students"]).Select(long.Parse));
+                }
+                return (200, Envelope("ok", ""));
+            }
+
+            if (call == "GET /game/classes/students/" + id && pupils.TryGetValue(id, out var listed))
+            {
+                lock (listed)
+                {
+                    return (200, Pupils(listed.ToArray()));
+                }
+            }
+
+            // The school's pupils: those added to its classes.
+            if (call == "GET /game/school/students")
+            {
+                return (200, Pupils(pupils.Values.SelectMany(members => { lock (members) { return members.ToArray(); } }).Distinct()));
+            }
+
+            if (call == "GET /game/classes/del/" + id && classes.TryRemove(id, out _))
+            {
+                pupils.TryRemove(id, out _);
+                return (200, Envelope("ok", ""));
+            }
+
+            var parts = item.Path.Split('/');
+            if (item.Path.StartsWith("/game/classes/students/del/") && parts.Length == 7 && pupils.TryGetValue(id, out var left))
+            {
+                lock (left)
+                {
+                    left.Remove(long.Parse(parts[5]));
+                }
+                return (200, Envelope("ok", ""));
+            }
+
+            return null;
+        }
+
+        private static string Pupils(IEnumerable<long> ids) =>
+            new JsonArray(ids.OrderBy(pupil => pupil).Select(pupil => (JsonNode)new JsonObject
+            {
+                ["id"] = pupil, ["name"] = "", ["username"] = "", ["info"] = new JsonObject { ["schools"] = new JsonArray(), ["teachers"] = new JsonArray() }
+            }).ToArray()).ToJsonString();
+
+        private static IEnumerable<string> Strings(JsonNode array) => array?.AsArray().Select(node => node?.ToString()) ?? Enumerable.Empty<string>();
+
+        /// <summary>
         /// The S3 answers the update check reads: the object listing, and an object's tags.
         /// </summary>
         private (int, string) Bucket(string key, string query)
@@ -316,6 +447,9 @@ namespace GameServer
 
         private static string Version(string id, int version) =>
             "{\"_id\":\"" + id + "\",\"version\":" + version.ToString(CultureInfo.InvariantCulture) + "}";
+
+        private static string Ok(JsonNode data) =>
+            new JsonObject { ["value"] = "ok", ["details"] = "", ["delay"] = 0, ["data"] = data }.ToJsonString();
 
         private static string Envelope(string value, string details) =>
             new JsonObject { ["value"] = value, ["details"] = details, ["delay"] = 0 }.ToJsonString();

@@ -40,7 +40,8 @@ namespace Game.Tests.Baloon
         }
 
         private const string LEVELS = "{\"items\":[" +
-            "{\"_id\":\"forest_1\",\"type\":\"light\",\"label\":\"level_label_1\",\"stage\":3,\"location\":\"forest\",\"creators\":[]}," +
+            "{\"_id\":\"forest_1\",\"type\":\"light\",\"label\":\"level_label_1\",\"stage\":3,\"location\":\"forest\",\"creators\":[" +
+            "{\"_id\":\"c1\",\"target\":\"shell\"},{\"_id\":\"c2\",\"target\":\"shell\"},{\"_id\":\"c3\",\"target\":\"cloud\"}]}," +
             "{\"_id\":\"forest_2\",\"type\":\"manual\",\"label\":\"level_label_2\",\"stage\":4,\"location\":\"forest\",\"creators\":[]}]}";
 
         /// <summary>
@@ -233,6 +234,111 @@ namespace Game.Tests.Baloon
             {
                 SensorsController.ManagedInstance.HardStopReading();
             }
+        }
+
+        private const string STAGES = "{\"_id\":\"station\",\"items\":[{\"position\":3,\"item\":{\"_id\":\"s3\",\"openQuests\":[]," +
+            "\"endQuest\":\"\",\"tags\":[\"forest\"],\"orderMin\":0,\"orderMax\":10}}]}";
+
+        private const string SCENE = "{\"_id\":\"Baloon\",\"npcs\":[],\"items\":[{\"_id\":\"shell\",\"fromStage\":1,\"toStage\":9}]}";
+
+        private const string FACTS = "{\"items\":[" +
+            "{\"_id\":\"owl\",\"label\":\"fact_owl\",\"type\":\"FACT\",\"order\":2,\"tags\":[\"forest\"],\"resources\":[],\"slides\":[]}," +
+            "{\"_id\":\"fox\",\"label\":\"fact_fox\",\"type\":\"FACT\",\"order\":5,\"tags\":[\"forest\"],\"resources\":[],\"slides\":[]}," +
+            "{\"_id\":\"whale\",\"label\":\"fact_whale\",\"type\":\"FACT\",\"order\":5,\"tags\":[\"sea\"],\"resources\":[],\"slides\":[]}]}";
+
+        private static Text NewText(string name, Transform parent = null)
+        {
+            var text = new GameObject(name).AddComponent<Text>();
+            if (parent != null)
+            {
+                text.transform.SetParent(parent);
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// The quest line's stages, its facts, and the balloon scene whose items the levels place.
+        /// </summary>
+        private void Content()
+        {
+            new GameObject("Quests").AddComponent<QuestController>();
+            new GameObject("Pictures").AddComponent<PictureRepository>();
+            var stages = Build<GameStages>("Stages", ("id", "station"), ("_textAsset", new TextAsset(STAGES)));
+            Build<GameStagesControllersContainer>("Stage lines", ("listNamedPersistables", new List<NamedPersistable> { stages }));
+            var scene = Build<QuestSceneController>("Scene", ("id", "Baloon"), ("_textAsset", new TextAsset(SCENE)));
+            Build<SceneControllersContainer>("Scenes", ("listNamedPersistables", new List<NamedPersistable> { scene }));
+            var facts = Build<FactsController>("Facts");
+            EngineLoop.Frame();
+            facts.Parse(FACTS);
+            QuestController.Instance.SetCurrentStageId("station");
+        }
+
+        [Fact]
+        public void ALevelsItemsAreThoseItsCreatorsPlaceOfTheScenesItems()
+        {
+            world.Singletons(BuildConfig.Obolochka);
+            Build<SaveController>("Save", ("productNames", new List<string> { "vnr" }));
+            Build<LevelRepository>("Levels").Parse(LEVELS);
+            Content();
+
+            var items = LevelController.FindItemsForLevel(LevelRepository.Instance.GetLevelData("forest_1"));
+
+            Assert.Equal("shell", Assert.Single(items)._id);
+            Assert.Equal(2, items[0].version);
+            Assert.Empty(LevelController.FindItemsForLevel(LevelRepository.Instance.GetLevelData("forest_2")));
+        }
+
+        /// <summary>
+        /// A level's button on the map: its title, the facts of its stage and how many of them the
+        /// player owns, the best time and the attempts, and each item with how many were collected.
+        /// </summary>
+        [Fact]
+        public void ALevelsButtonOnTheMapShowsThePlayersProgressOnIt()
+        {
+            // The button is filled on the engine's thread, as in the game; the item's picture is
+            // loaded in the background.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Obolochka);
+            var save = Build<SaveController>("Save", ("productNames", new List<string> { "vnr" }));
+            Build<LevelRepository>("Levels").Parse(LEVELS);
+            Content();
+            var progress = save.LevelProgress("forest_1");
+            progress.type = "0:1:05.20";
+            progress.version = 3;
+            progress.itemsAtLevel.Add(new ItemsAtLevel("shell", 1));
+
+            var card = new GameObject("Item card");
+            var collected = NewText("Collected", card.transform);
+            NewText("Available", card.transform);
+            var picture = new GameObject("Picture");
+            picture.AddComponent<Image>();
+            picture.transform.SetParent(card.transform);
+            var cardGui = card.AddComponent<ItemCollectMapGUI>();
+            PreloaderScene.Set(cardGui, "window", card);
+            PreloaderScene.Set(cardGui, "resourceImage", picture.AddComponent<ResourceImage>());
+            PreloaderScene.Set(cardGui, "collectedCount", collected);
+            PreloaderScene.Set(cardGui, "availableCount", card.transform.GetChild(1).GetComponent<Text>());
+            PreloaderScene.Set(card.AddComponent<Window>(), "window", card);
+            var itemsView = Build<CollectItemMapView>("Items", ("taskPrefab", card), ("prevButton", new GameObject("Previous")),
+                ("nextButton", new GameObject("Next")), ("emptyItems", new GameObject("No items")), ("viewElements", new List<DataBinded>()));
+
+            var facts = NewText("Facts");
+            var owned = NewText("Owned facts");
+            var best = NewText("Best time");
+            var tries = NewText("Attempts");
+            var button = Build<LevelSelectGUI>("Level 1", ("window", new GameObject("Level window")), ("id", NewText("Id")), ("label", NewText("Label")),
+                ("completeFacts", owned), ("facts", facts), ("bestTimeLevel", best), ("tryingFlight", tries), ("collectItemMapView", itemsView));
+
+            button.SetData(LevelRepository.Instance.GetLevelData("forest_1"));
+
+            Assert.Equal("2", facts.text);
+            Assert.Equal("0", owned.text);
+            Assert.Equal("0:1:05.20", best.text);
+            Assert.Equal("3", tries.text);
+            var shown = itemsView.DataElements.Cast<ItemCollectMapGUI.ItemCollectData>().Single();
+            Assert.Equal("shell", shown.idImage);
+            Assert.Equal(1, shown.collectedCountItem);
+            Assert.Equal(2, shown.availableCountItem);
         }
 
         private static Image BarImage(IndicatorBar bar) =>

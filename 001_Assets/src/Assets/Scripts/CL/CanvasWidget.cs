@@ -30,6 +30,7 @@ namespace Assets.Scripts.CL
 
         [SerializeField]
         protected bool isSecurityBlock = false;
+        public bool IsSecurityBlock { get { return isSecurityBlock; } }
 
         [SerializeField]
         protected ShowInReport showInReport;

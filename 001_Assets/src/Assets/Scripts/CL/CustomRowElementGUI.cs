@@ -316,7 +316,7 @@ namespace Assets.Scripts.CL
             DeactivateChosenState();
         }
 
-        private void TurnOffCellInteractionWatcher()
+        public void TurnOffCellInteractionWatcher()
         {
             this.cellInteractionWatcher.gameObject.SetActive(false);
         }

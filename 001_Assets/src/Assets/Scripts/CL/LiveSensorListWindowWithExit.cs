@@ -21,7 +21,7 @@ namespace Assets.Scripts.CL
         {
             // Each callback closes the window after handing on the result, so one choice always
             // ends the selection.
-            sensorListBuilder.SetCallbackOnChoosingSensor(attachedSensorDatas,
+            sensorListBuilder.SetCallbackOnChoosingSensorAndInitList(attachedSensorDatas,
                 (SensorDataForWidget data) =>
                 {
                     chosenSensorCallback.Invoke(data);

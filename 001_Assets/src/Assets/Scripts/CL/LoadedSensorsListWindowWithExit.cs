@@ -75,7 +75,7 @@ namespace Assets.Scripts.CL
                 for (int i = sessions.Count - 2; i >= 0; i--)
                 {
                     listOfSessionsEntries.Add(
-                        new SessionEntryUIData(new SessionEntryData(sessions[i]), ChoseNewMeasurementSession));
+                        new SessionEntryUIData(new SessionEntryData(sessions[i]), gui => { ChoseNewMeasurementSession(gui); return System.Threading.Tasks.Task.CompletedTask; }));
                 }
             }
             else Debug.LogError("No sessions to show");

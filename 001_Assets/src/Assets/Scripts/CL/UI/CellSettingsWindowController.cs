@@ -28,8 +28,8 @@ namespace Assets.Scripts.CL.UI
         {
             gameObject.SetActive(true);
             // The click watcher of the chosen cell is turned off while its settings are open.
-            cell.SetStateToClickWatcher(false);
-            SwitchPupilEditObjects(editMode, cell.IsPupilEditing);
+            cell.TurnOffCellInteractionWatcher();
+            SwitchPupilEditObjects(editMode, cell.IsPupilEditing());
         }
 
         public void OnCellTextModeSwitched(bool editMode, bool isPupilEditing)

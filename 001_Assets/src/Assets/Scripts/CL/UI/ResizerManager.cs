@@ -6,7 +6,7 @@ namespace Assets.Scripts.CL.UI
 {
     public class ResizerManager : MonoBehaviour
     {
-        [SerializeField] private CanvasWidget widget;
+        [SerializeField] private Block widget;
         [SerializeField] private CanvasGroup canvasGroup;
         [SerializeField] private WidgetResizer[] resizers;
         [SerializeField] private RectTransform shadow;

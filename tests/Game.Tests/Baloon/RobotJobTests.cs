@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using Game.Tests.Start;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Baloon
+{
+    /// <summary>
+    /// The robot over its serial link (F3): the program's controller finds the robot on the test's
+    /// pseudo-terminal, shakes hands and sends the commands of the blocks.
+    /// </summary>
+    [Collection("Baloon")]
+    public class RobotJobTests : IDisposable
+    {
+        private readonly StartWorld world = new StartWorld();
+        private RobotDevice device;
+
+        /// <summary>
+        /// The controller scans the port of the test's robot instead of the machine's ports.
+        /// </summary>
+        private sealed class TestPortController : ArduinoSerialController
+        {
+            public static string Port;
+
+            protected override string[] PortNames() => new[] { Port };
+        }
+
+        public void Dispose()
+        {
+            world.Dispose();
+            device?.Dispose();
+        }
+
+        private SerialArduinoDevice Robot(out ArduinoSerialController controller)
+        {
+            world.Singletons(BuildConfig.Robot);
+            device = new RobotDevice("done");
+            TestPortController.Port = device.PortPath;
+            controller = new GameObject("Serial").AddComponent<TestPortController>();
+            var robotObject = new GameObject("Robot");
+            robotObject.SetActive(false);
+            var robot = robotObject.AddComponent<SerialArduinoDevice>();
+            robot.id = "robot";
+            PreloaderScene.Set(robot, "_controller", controller);
+            robotObject.SetActive(true);
+            return robot;
+        }
+
+        [Fact]
+        public void ACommandReachesTheRobotAndItsReplyComesBack()
+        {
+            var robot = Robot(out var controller);
+
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady));
+            Assert.True(robot.IsAvailable);
+            Assert.Equal(1, device.Handshakes);
+
+            string reply = null;
+            robot.Run("f 100", answer => reply = answer);
+            Assert.True(StartWorld.WaitFor(() => reply != null));
+            Assert.Equal("done", reply);
+
+            robot.Stop();
+            Assert.True(StartWorld.WaitFor(() => device.Commands.Count == 3));
+            Assert.Equal(new[] { "f 100", "s", "s" }, device.Commands.ToArray());
+        }
+
+        /// <summary>
+        /// The code window and the terminal of the robot scene: the blocks print their replies on
+        /// the terminal and log the run on the code window.
+        /// </summary>
+        private static (Terminal terminal, Code code) CodeWindow(ArduinoSerialController controller)
+        {
+            var terminalObject = new GameObject("Terminal");
+            terminalObject.SetActive(false);
+            var terminal = terminalObject.AddComponent<Terminal>();
+            var body = new GameObject("Body").AddComponent<Text>();
+            PreloaderScene.Set(terminal, "headerImage", new GameObject("Icon").AddComponent<Image>());
+            PreloaderScene.Set(terminal, "headerText", new GameObject("Header").AddComponent<Text>());
+            PreloaderScene.Set(terminal, "bodyText", body);
+            terminalObject.SetActive(true);
+
+            var codeObject = new GameObject("Code");
+            codeObject.SetActive(false);
+            var code = codeObject.AddComponent<Code>();
+            PreloaderScene.Set(code, "serialController", controller);
+            PreloaderScene.Set(code, "playButtonImage", new GameObject("Play").AddComponent<Image>());
+            codeObject.SetActive(true);
+
+            var label = new GameObject("Quest label");
+            label.AddComponent<Image>();
+            label.AddComponent<Button>();
+            var megaphone = new GameObject("Megaphone");
+            megaphone.AddComponent<Image>();
+            megaphone.transform.SetParent(label.transform);
+            new GameObject("Label text").AddComponent<Text>().transform.SetParent(label.transform);
+            var editorObject = new GameObject("Editor");
+            editorObject.SetActive(false);
+            var editor = editorObject.AddComponent<CodeEditor>();
+            editor.questLabel = label;
+            PreloaderScene.Set(editor, "code", code);
+            editorObject.SetActive(true);
+            return (terminal, code);
+        }
+
+        private static CommandSendMethod Block(SerialArduinoDevice robot, string id, string command)
+        {
+            var blockObject = new GameObject(id);
+            blockObject.SetActive(false);
+            var block = blockObject.AddComponent<CommandSendMethod>();
+            block.id = id;
+            PreloaderScene.Set(block, "_class", robot);
+            PreloaderScene.Set(block, "_command", command);
+            blockObject.SetActive(true);
+            return block;
+        }
+
+        /// <summary>
+        /// Two blocks run one after the other, as the code window runs its lines: each sends its
+        /// command, shows the robot's reply on the terminal and ends after its run time.
+        /// </summary>
+        [Fact]
+        public void BlocksSendTheirCommandsInTurnAndShowTheRepliesOnTheTerminal()
+        {
+            var robot = Robot(out var controller);
+            var (terminal, code) = CodeWindow(controller);
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady));
+            var body = (Text)typeof(Terminal).GetField("bodyText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(terminal);
+            var forward = Block(robot, "forward", "f 100");
+            var turn = Block(robot, "turn", "t 90");
+
+            int finished = 0;
+            forward.Run(code.State, _ =>
+            {
+                finished++;
+                turn.Run(code.State, __ => finished++);
+            });
+
+            Assert.True(StartWorld.WaitFor(() => body.text == "done "));
+            Assert.True(StartWorld.WaitFor(() => finished == 2, 20000));
+            Assert.Equal(new[] { "f 100", "t 90" }, device.Commands.ToArray());
+            Assert.Equal("turn", code.State.Get("robot").item);
+            Assert.True(robot.IsAvailable);
+        }
+
+        /// <summary>
+        /// The Artec board's sketch is written from the blocks' code; the Arduino tool that would
+        /// upload it is not installed here, and starting it fails as the program reports it.
+        /// </summary>
+        [Fact]
+        public void AnArtecSketchIsWrittenAndTheMissingUploadToolIsReported()
+        {
+            world.Singletons(BuildConfig.Robot);
+            var artec = new GameObject("Artec").AddComponent<ArtecController>();
+            var robotObject = new GameObject("Artec robot");
+            robotObject.SetActive(false);
+            var robot = robotObject.AddComponent<Robot>();
+            PreloaderScene.Set(robot, "_artecController", artec);
+            robotObject.SetActive(true);
+
+            Assert.ThrowsAny<System.ComponentModel.Win32Exception>(() => robot.RunOnArtec("board.LED(1);", "board.Move(FORWARD, 10);"));
+
+            string sketch = System.IO.File.ReadAllText(Application.persistentDataPath + @"\sketch\sketch.ino");
+            Assert.Contains("board.LED(1);}voidloop(void){board.Move(FORWARD,10);}", System.Text.RegularExpressions.Regex.Replace(sketch, @"\s", ""));
+        }
+
+        [Fact]
+        public void ARobotThatIsUnpluggedIsFoundAgain()
+        {
+            var robot = Robot(out var controller);
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady));
+
+            // The read thread is stopped and started again on the port's failure.
+            device.Dispose();
+            device = new RobotDevice("done");
+            TestPortController.Port = device.PortPath;
+
+            Assert.True(StartWorld.WaitFor(() => device.Handshakes == 1, 20000));
+            string reply = null;
+            robot.Run("t 90", answer => reply = answer);
+            Assert.True(StartWorld.WaitFor(() => reply == "done"));
+            Assert.Equal(new[] { "t 90" }, device.Commands.ToArray());
+        }
+    }
+}
