@@ -58,10 +58,11 @@ namespace Game.Tests.Baloon
             Assert.True(robot.IsAvailable);
             Assert.Equal(1, device.Handshakes);
 
-            string reply = null;
-            robot.Run("f 100", answer => reply = answer);
-            Assert.True(StartWorld.WaitFor(() => reply != null));
-            Assert.Equal("done", reply);
+            // Every line from the robot goes to the listener, the answers to pings too.
+            var replies = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            robot.Run("f 100", replies.Enqueue);
+            Assert.True(StartWorld.WaitFor(() => replies.Contains("done")));
+            Assert.All(replies, answer => Assert.Contains(answer, new[] { "done", "pong" }));
 
             robot.Stop();
             Assert.True(StartWorld.WaitFor(() => device.Commands.Count == 3));
@@ -179,9 +180,9 @@ namespace Game.Tests.Baloon
             TestPortController.Port = device.PortPath;
 
             Assert.True(StartWorld.WaitFor(() => device.Handshakes == 1, 20000));
-            string reply = null;
-            robot.Run("t 90", answer => reply = answer);
-            Assert.True(StartWorld.WaitFor(() => reply == "done"));
+            var replies = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            robot.Run("t 90", replies.Enqueue);
+            Assert.True(StartWorld.WaitFor(() => replies.Contains("done")));
             Assert.Equal(new[] { "t 90" }, device.Commands.ToArray());
         }
     }
