@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Game.Tests.Start;
 using Player;
 using UnityEngine;
@@ -145,6 +148,43 @@ namespace Game.Tests.Baloon
             Assert.Equal(new[] { "f 100", "t 90" }, device.Commands.ToArray());
             Assert.Equal("turn", code.State.Get("robot").item);
             Assert.True(robot.IsAvailable);
+        }
+
+        /// <summary>
+        /// A block program saved as the code window saves it (each block's save object, in JSON, in
+        /// its file), read back, rebuilt by the code editor from the class and method names and run
+        /// line by line: the robot gets the loaded commands in their order.
+        /// </summary>
+        [Fact]
+        public void ASavedProgramIsLoadedBackAndDrivesTheRobot()
+        {
+            var robot = Robot(out var controller);
+            var (_, code) = CodeWindow(controller);
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady));
+            var forward = Block(robot, "forward", "f 100");
+            var turn = Block(robot, "turn", "t 90");
+            PreloaderScene.Set(CodeEditor.Instance, "_methods", new Dictionary<string, List<Method>> { { robot.Id, new List<Method> { forward, turn } } });
+
+            Method[] program = { turn, forward };
+            File.WriteAllText(code.Path, JsonConvert.SerializeObject(program.Select(line => line.GetSaveObject()).ToArray()));
+            var loaded = JsonConvert.DeserializeObject<CodeSaveObject[]>(File.ReadAllText(code.Path))
+                .Select(saved => CodeEditor.Instance.GetMethodFromNames(saved.className, saved.methodName)).ToList();
+            Assert.DoesNotContain(loaded, line => program.Contains(line));
+
+            int finished = 0;
+            Action<int> runLine = null;
+            runLine = i => loaded[i].Run(code.State, _ =>
+            {
+                if (++finished < loaded.Count)
+                {
+                    runLine(finished);
+                }
+            });
+            runLine(0);
+
+            Assert.True(StartWorld.WaitFor(() => finished == 2, 20000));
+            Assert.Equal(new[] { "t 90", "f 100" }, device.Commands.ToArray());
+            Assert.Equal("forward", code.State.Get("robot").item);
         }
 
         /// <summary>

@@ -309,5 +309,184 @@ namespace Game.Tests.CL
             inputField.text = "";
             Assert.Same(pupils, search.GetDataFilteredBySearch(pupils));
         }
+
+        /// <summary>
+        /// The lab canvas as its scene holds it: a grid rect, its scrolled content and the
+        /// auto-scroller, the blocks' root, and the table of contents the blocks update.
+        /// </summary>
+        private static CanvasCL NewLabCanvas()
+        {
+            // A singleton of an earlier test's (destroyed) scene would refuse the new one.
+            typeof(global::CL.UI.CanvasContent.CanvasContentController).GetProperty("Instance").SetValue(null, null);
+            CommandController.Instance = null;
+            Reporter.Instance = null;
+            NewComponent<WindowFrameController>();
+            // One entry of the table of contents: a page folder with its header and its (here empty) list.
+            var folderView = NewComponent<global::CL.UI.CanvasContent.MultiFolderView>(("viewElements", new List<global::CL.UI.CanvasContent.SingleFolder>()));
+            var header = NewComponent<global::CL.UI.CanvasContent.HeaderOfFolder>(("folderText", new GameObject("label").AddComponent<TextMeshProUGUI>()));
+            var folder = NewComponent<global::CL.UI.CanvasContent.MultiFolder>(("view", folderView), ("header", header),
+                ("blocksHolder", new GameObject("holder")), ("folderOpenerImg", new GameObject("arrow").AddComponent<RectTransform>()),
+                ("folderOpenerButton", NewComponent<ButtonWithExtendedGUIUpdate>(("tabButton", new GameObject("open").AddComponent<Button>()),
+                    ("tabButtonUpdaters", new List<ButtonUpdater>()))));
+            var entry = NewComponent<global::CL.UI.CanvasContent.BlockOnContentGUI>(("multiFolder", folder), ("model", new GameObject("entry")));
+            var list = new GameObject("list").transform;
+            NewComponent<global::CL.UI.CanvasContent.CanvasContentController>(
+                ("contentView", NewComponent<global::CL.UI.CanvasContent.ContentView>(("viewElements", new List<global::CL.UI.CanvasContent.BlockOnContentGUI>()),
+                    ("model", entry), ("parentTransform", list),
+                    ("viewElementsSetter", NewComponent<ViewElementsSetterUnderParent>(("parentContent", list))))),
+                ("contentViewHolder", new GameObject("contents holder")),
+                ("editModeContentViewFence", new GameObject("fence").AddComponent<RectTransform>()),
+                ("contentBackgroundImageRect", new GameObject("background").AddComponent<RectTransform>()),
+                ("paginator", new GameObject("paginator").AddComponent<global::CL.UI.UIMechanics.TransformPaginator>()),
+                ("paginatorForPages", new GameObject("pages paginator").AddComponent<global::CL.UI.UIMechanics.TransformPaginator>()),
+                ("contentOnlyPagesView", NewComponent<global::CL.UI.CanvasContent.ContentOnlyPagesView>(("viewElements", new List<global::CL.UI.CanvasContent.PageOnContentGUI>()))),
+                ("arrowButton", NewComponent<ButtonWithExtendedGUIUpdate>(("tabButton", new GameObject("arrow").AddComponent<Button>()),
+                    ("tabButtonUpdaters", new List<ButtonUpdater>()))));
+            var rect = new GameObject("canvas").AddComponent<RectTransform>();
+            rect.sizeDelta = new Vector2(1000, 800);
+            var content = new GameObject("content").AddComponent<RectTransform>();
+            var scrollRect = new GameObject("scroll").AddComponent<ScrollRect>();
+            var scroller = NewComponent<AutoScroller>(("rect", rect), ("scrollRect", scrollRect), ("contentRect", content),
+                ("canvas", new GameObject("main canvas").AddComponent<Canvas>()));
+            // The auto-scroller runs only while a block is dragged.
+            scroller.enabled = false;
+            return NewComponent<CanvasCL>(("blocksRoot", new GameObject("blocks").transform), ("rect", rect),
+                ("scrollingContent", content), ("scrollRect", scrollRect), ("autoScroller", scroller));
+        }
+
+        private static T NewBlock<T>(params (string field, object value)[] fields) where T : Block
+        {
+            var all = new List<(string, object)>
+            {
+                ("toolbarActivator", new GameObject("toolbar").AddComponent<global::CL.UI.BlockToolbar.ToolbarActivator>()),
+                ("highlightImage", new GameObject("highlight").AddComponent<Image>()),
+                ("ownRectTransform", new GameObject("rect").AddComponent<RectTransform>())
+            };
+            all.AddRange(fields);
+            return NewComponent<T>(all.ToArray());
+        }
+
+        [Fact]
+        public void APupilsReportWithAPictureIsZippedAndItsEntriesReadBack()
+        {
+            using var world = new Game.Tests.Start.StartWorld();
+            world.Singletons();
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(green.transform);
+            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            NewComponent<ConnectionStatus>();
+            NewComponent<Reporter>().Init();
+            var canvas = NewLabCanvas();
+            var study = new Study(17, "Leaves", "A study of leaves", "", new List<BlockData>(),
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(),
+                new HashSet<string>(), RejectReason.Empty());
+            canvas.SetStudyOnField(study);
+
+            // A picture block as loaded from a study; the pupil chooses a picture of the library for it.
+            NewComponent<ValidationBrokenFiles>();
+            var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            var picture = pictures.PathToCustomFile("leaf.png");
+            File.WriteAllBytes(picture, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
+                ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
+                ("audioObjects", new GameObject("audio objects")),
+                ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
+                    ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
+            var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 0), 3,
+                new Dictionary<int, string>());
+            Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
+            block.SetID(3);
+            block.OnImageChosenFromLibrary("leaf.png", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
+
+            FileReporter.CreateReport(42);
+            // Reports are named as the reports folder path with the report's name appended.
+            var reports = Reporter.PATH_TO_SAVED_REPORTS;
+            string archive = null;
+            Assert.True(WaitFor(() => (archive = Directory.GetFiles(Path.GetDirectoryName(reports + "x"))
+                .FirstOrDefault(f => f.StartsWith(reports) && f.EndsWith(FileReporter.REPORT_ARCHIVE_EXTENSION))) != null
+                && !LoadingProgress.isOn));
+
+            var reportName = archive.Substring(reports.Length, archive.Length - reports.Length - FileReporter.REPORT_ARCHIVE_EXTENSION.Length);
+            using (var zip = Ionic.Zip.ZipFile.Read(archive))
+            {
+                Assert.Equal(2, zip.Count);
+                var reportEntry = zip.Entries.Single(e => e.FileName.EndsWith(reportName + FileReporter.REPORT_SINGLE_FILE_EXTENSION));
+                using var reader = new StreamReader(reportEntry.OpenReader());
+                var report = new FileReport(JsonConvert.DeserializeObject(reader.ReadToEnd()) as JObject);
+                Assert.Equal(42, report.StudentID);
+                Assert.Equal("Leaves", report.Study.Label);
+                Assert.Equal("leaf.png", report.Study.BlocksData.Single().Data.Single());
+                using var image = new MemoryStream();
+                zip.Entries.Single(e => e.FileName.EndsWith("leaf.png")).Extract(image);
+                Assert.Equal(File.ReadAllBytes(picture), image.ToArray());
+            }
+            // The loose report is removed once zipped; the pupil's picture stays where it was.
+            Assert.False(File.Exists(reports + reportName + FileReporter.REPORT_SINGLE_FILE_EXTENSION));
+            Assert.True(File.Exists(picture));
+        }
+
+        [Fact]
+        public void ABlockMovedOnTheCanvasIsUndoneAndRedoneByTheKeys()
+        {
+            using var world = new Game.Tests.Start.StartWorld();
+            world.Singletons();
+            var canvas = NewLabCanvas();
+            NewComponent<CommandController>();
+            var mode = CanvasCL.Mode;
+            // The canvas is in edit mode, as entering the study editor leaves it.
+            typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, new EditMode(ModeIntention.Edit_ContentCreation));
+            try
+            {
+                var study = new Study(5, "Pages", "", "", new List<BlockData>(), new HashSet<string>(), new HashSet<string>(),
+                    new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+                canvas.SetStudyOnField(study);
+                var blocks = new[] { 1, 2 }.Select(id =>
+                {
+                    var block = NewBlock<EndPageBlock>(("currentPageText", new GameObject("page").AddComponent<TextMeshProUGUI>()));
+                    var data = new BlockData(new List<string>(), "endpage", new LocationOnCanvas(10, EndPageBlock.HEIGHT, 0, 0), id,
+                        new Dictionary<int, string>());
+                    var loaded = canvas.CreateAndConfigureBlock(block, data, "Page end", 5);
+                    Assert.True(loaded.IsCompletedSuccessfully, loaded.Exception?.ToString());
+                    block.SetID(id);
+                    return block;
+                }).ToList();
+                var cells = canvas.CurrentCellField;
+                var start = blocks[1].Location.Position;
+
+                // A drag that ends four rows lower, as the dragger commits it.
+                MoveBlockCommand.Execute(() => blocks[1].OnMoved(new Vector2Int(0, -4)));
+                EngineLoop.Frame();
+                var moved = start + new Vector2Int(0, 4);
+                Assert.Equal(moved, blocks[1].Location.Position);
+                Assert.Same(blocks[1], cells.GetWidgetCells()[moved.y][moved.x].Widget);
+
+                PressWithLeftControl(KeyCode.Z);
+                Assert.Equal(start, blocks[1].Location.Position);
+                Assert.Same(blocks[1], cells.GetWidgetCells()[start.y][start.x].Widget);
+                Assert.True(cells.GetWidgetCells()[moved.y + EndPageBlock.HEIGHT - 1][moved.x].IsFree);
+
+                PressWithLeftControl(KeyCode.Y);
+                Assert.Equal(moved, blocks[1].Location.Position);
+                Assert.Same(blocks[1], cells.GetWidgetCells()[moved.y][moved.x].Widget);
+                Assert.Equal(cells.CellsToPixels(moved, CellField.ToPixelConversionType.BlockPositionAbsolute),
+                    blocks[1].WidgetRect.anchoredPosition);
+                Assert.Equal(new Vector2Int(0, 0), blocks[0].Location.Position);
+            }
+            finally
+            {
+                typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, mode);
+            }
+        }
+
+        private static void PressWithLeftControl(KeyCode key)
+        {
+            Input.SimulateKeyDown(KeyCode.LeftControl);
+            Input.SimulateKeyDown(key);
+            EngineLoop.Frame();
+            Input.SimulateKeyUp(key);
+            Input.SimulateKeyUp(KeyCode.LeftControl);
+            EngineLoop.Frame();
+        }
     }
 }

@@ -220,6 +220,42 @@ namespace Game.Tests.Start
             }
         }
 
+        [Fact]
+        public void ANewerBuildInTheUpdatesBucketIsOfferedAndItsDownloadOpened()
+        {
+            world.Server.AddBuild("school/Taldania-1.1.0.zip", DateTime.UtcNow, new Dictionary<string, string>
+            {
+                // The stand-in reports this machine's system: a 64-bit Linux here.
+                ["product"] = StatisticsProduct.school.ToStringEnum(), ["appVersion"] = "1.1.0", ["os"] = "Linux x64",
+                ["language"] = Language.Russian.ToStringEnum(), ["languages"] = Language.Russian.ToStringEnum() + " " + Language.English.ToStringEnum()
+            });
+            world.Singletons();
+            PreloaderScene.Set(VersionController.Instance, "updateBucketUrl", world.Server.BaseUrl + GameServerStandIn.UPDATES_BUCKET);
+            var window = new GameObject("UpdateWindow");
+            window.SetActive(false);
+            var notification = new GameObject("UpdateNotification");
+            notification.SetActive(false);
+            var control = notification.AddComponent<UpdateNotificationControl>();
+            PreloaderScene.Set(control, "window", window);
+            PreloaderScene.Set(control, "versionTexts", new List<BuildableCaptionTranslate>());
+            PreloaderScene.Set(control, "dateTexts", new List<BuildableCaptionTranslate>());
+            notification.SetActive(true);
+            var buttonObject = new GameObject("UpdateButton");
+            buttonObject.SetActive(false);
+            var button = new GameObject("Button");
+            var updateButton = buttonObject.AddComponent<UpdateButton>();
+            PreloaderScene.Set(updateButton, "button", button);
+            PreloaderScene.Set(updateButton, "rotateAnimator", buttonObject.AddComponent<Animator>());
+            buttonObject.SetActive(true);
+
+            Assert.True(StartWorld.WaitFor(() => control.ThereIsUpdate && button.activeSelf));
+            updateButton.ShowUpdateWindow(true);
+            Assert.True(window.activeSelf);
+            control.DownLoad();
+
+            Assert.Equal(world.Server.BaseUrl + "/updates/school/Taldania-1.1.0.zip", Assert.Single(Application.OpenedUrls));
+        }
+
         private static GameSettings ReadSavedSettings(string path)
         {
             try
