@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Naurasha;
+using Game.Tests.Start;
+using Player;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Sensors
@@ -144,6 +148,115 @@ namespace Game.Tests.Sensors
             bar.OnFirstPhaseStop(FreeModeBarController.Params.Ph(callback, true));
             bar.OnTaskSpeedUp();
             Assert.Equal(2, calls);
+        }
+
+        /// <summary>
+        /// The light lab's tile starts its mission: once the mission's speech has played the lab's
+        /// scene is loaded, and there the scene's sensor check runs the demo sensor of the lab's type.
+        /// </summary>
+        [Fact]
+        public void TheLabPickedOnItsTileLoadsItsSceneWhoseSensorCheckFindsTheDemoSensorOfItsType()
+        {
+            using var world = new StartWorld();
+            var root = world.Singletons();
+            PreloaderScene.Set(VersionController.Instance, "baseSensorState", SensorStateName.Demo);
+            var bar = new GameObject("bar").AddComponent<LoadingSliderData>();
+            PreloaderScene.Set(bar, "slider", bar.gameObject.AddComponent<Slider>());
+            PreloaderScene.Set(bar, "sliderText", new GameObject("percent").AddComponent<Text>());
+            var loader = new GameObject("loader");
+            loader.SetActive(false);
+            PreloaderScene.Set(loader.AddComponent<SceneLoadController>(), "root", new GameObject("loading screen"));
+            PreloaderScene.Set(loader.GetComponent<SceneLoadController>(), "sliders", new List<LoadingSliderData> { bar });
+            PreloaderScene.Set(loader.GetComponent<SceneLoadController>(), "backGround", loader.AddComponent<SpriteRenderer>());
+            loader.SetActive(true);
+            foreach (var kept in new[] { root, loader, bar.gameObject })
+                kept.AddComponent<DontDetroyOnLoad>();
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            var sounds = new GameObject("sounds");
+            sounds.SetActive(false);
+            PreloaderScene.Set(sounds.AddComponent<SoundResourceLoader>(), "dictionary", new TextAsset("{}"));
+            PreloaderScene.Set(sounds.GetComponent<SoundResourceLoader>(), "sounds", new TextAsset(""));
+            sounds.SetActive(true);
+            typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
+            var speech = new GameObject("speech");
+            speech.SetActive(false);
+            PreloaderScene.Set(speech.AddComponent<SpeechCashe>(), "source", speech.AddComponent<AudioSource>());
+            speech.SetActive(true);
+            // The mission's speech (a tenth of a second of silence) waits in the downloaded speeches.
+            var speechPath = SoundResourceLoader.Instance.GetTempAudioPath("common_speech_7", Language.Russian);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(speechPath));
+            System.IO.File.WriteAllBytes(speechPath, Wav(800, 8000));
+            typeof(UpdateNotificationControl).GetProperty(nameof(UpdateNotificationControl.Instance)).SetValue(null, null);
+            var notification = new GameObject("update notification");
+            notification.SetActive(false);
+            PreloaderScene.Set(notification.AddComponent<UpdateNotificationControl>(), "window", new GameObject("update window"));
+            notification.SetActive(true);
+
+            // The main menu (its Start would build the whole screen) and the light lab's tile.
+            var menu = new GameObject("menu");
+            menu.SetActive(false);
+            var control = menu.AddComponent<NaurashaMainControl>();
+            PreloaderScene.Set(control, "volumeSliderController", Slider<ChangeVolumeController>("volume"));
+            PreloaderScene.Set(control, "musicSliderController", Slider<ChangeMusicVolume>("music"));
+            control.blockedScene = new List<MissionBox.Mission>();
+            MainControl.mainControl = control;
+            var tile = new GameObject("light lab tile");
+            tile.SetActive(false);
+            var box = tile.AddComponent<MissionBox>();
+            var button = tile.AddComponent<Button>();
+            PreloaderScene.Set(box, "missionButton", button);
+            PreloaderScene.Set(box, "shadow", new GameObject("shadow"));
+            PreloaderScene.Set(box, "mission", MissionBox.Mission.Mission2);
+            tile.SetActive(true);
+            EngineLoop.Frame();
+
+            button.onClick.Invoke();
+
+            Assert.True(StartWorld.WaitFor(() => SceneManager.GetActiveScene().name == "Mission2"));
+            Assert.True(StartWorld.WaitFor(() => SceneLoadController.Instance.Phase == Phase.Done));
+            Assert.Equal("Mission2", SettingsController.GameSettings.scene);
+
+            // The lab scene: the emulator window and the scene's sensor check of the lab's type.
+            SensorsControllerTests.Emulator();
+            var sensorObject = new GameObject("scene sensor");
+            sensorObject.SetActive(false);
+            PreloaderScene.Set(sensorObject.AddComponent<SceneSensorConnector>(), "sensorType", MissionBox.GetTypeOfMission(MissionBox.Mission.Mission2));
+            sensorObject.SetActive(true);
+
+            // The check runs the base (demo) state with a sensor of the lab's type, reading the emulator.
+            Assert.Equal(SensorType.Light, SensorsController.TypedInstance.ActualSensorType);
+            Assert.True(SensorsController.TypedInstance.IsCurrentSensorConnected());
+            Assert.Equal(SensorType.Light, SensorsController.TypedInstance.CurrentSensor.Type);
+            Assert.True(StartWorld.WaitFor(() => SensorsController.TypedInstance.CurrentSensor.CurrentValue == 525f));
+        }
+
+        private static T Slider<T>(string name) where T : ChangeVolumeController
+        {
+            var volume = new GameObject(name);
+            volume.SetActive(false);
+            var controller = volume.AddComponent<T>();
+            PreloaderScene.Set(controller, "slider", volume.AddComponent<Slider>());
+            return controller;
+        }
+
+        private static byte[] Wav(int samples, int rate)
+        {
+            var wav = new System.IO.MemoryStream();
+            var writer = new System.IO.BinaryWriter(wav);
+            writer.Write("RIFF".ToCharArray());
+            writer.Write(36 + samples * 2);
+            writer.Write("WAVEfmt ".ToCharArray());
+            writer.Write(16);
+            writer.Write((short)1);
+            writer.Write((short)1);
+            writer.Write(rate);
+            writer.Write(rate * 2);
+            writer.Write((short)2);
+            writer.Write((short)16);
+            writer.Write("data".ToCharArray());
+            writer.Write(samples * 2);
+            writer.Write(new byte[samples * 2]);
+            return wav.ToArray();
         }
     }
 }
