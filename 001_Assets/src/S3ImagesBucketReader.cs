@@ -12,7 +12,6 @@ using Amazon.S3.Model;
 /// </summary>
 public static class S3ImagesBucketReader
 {
-    private static readonly HttpClient client = new HttpClient();
 
     /// <summary>
     /// Address of the images bucket, ending with '/'; set by the host's settings.
@@ -25,32 +24,12 @@ public static class S3ImagesBucketReader
         if (string.IsNullOrEmpty(BucketUrl))
             return images;
 
-        foreach (var key in Get(BucketUrl).Elements().Where(element => element.Name.LocalName == "Contents").Select(contents => Value(contents, "Key")))
+        foreach (var key in S3UpdateBucketReader.Get(BucketUrl).Elements().Where(element => element.Name.LocalName == "Contents").Select(contents => S3UpdateBucketReader.Value(contents, "Key")))
         {
-            images[key] = Get(BucketUrl + key + "?tagging").Descendants().Where(element => element.Name.LocalName == "Tag")
-                .Select(tag => new Tag { Key = Value(tag, "Key"), Value = Value(tag, "Value") })
+            images[key] = S3UpdateBucketReader.Get(BucketUrl + key + "?tagging").Descendants().Where(element => element.Name.LocalName == "Tag")
+                .Select(tag => new Tag { Key = S3UpdateBucketReader.Value(tag, "Key"), Value = S3UpdateBucketReader.Value(tag, "Value") })
                 .ToList();
         }
         return images;
-    }
-
-    private static string Value(XElement parent, string name) =>
-        parent.Elements().FirstOrDefault(element => element.Name.LocalName == name)?.Value ?? "";
-
-    private static XElement Get(string url)
-    {
-        try
-        {
-            using (var response = client.GetAsync(url).GetAwaiter().GetResult())
-            {
-                if (!response.IsSuccessStatusCode)
-                    throw new WebException(url + " answered " + (int)response.StatusCode, WebExceptionStatus.ProtocolError);
-                return XElement.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
-            }
-        }
-        catch (HttpRequestException e)
-        {
-            throw new WebException(url + ": " + e.Message, WebExceptionStatus.ConnectFailure);
-        }
     }
 }

@@ -43,10 +43,10 @@ public static class S3UpdateBucketReader
         return objects;
     }
 
-    private static string Value(XElement parent, string name) =>
+    internal static string Value(XElement parent, string name) =>
         parent.Elements().FirstOrDefault(element => element.Name.LocalName == name)?.Value ?? "";
 
-    private static XElement Get(string url)
+    internal static XElement Get(string url)
     {
         try
         {

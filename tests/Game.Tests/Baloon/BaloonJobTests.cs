@@ -9,6 +9,7 @@ using Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 
 namespace Game.Tests.Baloon
 {
@@ -26,18 +27,6 @@ namespace Game.Tests.Baloon
             world.Dispose();
         }
 
-        private static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-            {
-                PreloaderScene.Set(component, field, value);
-            }
-            gameObject.SetActive(true);
-            return component;
-        }
 
         private const string LEVELS = "{\"items\":[" +
             "{\"_id\":\"forest_1\",\"type\":\"light\",\"label\":\"level_label_1\",\"stage\":3,\"location\":\"forest\",\"creators\":[" +

@@ -6,6 +6,7 @@ using Game.Tests.Start;
 using Player;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 
 namespace Game.Tests.Baloon
 {
@@ -23,18 +24,6 @@ namespace Game.Tests.Baloon
             world.Dispose();
         }
 
-        private static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-            {
-                PreloaderScene.Set(component, field, value);
-            }
-            gameObject.SetActive(true);
-            return component;
-        }
 
         /// <summary>
         /// Stage 1, where a new game starts, ends with the quest "fix_raft"; stage 2 opens nothing.

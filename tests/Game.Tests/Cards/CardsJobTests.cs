@@ -14,6 +14,7 @@ using Player;
 using Recognation;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 using YouTube;
 
 namespace Game.Tests.Cards
@@ -29,16 +30,6 @@ namespace Game.Tests.Cards
 
         public void Dispose() => world.Dispose();
 
-        private static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-                PreloaderScene.Set(component, field, value);
-            gameObject.SetActive(true);
-            return component;
-        }
 
         private static string LessonJson(long id, string label, params string[] products) =>
             new JObject

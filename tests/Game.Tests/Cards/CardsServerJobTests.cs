@@ -6,6 +6,7 @@ using Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 
 namespace Game.Tests.Cards
 {
@@ -20,16 +21,6 @@ namespace Game.Tests.Cards
 
         public void Dispose() => world.Dispose();
 
-        private static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-                PreloaderScene.Set(component, field, value);
-            gameObject.SetActive(true);
-            return component;
-        }
 
         private static ClassesView View(string name)
         {

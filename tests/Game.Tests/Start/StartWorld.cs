@@ -69,6 +69,22 @@ namespace Game.Tests.Start
         /// Runs frames (and lets the background requests go on) until done, for at most the time
         /// given.
         /// </summary>
+        /// <summary>
+        /// A component on a new object whose serialized fields are set before its Awake, as a scene sets them.
+        /// </summary>
+        public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            var component = gameObject.AddComponent<T>();
+            foreach (var (field, value) in fields)
+            {
+                PreloaderScene.Set(component, field, value);
+            }
+            gameObject.SetActive(true);
+            return component;
+        }
+
         public static bool WaitFor(Func<bool> done, int milliseconds = 10000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
