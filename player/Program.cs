@@ -45,6 +45,8 @@ namespace Player
                 server.Start(port);
             }
 
+            // The time server: the stand-in's SNTP, on the same port number over UDP.
+            NtpTimeService.NtpServerInteraction.Port = server?.SntpPort ?? port;
             Console.WriteLine($"[player] server http://127.0.0.1:{port}/, data {Application.persistentDataPath}");
             var scene = PreloaderScene.Build(port);
 
@@ -57,6 +59,8 @@ namespace Player
                 : frames + " frames passed";
             Console.WriteLine($"[player] after {Time.frameCount} frames: {end}");
 
+            // What Statistics does as the program quits: the time checks end.
+            TimeChecker.Stop();
             server?.Stop();
             return scene.LicenseWindow.activeSelf ? 0 : 1;
         }

@@ -18,7 +18,7 @@ using System.Xml.Linq;
 
 namespace GameServer
 {
-    public sealed class GameServerStandIn
+    public sealed partial class GameServerStandIn
     {
         public const string UPDATES_BUCKET = "/updates/";
 
@@ -97,10 +97,12 @@ namespace GameServer
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             loop = Task.Run(Listen);
+            StartSntp(port);
         }
 
         public void Stop()
         {
+            StopSntp();
             listener?.Stop();
             listener?.Close();
             try
@@ -150,6 +152,10 @@ namespace GameServer
             };
             received.Enqueue(item);
             Keep(item);
+            if (Speech(context, item))
+            {
+                return;
+            }
 
             int status;
             string answer;

@@ -57,7 +57,7 @@ namespace Game.Tests.Start
             var time = await request;
             Assert.True(TimeChecker.TimeCorrect(time));
             Assert.InRange(time, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-            Assert.Contains(world.Server.Requests, sent => sent.Path == "/");
+            Assert.Contains(world.Server.Requests, sent => sent.Method == GameServer.GameServerStandIn.SNTP);
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace Game.Tests.Start
             probe.Stop();
             Server = new GameServerStandIn();
             Server.Start(Port);
+            NtpTimeService.NtpServerInteraction.Port = Server.SntpPort;
         }
 
         /// <summary>
