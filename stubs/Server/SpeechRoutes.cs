@@ -63,7 +63,7 @@ namespace GameServer
             if (request?["text"] != null)
             {
                 string key = Guid.NewGuid().ToString("N");
-                speeches[key] = Voice((string)request["text"] ?? "", (string)request["language"] ?? "");
+                speeches[key] = Voice((string)request["text"] ?? "", (string)request["language"] ?? "", (bool?)request["female"] ?? false);
                 if (item.Path.EndsWith("/student"))
                 {
                     speechStudents[key] = (long?)request["student"] ?? 0;
@@ -96,9 +96,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The text said by espeak-ng in the language's voice and encoded as MP3, or MP3 silence of its length.
+        /// The text said by espeak-ng in the language's voice (a woman's when asked) and encoded as MP3, or MP3 silence of its length.
         /// </summary>
-        private static byte[] Voice(string text, string language)
+        private static byte[] Voice(string text, string language, bool female)
         {
             string folder = Path.Combine(Path.GetTempPath(), "speech-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -106,7 +106,7 @@ namespace GameServer
             {
                 string wav = Path.Combine(folder, "speech.wav");
                 string mp3 = Path.Combine(folder, "speech" + MP3);
-                if (Run("espeak-ng", "-v", EspeakVoice(language), "-w", wav, text)
+                if (Run("espeak-ng", "-v", EspeakVoice(language) + (female ? "+f3" : ""), "-w", wav, text)
                     && (Run("lame", "--quiet", wav, mp3) || Run("ffmpeg", "-loglevel", "error", "-y", "-i", wav, mp3))
                     && File.Exists(mp3) && new FileInfo(mp3).Length > 0)
                 {
