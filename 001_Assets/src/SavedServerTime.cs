@@ -22,6 +22,12 @@ public class SavedServerTime : OnlyHddSavable
     
     public override string SavableObject => JsonConvert.SerializeObject(LastSavedTime);
 
+    /// <summary>
+    /// The server time kept; a value that does not parse counts as the latest time there is.
+    /// </summary>
+    public DateTime LastServerTime => DateTime.TryParseExact(LastSavedTime.Value, OfflineLicenseController.SYSTEM_DATE_FORMAT,
+        CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime time) ? time : DateTime.MaxValue;
+
     protected override void Start()
     {
     }
@@ -52,15 +58,16 @@ public class SavedServerTime : OnlyHddSavable
     }
 
     /// <summary>
-    /// Online it fetches the server time, stores it and returns it; offline it stores and returns
-    /// TimeChecker.customDateTime.
+    /// Online it fetches the server time, stores it and returns it; offline it keeps the stored
+    /// time and returns TimeChecker.customDateTime.
     /// </summary>
     public async UniTask<DateTime> GetLastServerTime()
     {
         if (await InternetChecker.CheckInternet())
         {
             currentServerTime = await TimeChecker.GetTimeFromServicesInThreadPool();
-            LastSavedTime.SetValue(currentServerTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+            // A real server time replaces the stored value; a failed fetch keeps it.
+            ParseSavableObject();
             
             // Init is called after each update, presumably so the new value is saved.
             Init();
@@ -68,7 +75,7 @@ public class SavedServerTime : OnlyHddSavable
             return currentServerTime;
         }
         
-        LastSavedTime.SetValue(TimeChecker.customDateTime.ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+        ParseSavableObject();
         
         Init();
         

@@ -29,6 +29,8 @@ public class SettingsController : EncodedPersistable
     private SettingsEditorScenes settingsEditorScenes;
     [SerializeField]
     private RepetitionsCustomContainer repetitionsCustomContainer;
+    [SerializeField]
+    private SavedServerTime savedServerTime;
 
     public GameObject NoInternetWindow;
 
@@ -80,6 +82,8 @@ public class SettingsController : EncodedPersistable
             return repetitionsCustomContainer;
         }
     }
+
+    public SavedServerTime SavedServerTime => savedServerTime;
 
     public bool HasNewSettings
     {

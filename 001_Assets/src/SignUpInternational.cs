@@ -578,7 +578,7 @@ public class SignUpInternational : MonoBehaviour, ISignUP
     {
         GameObject window = resOk ? goodRequestWindow : badRequestWindow;
         // str is a localization key, not display text.
-        window.GetComponentInChildren<Text>().text = LanguageControl.languagecontrol.GetbyIndex(str);
+        window.GetComponentInChildren<Text>(true).text = LanguageControl.languagecontrol.GetbyIndex(str);
         // The auth buttons are re-enabled only after the message closes.
         StartCoroutine(ServerMessage(window, () => { StateButtonsAfterResponse(true); }));
     }

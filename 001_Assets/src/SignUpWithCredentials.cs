@@ -39,7 +39,7 @@ public class SignUpWithCredentials : MonoBehaviour, ISignUP
 		// the account, in which case the newest replaces Instance.
 		if (Instance == null)
         {
-            Instance = this;
+            ISignUP.Instance = Instance = this;
             return;
         }
 
@@ -49,7 +49,7 @@ public class SignUpWithCredentials : MonoBehaviour, ISignUP
             return;
         }
 
-        Instance = this;
+        ISignUP.Instance = Instance = this;
     }
 	#endregion
 

@@ -219,11 +219,11 @@ public class SubtitlesBox : MonoBehaviour
         {
             case PositionSubtitles.UpPosition:
                 subs = subsUp;
-                subText = subsUp.GetComponentInChildren<Text>();
+                subText = subsUp.GetComponentInChildren<Text>(true);
                 break;
             case PositionSubtitles.DownPosition:
                 subs = subsDown;
-                subText = subsDown.GetComponentInChildren<Text>();
+                subText = subsDown.GetComponentInChildren<Text>(true);
                 break;
         }
     }

@@ -175,6 +175,7 @@ namespace Authorization
                 return false;
             }
             
+            await SettingsController.Instance.SavedServerTime.GetLastServerTime();
             var checker = GetLicenseChecker(product.Item2);
             var license = localLicenses[product.Item1].license;
             var checkLicense = checker.Check(license, AuthorizationController.HardwareId, product.Item1);

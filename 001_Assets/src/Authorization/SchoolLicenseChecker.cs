@@ -7,7 +7,8 @@ namespace Authorization
     /// <summary>
     /// School licences also end on their expiry date (yyyy-MM-dd). The date is compared with the
     /// server time when one is known, otherwise with this machine's clock, which must then be ahead
-    /// of the last server time by more than the local UTC offset (a clock turned back fails).
+    /// of the last server time, and of the one kept in the settings, by more than the local UTC
+    /// offset (a clock turned back fails).
     /// </summary>
     public class SchoolLicenseChecker : LicenseChecker
     {
@@ -19,9 +20,11 @@ namespace Authorization
 
         private readonly Func<DateTime> lastServerTime;
         private readonly Func<DateTime> localNow;
+        private readonly Func<DateTime> savedServerTime = () => DateTime.MinValue;
 
         public SchoolLicenseChecker() : this(() => TimeChecker.LastTimeFromServerWithTicks, () => DateTime.Now)
         {
+            savedServerTime = () => SettingsController.Instance.SavedServerTime.LastServerTime;
         }
 
         public SchoolLicenseChecker(Func<DateTime> lastServerTime, Func<DateTime> localNow)
@@ -47,6 +50,7 @@ namespace Authorization
             }
 
             dateTimeForCheck = localNow();
+            serverTime = savedServerTime() > serverTime ? savedServerTime() : serverTime;
             TimeSpan timeZone = TimeZoneInfo.Local.GetUtcOffset(serverTime);
             return dateTimeForCheck.Subtract(serverTime).TotalHours > timeZone.TotalHours;
         }

@@ -61,6 +61,7 @@ namespace Game.Tests.Start
             root.AddComponent<EventProcessor>();
             root.AddComponent<AuthorizationController>();
             PreloaderScene.Set(root.AddComponent<SettingsController>(), "_customAsset", new TextAsset("{}"));
+            PreloaderScene.Set(root.GetComponent<SettingsController>(), "savedServerTime", root.AddComponent<SavedServerTime>());
             root.SetActive(true);
             return root;
         }
