@@ -24,6 +24,7 @@ public class ExpeditionLevelMap : LevelMap
 
     protected override void Start()
     {
+        Init();
         Link();
     }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -42,7 +41,7 @@ public class LevelMapRepository : NamedPersistable
     public override void Parse(string json)
     {
         base.Parse(json);
-        container = JsonConvert.DeserializeObject<LevelMapContainer>(json) ?? new LevelMapContainer(new List<LevelMapData>());
+        container = JsonUtility.FromJson<LevelMapContainer>(json) ?? new LevelMapContainer(new List<LevelMapData>());
         LevelsData = container.Levels;
         Maps = container.items.Select(map => map._id).ToList();
     }

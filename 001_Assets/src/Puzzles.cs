@@ -984,5 +984,6 @@ public class ExpeditionMainControl : ObolochkaMainControl
     public void SetLevelTasks(List<string> newLevelTasks)
     {
         LevelTasks = newLevelTasks;
+        LoadScene(GetMission().ToString());
     }
 }

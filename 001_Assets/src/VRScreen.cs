@@ -62,6 +62,7 @@ public class VRScreen : MonoBehaviour
 			    ObolochkaMainControl.instance.SetSceneForExitFromLabs();
 			    QuestController.ShutUpEveryoneNPC();
 			    AudioManager.instance.Play("Lab Enter");
+			    ObolochkaMainControl.instance.LoadScene(laboratoryMissions[currentLaboratory].Mission.ToString());
 		    }
 	    }
 	    else
