@@ -248,7 +248,7 @@ namespace Game.Tests.Baloon
         /// <summary>
         /// The quest line's stages, its facts, and the balloon scene whose items the levels place.
         /// </summary>
-        private void Content()
+        internal static void Content()
         {
             new GameObject("Quests").AddComponent<QuestController>();
             new GameObject("Pictures").AddComponent<PictureRepository>();

@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Baloon;
+using Game.Tests.Start;
+using Player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.Start.StartWorld;
+
+namespace Game.Tests.Baloon
+{
+    /// <summary>
+    /// The maps of levels (D1, E7, E8) and the VR screen's lab entry (E2), from each screen's own
+    /// component.
+    /// </summary>
+    [Collection("Baloon")]
+    public class MapJobTests : IDisposable
+    {
+        private readonly StartWorld world = new StartWorld();
+
+        public void Dispose()
+        {
+            world.Dispose();
+        }
+
+        private const string TERRAIN = "\"terrain\":{\"curve\":[{\"x\":0,\"y\":0.1},{\"x\":1,\"y\":0.3}],\"totalPoints\":100,\"size\":{\"x\":1,\"y\":1}}";
+        private const string NO_TERRAIN = "\"terrain\":{\"curve\":[],\"totalPoints\":0,\"size\":{\"x\":1,\"y\":1}}";
+
+        private const string LEVELS = "{\"items\":[" +
+            "{\"_id\":\"lake_1\",\"type\":\"light\",\"label\":\"level_label_1\",\"stage\":3,\"location\":\"forest\"," + TERRAIN + ",\"creators\":[" +
+            "{\"_id\":\"c1\",\"target\":\"shell\"},{\"_id\":\"c2\",\"target\":\"shell\"}]}," +
+            "{\"_id\":\"lake_2\",\"type\":\"light\",\"label\":\"level_label_2\",\"stage\":3,\"location\":\"forest\"," + NO_TERRAIN + ",\"creators\":[" +
+            "{\"_id\":\"c3\",\"target\":\"temperature_task_1\"},{\"_id\":\"c4\",\"target\":\"temperature_task_3\"}]}]}";
+
+        /// <summary>
+        /// The quest line's maps, written as the repository's SetJson writes them: "lake" with both
+        /// levels, then "river", reached later.
+        /// </summary>
+        private static string Maps() => JsonUtility.ToJson(new LevelMapContainer(new List<LevelMapData>
+        {
+            new LevelMapData { _id = "lake", picture = "lake.png", fromStage = 1, levels = new List<string> { "lake_1", "lake_2" }, next = "river", energy = 10 },
+            new LevelMapData { _id = "river", picture = "river.png", fromStage = 7, levels = new List<string> { "lake_2" }, next = "", energy = 20 }
+        }));
+
+        private static Text NewText(string name) => new GameObject(name).AddComponent<Text>();
+
+        /// <summary>
+        /// The station's singletons, the quest line's content, the levels and its maps.
+        /// </summary>
+        private SaveController Station()
+        {
+            world.Singletons(BuildConfig.Obolochka);
+            var save = Build<SaveController>("Save", ("productNames", new List<string> { "vnr" }));
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            Build<SceneLoadController>("Loader", ("root", new GameObject("Loading")));
+            Build<Rewards>("Rewards", ("window", new GameObject("Reward window")), ("rewardBoxes", new[] { new GameObject("Box") }),
+                ("images", new[] { new GameObject("Image").AddComponent<Image>() }));
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
+            var speech = new GameObject("Speech");
+            speech.SetActive(false);
+            PreloaderScene.Set(speech.AddComponent<SpeechCashe>(), "source", speech.AddComponent<AudioSource>());
+            speech.SetActive(true);
+            new GameObject("Quest GUI").AddComponent<QuestGUI>();
+            new GameObject("Collected").AddComponent<CollectGUIController>();
+            new GameObject("Hints").AddComponent<HintController>();
+            BaloonJobTests.Content();
+            Build<LevelRepository>("Levels").Parse(LEVELS);
+            var maps = Build<LevelMapRepository>("Maps", ("id", "station"), ("_textAsset", new TextAsset(Maps())));
+            Build<LevelMapRepositoryContainer>("Map lines", ("listNamedPersistables", new List<NamedPersistable> { maps }));
+            EngineLoop.Frame();
+            return save;
+        }
+
+        /// <summary>
+        /// A level's button with its title, facts, best time, attempts and the carousel of its items.
+        /// </summary>
+        private static LevelSelectGUI LevelButton(string name)
+        {
+            var card = new GameObject(name + " item");
+            var picture = new GameObject("Picture");
+            picture.AddComponent<Image>();
+            var cardGui = card.AddComponent<ItemCollectMapGUI>();
+            PreloaderScene.Set(cardGui, "window", card);
+            PreloaderScene.Set(cardGui, "resourceImage", picture.AddComponent<ResourceImage>());
+            PreloaderScene.Set(cardGui, "collectedCount", NewText("Collected"));
+            PreloaderScene.Set(cardGui, "availableCount", NewText("Available"));
+            PreloaderScene.Set(card.AddComponent<Window>(), "window", card);
+            var itemsView = Build<CollectItemMapView>(name + " items", ("taskPrefab", card), ("prevButton", new GameObject("Previous")),
+                ("nextButton", new GameObject("Next")), ("emptyItems", new GameObject("No items")), ("viewElements", new List<DataBinded>()));
+            return Build<LevelSelectGUI>(name, ("window", new GameObject(name + " window")), ("id", NewText("Id")), ("label", NewText("Label")),
+                ("buttonStarImage", new GameObject("Star").AddComponent<Image>()), ("selectedLevelObject", new GameObject("Selected")),
+                ("road", new GameObject[0]), ("completeFacts", NewText("Owned facts")), ("facts", NewText("Facts")),
+                ("bestTimeLevel", NewText("Best time")), ("tryingFlight", NewText("Attempts")), ("collectItemMapView", itemsView));
+        }
+
+        /// <summary>
+        /// The map screen of the build: two level buttons on each map's container, the energy bar and
+        /// the navigation.
+        /// </summary>
+        private static T MapScreen<T>(out LevelSelectGUI first, out LevelSelectGUI second) where T : LevelMap
+        {
+            first = LevelButton("Level 1");
+            second = LevelButton("Level 2");
+            var containers = new GameObject("Containers").AddComponent<ButtonsContainers>();
+            var buttons = new ButtonsContainer { buttons = new List<GameObject> { first.gameObject, second.gameObject } };
+            PreloaderScene.Set(containers, "containers", new List<ButtonsContainer> { buttons, buttons });
+            return Build<T>("Map", ("containersVNR", containers), ("levels", new List<LevelSelectGUI>()),
+                ("background", new GameObject("Background").AddComponent<Image>()), ("playButton", new GameObject("Play").AddComponent<Button>()),
+                ("homeButton", new GameObject("Home").AddComponent<Button>()), ("returnButton", new GameObject("Return").AddComponent<Button>()),
+                ("canvas", new GameObject("Canvas")), ("settingsUpdateNotification", new GameObject("Update")),
+                ("NextMapSwitch", new GameObject("Next map")), ("PreviousMapSwitch", new GameObject("Previous map")),
+                ("energySlider", new GameObject("Energy").AddComponent<Slider>()), ("energyButton", new GameObject("Energy button")),
+                ("nextButton", new GameObject("Next")), ("disabledButton", new GameObject("Disabled")));
+        }
+
+        private static Text Field(LevelSelectGUI button, string name) =>
+            (Text)typeof(LevelSelectGUI).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(button);
+
+        [Fact]
+        public void TheBalloonMapShowsItsLevelsProgressAndStartsThePickedOne()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var save = Station();
+            save.GetGameDataFromSave.currentLevel = "lake_2";
+            var progress = save.LevelProgress("lake_1");
+            progress.type = "0:1:05.20";
+            progress.version = 3;
+            progress.itemsAtLevel.Add(new ItemsAtLevel("shell", 1));
+
+            var map = MapScreen<LevelMap>(out var first, out var second);
+            EngineLoop.Frame();
+
+            Assert.Equal("lake", save.GetGameDataFromSave.currentMap);
+            Assert.Equal(new[] { "lake_1", "lake_2" }, new[] { first.Data._id, second.Data._id });
+            Assert.Equal("0:1:05.20", Field(first, "bestTimeLevel").text);
+            Assert.Equal("3", Field(first, "tryingFlight").text);
+            Assert.Equal("2", Field(first, "facts").text);
+            var item = ((CollectItemMapView)typeof(LevelSelectGUI).GetField("collectItemMapView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(first)).DataElements.Cast<ItemCollectMapGUI.ItemCollectData>().Single();
+            Assert.Equal(("shell", 1, 2), (item.idImage, item.collectedCountItem, item.availableCountItem));
+            Assert.Equal(10, map.EnergyMax);
+
+            // The first press picks the earlier level, the second starts it.
+            map.SelectLevel(first.gameObject);
+            map.SelectLevel(first.gameObject);
+
+            Assert.Equal("lake_1", map.CurrentLevel._id);
+            Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Baloon"));
+        }
+
+        [Fact]
+        public void TheLabChosenOnTheVrScreenLoadsItsScene()
+        {
+            Station();
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            MainControl.mainControl = menu.AddComponent<ObolochkaMainControl>();
+            var cards = new GameObject("Cards");
+            cards.SetActive(false);
+            var cardsView = cards.AddComponent<CardsViewController>();
+            PreloaderScene.Set(cardsView, "window", new GameObject("Cards window"));
+            cardsView.SetActiveThemeWindow(false);
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, cardsView);
+            var screen = Build<VRScreen>("VR screen", ("laboratoryMissions", new[]
+            {
+                new LaboratoryMission { Laboratory = new GameObject("Temperature lab"), Mission = MissionBox.Mission.Mission1 },
+                new LaboratoryMission { Laboratory = new GameObject("Light lab"), Mission = MissionBox.Mission.Mission2 }
+            }));
+
+            screen.PressNext();
+            screen.PressGoToLaboratory();
+
+            Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Mission2"));
+        }
+
+        private ExpeditionLevelMap Expedition(out LevelSelectGUI first, out LevelSelectGUI second)
+        {
+            var save = Station();
+            save.GetGameDataFromSave.currentLevel = "lake_2";
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            MainControl.mainControl = menu.AddComponent<ExpeditionMainControl>();
+            var map = MapScreen<ExpeditionLevelMap>(out first, out second);
+            EngineLoop.Frame();
+            return map;
+        }
+
+        [Fact]
+        public void TheExpeditionMapFillsItsButtons()
+        {
+            var map = Expedition(out var first, out var second);
+
+            map.Show(true);
+
+            Assert.Equal(new[] { "lake_1", "lake_2" }, new[] { first.Data._id, second.Data._id });
+            Assert.Equal(10, map.EnergyMax);
+            Assert.True(first.isLevelAvaliable && second.isLevelAvaliable);
+        }
+
+        [Fact]
+        public void AFlightLevelOfTheExpeditionLoadsTheFlight()
+        {
+            var map = Expedition(out var first, out _);
+
+            map.SelectLevel(first.gameObject);
+            map.PlayLevel();
+
+            Assert.Equal("lake_1", map.CurrentLevel._id);
+            Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Baloon"));
+        }
+
+        [Fact]
+        public void ATaskLevelOfTheExpeditionLoadsTheLabWithJustItsTasks()
+        {
+            var map = Expedition(out _, out _);
+
+            // The saved level is selected from the start.
+            map.PlayLevel();
+
+            Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Mission1"));
+            Assert.Equal(new[] { "temperature_task_1", "temperature_task_3" }, ExpeditionMainControl.instance.LevelTasks);
+        }
+    }
+}
