@@ -50,7 +50,7 @@ namespace Game.Tests.Baloon
         /// <summary>
         /// The station's singletons, the quest line's content, the levels and its maps.
         /// </summary>
-        private SaveController Station()
+        private SaveController Station(string maps = null)
         {
             world.Singletons(BuildConfig.Obolochka);
             var save = Build<SaveController>("Save", ("productNames", new List<string> { "vnr" }));
@@ -70,8 +70,8 @@ namespace Game.Tests.Baloon
             new GameObject("Hints").AddComponent<HintController>();
             BaloonJobTests.Content();
             Build<LevelRepository>("Levels").Parse(LEVELS);
-            var maps = Build<LevelMapRepository>("Maps", ("id", "station"), ("_textAsset", new TextAsset(Maps())));
-            Build<LevelMapRepositoryContainer>("Map lines", ("listNamedPersistables", new List<NamedPersistable> { maps }));
+            var repository = Build<LevelMapRepository>("Maps", ("id", "station"), ("_textAsset", new TextAsset(maps ?? Maps())));
+            Build<LevelMapRepositoryContainer>("Map lines", ("listNamedPersistables", new List<NamedPersistable> { repository }));
             EngineLoop.Frame();
             return save;
         }
@@ -176,6 +176,83 @@ namespace Game.Tests.Baloon
             screen.PressGoToLaboratory();
 
             Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Mission2"));
+        }
+
+        /// <summary>
+        /// A theme on the theme map: its counts of cards and tests, and its deck.
+        /// </summary>
+        private static TestMapElementGUI Theme(string name)
+        {
+            var deck = new GameObject(name + " deck");
+            deck.SetActive(false);
+            var selector = deck.AddComponent<CardsAppDeckSelector>();
+            foreach (var field in new[] { "window", "counterCard", "newCardsMarker", "loading", "goldFrame", "openedCardParticlesBackward" })
+            {
+                PreloaderScene.Set(selector, field, new GameObject(name + " " + field));
+            }
+            PreloaderScene.Set(selector, "deckImage", new GameObject("Deck").AddComponent<Image>().gameObject.AddComponent<DeckImage>());
+            PreloaderScene.Set(selector, "shadowDeckImage", new GameObject("Shadow").AddComponent<Image>().gameObject.AddComponent<DeckImage>());
+            PreloaderScene.Set(selector, "quantity", NewText("Quantity"));
+            PreloaderScene.Set(selector, "clickListener", deck.AddComponent<ClickListener>());
+            PreloaderScene.Set(selector, "locksCard", new List<GameObject>());
+            PreloaderScene.Set(selector, "notificationEffect", new List<NotificationEffectData>
+            {
+                Build<NotificationEffectData>("Effect", ("brightEffect", new List<GameObject>()), ("softEffect", new List<GameObject> { new GameObject("Glow") })),
+                Build<NotificationEffectData>("Gold effect", ("brightEffect", new List<GameObject>()), ("softEffect", new List<GameObject> { new GameObject("Gold glow") }))
+            });
+            var element = new GameObject(name, typeof(RectTransform));
+            element.SetActive(false);
+            var gui = element.AddComponent<TestMapElementGUI>();
+            PreloaderScene.Set(gui, "window", new GameObject(name + " window"));
+            PreloaderScene.Set(gui, "aboutCardsText", NewText("Cards"));
+            PreloaderScene.Set(gui, "aboutTestsText", NewText("Tests"));
+            PreloaderScene.Set(gui, "stars", new List<GameObject>());
+            PreloaderScene.Set(gui, "deckSelector", selector);
+            PreloaderScene.Set(gui, "blockedClickObj", new GameObject("Blocked"));
+            PreloaderScene.Set(gui, "rectTransform", (RectTransform)element.transform);
+            element.SetActive(true);
+            return gui;
+        }
+
+        [Fact]
+        public void TheThemeMapOpensWithItsMapsThemes()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var save = Station(JsonUtility.ToJson(new LevelMapContainer(new List<LevelMapData>
+            {
+                new LevelMapData { _id = "meadow", fromStage = 1, levels = new List<string> { "forest", "sea" } },
+                new LevelMapData { _id = "ocean", fromStage = 2, levels = new List<string> { "sea" } }
+            })));
+            save.GameDataContainer.UnlockTheme("forest");
+            save.GameDataContainer.UnlockTheme("sea");
+            var tests = Build<TestsRepository>("Tests");
+            tests.TestsByTag["forest"] = new List<TestData>();
+            tests.TestsByTag["sea"] = new List<TestData>();
+            var themes = new GameObject("Themes");
+            themes.SetActive(false);
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, themes.AddComponent<ThemeViewController>());
+            var testView = new GameObject("Test view");
+            testView.SetActive(false);
+            PreloaderScene.Set(testView.AddComponent<TestView>(), "model", testView);
+            typeof(TestView).GetProperty(nameof(TestView.Instance)).SetValue(null, testView.GetComponent<TestView>());
+            TestMapElementGUI forest = Theme("Forest"), sea = Theme("Sea"), ocean = Theme("Ocean");
+            var pageNumber = NewText("Page");
+            var nextMap = new GameObject("Next map");
+            var map = Build<TestMapController>("Theme map", ("mapElements", new List<TestMapElementsContainer>
+                {
+                    Build<TestMapElementsContainer>("Meadow", ("serialNumberContainer", 0), ("testMapElements", new List<TestMapElementGUI> { forest, sea })),
+                    Build<TestMapElementsContainer>("Ocean", ("serialNumberContainer", 1), ("testMapElements", new List<TestMapElementGUI> { ocean }))
+                }), ("mapsWindow", new GameObject("Maps window")), ("nextMapButton", nextMap), ("prevMapButton", new GameObject("Previous map")),
+                ("backButton", new GameObject("Back")), ("pageNum", pageNumber), ("mainCanvas", new GameObject("Canvas").AddComponent<Canvas>()),
+                ("swipeDetector", new GameObject("Swipes").AddComponent<SwipeDetector>()));
+            EngineLoop.Frame();
+
+            map.OpenMap();
+
+            Assert.True(map.MapShowed);
+            Assert.Equal("1", pageNumber.text);
+            Assert.Equal(new[] { "forest", "sea", "sea" }, new[] { forest.ThemeName, sea.ThemeName, ocean.ThemeName });
+            Assert.True(nextMap.activeSelf);
         }
 
         private ExpeditionLevelMap Expedition(out LevelSelectGUI first, out LevelSelectGUI second)
