@@ -300,6 +300,7 @@ namespace Game.Tests.Baloon
             map.PlayLevel();
 
             Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Mission1"));
+            // The lab's ExpeditionTaskManager keeps just these tasks in its Start.
             Assert.Equal(new[] { "temperature_task_1", "temperature_task_3" }, ExpeditionMainControl.instance.LevelTasks);
         }
     }
