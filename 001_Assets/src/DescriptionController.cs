@@ -57,9 +57,14 @@ public class DescriptionController : Persistable
 
     public override void Parse(string json)
     {
-        // The base parse runs first, then the container is rebuilt from the same JSON.
+        // The base parse runs first, then the container is rebuilt from the same JSON and handed to
+        // the task editor's type list.
         base.Parse(json);
         Container = JsonUtility.FromJson<DescriptionContainer>(json);
+        if (TaskEditor.Instance != null)
+        {
+            TaskEditor.Instance.SetDescriptions(Descriptions);
+        }
     }
 
     public override void SetJson()

@@ -237,6 +237,7 @@ public class SaveController : EncodedPersistable
         _externalPath = Application.persistentDataPath + MainSavePathWin;
         Load();
         Authorization.AuthorizationController.Instance.AuthModuleInitialized += OnAuth;
+        SetComparerData(new ComparerGameData());
 
     }
 
@@ -506,7 +507,7 @@ public class SaveController : EncodedPersistable
         // Keeps the old container so the comparer can diff it against the newly parsed one.
         GameDataContainer oldContainer = GameDataContainer;
         Parse(newData);
-        // SetComparerData must be called before this, or comparerGameData is null.
+        // Set in Awake: the local progress that is ahead of the received save is kept.
         comparerGameData.CompareSaves(oldContainer, GameDataContainer);
     }
 }

@@ -103,9 +103,10 @@ public class VersionController : MonoBehaviour
     }
 
     /// <summary>
-    /// Master builds (teacher editions) lead the sync; pupils' copies of their settings are slaves.
+    /// Master builds (teacher editions) lead the sync; the school build on a pupil's PC follows the
+    /// teacher's settings as a slave; the other builds keep their own.
     /// </summary>
-    public Sync Sync => IsMaster ? Sync.Master : Sync.Independent;
+    public Sync Sync => IsMaster ? Sync.Master : buildConfig == BuildConfig.Taldania ? Sync.Slave : Sync.Independent;
 
     public bool IsMaster => buildConfig == BuildConfig.TaldaniaMaster || buildConfig == BuildConfig.CardsMaster;
 
