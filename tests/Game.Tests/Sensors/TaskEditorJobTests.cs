@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Naurasha;
+using Game.Tests.Start;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Sensors
+{
+    /// <summary>
+    /// The teacher's task editor (C7): the task types come from the loaded descriptions, and a custom
+    /// task is created, edited and deleted with the lab's task list shown after each step.
+    /// </summary>
+    [Collection("Sensors")]
+    public class TaskEditorJobTests
+    {
+        private const string DESCRIPTIONS = "{\"_id\":\"descriptions\",\"version\":1,\"items\":["
+            + "{\"_id\":\"description_1\",\"type\":\"MeasureTask\",\"label\":\"description_label_1\",\"description\":\"description_text_1\","
+            + "\"speeches\":[\"description-speech_label_1\"],\"borders\":[\"description-border_label_1\",\"description-border_label_2\"],\"isChecked\":false,\"val\":\"temperature\"},"
+            + "{\"_id\":\"description_2\",\"type\":\"RightOrWrongTask\",\"label\":\"description_label_2\",\"description\":\"description_text_2\","
+            + "\"speeches\":[\"description-speech_label_1\"],\"borders\":[\"description-border_label_1\"],\"isChecked\":false,\"val\":\"light\"}]}";
+
+        private const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// <summary>
+        /// A component whose empty object and component fields get objects of their own below it, as the
+        /// scene or prefab holds them; the fields given are set first.
+        /// </summary>
+        private static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            if (parent != null)
+                gameObject.transform.SetParent(parent, false);
+            var component = gameObject.AddComponent<T>();
+            foreach (var (field, value) in fields)
+                PreloaderScene.Set(component, field, value);
+            for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(FIELDS | BindingFlags.DeclaredOnly).Where(field => field.GetValue(component) == null
+                             && (field.IsDefined(typeof(SerializeField)) || field.IsPublic && !field.IsDefined(typeof(HideInInspector)))))
+                {
+                    if (field.FieldType == typeof(GameObject))
+                        field.SetValue(component, Child(gameObject, field.Name));
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                        field.SetValue(component, Child(gameObject, field.Name).AddComponent(field.FieldType));
+                }
+            }
+            gameObject.SetActive(true);
+            return component;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, FIELDS).GetValue(owner);
+
+        /// <summary>
+        /// The editor as its canvas holds it: six windows, the temperature lab's scene button, the lists
+        /// with their item prefabs.
+        /// </summary>
+        private static TaskEditor Editor()
+        {
+            var prefabs = new GameObject("prefabs");
+            prefabs.SetActive(false);
+            var windows = Enumerable.Range(0, 6).Select(index => new GameObject("window " + index)).ToList();
+            windows.ForEach(window => window.SetActive(false));
+            var sceneButton = new GameObject("temperature");
+            sceneButton.SetActive(false);
+            sceneButton.AddComponent<Toggle>();
+            PreloaderScene.Set(sceneButton.AddComponent<RadioButton>(), "val", "temperature");
+            sceneButton.SetActive(true);
+            var flowChart = new GameObject("flow chart");
+            flowChart.AddComponent<Image>();
+            var fullscreenFlowChart = new GameObject("fullscreen flow chart");
+            fullscreenFlowChart.AddComponent<Image>();
+            var saveButton = new GameObject("save").AddComponent<Button>();
+            Child(saveButton.gameObject, "caption").AddComponent<Text>();
+
+            return Wired<TaskEditor>("task editor", null,
+                ("editorWindows", windows),
+                ("scenesButtons", new List<RadioButton> { sceneButton.GetComponent<RadioButton>() }),
+                ("flowChart", flowChart),
+                ("fullscreenFlowChart", fullscreenFlowChart),
+                ("saveButton", saveButton),
+                ("taskDescriptorsView", Wired<ScrollListView>("task types", null,
+                    ("taskTypePrefab", Wired<TaskTypeGUI>("task type", prefabs.transform).gameObject))),
+                ("myTaskList", Wired<ScrollTaskListView>("my tasks", null,
+                    ("taskPrefab", Wired<TaskChooseGUI>("my task", prefabs.transform).gameObject))),
+                ("bordersList", Wired<BorderScrollListView>("borders", null,
+                    ("taskTypePrefab", Wired<MeasurementBorderGUI>("border", prefabs.transform).gameObject))),
+                ("taskSpeechesList", Wired<ListView>("speeches", null,
+                    ("viewElements", new List<DataBinded> { Wired<SpeechEditGUI>("speech", null) }))),
+                ("breakerEditList", Wired<ListView>("breakers", null,
+                    ("viewElements", new List<DataBinded> { Wired<BorderEditGUI>("breaker", null) }))),
+                ("speechChooseList", Wired<StringSearchingListView>("recorded speeches", null,
+                    ("taskPrefab", Wired<SpeechChoseGUI>("recorded speech", prefabs.transform).gameObject))));
+        }
+
+        private static void Type(MeasurementBorderGUI border, string value)
+        {
+            border.GetComponentInChildren<InputField>().text = value;
+            border.EditData();
+        }
+
+        [Fact]
+        public void ACustomTaskOfATypeChosenFromTheListIsCreatedEditedAndDeletedWithTheTaskListShownEachTime()
+        {
+            using var world = new StartWorld();
+            world.Singletons(BuildConfig.TaldaniaMaster);
+            // A speech the teacher recorded earlier.
+            SettingsController.Instance.AddCustomText(new CustomExpressionData("speech", Language.Russian.ToString(), "Warm the water", "speech_1"));
+            var editor = Editor();
+            // The descriptions load as the start's content does, here from the bundled file.
+            var content = new GameObject("content");
+            content.SetActive(false);
+            PreloaderScene.Set(content.AddComponent<ContentVersionController>(), "persistablesDependentContentVersion", new List<Persistable>());
+            PreloaderScene.Set(content.AddComponent<DescriptionController>(), "_textAsset", new TextAsset(DESCRIPTIONS));
+            content.SetActive(true);
+            EngineLoop.Frame();
+            var sceneButton = Field<List<RadioButton>>(editor, "scenesButtons").Single();
+
+            // The temperature lab's button: its task types are listed.
+            sceneButton.GetComponent<Toggle>().isOn = true;
+            sceneButton.OnClick();
+            var shownType = Assert.Single(editor.TaskTypesList.TaskTypesList, type => type.gameObject.activeSelf);
+            Assert.Equal("MeasureTask", shownType.Data.type);
+            Assert.Empty(editor.MyTaskList.TasksList);
+
+            // A new task of that type: borders 20 and 40, the recorded speech, a label.
+            editor.AddTask();
+            shownType.Warning();
+            editor.ThirdWindowEnabled();
+            var borders = Field<BorderScrollListView>(editor, "bordersList").TaskBordersList;
+            Type(borders[0], "20");
+            Type(borders[1], "40");
+            editor.SetCustomTaskBorders();
+            editor.ChooseSpeechFor((SpeechEditGUI)editor.TaskSpeechesList.ViewElements[0]);
+            Field<StringSearchingListView>(editor, "speechChooseList").CurrentSpeeches.Single(speech => speech.Id == "speech_1").EditData();
+            editor.OnSpeechesSet();
+            editor.OnBreakersSet();
+            Field<InputField>(editor, "inputLabel").text = "Heat to forty";
+            editor.OnTaskLabelEdit();
+            editor.SaveTask();
+
+            var created = Assert.Single(SettingsController.Instance.GetCustomTasksForScene("temperature"));
+            Assert.Equal("MeasureTask", created.taskData.type);
+            Assert.Equal(new List<double> { 20, 40 }, created.taskData.measurementBorders);
+            Assert.Equal(new List<string> { "speech_1" }, created.taskData.speeches);
+            Assert.True(editor.ShowedEditorWindowByIndex(0));
+            var listed = Assert.Single(editor.MyTaskList.TasksList);
+            Assert.Equal(created.taskData._id, listed.Data.taskData._id);
+
+            // Edited from the list: the upper border goes to 50.
+            listed.EditData();
+            Assert.True(StartWorld.WaitFor(() => editor.ShowedEditorWindowByIndex(2)));
+            Type(Field<BorderScrollListView>(editor, "bordersList").TaskBordersList[1], "50");
+            editor.SetCustomTaskBorders();
+            editor.OnSpeechesSet();
+            editor.OnBreakersSet();
+            editor.SaveFlag();
+
+            var edited = Assert.Single(SettingsController.Instance.GetCustomTasksForScene("temperature"));
+            Assert.Equal(created.taskData._id, edited.taskData._id);
+            Assert.Equal(new List<double> { 20, 50 }, edited.taskData.measurementBorders);
+            listed = Assert.Single(editor.MyTaskList.TasksList);
+            Assert.Equal(created.taskData._id, listed.Data.taskData._id);
+
+            // Deleted from the list, after the warning.
+            listed.WarningMessage();
+            editor.OkButt();
+
+            Assert.Empty(SettingsController.Instance.GetCustomTasksForScene("temperature"));
+            Assert.Empty(editor.MyTaskList.TasksList);
+        }
+    }
+}
