@@ -28,9 +28,10 @@ namespace Game.Tests.Sensors
 
         /// <summary>
         /// A component whose empty object and component fields get objects of their own below it, as the
-        /// scene or prefab holds them; the fields given are set first.
+        /// scene or prefab holds them (the program's own components among them wired the same way); the
+        /// fields given are set first.
         /// </summary>
-        private static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
+        internal static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
         {
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
@@ -39,19 +40,31 @@ namespace Game.Tests.Sensors
             var component = gameObject.AddComponent<T>();
             foreach (var (field, value) in fields)
                 PreloaderScene.Set(component, field, value);
-            for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
+            Fill(component, 2);
+            gameObject.SetActive(true);
+            return component;
+        }
+
+        private static void Fill(Component component, int depth)
+        {
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(FIELDS | BindingFlags.DeclaredOnly).Where(field => field.GetValue(component) == null
                              && (field.IsDefined(typeof(SerializeField)) || field.IsPublic && !field.IsDefined(typeof(HideInInspector)))))
                 {
                     if (field.FieldType == typeof(GameObject))
-                        field.SetValue(component, Child(gameObject, field.Name));
+                    {
+                        field.SetValue(component, Child(component.gameObject, field.Name));
+                    }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                        field.SetValue(component, Child(gameObject, field.Name).AddComponent(field.FieldType));
+                    {
+                        var part = Child(component.gameObject, field.Name).AddComponent(field.FieldType);
+                        field.SetValue(component, part);
+                        if (depth > 0 && part is MonoBehaviour && !(field.FieldType.Namespace ?? "").StartsWith("UnityEngine"))
+                            Fill(part, depth - 1);
+                    }
                 }
             }
-            gameObject.SetActive(true);
-            return component;
         }
 
         private static GameObject Child(GameObject parent, string name)
