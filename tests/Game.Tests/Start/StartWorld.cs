@@ -39,6 +39,8 @@ namespace Game.Tests.Start
             Server = new GameServerStandIn();
             Server.Start(Port);
             NtpTimeService.NtpServerInteraction.Port = Server.SntpPort;
+            // A new run of the program: no server time yet.
+            TimeChecker.LastTimeFromServer = default;
         }
 
         /// <summary>
