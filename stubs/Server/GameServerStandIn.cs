@@ -1,7 +1,9 @@
 // Stand-in for the game's web server: answers the start, account, settings, content, feedback and
-// statistics requests and the school edition's lessons, lesson search and classes over HTTP on 127.0.0.1,
-// keeps what it is sent (in memory, and as files when a data folder is given), and always refuses a licence, a product key, a registration, a token refresh,
-// a trial or a purchase. Nobody can log in, so nothing that needs a user (/game/my) is answered.
+// statistics requests and the school edition's lessons, lesson search and classes (the rest of the school
+// part in SchoolRoutes.cs) over HTTP on 127.0.0.1, keeps what it is sent (in memory, and as files when a
+// data folder is given), and always refuses a licence, a product key, a registration, a token refresh,
+// a trial or a purchase. Nobody can log in, so nothing that needs a user (/game/my) is answered. A route
+// it does not know answers 404, and is logged.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,9 +20,11 @@ using System.Xml.Linq;
 
 namespace GameServer
 {
-    public sealed class GameServerStandIn
+    public sealed partial class GameServerStandIn
     {
         public const string UPDATES_BUCKET = "/updates/";
+
+        public const string STATS_BUCKET = "/stats/";
 
         public const string UNAUTHORIZED = "class net.example.util.exceptions.statuses.UnauthorizedException";
 
@@ -46,6 +50,11 @@ namespace GameServer
         private static readonly string[] RefusedPaths =
         {
             "/pub/persons/login", "/pub/refresh", "/pub/create/token", "/game/apply/", "/game/purchase/", "/game/dlc/gift"
+        };
+
+        private static readonly HashSet<string> AcknowledgedPaths = new HashSet<string>
+        {
+            "/game/messages", "/game/sensors", "/pub/school/my/restore", "/game/reward"
         };
 
         private readonly string dataFolder;
@@ -134,11 +143,9 @@ namespace GameServer
         private void Handle(HttpListenerContext context)
         {
             var request = context.Request;
-            string body;
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-            {
-                body = reader.ReadToEnd();
-            }
+            var sent = new MemoryStream();
+            request.InputStream.CopyTo(sent);
+            string body = Encoding.UTF8.GetString(sent.ToArray());
 
             var item = new Received
             {
@@ -153,6 +160,14 @@ namespace GameServer
 
             int status;
             string answer;
+            if (Upload(item.Method, item.Path, sent.ToArray(), out var file))
+            {
+                context.Response.ContentLength64 = file.Length;
+                context.Response.OutputStream.Write(file, 0, file.Length);
+                context.Response.OutputStream.Close();
+                return;
+            }
+
             try
             {
                 (status, answer) = Answer(item);
@@ -184,7 +199,7 @@ namespace GameServer
                 return (401, Envelope("error", UNAUTHORIZED));
             }
 
-            if (!content.ContainsKey(path) && Cards(item) is { } cards)
+            if (!content.ContainsKey(path) && (Cards(item) ?? School(item)) is { } cards)
             {
                 return cards;
             }
@@ -233,7 +248,7 @@ namespace GameServer
                     return (200, "{\"_id\":\"tags\",\"version\":" + ContentVersion + ",\"items\":[]}");
                 }
 
-                return (404, Envelope("error", "not found: " + path));
+                return NotFound(item);
             }
 
             if (item.Method == "POST" && path == "/game/settings")
@@ -242,7 +257,24 @@ namespace GameServer
             }
 
             // Feedback, sensors, key restore, statistics records...: kept, and acknowledged.
-            return (200, item.Method == "PUT" ? "" : Envelope("ok", ""));
+            if (AcknowledgedPaths.Contains(path))
+            {
+                return (200, Envelope("ok", ""));
+            }
+
+            // A session of events put in the statistics bucket: kept, and answered as S3 does.
+            if (item.Method == "PUT" && path.StartsWith(STATS_BUCKET))
+            {
+                return (200, "");
+            }
+
+            return NotFound(item);
+        }
+
+        private static (int, string) NotFound(Received item)
+        {
+            Console.Error.WriteLine("Game server stand-in: no route " + item.Method + " " + item.Path);
+            return (404, Envelope("error", "not found: " + item.Path));
         }
 
         /// <summary>
@@ -290,7 +322,7 @@ namespace GameServer
         /// The school edition's lessons and classes, kept as one user's (nobody can log in): a lesson or
         /// class sent is stored under a new id and answered back; the search answers the stored public
         /// lessons whose title holds the label and that have the author and every theme, tag and option
-        /// asked for; a class, and the school, list the pupils added by id (their names are never sent).
+        /// asked for; a class, and the school, list the pupils added by id (named when they are the teacher's pupils).
         /// Null for any other request.
         /// </summary>
         private (int, string)? Cards(Received item)
@@ -308,7 +340,8 @@ namespace GameServer
                 lessons[id] = new JsonObject
                 {
                     ["id"] = id, ["author"] = "", ["school"] = "", ["updated"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
-                    ["personal"] = (bool?)Request()["personal"] ?? false, ["origin"] = "", ["forks"] = 0, ["views"] = 0, ["content"] = lessonContent
+                    ["personal"] = (bool?)Request()["personal"] ?? false, ["origin"] = "", ["forks"] = 0, ["views"] = 0, ["content"] = lessonContent,
+                    ["reviewed"] = item.Method == "PUT" ? lessons[id]["reviewed"]?.DeepClone() : null
                 };
                 return (200, Ok(lessons[id].DeepClone()));
             }
@@ -394,8 +427,8 @@ namespace GameServer
             return null;
         }
 
-        private static string Pupils(IEnumerable<long> ids) =>
-            new JsonArray(ids.OrderBy(pupil => pupil).Select(pupil => (JsonNode)new JsonObject
+        private string Pupils(IEnumerable<long> ids) =>
+            new JsonArray(ids.OrderBy(pupil => pupil).Select(pupil => students.TryGetValue(pupil, out var stored) ? stored.DeepClone() : new JsonObject
             {
                 ["id"] = pupil, ["name"] = "", ["username"] = "", ["info"] = new JsonObject { ["schools"] = new JsonArray(), ["teachers"] = new JsonArray() }
             }).ToArray()).ToJsonString();
