@@ -41,6 +41,29 @@ namespace Game.Tests.Cards
         }
 
         /// <summary>
+        /// A request sent straight to the server, as another user's program (the teacher's or a pupil's) sends it.
+        /// </summary>
+        private Newtonsoft.Json.Linq.JToken Send(string method, string path, object body)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(new HttpMethod(method), world.Server.BaseUrl + path)
+            {
+                Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
+            };
+            string answer = client.Send(request).Content.ReadAsStringAsync().Result;
+            return Newtonsoft.Json.Linq.JToken.Parse(answer);
+        }
+
+        private static T View<T>(string name, params (string field, object value)[] fields) where T : ClassesView
+        {
+            var slot = new GameObject(name + " slot").AddComponent<DataBinded>();
+            PreloaderScene.Set(slot, "window", new GameObject(name + " slot window"));
+            return Build<T>(name, new[] { ("viewElements", (object)new List<DataBinded> { slot }),
+                ("currentPageText", new GameObject(name + " page").AddComponent<Text>()), ("browsingButtons", new GameObject(name + " pages")),
+                ("viewWindow", new GameObject(name + " window")), ("viewBackground", new GameObject(name + " background")) }.Concat(fields).ToArray());
+        }
+
+        /// <summary>
         /// The school window's parts that the lesson requests answer to; its scene-bound Start is not needed.
         /// </summary>
         private CardsAppLessonsController Lessons()
@@ -129,6 +152,123 @@ namespace Game.Tests.Cards
             Assert.Empty(after);
             Assert.Equal("published", reviewed.Single().content.Review.review);
             Assert.Contains("cards_app_school", reviewed.Single().content.Products);
+        }
+        [Fact]
+        public void ACourseUploadedTakesTheIdTheServerGaveIt()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var courses = Build<CoursesController>("Courses");
+            var course = CourseData.CreateNewCourse();
+            bool uploaded = false;
+
+            courses.UploadNewCourses(course, false, () => uploaded = true);
+
+            Assert.True(StartWorld.WaitFor(() => uploaded));
+            Assert.True(course.Id > 0);
+            Assert.Contains(world.Server.Requests, request => request.Path == "/game/course");
+        }
+
+        [Fact]
+        public void APupilAddedIsListedAndDeleted()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var manager = Build<PupilManagerBase>("Pupils", ("pupilsView", View<PupilsView>("Pupils view")));
+            manager.GetPupils();
+            Assert.True(StartWorld.WaitFor(() => manager.AvailablePupils != null));
+
+            GetPupilResponse anna = null, boris = null;
+            manager.CreateNewPupilWithCallback("Anna", "Olga", "School 5", created => anna = created);
+            Assert.True(StartWorld.WaitFor(() => anna != null));
+            manager.CreateNewPupilWithCallback("Boris", "", "", created => boris = created);
+            Assert.True(StartWorld.WaitFor(() => boris != null));
+            manager.DeletePupil(anna.data.ID);
+            Assert.True(StartWorld.WaitFor(() => manager.AvailablePupils.Count == 1));
+            GetPupilsResponse listed = null;
+            manager.GetPupils(found => listed = found);
+
+            Assert.True(StartWorld.WaitFor(() => listed != null));
+            Assert.Equal(new[] { "School 5" }, anna.data.Info.Schools);
+            Assert.Equal(new[] { "Boris" }, listed.data.Select(pupil => pupil.Name));
+        }
+
+        [Fact]
+        public void ALessonTimedByTheTeacherIsInThePupilsSchedule()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var lesson = Stored("Cats", false);
+            long pupil = (long)Send("POST", "/game/students", new CreatePupilRequest("Anna", "", ""))["data"]["id"];
+            long group = (long)Send("POST", "/game/classes", new { name = "5A" })["data"]["id"];
+            Send("PUT", "/game/classes/students", new { classId = group, students = new[] { pupil.ToString() } });
+            long scheduled = (long)Send("POST", "/game/classes/lessons", JsonUtility.ToJson(new AddLessonToClassRequest(group, lesson.id)))["data"][0]["id"];
+            typeof(ClassesManager).GetProperty(nameof(ClassesManager.Instance)).SetValue(null, null);
+            typeof(ClassesManagerWithoutScheduleAndResults).GetProperty(nameof(ClassesManagerWithoutScheduleAndResults.ClassesManager)).SetValue(null, null);
+            var teacher = Build<ClassesManager>("Classes", ("managerMainCanvas", new GameObject("Canvas").AddComponent<Canvas>()),
+                ("managerMainBackSprite", new GameObject("Back").AddComponent<SpriteRenderer>()));
+            var time = new DateTime(2026, 3, 2, 9, 0, 0, DateTimeKind.Utc);
+            teacher.AddTimeToLesson(new AddScheduleToLessonRequest(scheduled, time.ToString("o"), new ScheduleOptions()));
+            Assert.True(StartWorld.WaitFor(() => world.Server.Requests.Any(request => request.Path == "/game/classes/lessons/schedule")));
+
+            typeof(PupilsManager).GetProperty(nameof(PupilsManager.Instance)).SetValue(null, null);
+            var pupils = Build<PupilsManager>("Pupils", ("pupilsView", View<PupilsView>("Pupils view")), ("lessonByScheduleView", View<ClassesView>("Due lessons")),
+                ("scheduleSwipeDetector", new GameObject("Swipes").AddComponent<SwipeDetector>()));
+            pupils.UpdateScheduleAfterFBMessage(group);
+
+            Assert.True(StartWorld.WaitFor(() => pupils.RelevantLessonData.Count == 1));
+            var due = pupils.RelevantLessonData[0].Data;
+            Assert.Equal((pupil, lesson.id, group), (due.student, due.lesson, due.classId));
+            Assert.Equal(("Anna", "Cats", "5A"), (due.name, due.label, due.class_name));
+            Assert.Equal(time, due.time.ToUniversalTime());
+            Assert.False(due.completed);
+        }
+
+        [Fact]
+        public void APupilsResultsAreShownToTheTeacherByLesson()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var lesson = Stored("Cats", false);
+            long pupil = (long)Send("POST", "/game/students", new CreatePupilRequest("Anna", "", ""))["data"]["id"];
+            var answers = new List<LessonPlayerController.PassedElementData> { new LessonPlayerController.PassedElementData("Fact", "cat") };
+            Send("PUT", "/game/lessons/students", new ReportLessonRequest(pupil, lesson.id, false, answers));
+            typeof(ClassesManager).GetProperty(nameof(ClassesManager.Instance)).SetValue(null, null);
+            typeof(ClassesManagerWithoutScheduleAndResults).GetProperty(nameof(ClassesManagerWithoutScheduleAndResults.ClassesManager)).SetValue(null, null);
+            var results = View<ClassesView>("Lesson results");
+            var teacher = Build<ClassesManager>("Classes", ("managerMainCanvas", new GameObject("Canvas").AddComponent<Canvas>()),
+                ("managerMainBackSprite", new GameObject("Back").AddComponent<SpriteRenderer>()), ("scheduleView", View<ClassesView>("Schedule")),
+                ("lessonResultsView", results), ("lessonResultsPupilLabel", new GameObject("Label").AddComponent<Text>()));
+
+            teacher.GetLessonResults(lesson.id, "Cats");
+
+            Assert.True(StartWorld.WaitFor(() => results.DataElements?.Count > 0));
+            var shown = (PupilWithOneResultData)results.DataElements.Single();
+            Assert.Equal((pupil, lesson.id, "Anna", "Cats"), (shown.student, shown.lesson, shown.pupilName, shown.lessonName));
+            Assert.Equal("cat", shown.result.elementResults.Single().ID);
+        }
+
+        [Fact]
+        public void ATeacherAddedToTheSchoolIsListed()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", new GameObject("GreenMessage")), ("transpatent", new GameObject("Transparent")));
+            Build<ConnectionStatus>("Connection");
+            var holder = new GameObject("Holder").AddComponent<ScrollRect>();
+            holder.content = new GameObject("Content").AddComponent<RectTransform>();
+            var row = new GameObject("Row");
+            row.AddComponent<DataBinded>();
+            var list = Build<TeachersListView>("Teachers list", ("viewElements", new List<DataBinded>()), ("teacherView", row), ("holder", holder),
+                ("viewport", new GameObject("Viewport")));
+            var teachers = Build<TeachersController>("Teachers", ("teachers", list), ("noInternetImage", new GameObject("No internet")),
+                ("regWindowButton", new GameObject("Reg").AddComponent<Button>()), ("authWindowButton", new GameObject("Auth").AddComponent<Button>()));
+            bool added = false;
+
+            teachers.AddTeacher(JsonUtility.FromJson<AddTeacherRequest>("{\"username\":\"olga@school.test\",\"password\":\"x\",\"name\":\"Olga\",\"isNew\":true}"),
+                () => added = true);
+            Assert.True(StartWorld.WaitFor(() => added));
+            teachers.AfterTeacherLoggedOut();
+
+            Assert.True(StartWorld.WaitFor(() => teachers.Teachers.Count == 1));
+            Assert.Equal(("olga@school.test", "Olga"), (teachers.Teachers[0].Email, teachers.Teachers[0].Name));
+            Assert.Equal("Olga", teachers.GetTeacherName("olga@school.test"));
         }
     }
 }
