@@ -346,8 +346,23 @@ namespace GameServer
 
             if (call == "PUT /game/studies/students/report")
             {
-                studyReports.Enqueue(Request().DeepClone().AsObject());
+                var report = Request().DeepClone().AsObject();
+                report["name"] = PupilName((long)report["student"]);
+                report["time"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
+                studyReports.Enqueue(report);
                 return (200, Envelope("ok", ""));
+            }
+
+            // The reports of a study, or of a pupil (0: any), sent in the last days asked for.
+            if (call == "PUT /game/studies/students/reports")
+            {
+                long research = (long?)Request()["research"] ?? 0, student = (long?)Request()["student"] ?? 0;
+                var since = DateTime.UtcNow.AddDays(-((int?)Request()["daysDuration"] ?? 0));
+                int limit = (int?)Request()["limit"] ?? 0;
+                var found = studyReports.Where(report => (research == 0 || (long)report["research"] == research) && (student == 0 || (long)report["student"] == student)
+                        && DateTime.Parse((string)report["time"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) >= since)
+                    .Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
+                return (200, Ok(new JsonArray(found.Select(report => report.DeepClone()).ToArray())));
             }
 
             if (call == "PUT /game/lessons/files" || call == "PUT /game/lessons/sounds" || call == "PUT /game/studies/measurement")

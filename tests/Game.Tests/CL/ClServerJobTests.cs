@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Assets.Scripts.CL;
+using Assets.Scripts.CL.UI;
+using Game.Tests.Start;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.CL.ClJobTests;
+
+namespace Game.Tests.CL
+{
+    /// <summary>
+    /// The CL lab's studies and pupils' reports kept by the game server stand-in on 127.0.0.1.
+    /// </summary>
+    [Collection("CL")]
+    public class ClServerJobTests : IDisposable
+    {
+        private readonly StartWorld world = new StartWorld();
+
+        public void Dispose() => world.Dispose();
+
+        [Fact]
+        public void AStudySavedTakesItsIdAndAPupilsReportOnItIsKept()
+        {
+            world.Singletons();
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            NewComponent<ConnectionStatus>();
+            var canvas = NewLabCanvas();
+            var study = new Study(-1, "Leaves", "A study of leaves", "", new List<BlockData>(),
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            canvas.SetStudyOnField(study);
+            typeof(SaveStudyController).GetProperty(nameof(SaveStudyController.Instance)).SetValue(null, null);
+            NewComponent<SaveStudyController>(("updateStudyButton", new GameObject("Update").AddComponent<Button>()),
+                ("updateButtonLabel", new GameObject("Update label").AddComponent<TextMeshProUGUI>()));
+            typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
+            var studies = NewComponent<MainStudyRepository>();
+            bool saved = false;
+
+            studies.UploadNewStudy(study, () => saved = true);
+            Assert.True(StartWorld.WaitFor(() => saved));
+            long id = canvas.CurrentStudyID;
+            var sending = new CloudReporter().CreateReport(42);
+            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted && !LoadingProgress.isOn));
+
+            using var client = new HttpClient();
+            var asked = new HttpRequestMessage(HttpMethod.Put, world.Server.BaseUrl + "/game/studies/students/reports")
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(new CloudReportRequest(id, 0, 1, 0, 100)), Encoding.UTF8, "application/json")
+            };
+            var reports = new GetReportsResponse(JObject.Parse(client.Send(asked).Content.ReadAsStringAsync().Result));
+            Assert.True(id > 0);
+            Assert.Equal((42L, id), (reports.data.Single().student, reports.data.Single().research));
+            Assert.Equal("Leaves", reports.data.Single().result.Label);
+        }
+    }
+}
