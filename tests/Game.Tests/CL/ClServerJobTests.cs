@@ -62,5 +62,28 @@ namespace Game.Tests.CL
             Assert.Equal((42L, id), (reports.data.Single().student, reports.data.Single().research));
             Assert.Equal("Leaves", reports.data.Single().result.Label);
         }
+        [Fact]
+        public void APictureForAStudyIsSentToTheUploadLinkAndServedBack()
+        {
+            world.Singletons();
+            typeof(CustomMarkup).GetProperty(nameof(CustomMarkup.Instance)).SetValue(null, null);
+            NewComponent<CustomMarkup>();
+            var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
+            var media = NewComponent<StudyMediaManager>();
+            EngineLoop.Run(1);
+            var bytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            bool uploaded = false;
+
+            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", bytes, () => uploaded = true);
+            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted && uploaded));
+
+            string name = sending.Result;
+            var upload = world.Server.Requests.Single(request => request.Method == "PUT" && request.Path.StartsWith(GameServer.GameServerStandIn.UPLOADS));
+            using var client = new HttpClient();
+            Assert.EndsWith("/" + name, upload.Path);
+            Assert.Equal(bytes, client.GetByteArrayAsync(world.Server.BaseUrl + upload.Path).Result);
+            Assert.Equal(bytes, System.IO.File.ReadAllBytes(pictures.PathToCustomFile(name)));
+        }
     }
 }
