@@ -45,7 +45,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A lesson copied (its origin the lesson copied, counted in that lesson's forks), viewed, deleted,
+        /// A lesson copied (its origin the lesson copied, counted in that lesson's forks), viewed, played, deleted,
         /// listed as the author's or the school's, published or rejected; the moderator's list by status
         /// (initial: never reviewed; reviewed; updated: saved again after its review; all).
         /// </summary>
@@ -70,6 +70,22 @@ namespace GameServer
             {
                 viewed["views"] = (int)viewed["views"] + 1;
                 return (200, Ok(viewed.DeepClone()));
+            }
+
+            // A lesson to play, with the links of its own pictures sent to the upload links.
+            var segments = call.Split('/');
+            if (call.StartsWith("GET /game/lessons/content/") && segments.Length == 6 && long.TryParse(segments[4], out long played)
+                && lessons.TryGetValue(played, out var withMedia))
+            {
+                var answer = withMedia.DeepClone();
+                var pictures = withMedia["content"]["objectsInLesson"]?.AsArray().SelectMany(element => Strings(element["customImages"])).Distinct()
+                    .Select(picture => (picture, uploads.Keys.FirstOrDefault(key => key.EndsWith("/" + Uri.EscapeDataString(picture))))).Where(found => found.Item2 != null);
+                answer["content"]["media"] = new JsonObject
+                {
+                    ["speeches"] = new JsonArray(), ["sounds"] = new JsonArray(),
+                    ["images"] = new JsonArray((pictures ?? Enumerable.Empty<(string, string)>()).Select(found => (JsonNode)new JsonObject { ["key"] = found.Item1, ["value"] = BaseUrl + found.Item2 }).ToArray())
+                };
+                return (200, Ok(answer));
             }
 
             if (call == "GET /game/lessons/del/" + id && lessons.TryRemove(id, out _))
@@ -302,12 +318,13 @@ namespace GameServer
         }
 
         /// <summary>
-        /// CL studies (saved under a new id, updated, published or rejected, listed, deleted), the pupils'
+        /// CL studies, free or of a DLC (saved under a new id, updated, published or rejected, listed, deleted), the pupils'
         /// study reports, and the upload links of custom pictures, sounds and measurements.
         /// </summary>
         private (int, string)? Studies(string call, long id, Func<JsonNode> Request)
         {
-            if (call == "POST /game/study" || call == "PUT /game/study/" + id && studies.ContainsKey(id))
+            if (call == "POST /game/study" || call == "POST /game/study/paid"
+                || (call == "PUT /game/study/" + id || call == "PUT /game/study/paid/" + id) && studies.ContainsKey(id))
             {
                 id = call.StartsWith("POST") ? Interlocked.Increment(ref lastId) : id;
                 var studyContent = Request()["content"].DeepClone();
@@ -316,7 +333,7 @@ namespace GameServer
                 {
                     ["id"] = id, ["author"] = "", ["school"] = "", ["updated"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
                     ["personal"] = (bool?)Request()["personal"] ?? true, ["origin"] = "", ["forks"] = 0, ["views"] = 0,
-                    ["draft"] = studyContent.DeepClone(), ["content"] = studyContent, ["dlc"] = ""
+                    ["draft"] = studyContent.DeepClone(), ["content"] = studyContent, ["dlc"] = (string)Request()["dlc"] ?? ""
                 };
                 return (200, Ok(studies[id].DeepClone()));
             }

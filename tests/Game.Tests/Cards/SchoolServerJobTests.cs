@@ -219,6 +219,12 @@ namespace Game.Tests.Cards
             Assert.Equal(("Anna", "Cats", "5A"), (due.name, due.label, due.class_name));
             Assert.Equal(time, due.time.ToUniversalTime());
             Assert.False(due.completed);
+            // The pupil opens the due lesson to play it.
+            MediaLessonResponseData opened = null;
+            CardsAppLessonsController.GetLessonWithMedia(due.lesson, found => opened = found, null, null);
+            Assert.True(StartWorld.WaitFor(() => opened != null));
+            Assert.Equal("Cats", opened.content.Label);
+            Assert.Empty(opened.content.media.images);
         }
 
         [Fact]
