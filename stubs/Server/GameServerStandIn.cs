@@ -54,7 +54,7 @@ namespace GameServer
 
         private static readonly HashSet<string> AcknowledgedPaths = new HashSet<string>
         {
-            "/game/messages", "/game/sensors", "/pub/school/my/restore", "/game/reward"
+            "/game/messages", "/game/sensors", "/pub/school/my/restore"
         };
 
         private readonly string dataFolder;
@@ -256,7 +256,7 @@ namespace GameServer
                 return (200, SaveSettings(item));
             }
 
-            // Feedback, sensors, key restore, statistics records...: kept, and acknowledged.
+            // Feedback, sensors, key restore: kept, and acknowledged.
             if (AcknowledgedPaths.Contains(path))
             {
                 return (200, Envelope("ok", ""));
