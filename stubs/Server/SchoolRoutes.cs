@@ -4,6 +4,7 @@
 // All of it is kept as one user's, as nobody can log in.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -433,7 +434,7 @@ namespace GameServer
             }
         }
 
-        private System.Collections.Generic.IEnumerable<JsonObject> Results(long student, long lesson) =>
+        private IEnumerable<JsonObject> Results(long student, long lesson) =>
             results.Where(sent => (long)sent["student"] == student && (long)sent["lesson"] == lesson);
 
         private static JsonNode Completion(JsonObject sent) =>
