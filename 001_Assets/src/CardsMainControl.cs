@@ -391,6 +391,7 @@ public class CardsMainControl : ObolochkaMainControl
 
     public void RateApp()
     {
+        Application.OpenURL(MARKET_URL + Application.identifier);
     }
 
   

@@ -302,9 +302,8 @@ public class FactsController : Persistable, IUploadedContentRepository
         {
             return fact._id == id;
         });
-        // Available means the state is strictly above Listened, so Closed, Unavailable and
-        // Listened cards all count as not available.
-        return num >= 0 && factCardByTag[tag][num].state > CardsState.Listened;
+        // Available means the state is above Unavailable: only cards of an unowned DLC are not.
+        return num >= 0 && factCardByTag[tag][num].state > CardsState.Unavailable;
     }
 
     public bool HasFact(Fact fact)
