@@ -147,5 +147,18 @@ namespace UnityEngine
             }
             return null;
         }
+
+        // For the download stand-ins: a clip from MPEG audio (MP3), decoded with NLayer.
+        internal static AudioClip FromMp3(string name, byte[] mp3)
+        {
+            using var file = new NLayer.MpegFile(new System.IO.MemoryStream(mp3));
+            var values = new System.Collections.Generic.List<float>();
+            var buffer = new float[4608];
+            for (int read; (read = file.ReadSamples(buffer, 0, buffer.Length)) > 0;) values.AddRange(new ArraySegment<float>(buffer, 0, read));
+            if (values.Count == 0) return null;
+            AudioClip clip = Create(name, values.Count / file.Channels, file.Channels, file.SampleRate, false);
+            clip.SetData(values.ToArray(), 0);
+            return clip;
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Game.Tests.Start;
 using Player;
 using UnityEngine;
@@ -19,6 +20,128 @@ namespace Game.Tests.Cards
         private readonly StartWorld world = new StartWorld();
 
         public void Dispose() => world.Dispose();
+
+        /// <summary>
+        /// A component whose serialized object fields not given each get an object of their own, wired
+        /// the same way, as the scene's prefab wires them.
+        /// </summary>
+        private static T Wired<T>(string name, params (string field, object value)[] fields) where T : Component =>
+            (T)Wired(typeof(T), name, 0, fields);
+
+        private static Component Wired(Type componentType, string name, int depth, params (string field, object value)[] fields)
+        {
+            var gameObject = new GameObject(name, typeof(RectTransform));
+            gameObject.SetActive(false);
+            var component = gameObject.AddComponent(componentType);
+            foreach (var (field, value) in fields)
+            {
+                PreloaderScene.Set(component, field, value);
+            }
+            for (var type = componentType; depth < 3 && type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetValue(component) != null || field.FieldType.IsAbstract || field.GetCustomAttribute<SerializeField>() == null && !field.IsPublic)
+                    {
+                        continue;
+                    }
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, new GameObject(name + " " + field.Name, typeof(RectTransform)));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType))
+                    {
+                        field.SetValue(component, Wired(field.FieldType, name + " " + field.Name, depth + 1));
+                    }
+                }
+            }
+            gameObject.SetActive(true);
+            return component;
+        }
+
+        [Fact]
+        public void AQuizAnsweredRightFinishesAfterItsMp3PraiseWithEnergySaveAndCooldown()
+        {
+            // The server's time is known, so the cooldown runs from it.
+            var previousServerTime = TimeChecker.LastTimeFromServer;
+            try
+            {
+                TimeChecker.LastTimeFromServer = DateTime.UtcNow;
+                world.Singletons(BuildConfig.Cards);
+                var save = Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+                // The quiz's energy pop-up; its comets and the fact window's content are not needed.
+                var popUp = Build<EnergyRewardData>("Energy pop-up", ("energyReward", new GameObject("Energy")), ("energyRewardType", EnergyRewardType.OtherSources));
+                popUp.energyReward.SetActive(false);
+                Build<Rewards>("Rewards", ("energyRewards", new List<EnergyRewardData> { popUp }));
+                Build<PauseController>("Pause");
+                // The decks screen the quiz was opened from, with no theme picked.
+                var decks = new GameObject("Decks");
+                decks.SetActive(false);
+                typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, decks.AddComponent<ThemeViewController>());
+                var facts = new GameObject("Fact window");
+                facts.SetActive(false);
+                PreloaderScene.Set(facts.AddComponent<FactGUI>(), "window", facts);
+                typeof(FactGUI).GetProperty(nameof(FactGUI.Instance)).SetValue(null, facts.GetComponent<FactGUI>());
+                Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+                new GameObject("Quests").AddComponent<QuestController>();
+                Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+                typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+                Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+                typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
+                var speechSource = new GameObject("Speech source").AddComponent<AudioSource>();
+                Build<SpeechCashe>("Speech", ("source", speechSource));
+                var ira = new GameObject("Ira");
+                ira.SetActive(false);
+                var moves = ira.AddComponent<NPCAnimations>();
+                PreloaderScene.Set(moves, "_animator", ira.AddComponent<Animator>());
+                PreloaderScene.Set(moves, "SayAnim", new List<string> { "say" });
+                PreloaderScene.Set(ira.AddComponent<NPC>(), "id", NPC.IRA_TEST_NPC);
+                PreloaderScene.Set(ira.GetComponent<NPC>(), "audioSource", ira.AddComponent<AudioSource>());
+                ira.SetActive(true);
+                var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"is_cat\",\"type\":\"TrueOrFalse\",\"quest\":\"is_cat_quest\"," +
+                    "\"right\":\"is_cat_right\",\"wrong\":[],\"idle\":[],\"images\":[\"cat.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"animals\"]}"));
+                // The tests repository's loading is not needed: the test is one of its available tests.
+                var repository = new GameObject("Tests repository");
+                repository.SetActive(false);
+                TestsRepository.Instance = repository.AddComponent<TestsRepository>();
+                TestsRepository.Instance.AvailableTests.Add(test._id, test);
+                var card = Wired<TestGUI>("Test card", ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
+                var floating = new GameObject("Ira body");
+                floating.SetActive(false);
+                Wired<TestView>("Test view", ("images", new List<TestButton> { Wired<TestButton>("Answer") }),
+                    ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
+                var controller = Wired<TestController>("Test controller", ("testGuiView", Wired<TestGUIView>("Test cards", ("testElements", new List<TestGUI> { card }))));
+                card.SetData(test);
+                // The question and praise speeches (a second of MP3 silence each) wait in the downloaded speeches.
+                foreach (var speech in new[] { test.Quest, test.Right })
+                {
+                    var path = SoundResourceLoader.Instance.GetTempAudioPath(speech, Language.Russian);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
+                }
+                EngineLoop.Run(2);
+                int energy = save.Energy, reward = controller.CalculateEnergyRewards(test);
+                controller.StartCoroutine(controller.StartTest(test, null));
+                Assert.True(StartWorld.WaitFor(() => controller.ActiveTest != null && controller.TestReadyToInteract));
+
+                controller.OnClickAnswerTrue();
+
+                Assert.False(controller.TestReadyToInteract);
+                Assert.True(StartWorld.WaitFor(() => controller.BlockedTest(test._id)));
+                Assert.True(controller.TestsWithUsedAttempt[test._id].unBlockTime >= TimeChecker.LastTimeFromServer + controller.ForgottenTestTime(0, false));
+                Assert.Equal(1, save.GetGameDataFromSave.GetTestCompletionData(test._id).quantity);
+                Assert.True(StartWorld.WaitFor(() => save.Energy == energy + reward));
+                // The praise played its whole decoded length: 39 MPEG frames of 1152 samples at 44.1 kHz.
+                var (cached, praise) = SpeechCashe.speechCashe.GetFromCache(test.Right, ira.GetComponent<AudioSource>());
+                Assert.True(cached);
+                Assert.Equal(39 * 1152, praise.clip.samples);
+                Assert.Equal(44100, praise.clip.frequency);
+            }
+            finally
+            {
+                TimeChecker.LastTimeFromServer = previousServerTime;
+            }
+        }
 
         [Fact]
         public void RateOpensTheStorePageOfTheApp()
