@@ -26,9 +26,9 @@ namespace Game.Tests.Cards
         /// the same way, as the scene's prefab wires them.
         /// </summary>
         private static T Wired<T>(string name, params (string field, object value)[] fields) where T : Component =>
-            (T)Wired(typeof(T), name, 0, fields);
+            (T)Wired(typeof(T), name, 0, true, fields);
 
-        private static Component Wired(Type componentType, string name, int depth, params (string field, object value)[] fields)
+        private static Component Wired(Type componentType, string name, int depth, bool awake, params (string field, object value)[] fields)
         {
             var gameObject = new GameObject(name, typeof(RectTransform));
             gameObject.SetActive(false);
@@ -51,12 +51,87 @@ namespace Game.Tests.Cards
                     }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType))
                     {
-                        field.SetValue(component, Wired(field.FieldType, name + " " + field.Name, depth + 1));
+                        field.SetValue(component, Wired(field.FieldType, name + " " + field.Name, depth + 1, true));
                     }
                 }
             }
-            gameObject.SetActive(true);
+            gameObject.SetActive(awake);
             return component;
+        }
+
+        /// <summary>
+        /// The speech cache over the sound loader, and a character of the given id who speaks through it.
+        /// </summary>
+        private static GameObject Speaker(string id)
+        {
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
+            Build<SpeechCashe>("Speech", ("source", new GameObject("Speech source").AddComponent<AudioSource>()));
+            var speaker = new GameObject(id);
+            speaker.SetActive(false);
+            var moves = speaker.AddComponent<NPCAnimations>();
+            PreloaderScene.Set(moves, "_animator", speaker.AddComponent<Animator>());
+            PreloaderScene.Set(moves, "SayAnim", new List<string> { "say" });
+            PreloaderScene.Set(speaker.AddComponent<NPC>(), "id", id);
+            PreloaderScene.Set(speaker.GetComponent<NPC>(), "audioSource", speaker.AddComponent<AudioSource>());
+            speaker.SetActive(true);
+            return speaker;
+        }
+
+        [Fact]
+        public void AClosedCardOfAFreeDeckIsUnlockedByHoldingItWithEnoughEnergyOnly()
+        {
+            world.Singletons(BuildConfig.Cards);
+            var save = Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            Build<Rewards>("Rewards");
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            new GameObject("Quests").AddComponent<QuestController>();
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            new GameObject("Tags").AddComponent<TagRepository>();
+            new GameObject("Hints").AddComponent<HintController>();
+            Speaker(NPC.NORLALIN_NPC);
+            // The cards screen's energy bar and the decks view; their scene-bound Awake is not needed.
+            typeof(ContentController).GetProperty(nameof(ContentController.Instance)).SetValue(null,
+                Wired(typeof(ContentController), "Content", 0, false, ("cardsAppConfig", ScriptableObject.CreateInstance<CardsApp.Configs.CardsAppConfig>())));
+            var deckList = (CardsAppDeckListView)Wired(typeof(CardsAppDeckListView), "Deck list", 0, false);
+            PreloaderScene.Set(deckList, "<CurrentViewDecks>k__BackingField", new List<CardsAppDeckSelector>());
+            var decks = (ThemeViewController)Wired(typeof(ThemeViewController), "Decks", 0, false, ("_deckListView", deckList));
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, decks);
+            // The cat of the free deck and the lion of a pack that is not owned.
+            var inactive = new GameObject("Facts");
+            inactive.SetActive(false);
+            var facts = inactive.AddComponent<FactsController>();
+            typeof(FactsController).GetProperty(nameof(FactsController.Instance)).SetValue(null, facts);
+            facts.Parse("{\"_id\":\"facts\",\"items\":[{\"_id\":\"cat\",\"dlc\":\"\",\"image\":\"cat.svg\",\"speech\":\"cat_speech\",\"tags\":[\"animals\"],\"resources\":[]}," +
+                "{\"_id\":\"lion\",\"dlc\":\"zoo_pack\",\"image\":\"lion.svg\",\"speech\":\"lion_speech\",\"tags\":[\"animals\"],\"resources\":[]}]}");
+            facts.RebuildFactsCardsApp();
+            Assert.True(StartWorld.WaitFor(() => facts.GetFactsByTag("animals").Count == 2));
+            decks.SetCurrentTheme("animals");
+            var press = new GameObject("Press").AddComponent<ClickListener>();
+            var face = new GameObject("Face", typeof(RectTransform));
+            face.AddComponent<UnityEngine.UI.Button>();
+            var view = Wired<AppCardsGUI>("Card", ("clickListener", press), ("fact", face.AddComponent<Unity.VectorGraphics.SVGImage>()),
+                ("locksCard", Enumerable.Range(0, 6).Select(i => new GameObject("Lock " + i)).ToList()));
+            var cat = facts.GetFactsByTag("animals").Single(card => card._id == "cat");
+
+            Assert.True(facts.AvailableFact("animals", "cat"));
+            Assert.False(facts.AvailableFact("animals", "lion"));
+
+            save.GetGameDataFromSave.energy = 20;
+            view.Show(cat, null);
+            press.OnPointerDown(null);
+            EngineLoop.Run(120);
+            Assert.Equal(20, save.Energy);
+            Assert.Null(save.GameDataContainer.GetCard("cat"));
+
+            save.GetGameDataFromSave.energy = 30;
+            view.Show(cat, null);
+            press.OnPointerDown(null);
+
+            Assert.True(StartWorld.WaitFor(() => save.GameDataContainer.GetCard("cat") != null));
+            Assert.Equal(0, save.Energy);
+            Assert.Equal(CardsState.Opened, save.GameDataContainer.GetCard("cat").state);
         }
 
         [Fact]
@@ -85,19 +160,7 @@ namespace Game.Tests.Cards
                 Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
                 new GameObject("Quests").AddComponent<QuestController>();
                 Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
-                typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
-                Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
-                typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
-                var speechSource = new GameObject("Speech source").AddComponent<AudioSource>();
-                Build<SpeechCashe>("Speech", ("source", speechSource));
-                var ira = new GameObject("Ira");
-                ira.SetActive(false);
-                var moves = ira.AddComponent<NPCAnimations>();
-                PreloaderScene.Set(moves, "_animator", ira.AddComponent<Animator>());
-                PreloaderScene.Set(moves, "SayAnim", new List<string> { "say" });
-                PreloaderScene.Set(ira.AddComponent<NPC>(), "id", NPC.IRA_TEST_NPC);
-                PreloaderScene.Set(ira.GetComponent<NPC>(), "audioSource", ira.AddComponent<AudioSource>());
-                ira.SetActive(true);
+                var ira = Speaker(NPC.IRA_TEST_NPC);
                 var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"is_cat\",\"type\":\"TrueOrFalse\",\"quest\":\"is_cat_quest\"," +
                     "\"right\":\"is_cat_right\",\"wrong\":[],\"idle\":[],\"images\":[\"cat.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"animals\"]}"));
                 // The tests repository's loading is not needed: the test is one of its available tests.
