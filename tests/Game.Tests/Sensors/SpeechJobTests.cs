@@ -18,9 +18,8 @@ namespace Game.Tests.Sensors
 
         public void Dispose() => world.Dispose();
 
-        // The voice is an MP3 file, as the program asks for it (AudioType.MPEG): this runs once the
-        // engine stand-in's audio download decodes MP3 (NLayer).
-        [Fact(Skip = "needs MP3 decoding in the engine stand-in's DownloadHandlerAudioClip")]
+        // The voice is an MP3 file, as the program asks for it (AudioType.MPEG).
+        [Fact]
         public void ATypedSpeechIsVoicedByTheServerDownloadedAndPlayed()
         {
             world.Singletons();
