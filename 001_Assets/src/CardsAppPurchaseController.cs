@@ -6,8 +6,9 @@ using System;
 using UniRx.Async;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
+using UnityEngine.Purchasing;
 
-public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositories
+public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositories, IStoreListener
 {
     [SerializeField] private GameObject window;
     [SerializeField] private TextAsset textAsset;
@@ -47,6 +48,7 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
     public bool PurchaseWindowIsShowed { get { return window.activeSelf; } }
 
     private Action callbackAfterInitMarket;
+    private IStoreController storeController;
     private List<IUploadedContentRepository> uploadedContentRepository = new List<IUploadedContentRepository>();
 
     private string externalPath;
@@ -124,6 +126,7 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
                 if (internetConnect)
                 {
                     DownLoad();
+                    InitializePurchasing();
                 }
                 else
                 {
@@ -363,6 +366,13 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
 
     public void InitializePurchasing()
     {
+        ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+        foreach (PurchaseData purchase in PurchasesData.Values.Where(purchase => purchase.tier != 0))
+        {
+            builder.AddProduct(purchase._id, energyPurchase.ContainsKey(purchase._id) ? ProductType.Consumable : ProductType.NonConsumable);
+        }
+
+        UnityPurchasing.Initialize(this, builder);
     }
 
     public async void Show()
@@ -445,6 +455,23 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
                         waitingWindow.Hide();
                         GetGiftsDlc(productId);
                     }
+                    else if (storeController == null)
+                    {
+                        Debug.LogError("Not init store! Impossible buy product: " + productId);
+                        waitingWindow.Hide();
+                    }
+                    else
+                    {
+                        Product product = storeController.products.WithID(productId);
+                        if (product != null && product.availableToPurchase)
+                        {
+                            storeController.InitiatePurchase(product);
+                        }
+                        else
+                        {
+                            OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
+                        }
+                    }
                 }
                 else
                 {
@@ -458,10 +485,48 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
             
     }
 
+    public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+    {
+        storeController = controller;
+    }
+
+    public void OnInitializeFailed(InitializationFailureReason error)
+    {
+        Debug.Log("OnInitializeFailed InitializationFailureReason:" + error);
+    }
+
+    /// <summary>
+    /// The store has been paid: energy is given at once, a pack's receipt goes to the server,
+    /// whose check decides whether its content is sent.
+    /// </summary>
+    public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs args)
+    {
+        waitingWindow.Hide();
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.SuccessfulPurchase, currentProduct);
+        SideQuestEvent.Invoke(QuestController.EventSideQuestType.PurchaseDlc, null);
+        if (energyPurchase.ContainsKey(currentProduct))
+        {
+            Rewards.Instance.EnergyRewardShow(energyPurchase[currentProduct], EnergyRewardType.OtherSources);
+        }
+        else
+        {
+            RequestDlcAfterPurchase(new PurchaseRequest(currentProduct, JsonUtility.FromJson<ReceiptFull>(args.purchasedProduct.receipt)), StartDownloadDlcContent);
+        }
+
+        return PurchaseProcessingResult.Complete;
+    }
+
+    public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
+    {
+        waitingWindow.Hide();
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.UnSuccessfulPurchase, currentProduct,
+                new FailedPurchasingEventDetails(failureReason.ToString()));
+    }
+
     private void RequestDlcAfterPurchase(PurchaseRequest request, 
         Action<Dictionary<string, PurchaseSpeechesImages>> callback)
     {
-        string url = "";
+        string url = Application.platform == RuntimePlatform.IPhonePlayer ? PURCHASE_DLC_URL_IOS : PURCHASE_DLC_URL_ANDROID;
         string json = JsonUtility.ToJson(request);
 
         Statistics.statistics.SendInThreadPool<PurchaseMapResponse>(new Statistics.ApiCall<PurchaseMapResponse>(url, Statistics.HttpMethod.POST, json,
