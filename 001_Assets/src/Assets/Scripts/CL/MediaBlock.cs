@@ -39,6 +39,7 @@ namespace Assets.Scripts.CL
         private Action OnMediaBlockChosen = () => { };
         private string currentFilePath = "";
         private string currentFileID = "";
+        private CanvasMode configuredMode;
 
 
         private const string NO_MEDIA_TO_SHOW_LABEL = "newcl_label_1651";
@@ -191,8 +192,10 @@ namespace Assets.Scripts.CL
 
         protected override void SwitchUniqueObjectsByMode()
         {
-            if (pupilEditing)
+            // The pupil's file is cleared on a switch of mode, not when restored progress is configured.
+            if (pupilEditing && configuredMode != CanvasCL.Mode)
                 UnchooseFile();
+            configuredMode = CanvasCL.Mode;
         }
 
         private void SetChooseMediaButtonText()
