@@ -354,7 +354,7 @@ namespace Game.Tests.CL
                 ("scrollingContent", content), ("scrollRect", scrollRect), ("autoScroller", scroller));
         }
 
-        private static T NewBlock<T>(params (string field, object value)[] fields) where T : Block
+        internal static T NewBlock<T>(params (string field, object value)[] fields) where T : Block
         {
             var all = new List<(string, object)>
             {
