@@ -11,8 +11,8 @@ public class ExpeditionTaskManager : TaskManager
 {
     protected override void Start()
     {
-        Init(true);
-        // Init runs first, since the tasks and currentTask used below come from the base class.
+        base.Start();
+        // The base start runs first, since the tasks and currentTask used below come from it.
         SetNotSkippedTasks(ExpeditionMainControl.instance.LevelTasks);
         StartCoroutine(WaitConnected());
     }

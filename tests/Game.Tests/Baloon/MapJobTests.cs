@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Baloon;
+using Assets.Scripts.Naurasha;
+using Game.Tests.Sensors;
 using Game.Tests.Start;
 using Player;
 using UnityEngine;
@@ -295,13 +297,70 @@ namespace Game.Tests.Baloon
         public void ATaskLevelOfTheExpeditionLoadsTheLabWithJustItsTasks()
         {
             var map = Expedition(out _, out _);
+            // The Preloader's singletons stay on the lab's scene, as DontDetroyOnLoad keeps them.
+            UnityEngine.Object.DontDestroyOnLoad(SettingsController.Instance.gameObject);
 
             // The saved level is selected from the start.
             map.PlayLevel();
 
             Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "Mission1"));
-            // The lab's ExpeditionTaskManager keeps just these tasks in its Start.
-            Assert.Equal(new[] { "temperature_task_1", "temperature_task_3" }, ExpeditionMainControl.instance.LevelTasks);
+            var lab = Lab();
+            EngineLoop.Frame();
+
+            // The intro runs, then just the level's tasks: the other one is skipped.
+            var actualTasks = (List<Task>)typeof(TaskManager).GetField("actualTasks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lab);
+            Assert.Equal(new[] { "intro", "temperature_task_1", "temperature_task_3" }, actualTasks.Select(task => task.ID).ToArray());
+            Assert.Equal("intro", lab.CurrentTaskId);
+        }
+
+        /// <summary>
+        /// A component of the lab scene that the task manager only calls.
+        /// </summary>
+        private static T Held<T>(string name, params (string field, object value)[] fields) where T : Component
+        {
+            var holder = new GameObject(name);
+            holder.SetActive(false);
+            var component = holder.AddComponent<T>();
+            foreach (var (field, value) in fields)
+            {
+                PreloaderScene.Set(component, field, value);
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// The Mission1 scene on the demo sensor: its location's intro and three tasks, and the
+        /// Expedition's task manager.
+        /// </summary>
+        private static ExpeditionTaskManager Lab()
+        {
+            PreloaderScene.Set(VersionController.Instance, "baseSensorState", SensorStateName.Demo);
+            SensorsControllerTests.Emulator();
+            var tasks = new[] { LabJobTests.NewTaskData(nameof(IntroSpeech), 2) }.Concat(Enumerable.Range(1, 3).Select(_ => LabJobTests.NewTaskData(nameof(MeasureTask), 4, 20, 40)))
+                .Select((data, i) => { data._id = i == 0 ? "intro" : "temperature_task_" + i; data.filterType = i == 0 ? "intro" : "measurement"; return new TaskWithPosition { item = data }; }).ToArray();
+            // The check mode's texts, as the language tables hold them.
+            foreach (var id in new[] { "common_caption_15", "temperature_speech_66", "temperature_speech_67", "temperature_speech_2" })
+            {
+                LanguageControl.languagecontrol.AddCustom(new CustomExpressionData("speech", "russian", id, id));
+            }
+            PauseController.instance = Held<PauseController>("Pause");
+            BaseTaskBreaker.instance = Held<BaseTaskBreaker>("Breaker");
+            FreeModeBarController.instance = Held<FreeModeBarController>("Bar");
+            var figure = new GameObject("Figure");
+            figure.AddComponent<Animator>();
+            typeof(Boy).GetProperty(nameof(Boy.Instance)).SetValue(null, Held<Boy>("Boy", ("audioSource", new GameObject("Voice").AddComponent<AudioSource>()),
+                ("boyAnimations", figure.AddComponent<BoyAnimations>())));
+            MissionControl.missionControl = Held<MissionControl>("Mission control", new[] { "freeModeOn", "freeModeOff", "nextTask", "prevTask", "restartTask", "speedUpTask", "speedUpMeasurement" }
+                .Select(button => (button, (object)new GameObject(button).AddComponent<Button>())).Append(("taskCaption", NewText("Caption"))).ToArray());
+            typeof(SettingsPanel).GetProperty(nameof(SettingsPanel.settingsPanel)).SetValue(null, null);
+            Build<SettingsPanel>("Settings", ("infoToggle", new GameObject("Info").AddComponent<Toggle>()), ("measureToggle", new GameObject("Measure").AddComponent<Toggle>()),
+                ("compareMeasureToggle", new GameObject("Compare").AddComponent<Toggle>()), ("playMeasureToggle", new GameObject("Play").AddComponent<Toggle>()));
+            var location = Build<LocationController>("temperature", ("_id", "temperature"), ("_resourceText", new TextAsset(JsonUtility.ToJson(new DataContainer { items = tasks }))));
+            var locations = Held<LocationRepository>("Locations", ("listNamedPersistables", new List<NamedPersistable> { location }));
+            locations.SetControllers();
+            typeof(LocationRepository).GetProperty(nameof(LocationRepository.Instance)).SetValue(null, locations);
+            return Build<ExpeditionTaskManager>("Lab", ("mission", MissionBox.Mission.Mission1), ("sensorType", SensorType.Temperature),
+                ("nullTaskBlocker", new GameObject("No task")));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Game.Tests.Sensors
             EngineLoop.Reset();
         }
 
-        private static TaskData NewTaskData(string type, int speeches, params double[] borders)
+        internal static TaskData NewTaskData(string type, int speeches, params double[] borders)
         {
             if (LanguageControl.languagecontrol == null)
                 new GameObject("language").AddComponent<LanguageControl>();
