@@ -116,10 +116,11 @@ namespace Game.Tests.Start
             string path = SettingsController.Instance.Path;
             Assert.True(StartWorld.WaitFor(() => ReadSavedSettings(path) != null));
 
+            // Each save is written off the main thread, in no set order: the next is made once the last is on disk.
             PlayerSettings.SetLicenseAgreementAccepted(true);
-            PlayerSettings.SetVolume(0.25f);
-            SettingsController.Instance.SaveObject();
             Assert.True(StartWorld.WaitFor(() => ReadSavedSettings(path)?.licenseAgreementAccepted == true));
+            PlayerSettings.SetVolume(0.25f);
+            Assert.True(StartWorld.WaitFor(() => ReadSavedSettings(path)?.volume == 0.25f));
             Assert.DoesNotContain("licenseAgreementAccepted", File.ReadAllText(path));
 
             EngineLoop.Reset();
