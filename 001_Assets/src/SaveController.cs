@@ -233,8 +233,7 @@ public class SaveController : EncodedPersistable
             Destroy(gameObject);
             return;
         }
-        // Backslash separator is used on every platform for the save path.
-        _externalPath = Application.persistentDataPath + MainSavePathWin;
+        _externalPath = Application.persistentDataPath + MainSavePathLin;
         Load();
         Authorization.AuthorizationController.Instance.AuthModuleInitialized += OnAuth;
 

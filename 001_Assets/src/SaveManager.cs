@@ -168,7 +168,7 @@ public class SaveManager : EncodedPersistable
     {
         Instance = this;
         // Runs before any Save or Load, so the folder exists and Instance is set.
-        _externalPath = Application.persistentDataPath + BASE_PATH_WIN;
+        _externalPath = Application.persistentDataPath + BASE_PATH_LIN;
         Directory.CreateDirectory(_externalPath);
     }
 }

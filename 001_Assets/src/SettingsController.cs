@@ -136,8 +136,7 @@ public class SettingsController : EncodedPersistable
             }
         }
 
-        // The Windows separator is used for every platform here.
-        _externalPath = Application.persistentDataPath + SETTINGS_PATH_WIN;
+        _externalPath = Application.persistentDataPath + SETTINGS_PATH_LIN;
         // The initial language must be set before Load, because a missing or broken file builds
         // empty settings from it.
         SetInitialLanguage();

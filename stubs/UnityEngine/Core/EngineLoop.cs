@@ -159,6 +159,8 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
 
+        internal static void Unregister(GameObject go) => s_GameObjects.Remove(go);
+
         internal static void RegisterLoose(Object o) => s_LooseObjects.Add(o);
 
         internal static List<GameObject> AllGameObjects() => s_GameObjects.Where(g => !g.m_Destroyed).ToList();

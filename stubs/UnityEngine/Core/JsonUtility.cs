@@ -18,6 +18,7 @@ namespace UnityEngine
         {
             ContractResolver = new UnityContractResolver(),
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            EqualityComparer = ReferenceEqualityComparer.Instance,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             MaxDepth = 64,
             FloatParseHandling = FloatParseHandling.Double,

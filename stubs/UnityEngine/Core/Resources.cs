@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources. Text assets are read from the files of a Resources folder
-// ($UNITY_STUB_RESOURCES, else Application.dataPath/Resources); other kinds of asset are not available here.
+// ($UNITY_STUB_RESOURCES, else the Resources folder built beside the program); a prefab placeholder (a .prefab
+// file) is an empty GameObject outside every scene; other kinds of asset are not available here.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace UnityEngine
             get
             {
                 string root = Environment.GetEnvironmentVariable("UNITY_STUB_RESOURCES");
-                return string.IsNullOrEmpty(root) ? Path.Combine(Application.dataPath, "Resources") : root;
+                return string.IsNullOrEmpty(root) ? Path.Combine(AppContext.BaseDirectory, "Resources") : root;
             }
         }
 
@@ -27,12 +28,21 @@ namespace UnityEngine
             return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
         }
 
-        public static Object Load(string path) => LoadText(path);
+        private static GameObject LoadPrefab(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(Path.Combine(Root, path.Replace('\\', '/')) + ".prefab")) return null;
+            var prefab = new GameObject(Path.GetFileName(path));
+            EngineLoop.Unregister(prefab);
+            return prefab;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
         public static Object Load(string path, Type systemTypeInstance) =>
-            systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? LoadText(path) : null;
+            (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? (Object)LoadText(path) : null)
+            ?? (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) ? LoadPrefab(path) : null);
 
         // The asset is read when the request completes, at the next frame.
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));

@@ -314,7 +314,7 @@ namespace Game.Tests.CL
         /// The lab canvas as its scene holds it: a grid rect, its scrolled content and the
         /// auto-scroller, the blocks' root, and the table of contents the blocks update.
         /// </summary>
-        private static CanvasCL NewLabCanvas()
+        internal static CanvasCL NewLabCanvas()
         {
             // A singleton of an earlier test's (destroyed) scene would refuse the new one.
             typeof(global::CL.UI.CanvasContent.CanvasContentController).GetProperty("Instance").SetValue(null, null);

@@ -230,7 +230,7 @@ namespace Game.Tests.Sensors
             Assert.True(StartWorld.WaitFor(() => SensorsController.TypedInstance.CurrentSensor.CurrentValue == 525f));
         }
 
-        private static T Slider<T>(string name) where T : ChangeVolumeController
+        internal static T Slider<T>(string name) where T : ChangeVolumeController
         {
             var volume = new GameObject(name);
             volume.SetActive(false);

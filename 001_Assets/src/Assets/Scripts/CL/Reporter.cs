@@ -17,6 +17,7 @@ namespace Assets.Scripts.CL
         private CloudReporter cloudReporter;
 
         private const string REPORTS_PATH_WIN = "\\StudyReports\\";
+        private const string REPORTS_PATH_LIN = "/StudyReports/";
         private const string AUTHORIZE_FIRST_LABEL = "newcl_label_1380";
         public static Reporter Instance;
 
@@ -35,7 +36,7 @@ namespace Assets.Scripts.CL
         {
             // The reports folder is created at init. Every reporter builds paths by appending
             // names straight after its trailing separator.
-            PATH_TO_SAVED_REPORTS = Application.persistentDataPath + REPORTS_PATH_WIN;
+            PATH_TO_SAVED_REPORTS = Application.persistentDataPath + REPORTS_PATH_LIN;
             
             if (!Directory.Exists(PATH_TO_SAVED_REPORTS))
             {

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.CL.Database;
+using Authorization;
+using Game.Tests.CL;
+using Game.Tests.Sensors;
+using Player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.Start.StartWorld;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// Platform jobs off Windows: logging out (A7), the analytics session (B8) and the exit.
+    /// </summary>
+    [Collection("Start")]
+    public class PlatformJobTests : IDisposable
+    {
+        private readonly StartWorld world = new StartWorld();
+
+        public void Dispose() => world.Dispose();
+
+        [Fact]
+        public void LoggingOutRemovesTheSavedSettingsAndReturnsToThePreloader()
+        {
+            world.Singletons();
+            var settings = SettingsController.Instance.Path;
+            Assert.True(WaitFor(() => File.Exists(settings)));
+            Build<SaveController>("Save", ("productNames", new List<string> { "school" }),
+                ("saveInfo", Build<Window>("Saved", ("window", new GameObject("Saved panel")))));
+            var bar = Build<LoadingSliderData>("Bar", ("slider", new GameObject("Slider").AddComponent<Slider>()),
+                ("sliderText", new GameObject("Percent").AddComponent<Text>()));
+            Build<SceneLoadController>("Loader", ("root", new GameObject("Loading")), ("sliders", new List<LoadingSliderData> { bar }),
+                ("backGround", new GameObject("Background").AddComponent<SpriteRenderer>()));
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            var control = menu.AddComponent<NaurashaMainControl>();
+            PreloaderScene.Set(control, "volumeSliderController", LabJobTests.Slider<ChangeVolumeController>("Volume"));
+            PreloaderScene.Set(control, "musicSliderController", LabJobTests.Slider<ChangeMusicVolume>("Music"));
+            MainControl.mainControl = control;
+            var logOut = new GameObject("Log out").AddComponent<Button>();
+            Build<ExitWindowAccount>("Exit window", ("logOutButton", logOut), ("exitWindowText", new GameObject("Text").AddComponent<Text>()),
+                ("exitWindowTitle", new GameObject("Title").AddComponent<Text>()));
+
+            logOut.onClick.Invoke();
+
+            Assert.True(WaitFor(() => !File.Exists(settings)));
+            // The menu's scene gives way to the Preloader.
+            Assert.True(WaitFor(() => menu == null));
+            Assert.Equal("Preloader", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void EventsNestedInTheSessionAreUploadedWithIt()
+        {
+            var previousServerTime = TimeChecker.LastTimeFromServer;
+            var previousBucket = S3StatWriter.BucketUrl;
+            try
+            {
+                world.Singletons();
+                TimeChecker.LastTimeFromServer = DateTime.UtcNow;
+                S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
+
+                EventProcessor.Instance.InitializeGame();
+                EventProcessor.Instance.AddEvent(UserEventType.EventType.Opened, "OptionsMenu");
+                EventProcessor.Instance.ExitGame();
+
+                Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
+                // The menu was opened inside the scene, itself inside the game: records that share the machine's _id.
+                Assert.Contains("\"target\":\"OptionsMenu\"", world.Server.Requests.Single(request => request.Method == "PUT").Body);
+            }
+            finally
+            {
+                TimeChecker.LastTimeFromServer = previousServerTime;
+                S3StatWriter.BucketUrl = previousBucket;
+            }
+        }
+
+        [Fact]
+        public void ExitingTheLabQuitsTheApplication()
+        {
+            // The exit runs on the engine's thread, as in the game: what it starts in the background is not awaited here.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons();
+            ClJobTests.NewLabCanvas();
+            new GameObject("Database").AddComponent<DataRepository>();
+            var control = Build<NCLMainControl>("Main", ("appVersionText", new GameObject("Version").AddComponent<Text>()));
+            EngineLoop.Frame();
+
+            control.ExitGame();
+
+            Assert.True(WaitFor(() => Application.QuitRequested));
+        }
+    }
+}
