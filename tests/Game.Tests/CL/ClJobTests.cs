@@ -411,7 +411,8 @@ namespace Game.Tests.CL
             using (var zip = Ionic.Zip.ZipFile.Read(archive))
             {
                 Assert.Equal(2, zip.Count);
-                var reportEntry = zip.Entries.Single(e => e.FileName.EndsWith(reportName + FileReporter.REPORT_SINGLE_FILE_EXTENSION));
+                // At the archive's root, under the name FileReportGetter opens once it is unpacked.
+                var reportEntry = zip[reportName + FileReporter.REPORT_SINGLE_FILE_EXTENSION];
                 using var reader = new StreamReader(reportEntry.OpenReader());
                 var report = new FileReport(JsonConvert.DeserializeObject(reader.ReadToEnd()) as JObject);
                 Assert.Equal(42, report.StudentID);

@@ -107,8 +107,8 @@ namespace Game.Tests.Checkers
         {
             world.Singletons();
             var saves = Build<SaveManager>("Saves", true);
-            // A save put into the saves folder (the folder's name ends in '\' on this system).
-            File.WriteAllText(Path.Combine(Application.persistentDataPath + "\\saves\\", "level2.json"), "{}");
+            // A save put into the saves folder.
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "saves", "level2.json"), "{}");
             var field = new GameObject("FileName").AddComponent<InputField>();
             var fieldText = new GameObject("FileNameText").AddComponent<Text>();
             Color external = Color.green, intern = Color.blue, plain = Color.black;
