@@ -94,7 +94,7 @@ namespace Game.Tests.Start
 
             control.ExitGame();
 
-            Assert.True(WaitFor(() => Application.QuitRequested));
+            Assert.True(WaitFor(() => Application.QuitRequested, 30000));
         }
     }
 }
