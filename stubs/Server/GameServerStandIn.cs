@@ -205,7 +205,7 @@ namespace GameServer
                 return (401, Envelope("error", UNAUTHORIZED));
             }
 
-            if (!content.ContainsKey(path) && (Cards(item) ?? School(item)) is { } cards)
+            if (!content.ContainsKey(path) && (Cards(item) ?? School(item) ?? More(item)) is { } cards)
             {
                 return cards;
             }

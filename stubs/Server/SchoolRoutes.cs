@@ -113,13 +113,7 @@ namespace GameServer
                 string status = (string)Request()["status"];
                 int limit = (int?)Request()["limit"] ?? 0;
                 var found = lessons.Values.OrderBy(stored => (long)stored["id"]).Where(stored =>
-                    (bool)stored["personal"] == ((bool?)Request()["personal"] ?? false) && status switch
-                    {
-                        "initial" => stored["reviewed"] == null,
-                        "reviewed" => stored["reviewed"] != null,
-                        "updated" => stored["reviewed"] != null && string.CompareOrdinal((string)stored["updated"], (string)stored["reviewed"]) > 0,
-                        _ => true
-                    }).Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
+                    (bool)stored["personal"] == ((bool?)Request()["personal"] ?? false) && InStatus(stored, status)).Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
                 return (200, new JsonArray(found.Select(stored => stored.DeepClone()).ToArray()).ToJsonString());
             }
 
@@ -344,6 +338,7 @@ namespace GameServer
                 published["personal"] = (bool)Request()["personal"];
                 published["content"] = (bool?)Request()["draftToContent"] == true ? published["draft"].DeepClone() : published["content"].DeepClone();
                 published["content"]["review"] = Request()["review"]?.DeepClone();
+                published["reviewed"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
                 return (200, Envelope("ok", ""));
             }
 

@@ -85,5 +85,89 @@ namespace Game.Tests.CL
             Assert.Equal(bytes, client.GetByteArrayAsync(world.Server.BaseUrl + upload.Path).Result);
             Assert.Equal(bytes, System.IO.File.ReadAllBytes(pictures.PathToCustomFile(name)));
         }
+
+        [Fact]
+        public void ADlcStudySentToTheEditorIsEditedThenListedForTheModerator()
+        {
+            world.Singletons();
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            NewComponent<ConnectionStatus>();
+            var canvas = NewLabCanvas();
+            var study = new Study(-1, "Leaves", "A study of leaves", "", new List<BlockData>(),
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            canvas.SetStudyOnField(study);
+            var closed = new GameObject("Save window");
+            closed.SetActive(false);
+            typeof(SaveStudyController).GetProperty(nameof(SaveStudyController.Instance)).SetValue(null, null);
+            NewComponent<SaveStudyController>(("updateStudyButton", new GameObject("Update").AddComponent<Button>()),
+                ("updateButtonLabel", new GameObject("Update label").AddComponent<TextMeshProUGUI>()), ("content", closed));
+            typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
+            var studies = NewComponent<MainStudyRepository>();
+            typeof(TemporaryStudyRepository).GetProperty(nameof(TemporaryStudyRepository.Instance)).SetValue(null, null);
+            NewComponent<TemporaryStudyRepository>().gameObject.SetActive(true);
+            EngineLoop.Run(1);
+            bool sent = false, edited = false;
+            StudyStatus? written = null, ready = null;
+            List<StudyResponseData> editors = null, moderators = null;
+
+            studies.CreateNewStudyAndSendToEditor(study, "cl_plants", () => sent = true);
+            Assert.True(StartWorld.WaitFor(() => sent));
+            long id = canvas.CurrentStudyID;
+            studies.GetStudyStatus(id, status => written = status, null);
+            studies.GetEditorStudies(found => editors = found);
+            Assert.True(StartWorld.WaitFor(() => written != null && editors != null));
+            studies.UpdateStudyAsEditor(editors.Single().GetStudyWithContentPriority(false), true, () => edited = true);
+            Assert.True(StartWorld.WaitFor(() => edited));
+            studies.GetStudyStatus(id, status => ready = status, null);
+            studies.GetInitialPaidStudies(0, found => moderators = found);
+
+            Assert.True(StartWorld.WaitFor(() => ready != null && moderators != null));
+            Assert.Equal((StudyStatus.written, StudyStatus.forPublish), (written.Value, ready.Value));
+            Assert.Equal((id, "cl_plants"), (editors.Single().id, editors.Single().dlc));
+            Assert.Equal(id, moderators.Single().id);
+        }
+
+        [Fact]
+        public void APictureUploadedIsListedOnAnotherDeviceCopiedFromThePupilAndDeleted()
+        {
+            world.Singletons();
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            NewComponent<ConnectionStatus>();
+            NewLabCanvas();
+            typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
+            NewComponent<MainStudyRepository>();
+            typeof(CustomMarkup).GetProperty(nameof(CustomMarkup.Instance)).SetValue(null, null);
+            NewComponent<CustomMarkup>();
+            NewComponent<ValidationBrokenFiles>();
+            var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
+            var media = NewComponent<StudyMediaManager>();
+            EngineLoop.Run(1);
+            var bytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", bytes, () => { });
+            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted));
+            string name = sending.Result;
+            System.IO.File.Delete(pictures.PathToCustomFile(name));
+            bool downloaded = false, copied = false, deleted = false;
+            pictures.CustomImageDownloaded += (picture, loaded, left) => downloaded = picture == name && loaded;
+
+            pictures.GetMyCustomFiles();
+            Assert.True(StartWorld.WaitFor(() => downloaded));
+            Assert.Equal(bytes, System.IO.File.ReadAllBytes(pictures.PathToCustomFile(name)));
+            pictures.CopyStudentFiles(new CopyFilesRequest(42, new[] { name }), null, () => copied = true);
+            Assert.True(StartWorld.WaitFor(() => copied));
+            media.DeleteFile(name, FileListEntryType.Image, () => deleted = true);
+
+            Assert.True(StartWorld.WaitFor(() => deleted));
+            Assert.False(System.IO.File.Exists(pictures.PathToCustomFile(name)));
+            using var client = new HttpClient();
+            Assert.Equal("{}", client.GetStringAsync(world.Server.BaseUrl + PictureRepository.GET_MY_CUSTOM_FILES).Result);
+        }
     }
 }

@@ -1,0 +1,172 @@
+// Stand-in for the game's web server, the rest of its school and CL part: the custom files sent to the upload
+// links (listed, copied, deleted), the schools and teachers named by what it keeps (the school's data, the
+// teachers, the pupils' schools and teachers), and the DLC studies an author sends to the editor (their status,
+// the editor's list and update, the moderator's list, a DLC's studies). Kept as one user's, as nobody can log in.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+
+namespace GameServer
+{
+    public sealed partial class GameServerStandIn
+    {
+        public const string ENTITY_NOT_FOUND = "entityNotFound";
+
+        public const string NO_STATUS = "net.allarex.util.exceptions.NoStatusException";
+
+        /// <summary>
+        /// The answer of one of these routes, from what was sent before; null for any other request.
+        /// </summary>
+        private (int, string)? More(Received item)
+        {
+            string call = item.Method + " " + item.Path;
+            JsonNode request = null;
+            JsonNode Request() => request ??= JsonNode.Parse(item.Body);
+            string last = Uri.UnescapeDataString(item.Path.Substring(item.Path.LastIndexOf('/') + 1));
+            long id = long.TryParse(last, out long number) ? number : -1;
+
+            return Files(call, Request) ?? Names(call, item.Path, Request) ?? Editing(call, id, last, Request);
+        }
+
+        /// <summary>
+        /// The files sent to the upload links, by their names: listed with their links, copied from a pupil (each
+        /// must be kept), deleted.
+        /// </summary>
+        private (int, string)? Files(string call, Func<JsonNode> Request)
+        {
+            string Name(string key) => Uri.UnescapeDataString(key.Substring(key.LastIndexOf('/') + 1));
+
+            if (call == "GET /game/lessons/files/my")
+            {
+                var mine = new JsonObject();
+                foreach (var key in uploads.Keys.OrderBy(key => key, StringComparer.Ordinal))
+                {
+                    mine[Name(key)] = BaseUrl + key;
+                }
+                return (200, mine.ToJsonString());
+            }
+
+            if (call == "PUT /game/lessons/files/copy")
+            {
+                bool kept = Strings(Request()["images"]).All(image => uploads.Keys.Any(key => Name(key) == image));
+                return (200, kept ? Envelope("ok", "") : Envelope("error", ENTITY_NOT_FOUND));
+            }
+
+            if (call == "POST /game/lessons/file/del")
+            {
+                var deleted = uploads.Keys.Where(key => Name(key) == (string)Request()["value"]).ToArray();
+                foreach (var key in deleted)
+                {
+                    uploads.TryRemove(key, out _);
+                }
+                return (200, deleted.Length > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The schools (the school's own, with its city, and the pupils') and teachers (the school's and the
+        /// pupils') whose names hold the text asked for.
+        /// </summary>
+        private (int, string)? Names(string call, string path, Func<JsonNode> Request)
+        {
+            if (call.StartsWith("GET /game/school/name/"))
+            {
+                var asked = path.Substring("/game/school/name/".Length).Split('/').Select(Uri.UnescapeDataString).ToArray();
+                string city = asked.Length > 1 ? asked[1] : "";
+                var known = students.Values.SelectMany(pupil => Strings(pupil["info"]["schools"])).Select(name => (name, city: ""))
+                    .Prepend((name: (string)school?["name"] ?? "", city: (string)school?["city"] ?? ""));
+                return (200, Found(known.Where(found => found.city.Contains(city, StringComparison.OrdinalIgnoreCase)).Select(found => found.name), asked[0]));
+            }
+
+            if (call == "PUT /game/teacher/name")
+            {
+                var known = teachers.Values.Concat(students.Values.SelectMany(pupil => Strings(pupil["info"]["teachers"])));
+                return (200, Found(known, (string)Request()["value"] ?? ""));
+            }
+
+            return null;
+        }
+
+        private static string Found(System.Collections.Generic.IEnumerable<string> names, string text) =>
+            new JsonArray(names.Where(name => !string.IsNullOrEmpty(name) && name.Contains(text, StringComparison.OrdinalIgnoreCase))
+                .Distinct().OrderBy(name => name, StringComparer.Ordinal).Select(name => (JsonNode)name).ToArray()).ToJsonString();
+
+        /// <summary>
+        /// A DLC study sent to the editor (new, or again) is written; the editor's list holds the written ones, and
+        /// the editor's update makes it ready to publish once finished; a study published is published. The
+        /// moderator lists the DLC studies by status, and a DLC's published studies are listed.
+        /// </summary>
+        private (int, string)? Editing(string call, long id, string last, Func<JsonNode> Request)
+        {
+            if (call == "POST /game/study/end/create" && ((long)Request()["id"] == -1 || studies.ContainsKey((long)Request()["id"])))
+            {
+                id = (long)Request()["id"] == -1 ? Interlocked.Increment(ref lastId) : (long)Request()["id"];
+                var studyContent = Request()["content"].DeepClone();
+                studyContent["id"] = id;
+                studies[id] = new JsonObject
+                {
+                    ["id"] = id, ["author"] = "", ["school"] = "", ["updated"] = DateTime.UtcNow.ToString("o", System.Globalization.CultureInfo.InvariantCulture),
+                    ["personal"] = true, ["origin"] = "", ["forks"] = 0, ["views"] = 0,
+                    ["draft"] = studyContent.DeepClone(), ["content"] = studyContent, ["dlc"] = (string)Request()["dlc"] ?? "", ["status"] = "written"
+                };
+                return (200, Ok(studies[id].DeepClone()));
+            }
+
+            if (call == "GET /game/study/status/" + id && studies.TryGetValue(id, out var asked))
+            {
+                string status = (bool)asked["personal"] ? (string)asked["status"] : "published";
+                return (200, status == null ? Envelope("error", NO_STATUS) : new JsonObject { ["value"] = "ok", ["details"] = "", ["delay"] = 0, ["data"] = status }.ToJsonString());
+            }
+
+            if (call == "GET /game/studies/written")
+            {
+                return (200, Ok(StudiesWhere(study => (string)study["status"] == "written")));
+            }
+
+            var research = call == "POST /game/update/study/editor/" + id ? Request()["research"] : null;
+            if (research != null && studies.TryGetValue(id, out var edited))
+            {
+                var studyContent = research["content"].DeepClone();
+                studyContent["id"] = id;
+                edited["draft"] = studyContent.DeepClone();
+                edited["content"] = studyContent;
+                edited["updated"] = DateTime.UtcNow.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+                edited["status"] = (bool?)Request()["isEditingFinished"] == true ? "forPublish" : "written";
+                return (200, Envelope("ok", ""));
+            }
+
+            if (call == "PUT /game/studies/paid/new")
+            {
+                int limit = (int?)Request()["limit"] ?? 0;
+                var found = StudiesWhere(study => (string)study["dlc"] != "" && (bool)study["personal"] == ((bool?)Request()["personal"] ?? false)
+                    && InStatus(study, (string)Request()["status"]));
+                return (200, new JsonArray(found.Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue).Select(study => study.DeepClone()).ToArray()).ToJsonString());
+            }
+
+            if (call == "GET /game/studies/paid/" + last && last.Length > 0)
+            {
+                return (200, StudiesWhere(study => (string)study["dlc"] == last && !(bool)study["personal"]).ToJsonString());
+            }
+
+            return null;
+        }
+
+        private JsonArray StudiesWhere(Func<JsonObject, bool> wanted) =>
+            new JsonArray(studies.Values.OrderBy(stored => (long)stored["id"]).Where(wanted).Select(stored => stored.DeepClone()).ToArray());
+
+        /// <summary>
+        /// A lesson's or study's review status: initial (never reviewed), reviewed, updated (saved again after its
+        /// review), or any.
+        /// </summary>
+        private static bool InStatus(JsonNode stored, string status) => status switch
+        {
+            "initial" => stored["reviewed"] == null,
+            "reviewed" => stored["reviewed"] != null,
+            "updated" => stored["reviewed"] != null && string.CompareOrdinal((string)stored["updated"], (string)stored["reviewed"]) > 0,
+            _ => true
+        };
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using Game.Tests.Start;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.Start.StartWorld;
+
+namespace Game.Tests.Cards
+{
+    /// <summary>
+    /// More of the school edition's jobs that the game server stand-in on 127.0.0.1 answers from what it keeps.
+    /// </summary>
+    [Collection("Cards")]
+    public class MoreServerJobTests : IDisposable
+    {
+        private readonly StartWorld world = new StartWorld();
+
+        public void Dispose() => world.Dispose();
+
+        [Fact]
+        public void APupilsSchoolAndTeacherAreFoundByTheirNames()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            using (var client = new HttpClient())
+            {
+                // As the school's and the teacher's programs sent them.
+                client.PutAsync(world.Server.BaseUrl + "/game/school/my",
+                    new StringContent(JsonConvert.SerializeObject(new { name = "School 12", city = "Riga" }), Encoding.UTF8, "application/json")).Wait();
+                client.PostAsync(world.Server.BaseUrl + "/game/students",
+                    new StringContent(JsonConvert.SerializeObject(new CreatePupilRequest("Anna", "Olga Petrova", "School 5")), Encoding.UTF8, "application/json")).Wait();
+            }
+            var manager = Build<PupilManagerBase>("Pupils");
+            var schools = Build<PupilRegInfoView>("Schools", ("viewElements", new List<DataBinded>()), ("window", new GameObject("Schools window")));
+            var teachers = Build<PupilRegInfoView>("Teachers", ("viewElements", new List<DataBinded>()), ("window", new GameObject("Teachers window")));
+            var school = new GameObject("School").AddComponent<InputField>();
+            var city = new GameObject("City").AddComponent<InputField>();
+            var teacher = new GameObject("Teacher").AddComponent<InputField>();
+            (school.text, city.text, teacher.text) = ("school", "riga", "olga");
+            bool inCity = false, anyCity = false, named = false;
+
+            manager.SearchSchools(school.text, city.text, schools, school, city, () => inCity = true);
+            Assert.True(WaitFor(() => inCity));
+            var foundInCity = schools.CurrentInfos;
+            city.text = "";
+            manager.SearchSchools(school.text, city.text, schools, school, city, () => anyCity = true);
+            manager.SearchTeachers(teacher.text, teachers, teacher, () => named = true);
+
+            Assert.True(WaitFor(() => anyCity && named));
+            Assert.Equal(new[] { "School 12" }, foundInCity);
+            Assert.Equal(new[] { "School 12", "School 5" }, schools.CurrentInfos);
+            Assert.Equal(new[] { "Olga Petrova" }, teachers.CurrentInfos);
+        }
+    }
+}
