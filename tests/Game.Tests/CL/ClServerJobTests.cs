@@ -169,5 +169,32 @@ namespace Game.Tests.CL
             using var client = new HttpClient();
             Assert.Equal("{}", client.GetStringAsync(world.Server.BaseUrl + PictureRepository.GET_MY_CUSTOM_FILES).Result);
         }
+
+        [Fact]
+        public void ADlcsPublishedStudyReachesTheDevice()
+        {
+            world.Singletons();
+            var study = new Study(-1, "Roots", "A study of roots", "", new List<BlockData>(),
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            long id;
+            using (var client = new HttpClient())
+            {
+                // As the author's and the moderator's programs sent them.
+                var saved = client.PostAsync(world.Server.BaseUrl + "/game/study/paid", new StringContent(JsonConvert.SerializeObject(
+                    new { content = study, personal = true, dlc = "cl_plants" }), Encoding.UTF8, "application/json")).Result;
+                id = (long)JObject.Parse(saved.Content.ReadAsStringAsync().Result)["data"]["id"];
+                client.PutAsync(world.Server.BaseUrl + "/game/study/publish", new StringContent(JsonConvert.SerializeObject(
+                    new NCLPublishRequest(id, false, true, RejectReason.Empty(), new HashSet<string>())), Encoding.UTF8, "application/json")).Wait();
+            }
+            NewComponent<ValidationBrokenFiles>();
+            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            var plants = NewComponent<DlcStudyRepository>(("id", "cl_plants"), ("_textAsset", new TextAsset("[]")), ("studyContentChecker", NewComponent<StudyContentChecker>()));
+
+            plants.Load();
+            plants.DownLoad();
+
+            Assert.True(StartWorld.WaitFor(() => plants.IsUpdated));
+            Assert.Equal((id, "Roots"), (plants.GetStudyList().Single().id, plants.GetStudyList().Single().GetStudyWithContentPriority(false).Label));
+        }
     }
 }
