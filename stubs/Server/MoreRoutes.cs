@@ -1,7 +1,8 @@
 // Stand-in for the game's web server, the rest of its school and CL part: the custom files sent to the upload
 // links (listed, copied, deleted), the schools and teachers named by what it keeps (the school's data, the
 // teachers, the pupils' schools and teachers), and the DLC studies an author sends to the editor (their status,
-// the editor's list and update, the moderator's list, a DLC's studies). Kept as one user's, as nobody can log in.
+// the editor's list and update, the moderator's list, a DLC's studies), and a study opened with its media's
+// links. Kept as one user's, as nobody can log in.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -144,6 +145,23 @@ namespace GameServer
                 var found = StudiesWhere(study => (string)study["dlc"] != "" && (bool)study["personal"] == ((bool?)Request()["personal"] ?? false)
                     && InStatus(study, (string)Request()["status"]));
                 return (200, new JsonArray(found.Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue).Select(study => study.DeepClone()).ToArray()).ToJsonString());
+            }
+
+            // A study to open, its draft and content with the links of their pictures, videos and sounds sent to the upload links.
+            var segments = call.Split('/');
+            if (call.StartsWith("GET /game/studies/content/") && segments.Length == 6 && long.TryParse(segments[4], out long opened)
+                && studies.TryGetValue(opened, out var withMedia))
+            {
+                var answer = withMedia.DeepClone();
+                foreach (var version in new[] { "draft", "content" }.Where(version => answer[version] != null))
+                {
+                    var files = answer[version]["blocksData"]?.AsArray().Select(block => ((string)block["type"], (string)block["data"]?[0])).Where(block => block.Item2 != null).ToArray();
+                    Func<string[], JsonArray> linked = types => new JsonArray(files.Where(block => types.Contains(block.Item1)).Select(block => block.Item2).Distinct()
+                        .Select(file => (file, key: uploads.Keys.FirstOrDefault(key => key.EndsWith("/" + Uri.EscapeDataString(file))))).Where(found => found.key != null)
+                        .Select(found => (JsonNode)new JsonObject { ["key"] = found.file, ["value"] = BaseUrl + found.key }).ToArray());
+                    answer[version]["media"] = new JsonObject { ["speeches"] = new JsonArray(), ["images"] = linked(new[] { "image", "video" }), ["sounds"] = linked(new[] { "audio" }) };
+                }
+                return (200, Ok(answer));
             }
 
             if (call == "GET /game/studies/paid/" + last && last.Length > 0)

@@ -196,5 +196,48 @@ namespace Game.Tests.CL
             Assert.True(StartWorld.WaitFor(() => plants.IsUpdated));
             Assert.Equal((id, "Roots"), (plants.GetStudyList().Single().id, plants.GetStudyList().Single().GetStudyWithContentPriority(false).Label));
         }
+
+        [Fact]
+        public void AStudyOpenedFromTheServerBringsItsPicture()
+        {
+            world.Singletons();
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            NewComponent<ConnectionStatus>();
+            NewComponent<ValidationBrokenFiles>();
+            var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            NewComponent<SoundResourceLoader>(("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(TemporaryStudyRepository).GetProperty(nameof(TemporaryStudyRepository.Instance)).SetValue(null, null);
+            var opening = NewComponent<TemporaryStudyRepository>();
+            EngineLoop.Run(1);
+            var bytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            var study = new Study(-1, "Leaves", "A study of leaves", "",
+                new List<BlockData> { new BlockData(new List<string> { "leaf.png" }, "image", new LocationOnCanvas(1, 1, 0, 0), new HashSet<string>()) },
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            long id;
+            string link;
+            using (var client = new HttpClient())
+            {
+                // As the author's program sent them: the picture to its upload link, then the study that shows it.
+                var asked = client.PutAsync(world.Server.BaseUrl + "/game/lessons/files",
+                    new StringContent("{\"value\":\"leaf.png\"}", Encoding.UTF8, "application/json")).Result;
+                link = (string)JObject.Parse(asked.Content.ReadAsStringAsync().Result)["uploadUrl"];
+                client.PutAsync(link, new ByteArrayContent(bytes)).Wait();
+                var saved = client.PostAsync(world.Server.BaseUrl + "/game/study", new StringContent(JsonConvert.SerializeObject(
+                    new { content = study, personal = true }), Encoding.UTF8, "application/json")).Result;
+                id = (long)JObject.Parse(saved.Content.ReadAsStringAsync().Result)["data"]["id"];
+            }
+            Study shown = null;
+
+            opening.GetStudyWithMedia(id, true, null, found => shown = found);
+
+            Assert.True(StartWorld.WaitFor(() => shown != null));
+            Assert.Equal(("Leaves", "leaf.png"), (shown.Label, shown.BlocksData.Single().Data[0]));
+            Assert.Contains(world.Server.Requests, request => request.Method == "GET" && link.EndsWith(request.Path));
+            Assert.True(pictures.TempImageExistHdd("leaf.png"));
+        }
     }
 }
