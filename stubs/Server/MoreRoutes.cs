@@ -1,9 +1,10 @@
 // Stand-in for the game's web server, the rest of its school and CL part: the custom files sent to the upload
-// links (listed, copied, deleted), the schools and teachers named by what it keeps (the school's data, the
-// teachers, the pupils' schools and teachers), and the DLC studies an author sends to the editor (their status,
-// the editor's list and update, the moderator's list, a DLC's studies), and a study opened with its media's
-// links. Kept as one user's, as nobody can log in.
+// links (listed, copied, deleted) and the own voices (those files, or speeches voiced), the schools and teachers
+// named by what it keeps (the school's data, the teachers, the pupils' schools and teachers), the DLC studies an
+// author sends to the editor (their status, the editor's list and update, the moderator's list, a DLC's
+// studies), and a study opened with its media's links. Kept as one user's, as nobody can log in.
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -32,7 +33,7 @@ namespace GameServer
 
         /// <summary>
         /// The files sent to the upload links, by their names: listed with their links, copied from a pupil (each
-        /// must be kept), deleted.
+        /// must be kept), deleted; and the own voices of a lesson.
         /// </summary>
         private (int, string)? Files(string call, Func<JsonNode> Request)
         {
@@ -62,6 +63,15 @@ namespace GameServer
                     uploads.TryRemove(key, out _);
                 }
                 return (200, deleted.Length > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
+            }
+
+            // Own voices asked for by id: those sent to the upload links, else those voiced from a text.
+            if (call == "PUT /game/res/custom/audio/my")
+            {
+                var voices = Strings(Request()["ids"]).Select(voice => (voice, link: uploads.Keys.Where(key => Name(key) == voice).Select(key => BaseUrl + key)
+                    .Append(speeches.ContainsKey(Path.GetFileNameWithoutExtension(voice)) ? SpeechUrl(Path.GetFileNameWithoutExtension(voice)) : null).First()));
+                return (200, new JsonArray(voices.Where(found => found.link != null)
+                    .Select(found => (JsonNode)new JsonObject { ["key"] = found.voice, ["value"] = found.link, ["original"] = "" }).ToArray()).ToJsonString());
             }
 
             return null;

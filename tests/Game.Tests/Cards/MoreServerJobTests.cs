@@ -54,5 +54,32 @@ namespace Game.Tests.Cards
             Assert.Equal(new[] { "School 12", "School 5" }, schools.CurrentInfos);
             Assert.Equal(new[] { "Olga Petrova" }, teachers.CurrentInfos);
         }
+
+        [Fact]
+        public void ALessonsOwnVoiceIsFetchedToPlayIt()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            Build<ValidationBrokenFiles>("ValidationBrokenFiles");
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            var sounds = Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            var voice = new byte[] { 0xFF, 0xFB, 0x90, 0x44, 0, 0, 0, 0 };
+            using (var client = new HttpClient())
+            {
+                // As the teacher's program sent it: the recorded voice to its upload link.
+                var asked = client.PutAsync(world.Server.BaseUrl + "/game/lessons/sounds",
+                    new StringContent("{\"value\":\"hello.mp3\"}", Encoding.UTF8, "application/json")).Result;
+                client.PutAsync((string)Newtonsoft.Json.Linq.JObject.Parse(asked.Content.ReadAsStringAsync().Result)["uploadUrl"], new ByteArrayContent(voice)).Wait();
+            }
+            var lesson = CardsAppLessonData.CreateNewLesson();
+            lesson.AddElementToLesson(new SerializablePicturesData("hello", CardsAppLessonData.FACT_REQUEST, "Hello", new List<string>(), null,
+                new List<string> { "hello.mp3" }), -1, false);
+            bool fetched = false;
+
+            CardsAppLessonsController.GetCustomSpeeches(1, lesson, () => fetched = true);
+
+            Assert.True(WaitFor(() => fetched));
+            Assert.Empty(lesson.GetCustomSoundNotFoundOnHDD());
+            Assert.Equal(voice, System.IO.File.ReadAllBytes(sounds.GetCustomVoiceOverPath("hello.mp3")));
+        }
     }
 }
