@@ -33,7 +33,7 @@ namespace GameServer
 
         /// <summary>
         /// The files sent to the upload links, by their names: listed with their links, copied from a pupil (each
-        /// must be kept), deleted; and the own voices of a lesson.
+        /// must be kept), deleted; and the own voices, all or a lesson's, and one deleted.
         /// </summary>
         private (int, string)? Files(string call, Func<JsonNode> Request)
         {
@@ -72,6 +72,27 @@ namespace GameServer
                     .Append(speeches.ContainsKey(Path.GetFileNameWithoutExtension(voice)) ? SpeechUrl(Path.GetFileNameWithoutExtension(voice)) : null).First()));
                 return (200, new JsonArray(voices.Where(found => found.link != null)
                     .Select(found => (JsonNode)new JsonObject { ["key"] = found.voice, ["value"] = found.link, ["original"] = "" }).ToArray()).ToJsonString());
+            }
+
+            // All own voices (the sounds sent to the upload links, the speeches voiced), and one deleted.
+            if (call.StartsWith("GET /game/res/custom/audio/") && call.Split('/').Length == 6)
+            {
+                var items = uploads.Keys.Where(key => new[] { MP3, ".wav", ".ogg" }.Contains(Path.GetExtension(Name(key)).ToLowerInvariant()))
+                    .Select(key => (voice: Name(key), link: BaseUrl + key)).Concat(speeches.Keys.Select(key => (voice: key + MP3, link: SpeechUrl(key))))
+                    .Select(found => (JsonNode)new JsonObject { ["key"] = found.voice, ["url"] = found.link, ["mp3"] = found.voice.EndsWith(MP3) });
+                return (200, new JsonObject { ["items"] = new JsonArray(items.ToArray()) }.ToJsonString());
+            }
+
+            if (call == "POST /game/res/audio/del")
+            {
+                var voices = Strings(Request()["ids"]).ToArray();
+                var deleted = uploads.Keys.Where(key => voices.Contains(Name(key))).ToArray();
+                foreach (var key in deleted)
+                {
+                    uploads.TryRemove(key, out _);
+                }
+                int voiced = voices.Count(voice => speeches.TryRemove(Path.GetFileNameWithoutExtension(voice), out _));
+                return (200, deleted.Length + voiced > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
             }
 
             return null;

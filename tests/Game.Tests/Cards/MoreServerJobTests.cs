@@ -81,5 +81,31 @@ namespace Game.Tests.Cards
             Assert.Empty(lesson.GetCustomSoundNotFoundOnHDD());
             Assert.Equal(voice, System.IO.File.ReadAllBytes(sounds.GetCustomVoiceOverPath("hello.mp3")));
         }
+
+        [Fact]
+        public void AnOwnVoiceIsFetchedOnAnotherDeviceAndDeleted()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            Build<ValidationBrokenFiles>("ValidationBrokenFiles");
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            var sounds = Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            var voice = new byte[] { 0xFF, 0xFB, 0x90, 0x44, 0, 0, 0, 0 };
+            using var client = new HttpClient();
+            // As the teacher's program sent it on another device: the recorded voice to its upload link.
+            var asked = client.PutAsync(world.Server.BaseUrl + "/game/lessons/sounds",
+                new StringContent("{\"value\":\"hello.mp3\"}", Encoding.UTF8, "application/json")).Result;
+            client.PutAsync((string)Newtonsoft.Json.Linq.JObject.Parse(asked.Content.ReadAsStringAsync().Result)["uploadUrl"], new ByteArrayContent(voice)).Wait();
+            bool fetched = false, deleted = false;
+            sounds.CustomSpeechDownloaded += (id, loaded, left) => fetched = loaded && left == 0;
+
+            sounds.GetMyCustomSpeeches();
+            Assert.True(WaitFor(() => fetched));
+            Assert.Equal(voice, System.IO.File.ReadAllBytes(sounds.GetCustomVoiceOverPath("hello.mp3")));
+            sounds.DeleteCustomClip("hello.mp3", () => deleted = true, null);
+
+            Assert.True(WaitFor(() => deleted));
+            Assert.False(System.IO.File.Exists(sounds.GetCustomVoiceOverPath("hello.mp3")));
+            Assert.Equal("{\"items\":[]}", client.GetStringAsync(world.Server.BaseUrl + "/game/res/custom/audio/english").Result);
+        }
     }
 }
