@@ -2,7 +2,8 @@
 // links (listed, copied, deleted) and the own voices (those files, or speeches voiced), the schools and teachers
 // named by what it keeps (the school's data, the teachers, the pupils' schools and teachers), the DLC studies an
 // author sends to the editor (their status, the editor's list and update, the moderator's list, a DLC's
-// studies), and a study opened with its media's links. Kept as one user's, as nobody can log in.
+// studies and their media's links), and a study opened with its media's links. Kept as one user's, as nobody
+// can log in.
 using System;
 using System.IO;
 using System.Linq;
@@ -186,13 +187,26 @@ namespace GameServer
                 var answer = withMedia.DeepClone();
                 foreach (var version in new[] { "draft", "content" }.Where(version => answer[version] != null))
                 {
-                    var files = answer[version]["blocksData"]?.AsArray().Select(block => ((string)block["type"], (string)block["data"]?[0])).Where(block => block.Item2 != null).ToArray();
-                    Func<string[], JsonArray> linked = types => new JsonArray(files.Where(block => types.Contains(block.Item1)).Select(block => block.Item2).Distinct()
-                        .Select(file => (file, key: uploads.Keys.FirstOrDefault(key => key.EndsWith("/" + Uri.EscapeDataString(file))))).Where(found => found.key != null)
-                        .Select(found => (JsonNode)new JsonObject { ["key"] = found.file, ["value"] = BaseUrl + found.key }).ToArray());
-                    answer[version]["media"] = new JsonObject { ["speeches"] = new JsonArray(), ["images"] = linked(new[] { "image", "video" }), ["sounds"] = linked(new[] { "audio" }) };
+                    JsonArray Linked(params string[] types) => new JsonArray(Media(answer[version], types)
+                        .Select(found => (JsonNode)new JsonObject { ["key"] = found.file, ["value"] = found.link }).ToArray());
+                    answer[version]["media"] = new JsonObject { ["speeches"] = new JsonArray(), ["images"] = Linked("image", "video"), ["sounds"] = Linked("audio") };
                 }
                 return (200, Ok(answer));
+            }
+
+            // The media of the DLCs' published studies, by DLC: each file as "study/file" with its link.
+            if (call.StartsWith("GET /game/studies/paid/content/") && segments.Length == 6)
+            {
+                var byDlc = new JsonObject();
+                foreach (var study in StudiesWhere(study => (string)study["dlc"] != "" && !(bool)study["personal"]))
+                {
+                    var pairs = (byDlc[(string)study["dlc"]] ??= new JsonArray()).AsArray();
+                    foreach (var found in Media(study["content"], "image", "video", "audio"))
+                    {
+                        pairs.Add(new JsonObject { ["key"] = study["id"] + "/" + found.file, ["value"] = found.link });
+                    }
+                }
+                return (200, byDlc.ToJsonString());
             }
 
             if (call == "GET /game/studies/paid/" + last && last.Length > 0)
@@ -202,6 +216,14 @@ namespace GameServer
 
             return null;
         }
+
+        /// <summary>
+        /// The files of a study's blocks of these types that were sent to the upload links, with their links.
+        /// </summary>
+        private System.Collections.Generic.IEnumerable<(string file, string link)> Media(JsonNode study, params string[] types) =>
+            (study["blocksData"]?.AsArray() ?? new JsonArray()).Where(block => types.Contains((string)block["type"])).Select(block => (string)block["data"]?[0])
+                .Where(file => file != null).Distinct().Select(file => (file, key: uploads.Keys.FirstOrDefault(key => key.EndsWith("/" + Uri.EscapeDataString(file)))))
+                .Where(found => found.key != null).Select(found => (found.file, BaseUrl + found.key));
 
         private JsonArray StudiesWhere(Func<JsonObject, bool> wanted) =>
             new JsonArray(studies.Values.OrderBy(stored => (long)stored["id"]).Where(wanted).Select(stored => stored.DeepClone()).ToArray());

@@ -171,30 +171,40 @@ namespace Game.Tests.CL
         }
 
         [Fact]
-        public void ADlcsPublishedStudyReachesTheDevice()
+        public void ADlcsPublishedStudyReachesTheDeviceWithItsPicture()
         {
             world.Singletons();
-            var study = new Study(-1, "Roots", "A study of roots", "", new List<BlockData>(),
+            var study = new Study(-1, "Roots", "A study of roots", "",
+                new List<BlockData> { new BlockData(new List<string> { "root.png" }, "image", new LocationOnCanvas(1, 1, 0, 0), new HashSet<string>()) },
                 new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            var bytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 4, 5, 6 };
             long id;
             using (var client = new HttpClient())
             {
-                // As the author's and the moderator's programs sent them.
+                // As the author's and the moderator's programs sent them: the picture to its upload link, the study, its publication.
+                var asked = client.PutAsync(world.Server.BaseUrl + "/game/lessons/files",
+                    new StringContent("{\"value\":\"root.png\"}", Encoding.UTF8, "application/json")).Result;
+                client.PutAsync((string)JObject.Parse(asked.Content.ReadAsStringAsync().Result)["uploadUrl"], new ByteArrayContent(bytes)).Wait();
                 var saved = client.PostAsync(world.Server.BaseUrl + "/game/study/paid", new StringContent(JsonConvert.SerializeObject(
                     new { content = study, personal = true, dlc = "cl_plants" }), Encoding.UTF8, "application/json")).Result;
                 id = (long)JObject.Parse(saved.Content.ReadAsStringAsync().Result)["data"]["id"];
                 client.PutAsync(world.Server.BaseUrl + "/game/study/publish", new StringContent(JsonConvert.SerializeObject(
                     new NCLPublishRequest(id, false, true, RejectReason.Empty(), new HashSet<string>())), Encoding.UTF8, "application/json")).Wait();
             }
+            NewComponent<ContentVersionController>(("persistablesDependentContentVersion", new List<Persistable>()));
             NewComponent<ValidationBrokenFiles>();
             NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
-            var plants = NewComponent<DlcStudyRepository>(("id", "cl_plants"), ("_textAsset", new TextAsset("[]")), ("studyContentChecker", NewComponent<StudyContentChecker>()));
-
+            var checker = NewComponent<StudyContentChecker>();
+            var plants = NewComponent<DlcStudyRepository>(("id", "cl_plants"), ("_textAsset", new TextAsset("[]")), ("studyContentChecker", checker));
             plants.Load();
-            plants.DownLoad();
+            typeof(ClDlcRepositoryContainer).GetProperty(nameof(ClDlcRepositoryContainer.Instance)).SetValue(null, null);
+            var dlcs = NewComponent<ClDlcRepositoryContainer>(("studyContentChecker", checker), ("listNamedPersistables", new List<NamedPersistable> { plants }));
+
+            dlcs.DownloadControllers();
 
             Assert.True(StartWorld.WaitFor(() => plants.IsUpdated));
             Assert.Equal((id, "Roots"), (plants.GetStudyList().Single().id, plants.GetStudyList().Single().GetStudyWithContentPriority(false).Label));
+            Assert.Equal(bytes, System.IO.File.ReadAllBytes(Application.persistentDataPath + DlcStudyRepository.DLC_PATH_WIN + "cl_plants\\" + id + "\\root.png"));
         }
 
         [Fact]
