@@ -314,7 +314,7 @@ namespace GameServer
 
         /// <summary>
         /// CL studies, free or of a DLC (saved under a new id, updated, published or rejected, listed, deleted), the pupils'
-        /// study reports, and the upload links of custom pictures, sounds and measurements.
+        /// study reports, and the upload links of custom pictures, sounds (a pupil's too) and measurements.
         /// </summary>
         private (int, string)? Studies(string call, long id, Func<JsonNode> Request)
         {
@@ -378,7 +378,7 @@ namespace GameServer
                 return (200, Ok(new JsonArray(found.Select(report => report.DeepClone()).ToArray())));
             }
 
-            if (call == "PUT /game/lessons/files" || call == "PUT /game/lessons/sounds" || call == "PUT /game/studies/measurement")
+            if (call == "PUT /game/lessons/files" || call == "PUT /game/lessons/sounds" || call == "PUT /game/sound/student" || call == "PUT /game/studies/measurement")
             {
                 string original = (string)Request()["value"] ?? (string)Request()["filename"];
                 string key = Interlocked.Increment(ref lastId).ToString(CultureInfo.InvariantCulture) + "/" + Uri.EscapeDataString(original);

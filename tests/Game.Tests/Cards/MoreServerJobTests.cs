@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Game.Tests.Start;
@@ -106,6 +107,28 @@ namespace Game.Tests.Cards
             Assert.True(WaitFor(() => deleted));
             Assert.False(System.IO.File.Exists(sounds.GetCustomVoiceOverPath("hello.mp3")));
             Assert.Equal("{\"items\":[]}", client.GetStringAsync(world.Server.BaseUrl + "/game/res/custom/audio/english").Result);
+        }
+
+        [Fact]
+        public void APupilsRecordedVoiceIsSentToItsUploadLink()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", new GameObject("GreenMessage")), ("transpatent", new GameObject("Transparent")));
+            typeof(PupilSlideManager).GetProperty(nameof(PupilSlideManager.Instance)).SetValue(null, null);
+            var slides = Build<PupilSlideManager>("Pupil slides", ("blockedWindow", new GameObject("Blocked")), ("warningCreateVoice", new GameObject("Warning")), ("slideEditorWarningCreateVoice", new GameObject("Slide warning")),
+                ("loadingGUI", Build<UpLoadingFileProgressGUI>("Uploading", ("bigLoadingBar", new GameObject("Bar").AddComponent<Slider>()),
+                    ("progressInfo", new GameObject("Progress").AddComponent<Text>()))));
+            var voice = new byte[] { 0xFF, 0xFB, 0x90, 0x44, 0, 0, 0, 0 };
+            string saved = null;
+
+            slides.UpLoadMicroVoice("/home/pupil/Answer.MP3", voice, "/game/sound/student", name => saved = name);
+
+            Assert.True(WaitFor(() => saved != null));
+            var upload = world.Server.Requests.Single(request => request.Method == "PUT" && request.Path.StartsWith(GameServer.GameServerStandIn.UPLOADS));
+            using var client = new HttpClient();
+            Assert.Equal("Answer.mp3", saved);
+            Assert.Equal(voice, client.GetByteArrayAsync(world.Server.BaseUrl + upload.Path).Result);
         }
     }
 }
