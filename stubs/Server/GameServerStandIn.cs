@@ -49,7 +49,7 @@ namespace GameServer
 
         private static readonly string[] RefusedPaths =
         {
-            "/pub/persons/login", "/pub/refresh", "/pub/create/token", "/game/apply/", "/game/purchase/", "/game/dlc/gift"
+            "/pub/persons/login", "/pub/refresh", "/pub/create/token", "/game/subscriptions/token", "/game/apply/", "/game/purchase/", "/game/dlc/gift"
         };
 
         private static readonly HashSet<string> AcknowledgedPaths = new HashSet<string>

@@ -39,6 +39,7 @@ namespace GameServer
         private (int, string)? Files(string call, Func<JsonNode> Request)
         {
             string Name(string key) => Uri.UnescapeDataString(key.Substring(key.LastIndexOf('/') + 1));
+            int Removed(Func<string, bool> named) => uploads.Keys.Where(key => named(Name(key))).ToArray().Count(key => uploads.TryRemove(key, out _));
 
             if (call == "GET /game/lessons/files/my")
             {
@@ -58,12 +59,7 @@ namespace GameServer
 
             if (call == "POST /game/lessons/file/del")
             {
-                var deleted = uploads.Keys.Where(key => Name(key) == (string)Request()["value"]).ToArray();
-                foreach (var key in deleted)
-                {
-                    uploads.TryRemove(key, out _);
-                }
-                return (200, deleted.Length > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
+                return (200, Removed(name => name == (string)Request()["value"]) > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
             }
 
             // Own voices asked for by id: those sent to the upload links, else those voiced from a text.
@@ -87,13 +83,8 @@ namespace GameServer
             if (call == "POST /game/res/audio/del")
             {
                 var voices = Strings(Request()["ids"]).ToArray();
-                var deleted = uploads.Keys.Where(key => voices.Contains(Name(key))).ToArray();
-                foreach (var key in deleted)
-                {
-                    uploads.TryRemove(key, out _);
-                }
-                int voiced = voices.Count(voice => speeches.TryRemove(Path.GetFileNameWithoutExtension(voice), out _));
-                return (200, deleted.Length + voiced > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
+                int removed = Removed(voices.Contains) + voices.Count(voice => speeches.TryRemove(Path.GetFileNameWithoutExtension(voice), out _));
+                return (200, removed > 0 ? Ok(new JsonArray()) : Envelope("error", ENTITY_NOT_FOUND));
             }
 
             return null;
