@@ -113,13 +113,7 @@ namespace GameServer
                 string status = (string)Request()["status"];
                 int limit = (int?)Request()["limit"] ?? 0;
                 var found = lessons.Values.OrderBy(stored => (long)stored["id"]).Where(stored =>
-                    (bool)stored["personal"] == ((bool?)Request()["personal"] ?? false) && status switch
-                    {
-                        "initial" => stored["reviewed"] == null,
-                        "reviewed" => stored["reviewed"] != null,
-                        "updated" => stored["reviewed"] != null && string.CompareOrdinal((string)stored["updated"], (string)stored["reviewed"]) > 0,
-                        _ => true
-                    }).Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
+                    (bool)stored["personal"] == ((bool?)Request()["personal"] ?? false) && InStatus(stored, status)).Skip((int)((long?)Request()["offset"] ?? 0)).Take(limit > 0 ? limit : int.MaxValue);
                 return (200, new JsonArray(found.Select(stored => stored.DeepClone()).ToArray()).ToJsonString());
             }
 
@@ -320,7 +314,7 @@ namespace GameServer
 
         /// <summary>
         /// CL studies, free or of a DLC (saved under a new id, updated, published or rejected, listed, deleted), the pupils'
-        /// study reports, and the upload links of custom pictures, sounds and measurements.
+        /// study reports, and the upload links of custom pictures, sounds (a pupil's too) and measurements.
         /// </summary>
         private (int, string)? Studies(string call, long id, Func<JsonNode> Request)
         {
@@ -344,6 +338,7 @@ namespace GameServer
                 published["personal"] = (bool)Request()["personal"];
                 published["content"] = (bool?)Request()["draftToContent"] == true ? published["draft"].DeepClone() : published["content"].DeepClone();
                 published["content"]["review"] = Request()["review"]?.DeepClone();
+                published["reviewed"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
                 return (200, Envelope("ok", ""));
             }
 
@@ -383,7 +378,7 @@ namespace GameServer
                 return (200, Ok(new JsonArray(found.Select(report => report.DeepClone()).ToArray())));
             }
 
-            if (call == "PUT /game/lessons/files" || call == "PUT /game/lessons/sounds" || call == "PUT /game/studies/measurement")
+            if (call == "PUT /game/lessons/files" || call == "PUT /game/lessons/sounds" || call == "PUT /game/sound/student" || call == "PUT /game/studies/measurement")
             {
                 string original = (string)Request()["value"] ?? (string)Request()["filename"];
                 string key = Interlocked.Increment(ref lastId).ToString(CultureInfo.InvariantCulture) + "/" + Uri.EscapeDataString(original);
