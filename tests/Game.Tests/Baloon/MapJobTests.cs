@@ -314,21 +314,6 @@ namespace Game.Tests.Baloon
         }
 
         /// <summary>
-        /// A component of the lab scene that the task manager only calls.
-        /// </summary>
-        private static T Held<T>(string name, params (string field, object value)[] fields) where T : Component
-        {
-            var holder = new GameObject(name);
-            holder.SetActive(false);
-            var component = holder.AddComponent<T>();
-            foreach (var (field, value) in fields)
-            {
-                PreloaderScene.Set(component, field, value);
-            }
-            return component;
-        }
-
-        /// <summary>
         /// The Mission1 scene on the demo sensor: its location's intro and three tasks, and the
         /// Expedition's task manager.
         /// </summary>
@@ -343,20 +328,21 @@ namespace Game.Tests.Baloon
             {
                 LanguageControl.languagecontrol.AddCustom(new CustomExpressionData("speech", "russian", id, id));
             }
-            PauseController.instance = Held<PauseController>("Pause");
-            BaseTaskBreaker.instance = Held<BaseTaskBreaker>("Breaker");
-            FreeModeBarController.instance = Held<FreeModeBarController>("Bar");
+            // Components of the lab scene that the task manager only calls.
+            PauseController.instance = Build<PauseController>("Pause", false);
+            BaseTaskBreaker.instance = Build<BaseTaskBreaker>("Breaker", false);
+            FreeModeBarController.instance = Build<FreeModeBarController>("Bar", false);
             var figure = new GameObject("Figure");
             figure.AddComponent<Animator>();
-            typeof(Boy).GetProperty(nameof(Boy.Instance)).SetValue(null, Held<Boy>("Boy", ("audioSource", new GameObject("Voice").AddComponent<AudioSource>()),
+            typeof(Boy).GetProperty(nameof(Boy.Instance)).SetValue(null, Build<Boy>("Boy", false, ("audioSource", new GameObject("Voice").AddComponent<AudioSource>()),
                 ("boyAnimations", figure.AddComponent<BoyAnimations>())));
-            MissionControl.missionControl = Held<MissionControl>("Mission control", new[] { "freeModeOn", "freeModeOff", "nextTask", "prevTask", "restartTask", "speedUpTask", "speedUpMeasurement" }
+            MissionControl.missionControl = Build<MissionControl>("Mission control", false, new[] { "freeModeOn", "freeModeOff", "nextTask", "prevTask", "restartTask", "speedUpTask", "speedUpMeasurement" }
                 .Select(button => (button, (object)new GameObject(button).AddComponent<Button>())).Append(("taskCaption", NewText("Caption"))).ToArray());
             typeof(SettingsPanel).GetProperty(nameof(SettingsPanel.settingsPanel)).SetValue(null, null);
             Build<SettingsPanel>("Settings", ("infoToggle", new GameObject("Info").AddComponent<Toggle>()), ("measureToggle", new GameObject("Measure").AddComponent<Toggle>()),
                 ("compareMeasureToggle", new GameObject("Compare").AddComponent<Toggle>()), ("playMeasureToggle", new GameObject("Play").AddComponent<Toggle>()));
             var location = Build<LocationController>("temperature", ("_id", "temperature"), ("_resourceText", new TextAsset(JsonUtility.ToJson(new DataContainer { items = tasks }))));
-            var locations = Held<LocationRepository>("Locations", ("listNamedPersistables", new List<NamedPersistable> { location }));
+            var locations = Build<LocationRepository>("Locations", false, ("listNamedPersistables", new List<NamedPersistable> { location }));
             locations.SetControllers();
             typeof(LocationRepository).GetProperty(nameof(LocationRepository.Instance)).SetValue(null, locations);
             return Build<ExpeditionTaskManager>("Lab", ("mission", MissionBox.Mission.Mission1), ("sensorType", SensorType.Temperature),

@@ -22,44 +22,6 @@ namespace Game.Tests.Cards
         public void Dispose() => world.Dispose();
 
         /// <summary>
-        /// A component whose serialized object fields not given each get an object of their own, wired
-        /// the same way, as the scene's prefab wires them.
-        /// </summary>
-        private static T Wired<T>(string name, params (string field, object value)[] fields) where T : Component =>
-            (T)Wired(typeof(T), name, 0, true, fields);
-
-        private static Component Wired(Type componentType, string name, int depth, bool awake, params (string field, object value)[] fields)
-        {
-            var gameObject = new GameObject(name, typeof(RectTransform));
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent(componentType);
-            foreach (var (field, value) in fields)
-            {
-                PreloaderScene.Set(component, field, value);
-            }
-            for (var type = componentType; depth < 3 && type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.GetValue(component) != null || field.FieldType.IsAbstract || field.GetCustomAttribute<SerializeField>() == null && !field.IsPublic)
-                    {
-                        continue;
-                    }
-                    if (field.FieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, new GameObject(name + " " + field.Name, typeof(RectTransform)));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType))
-                    {
-                        field.SetValue(component, Wired(field.FieldType, name + " " + field.Name, depth + 1, true));
-                    }
-                }
-            }
-            gameObject.SetActive(awake);
-            return component;
-        }
-
-        /// <summary>
         /// The speech cache over the sound loader, and a character of the given id who speaks through it.
         /// </summary>
         private static GameObject Speaker(string id)
@@ -91,12 +53,14 @@ namespace Game.Tests.Cards
             new GameObject("Tags").AddComponent<TagRepository>();
             new GameObject("Hints").AddComponent<HintController>();
             Speaker(NPC.NORLALIN_NPC);
-            // The cards screen's energy bar and the decks view; their scene-bound Awake is not needed.
+            // The cards screen's energy bar and the decks view; their scene-bound Awake is not needed (the screen stays inactive).
+            var screen = new GameObject("Cards screen");
+            screen.SetActive(false);
             typeof(ContentController).GetProperty(nameof(ContentController.Instance)).SetValue(null,
-                Wired(typeof(ContentController), "Content", 0, false, ("cardsAppConfig", ScriptableObject.CreateInstance<CardsApp.Configs.CardsAppConfig>())));
-            var deckList = (CardsAppDeckListView)Wired(typeof(CardsAppDeckListView), "Deck list", 0, false);
+                Wired<ContentController>("Content", screen.transform, ("cardsAppConfig", ScriptableObject.CreateInstance<CardsApp.Configs.CardsAppConfig>())));
+            var deckList = Wired<CardsAppDeckListView>("Deck list", screen.transform);
             PreloaderScene.Set(deckList, "<CurrentViewDecks>k__BackingField", new List<CardsAppDeckSelector>());
-            var decks = (ThemeViewController)Wired(typeof(ThemeViewController), "Decks", 0, false, ("_deckListView", deckList));
+            var decks = Wired<ThemeViewController>("Decks", screen.transform, ("_deckListView", deckList));
             typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, decks);
             // The cat of the free deck and the lion of a pack that is not owned.
             var inactive = new GameObject("Facts");
@@ -111,7 +75,7 @@ namespace Game.Tests.Cards
             var press = new GameObject("Press").AddComponent<ClickListener>();
             var face = new GameObject("Face", typeof(RectTransform));
             face.AddComponent<UnityEngine.UI.Button>();
-            var view = Wired<AppCardsGUI>("Card", ("clickListener", press), ("fact", face.AddComponent<Unity.VectorGraphics.SVGImage>()),
+            var view = Wired<AppCardsGUI>("Card", null, ("clickListener", press), ("fact", face.AddComponent<Unity.VectorGraphics.SVGImage>()),
                 ("locksCard", Enumerable.Range(0, 6).Select(i => new GameObject("Lock " + i)).ToList()));
             var cat = facts.GetFactsByTag("animals").Single(card => card._id == "cat");
 
@@ -168,12 +132,12 @@ namespace Game.Tests.Cards
                 repository.SetActive(false);
                 TestsRepository.Instance = repository.AddComponent<TestsRepository>();
                 TestsRepository.Instance.AvailableTests.Add(test._id, test);
-                var card = Wired<TestGUI>("Test card", ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
+                var card = Wired<TestGUI>("Test card", null, ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
                 var floating = new GameObject("Ira body");
                 floating.SetActive(false);
-                Wired<TestView>("Test view", ("images", new List<TestButton> { Wired<TestButton>("Answer") }),
+                Wired<TestView>("Test view", null, ("images", new List<TestButton> { Wired<TestButton>("Answer", null) }),
                     ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
-                var controller = Wired<TestController>("Test controller", ("testGuiView", Wired<TestGUIView>("Test cards", ("testElements", new List<TestGUI> { card }))));
+                var controller = Wired<TestController>("Test controller", null, ("testGuiView", Wired<TestGUIView>("Test cards", null, ("testElements", new List<TestGUI> { card }))));
                 card.SetData(test);
                 // The question and praise speeches (a second of MP3 silence each) wait in the downloaded speeches.
                 foreach (var speech in new[] { test.Quest, test.Right })

@@ -87,7 +87,7 @@ namespace Game.Tests.Sensors
             speech.SetActive(false);
             PreloaderScene.Set(speech.AddComponent<SpeechCashe>(), "source", speech.AddComponent<AudioSource>());
             speech.SetActive(true);
-            TaskEditorJobTests.Wired<LoadingProgress>("loading progress", null);
+            StartWorld.Wired<LoadingProgress>("loading progress", null);
             Standing<ConnectionStatus>();
             Standing<SpamController>(("billboardWindow", new GameObject("billboard")));
             Standing<TeachersController>(("window", new GameObject("teachers")));
@@ -96,7 +96,7 @@ namespace Game.Tests.Sensors
             // The pupil's main menu, the first of this start (the main control of an earlier test is
             // cleared): it polls the settings every sync delay.
             MainControl.mainControl = null;
-            var menu = TaskEditorJobTests.Wired<SchoolSlaveMainControl>("main menu", null, ("musicMixer", new AudioMixer()));
+            var menu = StartWorld.Wired<SchoolSlaveMainControl>("main menu", null, ("musicMixer", new AudioMixer()));
 
             Assert.True(StartWorld.WaitFor(() => PlayerSettings.GetIsTaskSkip(SKIPPED_TASK), 20000));
             Assert.Equal(3, PlayerSettings.GetRepeatCount(SensorType.Temperature));

@@ -8,6 +8,7 @@ using Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 
 namespace Game.Tests.Sensors
 {
@@ -25,54 +26,6 @@ namespace Game.Tests.Sensors
             + "\"speeches\":[\"description-speech_label_1\"],\"borders\":[\"description-border_label_1\"],\"isChecked\":false,\"val\":\"light\"}]}";
 
         private const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        /// <summary>
-        /// A component whose empty object and component fields get objects of their own below it, as the
-        /// scene or prefab holds them (the program's own components among them wired the same way); the
-        /// fields given are set first.
-        /// </summary>
-        internal static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            if (parent != null)
-                gameObject.transform.SetParent(parent, false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-                PreloaderScene.Set(component, field, value);
-            Fill(component, 2);
-            gameObject.SetActive(true);
-            return component;
-        }
-
-        private static void Fill(Component component, int depth)
-        {
-            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(FIELDS | BindingFlags.DeclaredOnly).Where(field => field.GetValue(component) == null
-                             && (field.IsDefined(typeof(SerializeField)) || field.IsPublic && !field.IsDefined(typeof(HideInInspector)))))
-                {
-                    if (field.FieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, Child(component.gameObject, field.Name));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                    {
-                        var part = Child(component.gameObject, field.Name).AddComponent(field.FieldType);
-                        field.SetValue(component, part);
-                        if (depth > 0 && part is MonoBehaviour && !(field.FieldType.Namespace ?? "").StartsWith("UnityEngine"))
-                            Fill(part, depth - 1);
-                    }
-                }
-            }
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
 
         private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, FIELDS).GetValue(owner);
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Authorization;
 using GameServer;
@@ -76,7 +78,13 @@ namespace Game.Tests.Start
         /// <summary>
         /// A component on a new object whose serialized fields are set before its Awake, as a scene sets them.
         /// </summary>
-        public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
+        public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component =>
+            Build<T>(name, true, fields);
+
+        /// <summary>
+        /// The same, left inactive (its Awake not run) unless asked.
+        /// </summary>
+        public static T Build<T>(string name, bool active, params (string field, object value)[] fields) where T : Component
         {
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
@@ -85,8 +93,65 @@ namespace Game.Tests.Start
             {
                 PreloaderScene.Set(component, field, value);
             }
+            gameObject.SetActive(active);
+            return component;
+        }
+
+        /// <summary>
+        /// A component whose empty object and component fields get objects of their own below it, as the
+        /// scene or prefab holds them (the program's own components among them wired the same way); the
+        /// fields given are set first. Below an inactive parent its Awake waits for the parent's.
+        /// </summary>
+        public static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
+        {
+            var gameObject = new GameObject(name, typeof(RectTransform));
+            gameObject.SetActive(false);
+            if (parent != null)
+            {
+                gameObject.transform.SetParent(parent, false);
+            }
+            var component = gameObject.AddComponent<T>();
+            foreach (var (field, value) in fields)
+            {
+                PreloaderScene.Set(component, field, value);
+            }
+            Fill(component, 2);
             gameObject.SetActive(true);
             return component;
+        }
+
+        private static void Fill(Component component, int depth)
+        {
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(field => field.GetValue(component) == null
+                             && (field.IsDefined(typeof(SerializeField)) || field.IsPublic && !field.IsDefined(typeof(HideInInspector)))))
+                {
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, Child(component.gameObject, field.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                    {
+                        var part = Child(component.gameObject, field.Name).AddComponent(field.FieldType);
+                        field.SetValue(component, part);
+                        if (depth > 0 && part is MonoBehaviour && !(field.FieldType.Namespace ?? "").StartsWith("UnityEngine"))
+                        {
+                            Fill(part, depth - 1);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new object below the one given.
+        /// </summary>
+        public static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         public static bool WaitFor(Func<bool> done, int milliseconds = 10000)
