@@ -371,10 +371,7 @@ namespace Game.Tests.CL
         {
             using var world = new Game.Tests.Start.StartWorld();
             world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(green.transform);
-            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            Game.Tests.Start.StartWorld.LoadingWindow();
             NewComponent<ConnectionStatus>();
             NewComponent<Reporter>().Init();
             var canvas = NewLabCanvas();

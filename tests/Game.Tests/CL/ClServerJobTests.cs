@@ -26,24 +26,30 @@ namespace Game.Tests.CL
 
         public void Dispose() => world.Dispose();
 
-        [Fact]
-        public void AStudySavedTakesItsIdAndAPupilsReportOnItIsKept()
+        /// <summary>
+        /// The lab with a new study on its canvas, the loading window, the connection status, the save
+        /// window's controller (with the fields given) and the studies' repository.
+        /// </summary>
+        private (CanvasCL canvas, Study study, MainStudyRepository studies) StudyOnTheLab(params (string field, object value)[] saveWindow)
         {
             world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
-            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            StartWorld.LoadingWindow();
             NewComponent<ConnectionStatus>();
             var canvas = NewLabCanvas();
             var study = new Study(-1, "Leaves", "A study of leaves", "", new List<BlockData>(),
                 new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
             canvas.SetStudyOnField(study);
             typeof(SaveStudyController).GetProperty(nameof(SaveStudyController.Instance)).SetValue(null, null);
-            NewComponent<SaveStudyController>(("updateStudyButton", new GameObject("Update").AddComponent<Button>()),
-                ("updateButtonLabel", new GameObject("Update label").AddComponent<TextMeshProUGUI>()));
+            NewComponent<SaveStudyController>(new (string field, object value)[] { ("updateStudyButton", new GameObject("Update").AddComponent<Button>()),
+                ("updateButtonLabel", new GameObject("Update label").AddComponent<TextMeshProUGUI>()) }.Concat(saveWindow).ToArray());
             typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
-            var studies = NewComponent<MainStudyRepository>();
+            return (canvas, study, NewComponent<MainStudyRepository>());
+        }
+
+        [Fact]
+        public void AStudySavedTakesItsIdAndAPupilsReportOnItIsKept()
+        {
+            var (canvas, study, studies) = StudyOnTheLab();
             bool saved = false;
 
             studies.UploadNewStudy(study, () => saved = true);
@@ -89,23 +95,9 @@ namespace Game.Tests.CL
         [Fact]
         public void ADlcStudySentToTheEditorIsEditedThenListedForTheModerator()
         {
-            world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
-            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
-            NewComponent<ConnectionStatus>();
-            var canvas = NewLabCanvas();
-            var study = new Study(-1, "Leaves", "A study of leaves", "", new List<BlockData>(),
-                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
-            canvas.SetStudyOnField(study);
             var closed = new GameObject("Save window");
             closed.SetActive(false);
-            typeof(SaveStudyController).GetProperty(nameof(SaveStudyController.Instance)).SetValue(null, null);
-            NewComponent<SaveStudyController>(("updateStudyButton", new GameObject("Update").AddComponent<Button>()),
-                ("updateButtonLabel", new GameObject("Update label").AddComponent<TextMeshProUGUI>()), ("content", closed));
-            typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
-            var studies = NewComponent<MainStudyRepository>();
+            var (canvas, study, studies) = StudyOnTheLab(("content", closed));
             typeof(TemporaryStudyRepository).GetProperty(nameof(TemporaryStudyRepository.Instance)).SetValue(null, null);
             NewComponent<TemporaryStudyRepository>().gameObject.SetActive(true);
             EngineLoop.Run(1);
@@ -134,10 +126,7 @@ namespace Game.Tests.CL
         public void APictureUploadedIsListedOnAnotherDeviceCopiedFromThePupilAndDeleted()
         {
             world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
-            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            StartWorld.LoadingWindow();
             NewComponent<ConnectionStatus>();
             NewLabCanvas();
             typeof(MainStudyRepository).GetProperty(nameof(MainStudyRepository.Instance)).SetValue(null, null);
@@ -211,10 +200,7 @@ namespace Game.Tests.CL
         public void AStudyOpenedFromTheServerBringsItsPicture()
         {
             world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
-            NewComponent<LoadingProgress>(("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            StartWorld.LoadingWindow();
             NewComponent<ConnectionStatus>();
             NewComponent<ValidationBrokenFiles>();
             var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));

@@ -23,10 +23,7 @@ namespace Game.Tests.Sensors
         public void ATypedSpeechIsVoicedByTheServerDownloadedAndPlayed()
         {
             world.Singletons();
-            var green = new GameObject("GreenMessage");
-            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
-            StartWorld.Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
-                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            StartWorld.LoadingWindow();
             StartWorld.Build<MasterSettings>("MasterSettings", ("blockedWindow", new GameObject("Blocked")));
             StartWorld.Build<ValidationBrokenFiles>("ValidationBrokenFiles");
             typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);

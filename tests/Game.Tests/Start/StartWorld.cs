@@ -9,6 +9,7 @@ using Authorization;
 using GameServer;
 using Player;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Game.Tests.Start
 {
@@ -95,6 +96,17 @@ namespace Game.Tests.Start
             }
             gameObject.SetActive(active);
             return component;
+        }
+
+        /// <summary>
+        /// The loading window with its image and messages, the green one showing a text.
+        /// </summary>
+        public static LoadingProgress LoadingWindow()
+        {
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            return Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", new GameObject("RedMessage")),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
         }
 
         /// <summary>
