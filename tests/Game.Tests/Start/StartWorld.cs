@@ -185,8 +185,10 @@ namespace Game.Tests.Start
         {
             Server.Stop();
             EngineLoop.Reset();
-            // Static events outlive the objects of a run: a later test's quit must not call a loader of this one.
+            // Static events outlive the objects of a run: a later test's quit must not call a loader or a cleaner of this one.
             typeof(Statistics).GetField(nameof(Statistics.OnFinalizingBefore), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, (Action)(() => { }));
+            typeof(Statistics).GetField(nameof(Statistics.OnDelayedQuitPressed), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
                 .SetValue(null, (Action)(() => { }));
             Environment.SetEnvironmentVariable(DATA_VARIABLE, previousData);
             try
