@@ -42,8 +42,9 @@ namespace Game.Tests.Start
             Server = new GameServerStandIn();
             Server.Start(Port);
             NtpTimeService.NtpServerInteraction.Port = Server.SntpPort;
-            // A new run of the program: no server time yet.
+            // A new run of the program: no server time yet, no main control of an earlier scene.
             TimeChecker.LastTimeFromServer = default;
+            MainControl.mainControl = null;
         }
 
         /// <summary>
