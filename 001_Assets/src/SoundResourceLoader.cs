@@ -1610,6 +1610,9 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
 
     private void FinishCheckingLanguageAndTryDownload(List<Language> respondedLanguages, Language language)
     {
+        // The languages respond on pool threads: one at a time here, so none is lost and the last starts the queue.
+        lock (respondedLanguages)
+        {
         if (!respondedLanguages.Contains(language))
         {
             respondedLanguages.Add(language);
@@ -1627,6 +1630,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
             {
                 DownloadCustomSpeeches();
             }
+        }
         }
     }
 
