@@ -296,6 +296,8 @@ namespace Game.Tests.Baloon
         [Fact]
         public void ATaskLevelOfTheExpeditionLoadsTheLabWithJustItsTasks()
         {
+            // The lab's speech goes on in the engine's frames, not in the test runner's context.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var map = Expedition(out _, out _);
             // The Preloader's singletons stay on the lab's scene, as DontDetroyOnLoad keeps them.
             UnityEngine.Object.DontDestroyOnLoad(SettingsController.Instance.gameObject);
@@ -311,6 +313,13 @@ namespace Game.Tests.Baloon
             var actualTasks = (List<Task>)typeof(TaskManager).GetField("actualTasks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lab);
             Assert.Equal(new[] { "intro", "temperature_task_1", "temperature_task_3" }, actualTasks.Select(task => task.ID).ToArray());
             Assert.Equal("intro", lab.CurrentTaskId);
+
+            // The intro's end goes on to the level's first task; the other one never runs.
+            lab.GoToNextTask(true);
+
+            Assert.Equal("temperature_task_1", lab.CurrentTaskId);
+            var tasks = (List<Task>)typeof(TaskManager).GetField("tasks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lab);
+            Assert.Null(tasks.Single(task => task.ID == "temperature_task_2").State);
         }
 
         /// <summary>
