@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UtilityClass.Checkers.Tests;
 using Xunit;
+using static Game.Tests.Start.StartWorld;
 
 namespace Game.Tests.Checkers
 {
@@ -20,17 +21,6 @@ namespace Game.Tests.Checkers
         private readonly StartWorld world = new StartWorld();
 
         public void Dispose() => world.Dispose();
-
-        private static T Build<T>(string name, bool active, params (string field, object value)[] fields) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            var component = gameObject.AddComponent<T>();
-            foreach (var (field, value) in fields)
-                PreloaderScene.Set(component, field, value);
-            gameObject.SetActive(active);
-            return component;
-        }
 
         private static Text TextIn(GameObject parent)
         {
