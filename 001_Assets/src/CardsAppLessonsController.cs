@@ -545,9 +545,9 @@ public class CardsAppLessonsController : EncodedPersistable
                         (responseObj, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            // Only an ErrorResponse carries server details to show. Any other
+                            // Only a server refusal (ResponseCorrect) carries details to show. Any other
                             // failure status is reported as an unreachable server.
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                                 return;
@@ -611,9 +611,9 @@ public class CardsAppLessonsController : EncodedPersistable
                         (res, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            // Failures other than ErrorResponse end quietly here. Unlike the POST
+                            // Failures other than a server refusal end quietly here. Unlike the POST
                             // path, no unreachable-server message is shown.
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 return;
                             }
@@ -668,7 +668,7 @@ public class CardsAppLessonsController : EncodedPersistable
                             notSuccessDeleteCallback?.Invoke();
                             Debug.LogError("Not delete lesson: " + lesson.id +
                                            " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(res.details)));
-                            if (status == ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                                 LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(res.details));
                         }
                     )
@@ -726,7 +726,7 @@ public class CardsAppLessonsController : EncodedPersistable
                             {
                                 Debug.LogError("Not loaded lesson: " + lessonId +
                                                " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
-                                if (status == ResponseParser.BadResponseStatus.ErrorResponse)
+                                if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                                     LoadingProgress.instance
                                         .RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details));
                             }
@@ -771,7 +771,7 @@ public class CardsAppLessonsController : EncodedPersistable
                             LoadingProgress.isOn = false;
                             Debug.LogError("Not loaded lesson: " + lessonId +
                                            " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
-                            if (status == ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                                 LoadingProgress.instance
                                     .RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details));
                             notFoundLesson?.Invoke();
@@ -892,7 +892,7 @@ public class CardsAppLessonsController : EncodedPersistable
                         (responseObj, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                                 return;
@@ -971,7 +971,7 @@ public class CardsAppLessonsController : EncodedPersistable
                         (responseObj, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                                 return;
@@ -1253,7 +1253,7 @@ public class CardsAppLessonsController : EncodedPersistable
                         (res, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                                 return;
@@ -1312,7 +1312,7 @@ public class CardsAppLessonsController : EncodedPersistable
                         (res, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            if (status != ResponseParser.BadResponseStatus.ErrorResponse)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                                 return;

@@ -158,7 +158,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                         LoadingProgress.isOn = false;
                         // Only JSON errors carry details worth showing; any other failure is
                         // treated as the server being unreachable.
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -199,7 +199,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     delegate (BaseResponse<ScheduleResponse> response, ResponseParser.BadResponseStatus status)
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -251,7 +251,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     delegate (BaseResponse response, ResponseParser.BadResponseStatus status)
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -293,7 +293,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -331,7 +331,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -368,7 +368,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     delegate (BaseResponse<ResultsPupilResponse> responseObj, ResponseParser.BadResponseStatus status)
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -407,7 +407,7 @@ public class ClassesManager : ClassesManagerWithoutScheduleAndResults, IHideWind
                     (BaseResponse<ResultsPupilResponse> responseObj, ResponseParser.BadResponseStatus status) =>
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.JSON)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;

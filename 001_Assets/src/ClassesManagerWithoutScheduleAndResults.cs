@@ -130,9 +130,9 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (ClassesResponse responseObj, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    // Only a status of BadStatusFromReceived carries server details to show. Any
+                    // Only a server refusal (ResponseCorrect) carries details to show. Any
                     // other status is reported as an unreachable server.
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -290,7 +290,7 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (ClassResponse response, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -337,7 +337,7 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -383,7 +383,7 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -421,7 +421,7 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -501,7 +501,7 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
                 delegate (BaseResponse responseObj, ResponseParser.BadResponseStatus status)
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.BadStatusFromReceived)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }

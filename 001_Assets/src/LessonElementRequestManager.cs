@@ -796,7 +796,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
                     (responseObj, status) =>
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.OK)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;

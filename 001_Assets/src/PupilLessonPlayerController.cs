@@ -415,7 +415,7 @@ public class PupilLessonPlayerController : LessonPlayerController
             },
             (responseObj, responseStatus) =>
             {
-                if (responseStatus == ResponseParser.BadResponseStatus.Incorrect)
+                if (responseStatus == ResponseParser.BadResponseStatus.ResponseCorrect)
                     Debug.LogError("Not report: " + request.lesson + " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
             });
         Statistics.statistics.SendInThreadPool(call);
@@ -451,9 +451,9 @@ public class PupilLessonPlayerController : LessonPlayerController
                 (resp, status) =>
                 {
                     LoadingProgress.isOn = false;
-                    // Network or server failures show the unreachable message; only Incorrect
-                    // responses show the server's details.
-                    if (status != ResponseParser.BadResponseStatus.Incorrect)
+                    // Network or server failures show the unreachable message; only a server
+                    // refusal (ResponseCorrect) shows the server's details.
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         LoadingProgress.instance.ShowServerUnreachable();
                     else
                     {

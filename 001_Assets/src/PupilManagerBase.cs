@@ -621,11 +621,11 @@ public class PupilManagerBase : MonoBehaviour
                 {
                     SetClickActionShowButton(true);
 
-                    // Only ParseError shows a message; other failure statuses only re-enable the
+                    // Only a server refusal (ResponseCorrect) shows a message; other statuses only re-enable the
                     // show button.
                     switch (status)
                     {
-                         case ResponseParser.BadResponseStatus.ParseError:
+                         case ResponseParser.BadResponseStatus.ResponseCorrect:
                         {
                             Debug.LogError("Not loaded classes details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
                             LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details));
@@ -685,10 +685,10 @@ public class PupilManagerBase : MonoBehaviour
                 (BaseResponse<List<string>> responseObj, ResponseParser.BadResponseStatus status) =>
                 {
                     LoadingProgress.isOn = false;
-                    // ParseError means the server answered with an error body; any other status is
-                    // treated as the server being unreachable. On ParseError nothing is shown
+                    // ResponseCorrect means the server answered with a refusal; any other status is
+                    // treated as the server being unreachable. On ResponseCorrect nothing is shown
                     // here.
-                    if (status != ResponseParser.BadResponseStatus.ParseError)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -728,7 +728,7 @@ public class PupilManagerBase : MonoBehaviour
                 }, (BaseResponse<List<string>> responseObj, ResponseParser.BadResponseStatus status) =>
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.ParseError)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                     }
@@ -764,7 +764,7 @@ public class PupilManagerBase : MonoBehaviour
                     (responseObj, status) =>
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.ParseError)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -836,7 +836,7 @@ public class PupilManagerBase : MonoBehaviour
                     (responseObj, status) =>
                     {
                         LoadingProgress.isOn = false;
-                        if (status != ResponseParser.BadResponseStatus.ParseError)
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
@@ -909,7 +909,7 @@ public class PupilManagerBase : MonoBehaviour
                 (responseObj, status) =>
                 {
                     LoadingProgress.isOn = false;
-                    if (status != ResponseParser.BadResponseStatus.ParseError)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                         return;

@@ -177,7 +177,7 @@ public class PupilsManager : PupilManagerBase
                 {
                     // Only a JSON failure is logged with the server details; every failure status
                     // still reaches notSuccessCallback.
-                    if (status == ResponseParser.BadResponseStatus.FailJson)
+                    if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         Debug.LogError("Not schedule pupils details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
                     }

@@ -414,7 +414,7 @@ public class CoursesController : EncodedPersistable
 
                        // Only default errors show a message to the user. Other statuses are logged
                        // only.
-                       if (status == ResponseParser.BadResponseStatus.DefaultError)
+                       if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                            LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage(responseObj.details));
                    }
            ));

@@ -160,22 +160,7 @@ public static class ResponseParser
         IsEmailBlocked,
         UnexpectedError,
         WebException,
-        IOException,
-        ErrorResponse,
-        ParseError,
-        BadStatusFromReceived,
-        None,
-        NoInternetConnection,
-        ServerUnreachable,
-        JSON,
-        OK,
-        Ok,
-        Incorrect,
-        ResponseIncorrect,
-        FailJson,
-        NoError,
-        DefaultError,
-        Parsed
+        IOException
     }
 
     /// <summary>

@@ -327,7 +327,7 @@ public class SchoolDataController : MonoBehaviour
 
                     // Any status other than None means the server could not be reached. Only a
                     // None status carries error details that are turned into a message.
-                    if (status != ResponseParser.BadResponseStatus.None)
+                    if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();
                         return;

@@ -1103,9 +1103,9 @@ public class SearchLessonsController : SearchLessonById
                 {
                     LoadingProgress.isOn = false;
 
-                    // Parsed errors carry server details to show. Any other failure is treated as
+                    // A server refusal (ResponseCorrect) carries details to show. Any other failure is treated as
                     // the server being unreachable.
-                    if (status is ResponseParser.BadResponseStatus.Parsed)
+                    if (status is ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         Debug.LogError("Not success purchased mail sent. Product: " + product + " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
                         LoadingProgress.instance.RedProgramMessageShow(
@@ -1158,7 +1158,7 @@ public class SearchLessonsController : SearchLessonById
                 {
                     LoadingProgress.isOn = false;
 
-                    if (status is ResponseParser.BadResponseStatus.Parsed)
+                    if (status is ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         Debug.LogError("Did not receive trial. Product: " + product + " details: " + LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
                         LoadingProgress.instance.RedProgramMessageShow(

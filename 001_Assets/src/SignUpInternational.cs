@@ -359,9 +359,9 @@ public class SignUpInternational : MonoBehaviour, ISignUP
                 },
                 (respNoOk, status) =>
                 {
-                    // A server message is shown only for ResponseIncorrect. Other failure statuses
+                    // A server message is shown only for a refusal (ResponseCorrect). Other failure statuses
                     // just re-enable the button.
-                    if (status == ResponseParser.BadResponseStatus.ResponseIncorrect)
+                    if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         ShowServerMessage(ConnectionStatus.ConvertErrorToMessage(respNoOk.details), false);
                     }
@@ -415,7 +415,7 @@ public class SignUpInternational : MonoBehaviour, ISignUP
                     },
                     (response, status) =>
                     {
-                        if (status == ResponseParser.BadResponseStatus.ResponseIncorrect)
+                        if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             ShowServerMessage(ConnectionStatus.ConvertErrorToMessage(response.details), false);
                         }

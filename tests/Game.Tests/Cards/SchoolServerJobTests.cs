@@ -192,6 +192,28 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void ASecondPupilWithTheFirstsNameIsRefusedAsADuplicate()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{\"AudioResources\":{\"interface_label_656\":{\"_id\":\"interface_label_656\",\"data\":{\"Russian\":\"The name is taken\"}}}}")),
+                ("sounds", new TextAsset("")));
+            var red = new GameObject("RedMessage");
+            red.SetActive(false);
+            var message = new GameObject("Text").AddComponent<Text>();
+            message.transform.SetParent(red.transform);
+            Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", red),
+                ("greenMessage", new GameObject("GreenMessage")), ("transpatent", new GameObject("Transparent")));
+            var manager = Build<PupilManagerBase>("Pupils", ("pupilsView", View<PupilsView>("Pupils view")));
+            Send("POST", "/game/students", new { name = "Anna", teacher = "", school = "" });
+
+            manager.CreateNewPupilWithCallback("Anna", "", "", created => { });
+
+            Assert.True(StartWorld.WaitFor(() => red.activeSelf));
+            Assert.Equal("The name is taken", message.text);
+        }
+
+        [Fact]
         public void ALessonTimedByTheTeacherIsInThePupilsSchedule()
         {
             world.Singletons(BuildConfig.CardsMaster);

@@ -214,9 +214,9 @@ namespace CL.Tags
 				(responseObj, status) =>
 			   {
 				   LoadingProgress.isOn = false;
-				   // NoError on the failure path means the server answered but the body could not
-				   // be parsed, so no "unreachable" message is shown.
-				   if (status == ResponseParser.BadResponseStatus.NoError)
+				   // ResponseCorrect on the failure path means the server answered with a
+				   // refusal, so no "unreachable" message is shown.
+				   if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
 				   {
 					   Debug.LogError("Failed to parse reports. " + responseObj.details);
 				   }

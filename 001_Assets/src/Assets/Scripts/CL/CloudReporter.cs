@@ -56,7 +56,7 @@ namespace Assets.Scripts.CL
                         LoadingProgress.isOn = false;
                         // A non-Ok status means the server was not reached; otherwise the response
                         // carries error details.
-                        if (status != ResponseParser.BadResponseStatus.Ok) {
+                        if (status != ResponseParser.BadResponseStatus.ResponseCorrect) {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;
                         }

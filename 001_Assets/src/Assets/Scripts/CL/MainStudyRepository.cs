@@ -622,7 +622,7 @@ namespace Assets.Scripts.CL
             {
                 LoadingProgress.isOn = false;
 
-                if (status != ResponseParser.BadResponseStatus.OK)
+                if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                 {
                     LoadingProgress.instance.ShowServerUnreachable();
                 }

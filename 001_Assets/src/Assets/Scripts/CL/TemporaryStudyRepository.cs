@@ -206,7 +206,7 @@ namespace Assets.Scripts.CL
                             
                             // Any non-None status is treated as the server being unreachable; None
                             // means the server answered with error details.
-                            if (status != ResponseParser.BadResponseStatus.None)
+                            if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
                             }

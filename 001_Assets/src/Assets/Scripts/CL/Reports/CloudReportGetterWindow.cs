@@ -208,7 +208,7 @@ namespace Assets.Scripts.CL.Reports
 			        }, (responseObj, status) =>
 			        {
 				        LoadingProgress.isOn = false;
-				        if (status == ResponseParser.BadResponseStatus.ServerUnreachable)
+				        if (status == ResponseParser.BadResponseStatus.ConnectionError)
 				        {
 					        LoadingProgress.instance.ShowServerUnreachable();
 					        return;

@@ -408,7 +408,7 @@ namespace Assets.Scripts.CL.UI
 							LoadingProgress.isOn = false;
 							// A failed status is treated as an unreachable server; only a reply
 							// from the server carries details to show.
-							if (status != ResponseParser.BadResponseStatus.None)
+							if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
 							{
 								LoadingProgress.instance.ShowServerUnreachable();
 								return;
