@@ -329,7 +329,7 @@ public class CardsMainControl : ObolochkaMainControl
             PauseController.instance.UnPause();
         }
 
-        EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, "OptionsMenu");
+        EventProcessor.Instance.AddEvent(state ? UserEventType.EventType.In : UserEventType.EventType.Out, "OptionsMenu");
         settingsWindow.SetActive(state);
     }
 

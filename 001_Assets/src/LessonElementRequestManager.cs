@@ -184,13 +184,13 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
 
     public void RequestEditorSetActive(bool show)
     {
-        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, requestType + "Editor");
+        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.In : UserEventType.EventType.Out, requestType + "Editor");
         editorWindow.SetActive(show);
     }
 
     protected void RequestPlayerSetActive(bool show)
     {
-        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, requestType + "Player");
+        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.In : UserEventType.EventType.Out, requestType + "Player");
         playerWindow.SetActive(show);
     }
 

@@ -1,15 +1,10 @@
 using System;
-using System.Collections;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections;
+using Newtonsoft.Json.Linq;
 
-/// <summary>
-/// Which own files the element editor lists: own pictures, program pictures, own videos, folders,
-/// synthesised and recorded speeches. Each switch is kept in the local settings under its key plus
-/// the editor's extension; a missing or broken entry shows everything.
-/// </summary>
 public class LessonRequestCustomFilesSettings : OnlyHddSavable
 {
     public enum SettingsType
@@ -18,58 +13,197 @@ public class LessonRequestCustomFilesSettings : OnlyHddSavable
         Speeches
     }
 
-    [SerializeField] private string typeRequestExtension;
+    /// <summary>
+    /// Appended to each key so several settings instances can store separate flags in the same
+    /// saved data.
+    /// </summary>
+    [SerializeField] string typeRequestExtension;
 
-    [SerializeField] private Toggle showMyImages;
-    [SerializeField] private Toggle showProgramImages;
-    [SerializeField] private Toggle showMyVideos;
-    [SerializeField] private Toggle showFolders;
-    [SerializeField] private Toggle showRoboSpeeches;
-    [SerializeField] private Toggle showMicroSpeeches;
+    [SerializeField] Toggle showMyImages;
+    [SerializeField] Toggle showProgramImages;
+    [SerializeField] Toggle showMyVideos;
+    [SerializeField] Toggle showFolders;
+    [SerializeField] Toggle showRoboSpeeches;
+    [SerializeField] Toggle showMicroSpeeches;
+    
+    const string MY_IMAGES = "myImages";
+    const string PROGRAM_IMAGES = "programImages";
+    const string MY_VIDEOS = "myVideos";
+    const string FOLDERS = "folders";
+    const string ROBO_SPEECHES = "roboSpeeches";
+    const string MICRO_SPEECHES = "microSpeeches";
+    string myImages;
+    string programImages;
+    string myVideos;
+    string folders;
+    string roboSpeeches;
+    string microSpeeches;
+    Hashtable ActivationImages = new Hashtable();
+    Action<SettingsType> afterChangeActivation;
 
-    private const string MY_IMAGES = "myImages";
-    private const string PROGRAM_IMAGES = "programImages";
-    private const string MY_VIDEOS = "myVideos";
-    private const string FOLDERS = "folders";
-    private const string ROBO_SPEECHES = "roboSpeeches";
-    private const string MICRO_SPEECHES = "microSpeeches";
+    /// <summary>
+    /// The flags are saved as one JSON object whose keys include the extension.
+    /// </summary>
+    public override string SavableObject => MiniJSON.JsonEncode(ActivationImages);
 
-    private static readonly string[] Keys = { MY_IMAGES, PROGRAM_IMAGES, MY_VIDEOS, FOLDERS, ROBO_SPEECHES, MICRO_SPEECHES };
+    bool ShowImages(string typeImages)
+    {
+        // Throws if the key is absent, so the flags must be filled by ParseSavableObject before
+        // any getter is read.
+        return (bool)ActivationImages[typeImages];
+    }
 
-    private Hashtable activation = new Hashtable();
-    private Action<SettingsType> afterChangeActivation;
+    public bool ShowMyImages
+    {
+        get
+        {
+            return ShowImages(myImages);
+        }
+    }
 
-    public override string SavableObject => MiniJSON.JsonEncode(activation);
+    public bool ShowProgramImages
+    {
+        get
+        {
+            return ShowImages(programImages);
+        }
+    }
 
-    private string Key(string name) => name + typeRequestExtension;
+    public bool ShowMyVideos
+    {
+        get
+        {
+            return ShowImages(myVideos);
+        }
+    }
 
-    private bool Show(string name) => activation[Key(name)] as bool? ?? true;
+    public bool ShowFolders
+    {
+        get
+        {
+            return ShowImages(folders);
+        }
+    }
 
-    public bool ShowMyImages => Show(MY_IMAGES);
-    public bool ShowProgramImages => Show(PROGRAM_IMAGES);
-    public bool ShowMyVideos => Show(MY_VIDEOS);
-    public bool ShowFolders => Show(FOLDERS);
-    public bool ShowRoboSpeeches => Show(ROBO_SPEECHES);
-    public bool ShowMicroSpeeches => Show(MICRO_SPEECHES);
+    public bool ShowRoboSpeeches
+    {
+        get
+        {
+            return ShowImages(roboSpeeches);
+        }
+    }
 
+    public bool ShowMicroSpeeches
+    {
+        get
+        {
+            return ShowImages(microSpeeches);
+        }
+    }
+
+    /// <summary>
+    /// Keys must exist before base.Start, which may trigger parsing that uses them.
+    /// </summary>
+    protected override void Start()
+    {
+        CreateKeysNames();
+        base.Start();
+    }
+
+    void CreateKeysNames()
+    {
+        myImages = MY_IMAGES + typeRequestExtension;
+        programImages = PROGRAM_IMAGES + typeRequestExtension;
+        myVideos = MY_VIDEOS + typeRequestExtension;
+        folders = FOLDERS + typeRequestExtension;
+        roboSpeeches = ROBO_SPEECHES + typeRequestExtension;
+        microSpeeches = MICRO_SPEECHES + typeRequestExtension;
+    }
+    
     public override void ParseSavableObject()
     {
-        activation = new Hashtable();
         try
         {
-            // The first saved string naming every key of this editor is its entry.
-            var saved = SettingsController.Instance.OnlyHddObjectsAfterParse
-                .First(str => Keys.All(name => str.Contains(Key(name))));
-            var values = JObject.Parse(saved);
-            foreach (var name in Keys)
-                activation[Key(name)] = (bool?)values[Key(name)] ?? true;
+            var objects = SettingsController.Instance.OnlyHddObjectsAfterParse;
+
+            // Picks the first saved string that mentions all three keys; if none does, First
+            // throws and the catch enables everything.
+            var str = objects.First(st => st.Contains(myImages) && st.Contains(programImages) && st.Contains(myVideos));
+
+            var myImagesValue = JObject.Parse(str)[myImages];
+            var programVideosValue = JObject.Parse(str)[programImages];
+            var myVideosValue = JObject.Parse(str)[myVideos];
+            var foldersValue = JObject.Parse(str)[folders];
+            var roboSpeechesValue = JObject.Parse(str)[roboSpeeches];
+            var microSpeechesValue = JObject.Parse(str)[microSpeeches];
+
+            // A missing key gives null, and a null flag defaults to shown.
+            ActivationImages[myImages] = (bool?)myImagesValue ?? true;
+            ActivationImages[programImages] = (bool?)programVideosValue ?? true;
+            ActivationImages[myVideos] = (bool?)myVideosValue ?? true;
+            ActivationImages[folders] = (bool?)foldersValue ?? true;
+            ActivationImages[roboSpeeches] = (bool?)roboSpeechesValue ?? true;
+            ActivationImages[microSpeeches] = (bool?)microSpeechesValue ?? true;
         }
         catch (Exception)
         {
-            foreach (var name in Keys)
-                activation[Key(name)] = true;
+            // Any parse failure resets all sources to shown.
+            ActivationImages = new Hashtable() {
+                {myImages, true },
+                {programImages, true },
+                {myVideos, true },
+                {folders, true },
+                {roboSpeeches, true },
+                {microSpeeches, true }
+            };
         }
         SetTogglesState();
+    }
+
+    void ChangeForcedActivation(string imagesType, SettingsType settingsType)
+    {
+        // Every toggle is persisted at once, then the subscriber is notified.
+        ActivationImages[imagesType] = !(bool)ActivationImages[imagesType];
+        SettingsController.Instance.Save();
+        afterChangeActivation?.Invoke(settingsType);
+    }
+
+    public void ChangeMyImagesActivation(bool withToggleUpdate = false)
+    {
+        ChangeForcedActivation(myImages, SettingsType.Images);
+        if (withToggleUpdate)
+        {
+            showMyImages.isOn = ShowImages(myImages);
+        }
+    }
+
+    public void ChangeProgramImagesActivation()
+    {
+        ChangeForcedActivation(programImages, SettingsType.Images);
+    }
+
+    public void ChangeMyVideosActivation(bool withToggleUpdate = false)
+    {
+        ChangeForcedActivation(myVideos, SettingsType.Images);
+        if (withToggleUpdate)
+        {
+            showMyVideos.isOn = ShowImages(myVideos);
+        }
+    }
+
+    public void ChangeFoldersActivation()
+    {
+        ChangeForcedActivation(folders, SettingsType.Images);
+    }
+
+    public void ChangeRoboSpeechesActivation()
+    {
+        ChangeForcedActivation(roboSpeeches, SettingsType.Speeches);
+    }
+
+    public void ChangeMicroSpeechesActivation()
+    {
+        ChangeForcedActivation(microSpeeches, SettingsType.Speeches);
     }
 
     public void SetAfterChangeAction(Action<SettingsType> action)
@@ -77,39 +211,13 @@ public class LessonRequestCustomFilesSettings : OnlyHddSavable
         afterChangeActivation = action;
     }
 
-    public void ChangeMyImagesActivation(bool withToggleUpdate = false) => Change(MY_IMAGES, SettingsType.Images, withToggleUpdate ? showMyImages : null);
-    public void ChangeProgramImagesActivation() => Change(PROGRAM_IMAGES, SettingsType.Images, null);
-    public void ChangeMyVideosActivation(bool withToggleUpdate = false) => Change(MY_VIDEOS, SettingsType.Images, withToggleUpdate ? showMyVideos : null);
-    public void ChangeFoldersActivation() => Change(FOLDERS, SettingsType.Images, null);
-    public void ChangeRoboSpeechesActivation() => Change(ROBO_SPEECHES, SettingsType.Speeches, null);
-    public void ChangeMicroSpeechesActivation() => Change(MICRO_SPEECHES, SettingsType.Speeches, null);
-
-    /// <summary>
-    /// Flips the switch, saves the settings, shows it on the toggle when one is given (without
-    /// firing the toggle again) and tells the editor which list to rebuild.
-    /// </summary>
-    private void Change(string name, SettingsType type, Toggle toggle)
+    void SetTogglesState()
     {
-        activation[Key(name)] = !Show(name);
-        SettingsController.Instance.Save();
-        if (toggle != null)
-            toggle.SetIsOnWithoutNotify(Show(name));
-        afterChangeActivation?.Invoke(type);
-    }
-
-    private void SetTogglesState()
-    {
-        SetToggle(showMyImages, MY_IMAGES);
-        SetToggle(showProgramImages, PROGRAM_IMAGES);
-        SetToggle(showMyVideos, MY_VIDEOS);
-        SetToggle(showFolders, FOLDERS);
-        SetToggle(showRoboSpeeches, ROBO_SPEECHES);
-        SetToggle(showMicroSpeeches, MICRO_SPEECHES);
-    }
-
-    private void SetToggle(Toggle toggle, string name)
-    {
-        if (toggle != null)
-            toggle.SetIsOnWithoutNotify(Show(name));
+        showMyImages.isOn   = ShowImages(myImages);
+        showProgramImages.isOn = ShowImages(programImages);
+        showMyVideos.isOn   = ShowImages(myVideos);
+        showFolders.isOn = ShowImages(folders);
+        showRoboSpeeches.isOn = ShowImages(roboSpeeches);
+        showMicroSpeeches.isOn = ShowImages(microSpeeches);
     }
 }

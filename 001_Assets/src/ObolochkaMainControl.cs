@@ -126,7 +126,7 @@ public class ObolochkaMainControl : GameMainControl
             }
 
             EventProcessor.Instance.AddEvent(
-                state ? UserEventType.EventType.Opened : UserEventType.EventType.Closed,
+                state ? UserEventType.EventType.In : UserEventType.EventType.Out,
                 "OptionsMenu");
             optionsWindowAnimator.SetBool(Visible, state);
         }

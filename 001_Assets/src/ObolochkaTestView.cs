@@ -50,7 +50,7 @@ public class ObolochkaTestView : TestView
     /// </summary>
     public override async void ShowTestView(bool show)
     {
-        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, "TestView");
+        EventProcessor.Instance.AddEvent(show ? UserEventType.EventType.In : UserEventType.EventType.Out, "TestView");
 
         if (!show) TestController.LogCurrentTest();
 

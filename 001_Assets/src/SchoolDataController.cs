@@ -23,7 +23,7 @@ public class SchoolDataController : MonoBehaviour
         private set
         {
             // Every visibility change through this setter is logged as an open or close event.
-            EventProcessor.Instance.AddEvent(value ? UserEventType.EventType.Opened : UserEventType.EventType.Closed, "SchoolData");
+            EventProcessor.Instance.AddEvent(value ? UserEventType.EventType.In : UserEventType.EventType.Out, "SchoolData");
             window.SetActive(value);
         }
     }

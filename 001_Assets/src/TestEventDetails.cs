@@ -65,10 +65,10 @@ public class TestEventDetails : AutoCommitDetails
 
     public void FinishTest()
     {
-        // Any type other than GiveUpTest or CompleteTest becomes NotFinished.
+        // Any type other than GiveUpTest or CompleteTest becomes FailTest.
         _type = _type == UserEventType.EventType.GiveUpTest || _type == UserEventType.EventType.CompleteTest
             ? _type
-            : UserEventType.EventType.NotFinished;
+            : UserEventType.EventType.FailTest;
 
         Finilize();
     }

@@ -441,22 +441,7 @@ namespace UserEventType
 
         StopRecording,
 
-        ChooseWebCamera,
-
-        /// <summary>
-        /// Окно открыто
-        /// </summary>
-        Opened,
-
-        /// <summary>
-        /// Окно закрыто
-        /// </summary>
-        Closed,
-
-        /// <summary>
-        /// Ушёл из теста, не выполнив и не сдавшись
-        /// </summary>
-        NotFinished
+        ChooseWebCamera
 
     }
 }

@@ -94,6 +94,25 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void TheElementEditorsSwitchesAreKeptInTheSettingsAndReadBackOnTheNextStart()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var switches = Wired<LessonRequestCustomFilesSettings>("Fact files", null, ("typeRequestExtension", "Fact"));
+            EngineLoop.Run(2);
+
+            switches.ChangeRoboSpeechesActivation();
+            var path = SettingsController.Instance.Path;
+            Assert.True(WaitFor(() => EncodedPersistable.Decode(File.ReadAllText(path)).Contains("roboSpeechesFact")));
+
+            // The next start: new settings read the file, then the editor's switches parse their entry.
+            Game.Tests.Sensors.CustomTaskTests.Single<SettingsController>("settings on the next start");
+            var next = Wired<LessonRequestCustomFilesSettings>("Fact files on the next start", null, ("typeRequestExtension", "Fact"));
+            EngineLoop.Run(2);
+            Assert.False(next.ShowRoboSpeeches);
+            Assert.True(next.ShowMicroSpeeches);
+        }
+
+        [Fact]
         public void ALessonOfAnUnlicensedProductAsksForItsLicence()
         {
             world.Singletons(BuildConfig.CardsMaster);

@@ -6,6 +6,7 @@ using Assets.Scripts.CL.Database;
 using Authorization;
 using Game.Tests.CL;
 using Game.Tests.Sensors;
+using Newtonsoft.Json.Linq;
 using Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -67,12 +68,44 @@ namespace Game.Tests.Start
                 S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
 
                 EventProcessor.Instance.InitializeGame();
-                EventProcessor.Instance.AddEvent(UserEventType.EventType.Opened, "OptionsMenu");
+                EventProcessor.Instance.AddEvent(UserEventType.EventType.In, "OptionsMenu");
                 EventProcessor.Instance.ExitGame();
 
                 Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
                 // The menu was opened inside the scene, itself inside the game: records that share the machine's _id.
                 Assert.Contains("\"target\":\"OptionsMenu\"", world.Server.Requests.Single(request => request.Method == "PUT").Body);
+            }
+            finally
+            {
+                TimeChecker.LastTimeFromServer = previousServerTime;
+                S3StatWriter.BucketUrl = previousBucket;
+            }
+        }
+
+        [Fact]
+        public void AWindowOpenedAndClosedIsUploadedAsOneUsedRecord()
+        {
+            var previousServerTime = TimeChecker.LastTimeFromServer;
+            var previousBucket = S3StatWriter.BucketUrl;
+            try
+            {
+                world.Singletons();
+                TimeChecker.LastTimeFromServer = DateTime.UtcNow;
+                S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
+                Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+                var schoolData = Build<SchoolDataController>("School data", ("window", new GameObject("Window")),
+                    ("dataFields", new List<SchoolDataField>()), ("saveButton", new GameObject("Save").AddComponent<Button>()));
+
+                EventProcessor.Instance.InitializeGame();
+                schoolData.SimpleShow();
+                schoolData.Close();
+                EventProcessor.Instance.ExitGame();
+
+                Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
+                var window = JObject.Parse(world.Server.Requests.Single(request => request.Method == "PUT").Body)
+                    .Descendants().OfType<JObject>().Single(record => (string)record["target"] == "SchoolData");
+                Assert.Equal("Used", (string)window["type"]);
+                Assert.False(string.IsNullOrEmpty((string)window["endTime"]));
             }
             finally
             {
