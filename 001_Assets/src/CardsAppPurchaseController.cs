@@ -234,7 +234,7 @@ public class CardsAppPurchaseController : Persistable, IManagerDownloadRepositor
         // An empty price hides the price block. Its text is still set, with the rouble suffix
         // appended.
         priceDlc.SetActive(!string.IsNullOrEmpty(price));
-        priceDlc.GetComponentInChildren<Text>().text = $"{price} р";
+        priceDlc.GetComponentInChildren<Text>(true).text = $"{price} р";
     }
 
     /// <summary>

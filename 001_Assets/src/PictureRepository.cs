@@ -122,12 +122,12 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         _resourcePath = Application.dataPath + "/Resources/" + FACTS_PATH_RES;
         _generalResourcePath = Application.dataPath + "/Resources/" + GENERAL_PATH_RES;
         _localLowPath = Application.persistentDataPath + "/";
-        ExternalPreviewsPath = Application.persistentDataPath + PREVIEWS_PATH_WIN;
-        _externalPath = Application.persistentDataPath + FACTS_PATH_WIN;
-        _externalTempPath = Application.persistentDataPath + TEMP_IMAGE_PATH_WIN;
-        externalPathCustomImage = Application.persistentDataPath + CUSTOM_IMAGE_PATH_WIN;
+        ExternalPreviewsPath = Application.persistentDataPath + PREVIEWS_PATH_LIN;
+        _externalPath = Application.persistentDataPath + FACTS_PATH_LIN;
+        _externalTempPath = Application.persistentDataPath + TEMP_IMAGE_PATH_LIN;
+        externalPathCustomImage = Application.persistentDataPath + CUSTOM_IMAGE_PATH_LIN;
         externalPathPurchasedMedia = Application.persistentDataPath + PUCHASED_MEDIA_PATH_WIN;
-        _generalPath = Application.persistentDataPath + GENERAL_PATH_WIN;
+        _generalPath = Application.persistentDataPath + GENERAL_PATH_LIN;
 
         System.IO.Directory.CreateDirectory(_externalPath);
         System.IO.Directory.CreateDirectory(externalPathCustomImage);

@@ -93,6 +93,30 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void APictureUploadedIsListedByTheFileLibrary()
+        {
+            world.Singletons();
+            typeof(CustomMarkup).GetProperty(nameof(CustomMarkup.Instance)).SetValue(null, null);
+            NewComponent<CustomMarkup>();
+            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            NewComponent<SoundResourceLoader>(("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
+            var media = NewComponent<StudyMediaManager>();
+            var files = StartWorld.Wired<FileLibraryClickableListView>("Files", null, ("viewElements", new List<FileListEntryGUI>()),
+                ("model", StartWorld.Wired<FileListEntryGUI>("Entry", null, ("typedGuis", new List<FileListEntryTypedGUI>()))),
+                ("viewElementsSetter", StartWorld.Wired<ViewElementsSetterUnderParent>("Setter", null)));
+            var library = StartWorld.Wired<FileLibrary>("FileLibrary", null, ("fileList", files));
+            EngineLoop.Run(1);
+            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 }, () => { });
+            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted));
+
+            library.ShowFileLibraryByBlock(null);
+
+            Assert.Equal((sending.Result, FileListEntryType.Image), (files.DataElements.Single().fileID, files.DataElements.Single().type));
+        }
+
+        [Fact]
         public void ADlcStudySentToTheEditorIsEditedThenListedForTheModerator()
         {
             var closed = new GameObject("Save window");

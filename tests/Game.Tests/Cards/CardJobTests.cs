@@ -98,6 +98,61 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AGiftPacksWindowOpensFromACardOfItsDeck()
+        {
+            // The card and the market run on the engine's thread, as in the game; the pack's picture is loaded in the background.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Cards);
+            Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            Build<Rewards>("Rewards");
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            new GameObject("Tags").AddComponent<TagRepository>();
+            new GameObject("Hints").AddComponent<HintController>();
+            new GameObject("Quests").AddComponent<QuestController>();
+            Build<PauseController>("Pause");
+            Build<DLCsRepository>("Dlcs");
+            // The cards screen the market hides, with its closed mini market and quiz view.
+            var screen = new GameObject("Cards screen");
+            var miniMarket = new GameObject("Mini market");
+            screen.SetActive(false);
+            miniMarket.SetActive(false);
+            typeof(ContentController).GetProperty(nameof(ContentController.Instance)).SetValue(null, Wired<ContentController>("Content", screen.transform));
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null,
+                Wired<ThemeViewController>("Decks", screen.transform, ("purchaseWindow", miniMarket)));
+            typeof(TestView).GetProperty(nameof(TestView.Instance)).SetValue(null, Wired<TestView>("Test view", screen.transform));
+            var inactive = new GameObject("Facts");
+            inactive.SetActive(false);
+            var facts = inactive.AddComponent<FactsController>();
+            typeof(FactsController).GetProperty(nameof(FactsController.Instance)).SetValue(null, facts);
+            facts.Parse("{\"_id\":\"facts\",\"items\":[{\"_id\":\"lion\",\"dlc\":\"zoo_pack\",\"image\":\"lion.svg\",\"speech\":\"lion_speech\",\"tags\":[\"animals\"],\"resources\":[]}]}");
+            facts.RebuildFactsCardsApp();
+            Assert.True(StartWorld.WaitFor(() => facts.GetFactsByTag("animals").Count == 1));
+            // The market with the pack as a gift: no tier, no price; its window and price block are closed.
+            var window = new GameObject("Market window");
+            window.SetActive(false);
+            var price = new GameObject("Price");
+            Child(price, "Text").AddComponent<UnityEngine.UI.Text>();
+            var market = Wired<CardsAppPurchaseController>("Market", null, ("window", window), ("priceDlc", price), ("isPurchaseAvailable", true),
+                ("textAsset", new TextAsset("{\"zoo_pack\":{\"_id\":\"zoo_pack\",\"tier\":0,\"contentDlcData\":{\"name\":\"zoo\",\"description\":\"zoo_text\",\"image\":\"zoo\"}}}")),
+                ("decksForProduct", new List<DeckImage>()));
+            var press = new GameObject("Press").AddComponent<ClickListener>();
+            var face = new GameObject("Face", typeof(RectTransform));
+            face.AddComponent<UnityEngine.UI.Button>();
+            var view = Wired<AppCardsGUI>("Card", null, ("clickListener", press), ("fact", face.AddComponent<Unity.VectorGraphics.SVGImage>()),
+                ("locksCard", Enumerable.Range(0, 6).Select(i => new GameObject("Lock " + i)).ToList()));
+            // The server's time is known, so the pack's card is not marked offline.
+            TimeChecker.LastTimeFromServer = DateTime.UtcNow;
+            EngineLoop.Run(2);
+            view.Show(facts.GetFactsByTag("animals").Single(), null);
+
+            press.OnPointerClick(null);
+
+            Assert.True(market.PurchaseWindowIsShowed);
+            Assert.Equal("zoo_pack", market.currentProduct);
+        }
+
+        [Fact]
         public void AQuizAnsweredRightFinishesAfterItsMp3PraiseWithEnergySaveAndCooldown()
         {
             // The server's time is known, so the cooldown runs from it.

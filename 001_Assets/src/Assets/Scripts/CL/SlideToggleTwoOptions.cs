@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,25 +15,14 @@ namespace Assets.Scripts.CL
         [SerializeField] private Color chosenColor = Color.black;
         [SerializeField] private Color otherColor = Color.gray;
 
-        public event Action<bool> OnSwitched = delegate { };
-
-        public bool IsSecondOption => toggle.isOn;
-
         private void Awake()
         {
             toggle.onValueChanged.AddListener(Switch);
         }
 
-        public void SetSecondOption(bool isSecond)
-        {
-            toggle.SetIsOnWithoutNotify(isSecond);
-            ShowChosen(isSecond);
-        }
-
         private void Switch(bool isSecond)
         {
             ShowChosen(isSecond);
-            OnSwitched(isSecond);
         }
 
         private void ShowChosen(bool isSecond)
