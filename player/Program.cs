@@ -45,8 +45,10 @@ namespace Player
                 server.Start(port);
             }
 
-            // The time server: the stand-in's SNTP, on the same port number over UDP.
+            // The time server: the stand-in's SNTP, on the same port number over UDP; and its images bucket.
+            NtpTimeService.NtpServerInteraction.Host = "127.0.0.1";
             NtpTimeService.NtpServerInteraction.Port = server?.SntpPort ?? port;
+            S3ImagesBucketReader.BucketUrl = $"http://127.0.0.1:{port}" + GameServerStandIn.IMAGES_BUCKET;
             Console.WriteLine($"[player] server http://127.0.0.1:{port}/, data {Application.persistentDataPath}");
             var scene = PreloaderScene.Build(port);
 

@@ -7,7 +7,7 @@ namespace NtpTimeService
 {
     /// <summary>
     /// Time from an NTP server (one SNTP request over UDP). The server is a setting; it starts at
-    /// this machine.
+    /// the public NIST server.
     /// </summary>
     public class NtpServerInteraction : IGetTime
     {
@@ -15,7 +15,7 @@ namespace NtpTimeService
         private const int TRANSMIT_TIMESTAMP_OFFSET = 40;
         private const int TIMEOUT_MS = 3000;
 
-        public static string Host { get; set; } = "127.0.0.1";
+        public static string Host { get; set; } = "time.nist.gov";
         public static int Port { get; set; } = 123;
 
         public (bool getSuccess, DateTime dateTime) GetTime()

@@ -24,6 +24,8 @@ namespace GameServer
     {
         public const string UPDATES_BUCKET = "/updates/";
 
+        public const string IMAGES_BUCKET = "/images/";
+
         public const string STATS_BUCKET = "/stats/";
 
         public const string UNAUTHORIZED = "class net.example.util.exceptions.statuses.UnauthorizedException";
@@ -67,6 +69,9 @@ namespace GameServer
         private StoredSettings storedSettings;
         private readonly ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)> builds =
             new ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)>();
+        private readonly ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)> images =
+            new ConcurrentDictionary<string, (DateTime, IDictionary<string, string>)>();
+        private readonly ConcurrentDictionary<string, byte[]> pictures = new ConcurrentDictionary<string, byte[]>();
         private HttpListener listener;
         private Task loop;
         private int fileNumber;
@@ -98,6 +103,15 @@ namespace GameServer
         /// A build in the updates bucket (/updates/), with its S3 tags (product, appVersion, os...).
         /// </summary>
         public void AddBuild(string key, DateTime lastModified, IDictionary<string, string> tags) => builds[key] = (lastModified, tags);
+
+        /// <summary>
+        /// A picture in the images bucket (/images/), served at its key, with its S3 tags (imageThemes, name_label...).
+        /// </summary>
+        public void AddImage(string key, byte[] picture, IDictionary<string, string> tags)
+        {
+            images[key] = (DateTime.UtcNow, tags);
+            pictures[IMAGES_BUCKET + key] = picture;
+        }
 
         public void Start(int port)
         {
@@ -166,7 +180,7 @@ namespace GameServer
 
             int status;
             string answer;
-            if (Upload(item.Method, item.Path, sent.ToArray(), out var file))
+            if (Upload(item.Method, item.Path, sent.ToArray(), out var file) || item.Query.Length == 0 && pictures.TryGetValue(item.Path, out file))
             {
                 context.Response.ContentLength64 = file.Length;
                 context.Response.OutputStream.Write(file, 0, file.Length);
@@ -220,7 +234,12 @@ namespace GameServer
 
                 if (path.StartsWith(UPDATES_BUCKET))
                 {
-                    return Bucket(path.Substring(UPDATES_BUCKET.Length), item.Query);
+                    return Bucket(builds, path.Substring(UPDATES_BUCKET.Length), item.Query);
+                }
+
+                if (path.StartsWith(IMAGES_BUCKET))
+                {
+                    return Bucket(images, path.Substring(IMAGES_BUCKET.Length), item.Query);
                 }
 
                 if (content.TryGetValue(path, out var stored))
@@ -442,15 +461,15 @@ namespace GameServer
         private static IEnumerable<string> Strings(JsonNode array) => array?.AsArray().Select(node => node?.ToString()) ?? Enumerable.Empty<string>();
 
         /// <summary>
-        /// The S3 answers the update check reads: the object listing, and an object's tags.
+        /// The S3 answers the update check and the picture library read: a bucket's object listing, and an object's tags.
         /// </summary>
-        private (int, string) Bucket(string key, string query)
+        private (int, string) Bucket(IDictionary<string, (DateTime, IDictionary<string, string>)> objects, string key, string query)
         {
             XNamespace s3 = "http://s3.amazonaws.com/doc/2006-03-01/";
             if (key.Length == 0)
             {
-                var listing = new XElement(s3 + "ListBucketResult", new XElement(s3 + "Name", "updates"),
-                    builds.Select(build => new XElement(s3 + "Contents",
+                var listing = new XElement(s3 + "ListBucketResult", new XElement(s3 + "Name", objects == builds ? "updates" : "images"),
+                    objects.Select(build => new XElement(s3 + "Contents",
                         new XElement(s3 + "Key", build.Key),
                         new XElement(s3 + "LastModified", build.Value.Item1.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)),
                         new XElement(s3 + "ETag", "\"" + build.Key.GetHashCode().ToString("x8") + "\""),
@@ -459,7 +478,7 @@ namespace GameServer
                 return (200, listing.ToString());
             }
 
-            if (query == "?tagging" && builds.TryGetValue(key, out var found))
+            if (query == "?tagging" && objects.TryGetValue(key, out var found))
             {
                 var tagging = new XElement(s3 + "Tagging", new XElement(s3 + "TagSet",
                     found.Item2.Select(tag => new XElement(s3 + "Tag", new XElement(s3 + "Key", tag.Key), new XElement(s3 + "Value", tag.Value)))));

@@ -235,6 +235,39 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void APictureOfTheImagesBucketIsListedUnderItsThemeAfterTheEditorsDownload()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            PreloaderScene.Set(VersionController.Instance, "editorVersion", true);
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            var tags = Build<TagRepository>("Tags");
+            EngineLoop.Run(2);
+            tags.Parse(JsonConvert.SerializeObject(new TagsObject
+            {
+                _id = "tags",
+                items = new List<TagData>
+                {
+                    new TagData { _id = "image_themes", tags = new List<string> { "sounds" } },
+                    new TagData { _id = "imageThemes", tags = new List<string> { "logopedia" } },
+                    new TagData { _id = "sounds", tags = new List<string>() }
+                }
+            }));
+            world.Server.AddImage("r.png", new byte[] { 0x89, 0x50, 0x4E, 0x47 }, new Dictionary<string, string> { ["logopedia"] = "sounds", ["name_label"] = "r_label" });
+
+            var view = Wired<S3ImagesView>("Images view", null, ("viewElements", new List<S3ImageGUI>()),
+                ("scroll", new GameObject("Scroll").AddComponent<ScrollButtonsForDataView>()));
+            var images = Wired<S3ImagesViewController>("Images", null, ("textAsset", new TextAsset("")), ("imagesThemesTags", new[] { "image_themes" }), ("s3ImagesView", view));
+            Assert.True(StartWorld.WaitFor(() => images.IsUpdated));
+            images.ShowImagesView();
+            view.DataElements.Single(theme => theme.ImageID == "sounds").OnClick();
+            // The pictures of the list load at the next frames.
+            EngineLoop.Run(3);
+
+            var picture = Assert.Single(view.DataElements);
+            Assert.Equal(("r.png", false, "r_label"), (picture.ImageID, picture.IsTheme, picture.ImageToolTipText));
+        }
+
+        [Fact]
         public void ASpeechAnswerIsHeardOnlyWhileTheRecogniserListens()
         {
             world.Singletons(BuildConfig.CardsMaster);

@@ -41,7 +41,9 @@ namespace Game.Tests.Start
             probe.Stop();
             Server = new GameServerStandIn();
             Server.Start(Port);
+            NtpTimeService.NtpServerInteraction.Host = "127.0.0.1";
             NtpTimeService.NtpServerInteraction.Port = Server.SntpPort;
+            S3ImagesBucketReader.BucketUrl = Server.BaseUrl + GameServerStandIn.IMAGES_BUCKET;
             // A new run of the program: no server time yet, no main control of an earlier scene.
             TimeChecker.LastTimeFromServer = default;
             MainControl.mainControl = null;
