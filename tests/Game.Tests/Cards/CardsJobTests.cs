@@ -256,6 +256,8 @@ namespace Game.Tests.Cards
         [Fact]
         public void APictureOfTheImagesBucketIsListedUnderItsThemeAfterTheEditorsDownload()
         {
+            // The download and the list's pictures load in the background, as in the game: xunit does not wait for them.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             world.Singletons(BuildConfig.CardsMaster);
             PreloaderScene.Set(VersionController.Instance, "editorVersion", true);
             Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
@@ -279,8 +281,6 @@ namespace Game.Tests.Cards
             Assert.True(StartWorld.WaitFor(() => images.IsUpdated));
             images.ShowImagesView();
             view.DataElements.Single(theme => theme.ImageID == "sounds").OnClick();
-            // The pictures of the list load at the next frames.
-            EngineLoop.Run(3);
 
             var picture = Assert.Single(view.DataElements);
             Assert.Equal(("r.png", false, "r_label"), (picture.ImageID, picture.IsTheme, picture.ImageToolTipText));

@@ -94,15 +94,16 @@ namespace Game.Tests.Start
             };
             Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "common"));
             File.WriteAllText(Path.Combine(Application.persistentDataPath, "common", "license"), JsonUtilityWrapper.ToJson(new List<string> { record.Encrypted }));
+            // The settings on disk before the start, so that SettingsController reads them as it wakes.
+            var kept = new Pair("LastSavedServerTime", DateTime.Now.AddMonths(1).ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
+            File.WriteAllText(Application.persistentDataPath + SettingsController.SETTINGS_PATH_LIN,
+                EncodedPersistable.Encode(JsonUtilityWrapper.ToJson(new List<string> { "{}", JsonConvert.SerializeObject(kept) })));
             world.Server.Stop();
             var window = new GameObject("LicenseWindow");
             window.SetActive(false);
 
             world.Singletons();
             StartWorld.Build<SignUpWithKeyOnly>("SignUp", ("window", window), ("okButtonText", new GameObject("Ok").AddComponent<Text>()));
-            var kept = new Pair("LastSavedServerTime", DateTime.Now.AddMonths(1).ToString(OfflineLicenseController.SYSTEM_DATE_FORMAT, CultureInfo.InvariantCulture));
-            File.WriteAllText(SettingsController.Instance.Path, EncodedPersistable.Encode(JsonUtilityWrapper.ToJson(new List<string> { "{}", JsonConvert.SerializeObject(kept) })));
-            SettingsController.Instance.Load();
 
             Assert.True(StartWorld.WaitFor(() => window.activeSelf));
             Assert.False(AuthorizationController.Instance.IsAuthorized);
