@@ -68,8 +68,10 @@ namespace Game.Tests.CL
             Assert.Equal((42L, id), (reports.data.Single().student, reports.data.Single().research));
             Assert.Equal("Leaves", reports.data.Single().result.Label);
         }
-        [Fact]
-        public void APictureForAStudyIsSentToTheUploadLinkAndServedBack()
+        /// <summary>
+        /// A pupil's picture sent by the lab's media manager to the server's upload link.
+        /// </summary>
+        private (PictureRepository pictures, string name) UploadedPicture(byte[] bytes, Action uploaded)
         {
             world.Singletons();
             typeof(CustomMarkup).GetProperty(nameof(CustomMarkup.Instance)).SetValue(null, null);
@@ -78,13 +80,20 @@ namespace Game.Tests.CL
             typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
             var media = NewComponent<StudyMediaManager>();
             EngineLoop.Run(1);
+            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", bytes, uploaded);
+            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted));
+            return (pictures, sending.Result);
+        }
+
+        [Fact]
+        public void APictureForAStudyIsSentToTheUploadLinkAndServedBack()
+        {
             var bytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
             bool uploaded = false;
 
-            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", bytes, () => uploaded = true);
-            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted && uploaded));
+            var (pictures, name) = UploadedPicture(bytes, () => uploaded = true);
+            Assert.True(StartWorld.WaitFor(() => uploaded));
 
-            string name = sending.Result;
             var upload = world.Server.Requests.Single(request => request.Method == "PUT" && request.Path.StartsWith(GameServer.GameServerStandIn.UPLOADS));
             using var client = new HttpClient();
             Assert.EndsWith("/" + name, upload.Path);
@@ -95,25 +104,18 @@ namespace Game.Tests.CL
         [Fact]
         public void APictureUploadedIsListedByTheFileLibrary()
         {
-            world.Singletons();
-            typeof(CustomMarkup).GetProperty(nameof(CustomMarkup.Instance)).SetValue(null, null);
-            NewComponent<CustomMarkup>();
-            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            var (_, name) = UploadedPicture(new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 }, () => { });
             typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
             NewComponent<SoundResourceLoader>(("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
-            typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
-            var media = NewComponent<StudyMediaManager>();
             var files = StartWorld.Wired<FileLibraryClickableListView>("Files", null, ("viewElements", new List<FileListEntryGUI>()),
                 ("model", StartWorld.Wired<FileListEntryGUI>("Entry", null, ("typedGuis", new List<FileListEntryTypedGUI>()))),
                 ("viewElementsSetter", StartWorld.Wired<ViewElementsSetterUnderParent>("Setter", null)));
             var library = StartWorld.Wired<FileLibrary>("FileLibrary", null, ("fileList", files));
             EngineLoop.Run(1);
-            var sending = media.UploadCustomPicture("/home/pupil/leaf.png", new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 }, () => { });
-            Assert.True(StartWorld.WaitFor(() => sending.IsCompleted));
 
             library.ShowFileLibraryByBlock(null);
 
-            Assert.Equal((sending.Result, FileListEntryType.Image), (files.DataElements.Single().fileID, files.DataElements.Single().type));
+            Assert.Equal((name, FileListEntryType.Image), (files.DataElements.Single().fileID, files.DataElements.Single().type));
         }
 
         [Fact]

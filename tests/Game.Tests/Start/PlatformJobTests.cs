@@ -56,24 +56,24 @@ namespace Game.Tests.Start
             Assert.Equal("Preloader", SceneManager.GetActiveScene().name);
         }
 
-        [Fact]
-        public void EventsNestedInTheSessionAreUploadedWithIt()
+        /// <summary>
+        /// A game session with what the player does in it, uploaded to the statistics bucket as the program quits; the upload's body.
+        /// </summary>
+        private string UploadedSession(Action inSession)
         {
             var previousServerTime = TimeChecker.LastTimeFromServer;
             var previousBucket = S3StatWriter.BucketUrl;
             try
             {
-                world.Singletons();
                 TimeChecker.LastTimeFromServer = DateTime.UtcNow;
                 S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
 
                 EventProcessor.Instance.InitializeGame();
-                EventProcessor.Instance.AddEvent(UserEventType.EventType.In, "OptionsMenu");
+                inSession();
                 EventProcessor.Instance.ExitGame();
 
                 Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
-                // The menu was opened inside the scene, itself inside the game: records that share the machine's _id.
-                Assert.Contains("\"target\":\"OptionsMenu\"", world.Server.Requests.Single(request => request.Method == "PUT").Body);
+                return world.Server.Requests.Single(request => request.Method == "PUT").Body;
             }
             finally
             {
@@ -83,35 +83,33 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void EventsNestedInTheSessionAreUploadedWithIt()
+        {
+            world.Singletons();
+
+            string session = UploadedSession(() => EventProcessor.Instance.AddEvent(UserEventType.EventType.In, "OptionsMenu"));
+
+            // The menu was opened inside the scene, itself inside the game: records that share the machine's _id.
+            Assert.Contains("\"target\":\"OptionsMenu\"", session);
+        }
+
+        [Fact]
         public void AWindowOpenedAndClosedIsUploadedAsOneUsedRecord()
         {
-            var previousServerTime = TimeChecker.LastTimeFromServer;
-            var previousBucket = S3StatWriter.BucketUrl;
-            try
-            {
-                world.Singletons();
-                TimeChecker.LastTimeFromServer = DateTime.UtcNow;
-                S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
-                Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
-                var schoolData = Build<SchoolDataController>("School data", ("window", new GameObject("Window")),
-                    ("dataFields", new List<SchoolDataField>()), ("saveButton", new GameObject("Save").AddComponent<Button>()));
+            world.Singletons();
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            var schoolData = Build<SchoolDataController>("School data", ("window", new GameObject("Window")),
+                ("dataFields", new List<SchoolDataField>()), ("saveButton", new GameObject("Save").AddComponent<Button>()));
 
-                EventProcessor.Instance.InitializeGame();
+            string session = UploadedSession(() =>
+            {
                 schoolData.SimpleShow();
                 schoolData.Close();
-                EventProcessor.Instance.ExitGame();
+            });
 
-                Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
-                var window = JObject.Parse(world.Server.Requests.Single(request => request.Method == "PUT").Body)
-                    .Descendants().OfType<JObject>().Single(record => (string)record["target"] == "SchoolData");
-                Assert.Equal("Used", (string)window["type"]);
-                Assert.False(string.IsNullOrEmpty((string)window["endTime"]));
-            }
-            finally
-            {
-                TimeChecker.LastTimeFromServer = previousServerTime;
-                S3StatWriter.BucketUrl = previousBucket;
-            }
+            var window = JObject.Parse(session).Descendants().OfType<JObject>().Single(record => (string)record["target"] == "SchoolData");
+            Assert.Equal("Used", (string)window["type"]);
+            Assert.False(string.IsNullOrEmpty((string)window["endTime"]));
         }
 
         [Fact]
