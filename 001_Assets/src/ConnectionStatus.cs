@@ -208,9 +208,9 @@ public class ConnectionStatus : MonoBehaviour
                 timing = defaultTiming + GetAdditionalTimeForLongText(label);
                 
                 if(isGreenPanel)
-                        LoadingProgress.instance.GreenProgramMessageShow(label, timing / 2);
+                        LoadingProgress.instance.GreenProgramMessageShow(label, timing / 2, false);
                 else
-                        LoadingProgress.instance.RedProgramMessageShow(label, null, timing);
+                        LoadingProgress.instance.RedProgramMessageShow(label, null, timing, false);
         }
 
         /// <summary>
@@ -224,11 +224,11 @@ public class ConnectionStatus : MonoBehaviour
 
                 if (isGreenPanel)
                 {
-                        LoadingProgress.instance.GreenProgramMessageShow(label, timing);
+                        LoadingProgress.instance.GreenProgramMessageShow(label, timing, false);
                 }
                 else
                 {
-                        LoadingProgress.instance.RedProgramMessageShow(label, null, timing);
+                        LoadingProgress.instance.RedProgramMessageShow(label, null, timing, false);
                 }
         }
 

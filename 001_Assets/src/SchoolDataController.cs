@@ -325,8 +325,8 @@ public class SchoolDataController : MonoBehaviour
                     LoadingProgress.isOn = false;
                     sendFailed = true;
 
-                    // Any status other than None means the server could not be reached. Only a
-                    // None status carries error details that are turned into a message.
+                    // Any status other than ResponseCorrect means the server could not be reached. Only a
+                    // ResponseCorrect status carries error details that are turned into a message.
                     if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                     {
                         LoadingProgress.instance.ShowServerUnreachable();

@@ -567,7 +567,7 @@ public class TeachersController : MonoBehaviour
                 LoadingProgress.isOn = false;
                 // The staff message is hidden only when the connection was lost. The server's
                 // error details are shown in every failure case.
-                if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
+                if (status == ResponseParser.BadResponseStatus.ConnectionError)
                 {
                     LoadingProgress.instance.StaffRedMessageShow(false);
                 }
@@ -663,9 +663,9 @@ public class TeachersController : MonoBehaviour
                 {
                     LoadingProgress.isOn = false;
                     string message = ConnectionStatus.ConvertErrorToMessage(resp.details);
-                    if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
+                    if (status == ResponseParser.BadResponseStatus.ConnectionError)
                     {
-                        ConnectionStatus.Instance.ShowRedMessage(message);
+                        ConnectionStatus.Instance.ShowRedMessage(resp.details);
                     }
                     Debug.LogError("Not success RemoveTeacher details: " + LanguageControl.languagecontrol.GetbyIndex(message));
                 }
@@ -905,7 +905,7 @@ public class TeachersController : MonoBehaviour
                     LoadingProgress.isOn = false;
                     // Only a lost connection produces a visible message here. Other failures just
                     // clear the loading flag.
-                    if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
+                    if (status == ResponseParser.BadResponseStatus.ConnectionError)
                     {
                         ConnectionStatus.Instance.ShowRedMessage(resp.details);
                     }

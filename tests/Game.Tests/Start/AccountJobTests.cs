@@ -70,6 +70,33 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void ARefusedProductKeyShowsTheTextOfItsKey()
+        {
+            // The key's check runs on the engine's thread, as in the game, so its answer comes back on the frames run here.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons();
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            // The stand-in's refusal has no label of its own in ConnectionStatus: it is shown with the unknown-error label.
+            StartWorld.Build<SoundResourceLoader>("Sounds", ("sounds", new TextAsset("")), ("dictionary", new TextAsset("{\"AudioResources\":{\""
+                + ConnectionStatus.UNKNOWN_ERROR + "\":{\"_id\":\"" + ConnectionStatus.UNKNOWN_ERROR + "\",\"data\":{\"Russian\":\"The key is refused\"}}}}")));
+            var red = Panel("RedMessage", false);
+            StartWorld.Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", red),
+                ("greenMessage", new GameObject("GreenMessage")), ("transpatent", new GameObject("Transparent")));
+            StartWorld.Build<ConnectionStatus>("Connection", ("contacts", StartWorld.Build<ContactsWindow>("Contacts")));
+            var key = new GameObject("Key").AddComponent<InputField>();
+            key.text = "AAAA-BBBB-CCCC";
+            var window = Panel("LicenseWindow", false);
+            var signUp = StartWorld.Build<SignUpWithKeyOnly>("SignUp", ("window", window), ("productKeyField", key),
+                ("okButton", new GameObject("Ok").AddComponent<Button>()), ("okButtonText", new GameObject("Ok text").AddComponent<Text>()));
+            Assert.True(StartWorld.WaitFor(() => window.activeSelf));
+
+            signUp.EndEditProductKey();
+
+            Assert.True(StartWorld.WaitFor(() => red.activeSelf));
+            Assert.Equal("The key is refused", red.GetComponentInChildren<Text>().text);
+        }
+
+        [Fact]
         public void TheHomeEditionOpensItsLoginWindowAtTheStart()
         {
             var window = new GameObject("LoginWindow");

@@ -54,8 +54,8 @@ namespace Assets.Scripts.CL
                     },
                     (responseObj, status) => {
                         LoadingProgress.isOn = false;
-                        // A non-Ok status means the server was not reached; otherwise the response
-                        // carries error details.
+                        // A status other than ResponseCorrect means the server was not reached; otherwise the
+                        // response carries error details.
                         if (status != ResponseParser.BadResponseStatus.ResponseCorrect) {
                             LoadingProgress.instance.ShowServerUnreachable();
                             return;

@@ -204,8 +204,8 @@ namespace Assets.Scripts.CL
                         {
                             LoadingProgress.isOn = false;
                             
-                            // Any non-None status is treated as the server being unreachable; None
-                            // means the server answered with error details.
+                            // Any status other than ResponseCorrect is treated as the server being unreachable;
+                            // ResponseCorrect means the server answered with error details.
                             if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 LoadingProgress.instance.ShowServerUnreachable();
