@@ -88,7 +88,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
 
     public bool ExistsPreview(string name)
     {
-        return System.IO.File.Exists(ExternalPreviewsPath + @"\" + name);
+        return System.IO.File.Exists(System.IO.Path.Combine(ExternalPreviewsPath, name));
     }
 	
     public bool TryDeletePreview(string name)
@@ -98,7 +98,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
             return false;
         }
 
-        System.IO.File.Delete(ExternalPreviewsPath + @"\" + name);
+        System.IO.File.Delete(System.IO.Path.Combine(ExternalPreviewsPath, name));
         return true;
     }
 
@@ -1223,7 +1223,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         string[] subFolders = System.IO.Directory.GetDirectories(rootpath, "*", System.IO.SearchOption.AllDirectories);
         foreach (var folder in subFolders)
         {
-            string searchingPath = folder + @"\" + filename;
+            string searchingPath = System.IO.Path.Combine(folder, filename);
 
             if (System.IO.File.Exists(searchingPath))
             {

@@ -11,6 +11,7 @@ using CL.Blocks.CustomTable;
 using CL.UI.Filters;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Game.Tests.Start;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Assets.Scripts.CL.UI;
@@ -422,6 +423,75 @@ namespace Game.Tests.CL
             // The loose report is removed once zipped; the pupil's picture stays where it was.
             Assert.False(File.Exists(reports + reportName + FileReporter.REPORT_SINGLE_FILE_EXTENSION));
             Assert.True(File.Exists(picture));
+        }
+
+        [Fact]
+        public void AReportWithTwoPicturesWrittenByAPupilShowsBothPicturesToTheTeacher()
+        {
+            string copied;
+            using (var pupil = new StartWorld())
+            {
+                pupil.Singletons();
+                StartWorld.LoadingWindow();
+                NewComponent<ConnectionStatus>();
+                NewComponent<Reporter>().Init();
+                var canvas = NewLabCanvas();
+                canvas.SetStudyOnField(new Study(17, "Leaves", "", "", new List<BlockData>(), new HashSet<string>(), new HashSet<string>(),
+                    new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()));
+                NewComponent<ValidationBrokenFiles>();
+                var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+                foreach (var (name, id) in new[] { ("leaf.png", 3), ("bark.png", 4) })
+                {
+                    File.WriteAllBytes(pictures.PathToCustomFile(name), new byte[] { 0x89, 0x50, 0x4E, 0x47, (byte)id });
+                    var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
+                        ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
+                        ("audioObjects", new GameObject("audio objects")),
+                        ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
+                            ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
+                    var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 4 * id), id, new Dictionary<int, string>());
+                    Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
+                    block.SetID(id);
+                    block.OnImageChosenFromLibrary(name, Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
+                }
+                FileReporter.CreateReport(42);
+                string archive = null;
+                Assert.True(WaitFor(() => (archive = Directory.GetFiles(Reporter.PATH_TO_SAVED_REPORTS, "*" + FileReporter.REPORT_ARCHIVE_EXTENSION)
+                    .FirstOrDefault()) != null && !LoadingProgress.isOn));
+                copied = Path.Combine(folder, Path.GetFileName(archive));
+                File.Copy(archive, copied);
+            }
+
+            // The teacher's machine: a fresh data folder; the pictures are only in the .clrep.
+            using var teacher = new StartWorld();
+            teacher.Singletons();
+            StartWorld.LoadingWindow();
+            var labCanvas = NewLabCanvas();
+            SetField(labCanvas, "visibilityController", StartWorld.Wired<MainWindowVisibilityController>("visibility", null,
+                ("editModeObjects", new List<GameObject>()), ("playModeObjects", new List<GameObject>()), ("reportModeObjects", new List<GameObject>()),
+                ("demoModeObjects", new List<GameObject>()), ("editModeButtonsWithGUIUpdates", new List<ButtonWithExtendedGUIUpdate>())));
+            SetField(labCanvas, "activeStudyNameController", StartWorld.Wired<global::CL.UI.ActiveStudyNameController>("name", null,
+                ("studyNameInputFields", new TMP_InputField[0])));
+            UnityEngine.Object.FindObjectOfType<ScrollRect>().verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
+            NewComponent<ClDlcRepositoryContainer>().controllers = new Dictionary<string, DlcStudyRepository>();
+            NewComponent<ValidationBrokenFiles>();
+            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            new GameObject("database").AddComponent<DataRepository>();
+            NewComponent<FileExplorerManager>();
+            NewComponent<BlockClickManager>();
+            var tabs = ((EnterWindowTabButtonsType[])Enum.GetValues(typeof(EnterWindowTabButtonsType))).Select(t => NewEnterWindowTab(t).tab).ToList();
+            NewComponent<EnterWindowTabsManager>(("enterWindow", new GameObject("enter window")), ("laboratoryModeButton", tabs[0]),
+                ("projectWorkButton", tabs[1]), ("pupilsReportsButton", tabs[2]), ("demoModeButton", tabs[3]), ("helpButton", tabs[4]));
+            NewComponent<StudyRebuilder>(("textPrefab", StartWorld.Wired<TextComponents>("text", null)),
+                ("mediaPrefab", StartWorld.Wired<MediaComponents>("media", null)));
+            StartWorld.Wired<SoundResourceLoader>("sounds", null);
+            var reports = StartWorld.Wired<ReportController>("reports", null);
+            global::SFB.StandaloneFileBrowser.NextPaths = new[] { copied };
+            reports.ChooseFileReport();
+
+            string[] shown = null;
+            Assert.True(WaitFor(() => (shown = UnityEngine.Object.FindObjectsOfType<MediaBlock>().Select(b => b.GetFilePath())
+                .Where(p => !string.IsNullOrEmpty(p)).Select(Path.GetFileName).OrderBy(p => p).ToArray()).Length == 2));
+            Assert.Equal(new[] { "bark.png", "leaf.png" }, shown);
         }
 
         [Fact]
