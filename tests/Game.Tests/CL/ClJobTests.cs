@@ -367,35 +367,35 @@ namespace Game.Tests.CL
             return NewComponent<T>(all.ToArray());
         }
 
-        [Fact]
-        public void APupilsReportWithAPictureIsZippedAndItsEntriesReadBack()
+        /// <summary>
+        /// A pupil's report of a study whose picture blocks show pictures of the library, saved as a .clrep; its path.
+        /// </summary>
+        private static string PupilsReport(params string[] pictureNames)
         {
-            using var world = new Game.Tests.Start.StartWorld();
-            world.Singletons();
-            Game.Tests.Start.StartWorld.LoadingWindow();
+            StartWorld.LoadingWindow();
             NewComponent<ConnectionStatus>();
             NewComponent<Reporter>().Init();
             var canvas = NewLabCanvas();
-            var study = new Study(17, "Leaves", "A study of leaves", "", new List<BlockData>(),
-                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(),
-                new HashSet<string>(), RejectReason.Empty());
-            canvas.SetStudyOnField(study);
+            canvas.SetStudyOnField(new Study(17, "Leaves", "A study of leaves", "", new List<BlockData>(), new HashSet<string>(), new HashSet<string>(),
+                new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()));
 
-            // A picture block as loaded from a study; the pupil chooses a picture of the library for it.
+            // Picture blocks as loaded from a study; the pupil chooses a picture of the library for each.
             NewComponent<ValidationBrokenFiles>();
             var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
-            var picture = pictures.PathToCustomFile("leaf.png");
-            File.WriteAllBytes(picture, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
-            var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
-                ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
-                ("audioObjects", new GameObject("audio objects")),
-                ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
-                    ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
-            var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 0), 3,
-                new Dictionary<int, string>());
-            Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
-            block.SetID(3);
-            block.OnImageChosenFromLibrary("leaf.png", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
+            int id = 3;
+            foreach (var name in pictureNames)
+            {
+                File.WriteAllBytes(pictures.PathToCustomFile(name), new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, (byte)id });
+                var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
+                    ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
+                    ("audioObjects", new GameObject("audio objects")),
+                    ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
+                        ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
+                var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 4 * (id - 3)), id, new Dictionary<int, string>());
+                Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
+                block.SetID(id++);
+                block.OnImageChosenFromLibrary(name, Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
+            }
 
             FileReporter.CreateReport(42);
             // Reports are named as the reports folder path with the report's name appended.
@@ -404,7 +404,19 @@ namespace Game.Tests.CL
             Assert.True(WaitFor(() => (archive = Directory.GetFiles(Path.GetDirectoryName(reports + "x"))
                 .FirstOrDefault(f => f.StartsWith(reports) && f.EndsWith(FileReporter.REPORT_ARCHIVE_EXTENSION))) != null
                 && !LoadingProgress.isOn));
+            return archive;
+        }
 
+        [Fact]
+        public void APupilsReportWithAPictureIsZippedAndItsEntriesReadBack()
+        {
+            using var world = new StartWorld();
+            world.Singletons();
+
+            var archive = PupilsReport("leaf.png");
+
+            var reports = Reporter.PATH_TO_SAVED_REPORTS;
+            var picture = UnityEngine.Object.FindObjectOfType<PictureRepository>().PathToCustomFile("leaf.png");
             var reportName = archive.Substring(reports.Length, archive.Length - reports.Length - FileReporter.REPORT_ARCHIVE_EXTENSION.Length);
             using (var zip = Ionic.Zip.ZipFile.Read(archive))
             {
@@ -432,31 +444,7 @@ namespace Game.Tests.CL
             using (var pupil = new StartWorld())
             {
                 pupil.Singletons();
-                StartWorld.LoadingWindow();
-                NewComponent<ConnectionStatus>();
-                NewComponent<Reporter>().Init();
-                var canvas = NewLabCanvas();
-                canvas.SetStudyOnField(new Study(17, "Leaves", "", "", new List<BlockData>(), new HashSet<string>(), new HashSet<string>(),
-                    new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()));
-                NewComponent<ValidationBrokenFiles>();
-                var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
-                foreach (var (name, id) in new[] { ("leaf.png", 3), ("bark.png", 4) })
-                {
-                    File.WriteAllBytes(pictures.PathToCustomFile(name), new byte[] { 0x89, 0x50, 0x4E, 0x47, (byte)id });
-                    var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
-                        ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
-                        ("audioObjects", new GameObject("audio objects")),
-                        ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
-                            ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
-                    var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 4 * id), id, new Dictionary<int, string>());
-                    Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
-                    block.SetID(id);
-                    block.OnImageChosenFromLibrary(name, Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
-                }
-                FileReporter.CreateReport(42);
-                string archive = null;
-                Assert.True(WaitFor(() => (archive = Directory.GetFiles(Reporter.PATH_TO_SAVED_REPORTS, "*" + FileReporter.REPORT_ARCHIVE_EXTENSION)
-                    .FirstOrDefault()) != null && !LoadingProgress.isOn));
+                var archive = PupilsReport("leaf.png", "bark.png");
                 copied = Path.Combine(folder, Path.GetFileName(archive));
                 File.Copy(archive, copied);
             }
