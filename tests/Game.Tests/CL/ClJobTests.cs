@@ -7,7 +7,10 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Assets.Scripts.CL;
 using Assets.Scripts.CL.Database;
+using Assets.Scripts.CL.GraphRendering;
 using CL.Blocks.CustomTable;
+using CL.Blocks.Graph.GraphConfigurations;
+using CL.Preferences;
 using CL.UI.Filters;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -475,6 +478,55 @@ namespace Game.Tests.CL
             {
                 typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, mode);
             }
+        }
+
+        [Fact]
+        public void ASensorPutOnAGraphAfterTheSettingsSwitchIsTurnedToNotSlopedIsDrawnNotSloped()
+        {
+            using var world = new Game.Tests.Start.StartWorld();
+            world.Singletons();
+            Game.Tests.Start.StartWorld.LoadingWindow();
+            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
+            NewComponent<SettingsNCL>();
+            // The holder reads the sensors' standard preferences from the program's data folder.
+            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
+            NewComponent<GraphStandardPreferencesHolder>();
+
+            // The settings panel's slope switch, its toggle joined to the panel as the scene joins it.
+            var toggle = new GameObject("slope toggle").AddComponent<Toggle>();
+            var panel = Game.Tests.Start.StartWorld.Wired<SettingsPanelNCL>("settings", null, ("slopeToggle", NewComponent<SlideToggleTwoOptions>(("toggle", toggle),
+                ("firstOptionLabel", new GameObject("first option").AddComponent<Image>()), ("secondOptionLabel", new GameObject("second option").AddComponent<Image>()))));
+            toggle.onValueChanged.AddListener(panel.OnSlopedToggleChanged);
+            toggle.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+
+            // A stream graph as its block enables it, its buttons with their images.
+            var block = new GameObject("graph block");
+            block.SetActive(false);
+            var window = Game.Tests.Start.StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
+            var graph = Game.Tests.Start.StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
+                ("abscissaRangeSetter", Game.Tests.Start.StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
+                    ("msOptions", new List<int> { 10000, -1, -2 }))));
+            foreach (var button in block.GetComponentsInChildren<Button>(true))
+            {
+                button.image = button.gameObject.AddComponent<Image>();
+            }
+            foreach (var button in block.GetComponentsInChildren<ButtonWithExtendedGUIUpdate>(true))
+            {
+                SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
+            }
+            graph.EarlyInit(window, () => -1);
+            block.SetActive(true);
+            graph.Init(_ => false, _ => { }, new LockedPreferencesOnGraph());
+
+            // A recorded sensor's measurement put on the graph.
+            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 20f, 22f, 21f });
+            var (_, metadata) = repository.TryGetMetadataForMeasurement(repository.CurrentSessionID, measurement);
+            var attached = graph.AttachLoadedMeasurement(new LoadedMeasurementInfoData(metadata, repository.CurrentSessionID));
+            Assert.True(attached.IsCompletedSuccessfully, attached.Exception?.ToString());
+            var renderer = graph.RealGraphRenderers.Single();
+            Assert.True(WaitFor(() => !renderer.IsEmpty));
+
+            Assert.False(renderer.IsSloped);
         }
 
         private static void PressWithLeftControl(KeyCode key)

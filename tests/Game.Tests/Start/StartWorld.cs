@@ -117,7 +117,13 @@ namespace Game.Tests.Start
         /// scene or prefab holds them (the program's own components among them wired the same way); the
         /// fields given are set first. Below an inactive parent its Awake waits for the parent's.
         /// </summary>
-        public static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
+        public static T Wired<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component =>
+            Wired<T>(name, parent, 2, fields);
+
+        /// <summary>
+        /// The same, its parts wired as many levels down as asked (for a deeper prefab).
+        /// </summary>
+        public static T Wired<T>(string name, Transform parent, int depth, params (string field, object value)[] fields) where T : Component
         {
             var gameObject = new GameObject(name, typeof(RectTransform));
             gameObject.SetActive(false);
@@ -130,7 +136,7 @@ namespace Game.Tests.Start
             {
                 PreloaderScene.Set(component, field, value);
             }
-            Fill(component, 2);
+            Fill(component, depth);
             gameObject.SetActive(true);
             return component;
         }

@@ -538,6 +538,8 @@ namespace Assets.Scripts.CL
             // The channel is overwritten because a standard preference is kept per code and does
             // not carry the channel of this sensor.
             newPreference.Channel = chosenSensorData.Item2.SensorData.Channel;
+            // A sensor put on a graph starts with the slope chosen in the settings panel.
+            newPreference.IsSloped = SettingsNCL.Instance.IsSloped;
             LockedPreferencesOnGraph.TryAddLockedPreference(newPreference);
             SetPreferences(newPreference);
         }

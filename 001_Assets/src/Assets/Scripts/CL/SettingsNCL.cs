@@ -9,6 +9,8 @@ namespace Assets.Scripts.CL
         /// </summary>
         public static SettingsNCL Instance { get; private set; }
 
+        public bool IsSloped { get; private set; } = true;
+
         private void Awake()
         {
             SingletonHelper.TrySetInstance<SettingsNCL, SettingsNCL>(Instance, this, (newInstance) => {Instance = newInstance;});
@@ -17,6 +19,7 @@ namespace Assets.Scripts.CL
 
         public void SetIsSloped(bool isSloped)
         {
+            IsSloped = isSloped;
         }
     }
 }
