@@ -541,6 +541,8 @@ namespace Game.Tests.CL
         [Fact]
         public void ASensorPutOnAGraphAfterTheSettingsSwitchIsTurnedToNotSlopedIsDrawnNotSloped()
         {
+            // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             using var world = new Game.Tests.Start.StartWorld();
             world.Singletons();
             Game.Tests.Start.StartWorld.LoadingWindow();
