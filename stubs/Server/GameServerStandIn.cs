@@ -234,12 +234,12 @@ namespace GameServer
 
                 if (path.StartsWith(UPDATES_BUCKET))
                 {
-                    return Bucket(builds, path.Substring(UPDATES_BUCKET.Length), item.Query);
+                    return Bucket("updates", builds, path.Substring(UPDATES_BUCKET.Length), item.Query);
                 }
 
                 if (path.StartsWith(IMAGES_BUCKET))
                 {
-                    return Bucket(images, path.Substring(IMAGES_BUCKET.Length), item.Query);
+                    return Bucket("images", images, path.Substring(IMAGES_BUCKET.Length), item.Query);
                 }
 
                 if (content.TryGetValue(path, out var stored))
@@ -463,12 +463,12 @@ namespace GameServer
         /// <summary>
         /// The S3 answers the update check and the picture library read: a bucket's object listing, and an object's tags.
         /// </summary>
-        private (int, string) Bucket(IDictionary<string, (DateTime, IDictionary<string, string>)> objects, string key, string query)
+        private (int, string) Bucket(string name, IDictionary<string, (DateTime, IDictionary<string, string>)> objects, string key, string query)
         {
             XNamespace s3 = "http://s3.amazonaws.com/doc/2006-03-01/";
             if (key.Length == 0)
             {
-                var listing = new XElement(s3 + "ListBucketResult", new XElement(s3 + "Name", objects == builds ? "updates" : "images"),
+                var listing = new XElement(s3 + "ListBucketResult", new XElement(s3 + "Name", name),
                     objects.Select(build => new XElement(s3 + "Contents",
                         new XElement(s3 + "Key", build.Key),
                         new XElement(s3 + "LastModified", build.Value.Item1.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)),

@@ -385,18 +385,19 @@ namespace Game.Tests.CL
             // Picture blocks as loaded from a study; the pupil chooses a picture of the library for each.
             NewComponent<ValidationBrokenFiles>();
             var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
-            int id = 3;
-            foreach (var name in pictureNames)
+            for (int i = 0; i < pictureNames.Length; i++)
             {
+                string name = pictureNames[i];
+                int id = 3 + i;
                 File.WriteAllBytes(pictures.PathToCustomFile(name), new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, (byte)id });
                 var block = NewBlock<MediaBlock>(("showInReport", ShowInReport.Show), ("image", new GameObject("image").AddComponent<Image>()),
                     ("imageObjects", new GameObject("image objects")), ("videoObjects", new GameObject("video objects")),
                     ("audioObjects", new GameObject("audio objects")),
                     ("watermarksSwitcher", NewComponent<WatermarksSwitcher>(("pupilModeWatermark", new GameObject("pupil").AddComponent<Image>()),
                         ("teacherModeWatermark", new GameObject("teacher").AddComponent<Image>()))));
-                var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 4 * (id - 3)), id, new Dictionary<int, string>());
+                var blockData = new BlockData(new List<string>(), "media", new LocationOnCanvas(6, 4, 0, 4 * i), id, new Dictionary<int, string>());
                 Assert.True(canvas.CreateAndConfigureBlock(block, blockData, "Picture", 17).IsCompletedSuccessfully);
-                block.SetID(id++);
+                block.SetID(id);
                 block.OnImageChosenFromLibrary(name, Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
             }
 
@@ -543,9 +544,9 @@ namespace Game.Tests.CL
         {
             // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            using var world = new Game.Tests.Start.StartWorld();
+            using var world = new StartWorld();
             world.Singletons();
-            Game.Tests.Start.StartWorld.LoadingWindow();
+            StartWorld.LoadingWindow();
             SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
             NewComponent<SettingsNCL>();
             // The holder reads the sensors' standard preferences from the program's data folder.
@@ -554,7 +555,7 @@ namespace Game.Tests.CL
 
             // The settings panel's slope switch, its toggle joined to the panel as the scene joins it.
             var toggle = new GameObject("slope toggle").AddComponent<Toggle>();
-            var panel = Game.Tests.Start.StartWorld.Wired<SettingsPanelNCL>("settings", null, ("slopeToggle", NewComponent<SlideToggleTwoOptions>(("toggle", toggle),
+            var panel = StartWorld.Wired<SettingsPanelNCL>("settings", null, ("slopeToggle", NewComponent<SlideToggleTwoOptions>(("toggle", toggle),
                 ("firstOptionLabel", new GameObject("first option").AddComponent<Image>()), ("secondOptionLabel", new GameObject("second option").AddComponent<Image>()))));
             toggle.onValueChanged.AddListener(panel.OnSlopedToggleChanged);
             toggle.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
@@ -562,9 +563,9 @@ namespace Game.Tests.CL
             // A stream graph as its block enables it, its buttons with their images.
             var block = new GameObject("graph block");
             block.SetActive(false);
-            var window = Game.Tests.Start.StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
-            var graph = Game.Tests.Start.StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
-                ("abscissaRangeSetter", Game.Tests.Start.StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
+            var window = StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
+            var graph = StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
+                ("abscissaRangeSetter", StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
                     ("msOptions", new List<int> { 10000, -1, -2 }))));
             foreach (var button in block.GetComponentsInChildren<Button>(true))
             {
