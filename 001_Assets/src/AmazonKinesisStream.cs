@@ -96,8 +96,8 @@ public class AmazonKinesisStream : MonoBehaviour
             string nextIterator =
                 (await Client.GetShardIteratorAsync(requestIterator)).ShardIterator;
 
-            // The loop ends only when the service returns no next iterator, so on an open shard it
-            // keeps polling.
+            // The loop ends only when the service returns no next iterator, so an open shard keeps
+            // being polled, with a pause while it has no new records.
             while (!string.IsNullOrEmpty(nextIterator))
             {
                 var recordRequest = new GetRecordsRequest
@@ -120,6 +120,9 @@ public class AmazonKinesisStream : MonoBehaviour
                         streamRecords.Enqueue(record.Data.ToArray());
                     }
                 }
+
+                if (records.Count == 0)
+                    await System.Threading.Tasks.Task.Delay(1000);
             }
         }
     }
