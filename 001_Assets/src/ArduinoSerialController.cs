@@ -93,6 +93,8 @@ public class ArduinoSerialController : MonoBehaviour
     {
         if (ports.Length == 0)
         {
+            Thread.Sleep(300);
+            ports = PortNames();
             return false;
         }
         foreach (String portName in ports)
@@ -114,14 +116,14 @@ public class ArduinoSerialController : MonoBehaviour
                 port.ReadTimeout = 200;
                 port.Write(HANDSHAKE_REQUEST);
                 String ss = port.ReadLine();
-                // Open message is queued before the reply is checked, so Update may report a
-                // connection for a port that is then rejected.
-                responses.Enqueue(OPEN_PORT_MESSAGE);
+                // Open message is queued only after the reply is checked, so Update reports a
+                // connection only for an accepted port.
                 responses.Enqueue(ss);
                 if (ss != HANDSHAKE_RESPONSE)
                 {
                     throw new Exception(UNKNOWN_RESPONSE);
                 }
+                responses.Enqueue(OPEN_PORT_MESSAGE);
                 return true;
             }
             catch (Exception e)
