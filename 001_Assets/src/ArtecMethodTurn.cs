@@ -4,7 +4,7 @@ public class ArtecMethodTurn : Method
 {
     public override void Run(State state, System.Action<string> onStop)
     {
-        (Class as Robot).RunOnArtec("board.Move(FORWARD, DCMPWR(10), 1000, COAST);", "", "");
+        (Class as Robot).RunOnArtec("board.Move(RIGHT, DCMPWR(10), 1000, COAST);", "", "");
         base.Run(state, onStop);
     }
     // Update is called once per frame
