@@ -40,12 +40,12 @@ public class ArtifactInterface : MonoBehaviour
 		SceneManager.GetActiveScene().name == SCENE_BALOON ? weldingsInBaloon : weldings;
 
 	/// <summary>
-	/// Queued extra-piece callbacks run only once partsCount is -1, each incrementing the count
+	/// Queued extra-piece callbacks run only once partsCount is reset to 0, each incrementing the count
 	/// before lighting its piece.
 	/// </summary>
 	private void Update()
 	{
-		if (partsCount == -1 && listCallbacks.Count != 0)
+		if (partsCount == 0 && listCallbacks.Count != 0)
 		{
 			foreach (var item in listCallbacks)
 			{
