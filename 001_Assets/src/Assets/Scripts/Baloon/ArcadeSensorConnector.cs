@@ -188,6 +188,7 @@ namespace Assets.Scripts.Baloon
             catch (Exception)
             {
                 Debug.LogError("Unable to get data from LevelMap");
+                sensorBehaviour = new ArcadeSensorDefault();
             }
 
             // Sensitivity is set before the base start so readings from the first sample use it.
