@@ -61,7 +61,8 @@ namespace Assets.Scripts.Baloon
                 numberOfColliders = Physics.OverlapSphereNonAlloc(AirBaloonController.instance.gameObject.transform.position, 5f, collidersInSphere);
                 for (int i = 0; i < numberOfColliders; i++)
                 {
-                    if (collidersInSphere[i].GetComponent<CloudWhite>() != null)
+                    CloudWhite cloud = collidersInSphere[i].GetComponent<CloudWhite>();
+                    if (cloud != null && cloud != this)
                     {
                         return true;
                     }
