@@ -48,10 +48,10 @@ namespace Assets.Scripts.Baloon
         /// </summary>
         private Vector3 CurrentPosition => new Vector3(startX + currentDeltaX * 0.5f, startY + currentDeltaY * 0.5f, gameObject.transform.localPosition.z);
         /// <summary>
-        /// Angle in radians of the border line; a vertical line (zero X delta) gives zero rather
-        /// than dividing by zero.
+        /// Angle in radians of the border line; a vertical line (zero X delta) gives a right angle
+        /// rather than dividing by zero.
         /// </summary>
-        private float CurrentRotation => currentDeltaX == 0 ? 0f : Convert.ToSingle(Math.Atan(Convert.ToDouble(currentDeltaY / currentDeltaX)));
+        private float CurrentRotation => currentDeltaX == 0 ? Convert.ToSingle(Math.PI / 2) : Convert.ToSingle(Math.Atan(Convert.ToDouble(currentDeltaY / currentDeltaX)));
 
        
         /// <summary>
