@@ -15,9 +15,8 @@ namespace Assets.Scripts.Baloon
 
         void Update()
         {
-            // Multiplied by frame time, so the animation speed changes with the frame rate as well
-            // as the balloon speed.
-            float animSpeed = speed * AirBaloonController.instance.Speed * Time.deltaTime;
+            // Scaled by the balloon speed; the Animator applies frame time itself.
+            float animSpeed = speed * AirBaloonController.instance.Speed;
             thisAnimator.SetFloat("BaloonSpeed", animSpeed);
             thisAnimator.speed = animSpeed;
         }
