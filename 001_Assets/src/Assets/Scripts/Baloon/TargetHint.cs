@@ -51,7 +51,7 @@ namespace Assets.Scripts.Baloon
                     return;
                 base.Show();
             }
-            else Hide();
+            else base.Hide();
         }
 
         private void Update()
