@@ -46,6 +46,7 @@ namespace Assets.Scripts.CL
         public void InitByBlock(WidgetComponents widget)
         {
             widgetComponents = widget;
+            InitBlockRepresenter();
         }
 
         public void OnPointerClick(PointerEventData eventData)
