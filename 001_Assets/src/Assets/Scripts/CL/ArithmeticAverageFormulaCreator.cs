@@ -22,7 +22,12 @@ namespace Assets.Scripts.CL
                 }
             }
 
-            // With no gathered cells the divisor is 0.
+            // With no gathered cells there is no mean to build.
+            if (cellsUsingInFormula.Count == 0)
+            {
+                return (false, null);
+            }
+
             text = "(" + text + ") / " + cellsUsingInFormula.Count;
 
             return (true,
