@@ -219,10 +219,9 @@ namespace Assets.Scripts.CL
 			{
                 if (option.StartsWith(ATTACHMENT_KEY))
                 {
-					// Splitting on ':' means an attachment value that itself contains ':' is cut
-					// at the first colon. For example, "ATTACHMENT:3:a:b" yields key 3 with value
-					// "a".
-					string[] separatedOption = option.Split(DELIMITER);
+					// Splitting on ':' into at most three parts keeps any ':' inside the attachment
+					// value. For example, "ATTACHMENT:3:a:b" yields key 3 with value "a:b".
+					string[] separatedOption = option.Split(new[] { DELIMITER }, 3);
 					// A later entry with the same key overwrites an earlier one. A non-numeric key
 					// makes Int32.Parse throw.
 					attachments[Int32.Parse(separatedOption[1])] = separatedOption[2];
