@@ -393,6 +393,7 @@ public class CanvasCL : MonoBehaviour, IAutoScrollable {
             }
         } catch (Exception e) {
             Debug.LogError($"LoadStudyWithContentCheck got exception: {e}");
+            LoadingProgress.isOn = false;
             UnhandledExceptionDisplayer.ShowExceptionToUser(e);
             throw;
         }
