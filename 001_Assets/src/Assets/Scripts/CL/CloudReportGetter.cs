@@ -179,9 +179,9 @@ namespace Assets.Scripts.CL
                 
                 if (hasMisMeas)
                 {
-                    // Passes the full measurement ID list, not only the missing ones, so every
-                    // listed measurement zip is requested.
-                    StartLoadingMissingMeasurements(reportResponseData.content.measurementIDs.ToList(), reportResponseData.student, reportResponseData.result.ID);
+                    // Passes only the missing measurement IDs, so measurements found locally
+                    // are not requested again.
+                    StartLoadingMissingMeasurements(measurementsListToDownload, reportResponseData.student, reportResponseData.result.ID);
                 }
             }
             else
@@ -421,6 +421,7 @@ namespace Assets.Scripts.CL
         private void GettingAudioFailed()
         {
             Debug.LogError("Failed to copy audio files from student's folder to yours");
+            SoundResourceLoader.Instance.CustomClipDownloaded -= OnCustomAudioDownloaded;
             LoadingProgress.instance.RedProgramMessageShow(FILE_COPY_ON_SERVER_FAILED);
             LoadingProgress.isOn = false;
         }
