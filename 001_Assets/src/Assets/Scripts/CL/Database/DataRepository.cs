@@ -82,7 +82,7 @@ namespace Assets.Scripts.CL.Database
 
         private void DisposeStorage()
         {
-            storage.Dispose();
+            storage?.Dispose();
         }
 
         public string GetDatabasesFolder()
@@ -297,11 +297,11 @@ namespace Assets.Scripts.CL.Database
             // rejected by the check above.
             loadValuesForSensorInfos.TryAdd(requestInfo, request);
 
-            (List<long> times, List<float> values, List<long> packetTimes) = await Task.Run(() => {
-                return storage.GetData(request);
-            });
-
             try {
+
+                (List<long> times, List<float> values, List<long> packetTimes) = await Task.Run(() => {
+                    return storage.GetData(request);
+                });
 
                 callback(times, values, packetTimes, requestInfo.MyBorderTimestamp, requestInfo.OptionalSecondBorder);
             }
@@ -335,11 +335,11 @@ namespace Assets.Scripts.CL.Database
 
             loadValuesForSensorInfos.TryAdd(requestInfo, request);
 
-            List<SensorTimedPacket> packet = await Task.Run(() => {
-                return storage.GetPackets(request);
-            });
-
             try {
+
+                List<SensorTimedPacket> packet = await Task.Run(() => {
+                    return storage.GetPackets(request);
+                });
 
                 callback(packet);
             }
