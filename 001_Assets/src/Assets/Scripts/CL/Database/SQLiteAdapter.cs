@@ -1067,7 +1067,7 @@ namespace Assets.Scripts.CL.Database
                 try
                 {
                     long parsedResult;
-                    long.TryParse(dbCmd.ExecuteScalar().ToString(), out parsedResult);
+                    long.TryParse(dbCmd.ExecuteScalar()?.ToString(), out parsedResult);
                     return parsedResult;
                 }
                 catch (SqliteException e)
@@ -1382,6 +1382,12 @@ namespace Assets.Scripts.CL.Database
 
                 //Read metadata
                 string measurement_id = reader.ReadLine().Split(CSV_SEPARATOR)[1];
+                if (string.IsNullOrEmpty(measurement_id) ||
+                    !measurement_id.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '$'))
+                {
+                    Debug.LogError($"Invalid measurement id in {filePath}");
+                    return;
+                }
                 string caption = reader.ReadLine().Split(CSV_SEPARATOR)[1];
                 string units = reader.ReadLine().Split(CSV_SEPARATOR)[1];
                 string sensorLabel = reader.ReadLine().Split(CSV_SEPARATOR)[1];
