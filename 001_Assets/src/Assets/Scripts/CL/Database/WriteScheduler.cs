@@ -41,14 +41,19 @@ namespace Assets.Scripts.CL.Database
 
             // The token stored in the request is the queue's current source, so a cancel issued
             // later by session or sensor removal reaches requests already waiting in the queue.
-            GetQueueStream(metadata.MeasurementIdentifier).Enqueue(new WriteRequestStream(metadata.MeasurementIdentifier, count, values, times, GetToken(metadata.MeasurementIdentifier, true), callback));
+            var streamQueue = GetQueueStream(metadata.MeasurementIdentifier);
 
             // Only the request that makes the queue non-empty starts a worker; later requests are
-            // picked up by the worker already looping. Enqueue and this check are not atomic, so
-            // two callers racing here can both see a count other than one.
-            if (GetQueueStream(metadata.MeasurementIdentifier).Count == 1)
+            // picked up by the worker already looping. The lock makes enqueue and this check
+            // atomic against other scheduling callers.
+            lock (streamQueue)
             {
-                StartNewWritingDataThreadStream(metadata.MeasurementIdentifier);
+                streamQueue.Enqueue(new WriteRequestStream(metadata.MeasurementIdentifier, count, values, times, GetToken(metadata.MeasurementIdentifier, true), callback));
+
+                if (streamQueue.Count == 1)
+                {
+                    StartNewWritingDataThreadStream(metadata.MeasurementIdentifier);
+                }
             }
         }
 
@@ -157,13 +162,23 @@ namespace Assets.Scripts.CL.Database
                     }
                     catch (OperationCanceledException)
                     {
-                        // On cancellation every pending request for this measurement is dropped
-                        // without its callback, and the worker exits.
+                        // On cancellation this request and every pending request with a cancelled
+                        // token are dropped without their callbacks; requests added after a
+                        // re-initialisation are kept and the worker goes on with them.
                         Debug.LogError($"Writing data to {measurementID} cancelled. Clearing queue.");
 
-                        GetQueueStream(measurementID).Clear();
+                        var queue = GetQueueStream(measurementID);
+                        queue.TryDequeue(out var cancelled);
+                        while (queue.TryPeek(out var pending) && pending.CancellationToken.IsCancellationRequested)
+                        {
+                            queue.TryDequeue(out cancelled);
+                        }
 
-                        return;
+                        continue;
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError($"Writing data to {measurementID} failed: {e}");
                     }
 
                     // A failed write is logged and still dequeued, so one bad request does not
