@@ -135,14 +135,12 @@ namespace Assets.Scripts.CL
 
         /// <summary>
         /// Deletes the whole DLC folder, including downloaded media, not just the JSON file; it
-        /// runs off the calling thread.
+        /// runs on the calling thread and recreates the empty folder afterwards.
         /// </summary>
         private void DeleteAppDataAsset()
         {
-            SafeTaskRunner.Run(() =>
-            {
-                Directory.Delete(pathToThisDLC, true);
-            });
+            Directory.Delete(pathToThisDLC, true);
+            Directory.CreateDirectory(pathToThisDLC);
         }
 
         /// <summary>
