@@ -27,7 +27,7 @@ namespace Assets.Scripts.CL
             // files get collected.
             var paths = CreatePaths(studentID);
             LoadingProgress.isOn = true;
-            await Task.Run(() =>
+            var reportTask = Task.Run(() =>
             {
                 // The grid is sized from the widget cell table: the row count is the outer list
                 // and the column count is the first row's length. An empty table would throw here.
@@ -42,6 +42,16 @@ namespace Assets.Scripts.CL
                     PackReportAndFilesToDir(paths.dirPath, paths.fullReportPath, paths.reportInDirPath, additionalFiles);
                 }
             });
+            try
+            {
+                await reportTask;
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                LoadingProgress.isOn = false;
+                return;
+            }
             LoadingProgress.isOn = false;
             ConnectionStatus.Instance.ShowGreenMessage("ok");
         }
