@@ -166,9 +166,9 @@ namespace Assets.Scripts.CL
 			Debug.Log($"OnThresholdSizeSubmit");
 			// Tries the current culture first, then the invariant culture, so both "0,5" and "0.5"
 			// are accepted whatever the system locale.
-			if (float.TryParse(newValue, out float value))
+			if (float.TryParse(newValue, NumberStyles.Float, CultureInfo.CurrentCulture, out float value))
 				SetThreshold(value);
-			else if (float.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float valueInv))
+			else if (float.TryParse(newValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float valueInv))
 				SetThreshold(valueInv);
 			else
 				SetThreshold(DEFAULT_THRESHOLD);
