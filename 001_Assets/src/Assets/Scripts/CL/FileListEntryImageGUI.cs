@@ -28,12 +28,14 @@ namespace Assets.Scripts.CL
             SetImage(data.fileID);
         }
         /// <summary>
-        /// async void, so exceptions are not seen by the caller, and a reused entry can receive a
-        /// sprite for an earlier id.
+        /// async void, so exceptions are not seen by the caller; a reused entry ignores a sprite
+        /// that arrives for an earlier id.
         /// </summary>
         private async void SetImage(string id)
         {
             var picture = await global::PictureRepository.Instance.TryGetCustomImageAndPutToCache(id, image);
+            if (data.fileID != id)
+                return;
             image.sprite = picture.sprite;
         }
 
