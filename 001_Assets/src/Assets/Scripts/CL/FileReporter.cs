@@ -22,6 +22,8 @@ namespace Assets.Scripts.CL
         public static async void CreateReport(long studentID)
         {
             LoadingProgress.isOn = true;
+            try
+            {
             UnityEngine.Debug.Log("Gathering data for archive report");
 
             var studyAndFiles = await CanvasCL.Instance.GetDataForReport();
@@ -84,6 +86,12 @@ namespace Assets.Scripts.CL
             LoadingProgress.isOn = false;
             ConnectionStatus.Instance.ShowGreenMessage("ok");
             UnityEngine.Debug.Log("Report is saved as archive " + archivePath);
+            }
+            catch (Exception e)
+            {
+                LoadingProgress.isOn = false;
+                UnityEngine.Debug.LogException(e);
+            }
         }
     }
 }
