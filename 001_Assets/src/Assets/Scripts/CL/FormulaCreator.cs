@@ -112,9 +112,14 @@ namespace Assets.Scripts.CL
         {
             if (cellsUsingInFormula.Contains(cell))
             {
-                // Removing a middle cell leaves later cells with the variable names they were
-                // given when added, which no longer match their list positions.
+                // Removing a middle cell renames the later cells so their variable names match
+                // their new list positions.
+                int removedIndex = cellsUsingInFormula.IndexOf(cell);
                 DecrementCountAndDeactivateAndRemoveCell(cell);
+                for (int i = removedIndex; i < cellsUsingInFormula.Count; i++)
+                {
+                    cellsUsingInFormula[i].ActivateGatheredStateAndSetVariableName(BuildCellTextForFormulaWithIndex(i));
+                }
             }
             else
             {
