@@ -26,7 +26,8 @@ namespace Assets.Scripts.CL.Functions
             string newFormula = OPERATION_SYMBOL_FOR_CALCULATING + "(" + tokenAfterOperator + ", " + CUBE_DEGREE + ")";
             // Removes from the caret through the end of the operand, so the symbol and any
             // whitespace before the operand are replaced together.
-            string formulaInStringFormat = formula.Remove(caretPosition, tokenAfterOperatorResult.Position + tokenAfterOperatorResult.Length - caretPosition).Insert(caretPosition, newFormula);
+            int removalEnd = tokenAfterOperatorResult.Position < 0 ? formula.Length : tokenAfterOperatorResult.Position + tokenAfterOperatorResult.Length;
+            string formulaInStringFormat = formula.Remove(caretPosition, removalEnd - caretPosition).Insert(caretPosition, newFormula);
             
             return (true, formulaInStringFormat);
         }
