@@ -334,7 +334,7 @@ namespace Assets.Scripts.CL
 
         public override async Task TryAddMeasurementFromProgress(string sessionID, string measurementID)
         {
-            if (GetSensorFunctionality().Started)
+            if (CurrentMode == Mode.Unset || GetSensorFunctionality().Started)
                 await AddMeasurementFromProgress(sessionID, measurementID);
             else
                 GetSensorFunctionality().AfterStart += async () => await AddMeasurementFromProgress(sessionID, measurementID);
