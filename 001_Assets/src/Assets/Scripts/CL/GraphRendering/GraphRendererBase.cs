@@ -147,16 +147,24 @@ namespace Assets.Scripts.CL.GraphRendering {
                 return true;
             }
 
-            // Assumes on-screen indexes are contiguous from the first one, so the visible values
-            // are one slice of valuesToShow. A padded index past the end of the data would make
-            // GetRange throw.
-            int firstIndex = indexesOnScreen[0];
-            var valuesOnScreen = valuesToShow.GetRange(firstIndex, indexesOnScreen.Count);
+            // Only on-screen indexes that fall inside the current data are read; padded or stale
+            // indexes are skipped.
+            var valuesOnScreen = indexesOnScreen.Where(i => i >= 0 && i < valuesToShow.Count)
+                .Select(i => valuesToShow[i]).ToList();
+            if (!valuesOnScreen.Any(v => v.HasValue))
+                return false;
             // Min and Max skip nulls, and at least one value is known to be present here.
             float min = valuesOnScreen.Min().Value;
             float max = valuesOnScreen.Max().Value;
 
             float totalRange = max - min;
+            // A constant signal keeps the current range while it fits; otherwise the current span
+            // gives the headroom.
+            if (totalRange <= 0f) {
+                if (min >= valueRange.x && max <= valueRange.y)
+                    return false;
+                totalRange = valueRange.y - valueRange.x;
+            }
 
             // The range is rebuilt when data leaves it or when either margin grows beyond half the
             // data span, so the plot zooms back in after a spike.
@@ -482,9 +490,9 @@ namespace Assets.Scripts.CL.GraphRendering {
             }
 
             int entryIndex = indexesOnScreen[timeIndex];
-            // indexesOnScreen can hold indexes beyond the data when MapValues padded the window
+            // indexesOnScreen can hold indexes outside the data when MapValues padded the window
             // with empty slots, so such a slot has no sample to report.
-            if (entryIndex >= timesToShow.Count) {
+            if (entryIndex < 0 || entryIndex >= timesToShow.Count) {
                 Debug.LogError(
                     "Partly mistaken logic in getting value from renderer by xRatio");
                 return (false, -1, -1);
@@ -533,9 +541,8 @@ namespace Assets.Scripts.CL.GraphRendering {
         public List<float?> GetValueRangeByIndexes(int startIndex, int endIndex) {
             List<float?> valuesInRange = new List<float?>();
             for (int i = startIndex; i <= endIndex; i++) {
-                // Indexes are inclusive at both ends and each value is taken with .Value, so a
-                // null value in range throws.
-                valuesInRange.Add(valuesToShow[i]!.Value);
+                // Indexes are inclusive at both ends and null values are kept as they are.
+                valuesInRange.Add(valuesToShow[i]);
             }
 
             return valuesInRange;
