@@ -710,7 +710,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 savedMeasurementData.SetBucketBorders(timesToShow[0], timesToShow.Last());
                 // A trim from the left shifts the indices. The offset grows by the trimmed count,
                 // so the view holds still.
-                savedMeasurementData.ChangeOffset(overflow);
+                savedMeasurementData.ChangeOffset(Math.Max(0, overflow));
             }
         }
         #endregion
