@@ -19,6 +19,7 @@ namespace Assets.Scripts.CL.GraphRendering
         private string measurementIdentifier;
         private bool isForReport;
         private bool initialized;
+        private string pairsLegendSessionID;
 
         private string SessionID { get; set; }
 
@@ -106,8 +107,8 @@ namespace Assets.Scripts.CL.GraphRendering
         protected void OnDestroy()
         {
             // Removes the legend entry under SessionID. In pairs mode the legend was added under
-            // the repository's current session ID, while SessionID stays unset.
-            rendererLegendUpdater.RemoveRendererLegend(SessionID);
+            // the repository's session ID captured at Init, while SessionID stays unset.
+            rendererLegendUpdater.RemoveRendererLegend(fromPairsModeEnabled ? pairsLegendSessionID : SessionID);
         }
 
         private void SetupValuesHolderAndMeasurement(string fullMeasurementIdentifier, string sessionID, bool isForReport, MeasurementInWindowInfo measurementInWindowInfo)
@@ -195,7 +196,8 @@ namespace Assets.Scripts.CL.GraphRendering
             InitBaseRenderer(pairsHolder.GetLabel(), pairsHolder.GetCaption());
             InitializeLine();
             GetInitialValuesFromSliceHolder();
-            legendUpdater.AddNewRendererLegend(ConnectedColor, DataRepository.Instance.CurrentSessionID, Label);
+            pairsLegendSessionID = DataRepository.Instance.CurrentSessionID;
+            legendUpdater.AddNewRendererLegend(ConnectedColor, pairsLegendSessionID, Label);
         }
 
         private void GetInitialValuesFromSliceHolder()
