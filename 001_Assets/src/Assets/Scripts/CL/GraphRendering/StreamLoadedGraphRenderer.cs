@@ -23,6 +23,7 @@ namespace Assets.Scripts.CL.GraphRendering
         /// </summary>
         private string SessionID { get; set; } //'cause empty sessionID is a valid value
         private string measurementIdentifier;
+        private string pairsLegendSessionID;
         
         public override ValueTypes Type => ValueTypes.Loaded;
         
@@ -106,9 +107,10 @@ namespace Assets.Scripts.CL.GraphRendering
             savedMeasurementData = new SavedMeasurementData(pairsHolder.Times[0], pairsHolder.Times[pairsHolder.Times.Count-1]);
             GetInitialValuesFromSliceHolder();
                 
-            // The legend uses the repository's current session ID, not SessionID, while OnDestroy
-            // removes by SessionID; both must stay in step.
-            legendUpdater.AddNewRendererLegend(ConnectedColor, DataRepository.Instance.CurrentSessionID, Label);
+            // The legend is keyed by the repository's current session ID, kept so SetConnectedColor
+            // and OnDestroy use the same key; SessionID stays unset.
+            pairsLegendSessionID = DataRepository.Instance.CurrentSessionID;
+            legendUpdater.AddNewRendererLegend(ConnectedColor, pairsLegendSessionID, Label);
         }
 
 
@@ -298,7 +300,7 @@ namespace Assets.Scripts.CL.GraphRendering
         public override void SetConnectedColor(Color color)
         {
             base.SetConnectedColor(color);
-            rendererLegendUpdater.UpdateColorOfRenderer(ConnectedColor, SessionID);
+            rendererLegendUpdater.UpdateColorOfRenderer(ConnectedColor, fromPairsModeEnabled ? pairsLegendSessionID : SessionID);
             ForceSetConnectedColor();
         }
         
@@ -434,7 +436,7 @@ namespace Assets.Scripts.CL.GraphRendering
 
         protected void OnDestroy()
         {
-            rendererLegendUpdater.RemoveRendererLegend(SessionID);
+            rendererLegendUpdater.RemoveRendererLegend(fromPairsModeEnabled ? pairsLegendSessionID : SessionID);
         }
 
         public override bool IsIgnoringValues => !fromPairsModeEnabled && valuesHolder.IsIgnoringValues;
