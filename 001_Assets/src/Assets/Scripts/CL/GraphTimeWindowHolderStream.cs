@@ -85,7 +85,7 @@ namespace Assets.Scripts.CL
 
             // The first 501 points fill the preset window; only after that does each new point
             // slide it by one.
-            if (pointsSinceStart > 501)
+            if (pointsSinceStart > 500)
             {
                 startingPoint++;
 
