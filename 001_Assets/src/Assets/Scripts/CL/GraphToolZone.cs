@@ -163,21 +163,20 @@ namespace Assets.Scripts.CL
 
                 // The offsets are relative to the zone's left edge and expressed in canvas units,
                 // with the display width kept at twice halfDisplayWidth.
-                currentDisplayRect.offsetMin = new Vector2((valueDisplayCenterX - CachedRectMinX - halfDisplayWidth) * resolutionCompensator, currentDisplayRect.offsetMin.y);
-                currentDisplayRect.offsetMax = new Vector2((valueDisplayCenterX - CachedRectMinX + halfDisplayWidth) * resolutionCompensator, currentDisplayRect.offsetMax.y);
+                currentDisplayRect.offsetMin = new Vector2((valueDisplayCenterX - CachedRectMinX) * resolutionCompensator - halfDisplayWidth, currentDisplayRect.offsetMin.y);
+                currentDisplayRect.offsetMax = new Vector2((valueDisplayCenterX - CachedRectMinX) * resolutionCompensator + halfDisplayWidth, currentDisplayRect.offsetMax.y);
             }
 
             public override void OnClampedToPoint(int pointIndex)
             {
                 base.OnClampedToPoint(pointIndex);
 
-                // Unlike OnPointerMove, the compensator is applied to the whole sum including
-                // CachedRectMinX, and again below, so the two paths only agree when the
-                // compensator is 1.
-                float valueDisplayCenterX = (CachedRectMinX + toolZoneRect.rect.width * precalculatedDiscretizedRatio) * resolutionCompensator;
+                // As in OnPointerMove, the snapped ratio is turned back into a screen X and the
+                // compensator is applied once when converting to canvas units.
+                float valueDisplayCenterX = CachedRectMinX + toolZoneRect.rect.width * precalculatedDiscretizedRatio / resolutionCompensator;
 
-                currentDisplayRect.offsetMin = new Vector2((valueDisplayCenterX - CachedRectMinX - halfDisplayWidth) * resolutionCompensator, currentDisplayRect.offsetMin.y);
-                currentDisplayRect.offsetMax = new Vector2((valueDisplayCenterX - CachedRectMinX + halfDisplayWidth) * resolutionCompensator, currentDisplayRect.offsetMax.y);
+                currentDisplayRect.offsetMin = new Vector2((valueDisplayCenterX - CachedRectMinX) * resolutionCompensator - halfDisplayWidth, currentDisplayRect.offsetMin.y);
+                currentDisplayRect.offsetMax = new Vector2((valueDisplayCenterX - CachedRectMinX) * resolutionCompensator + halfDisplayWidth, currentDisplayRect.offsetMax.y);
             }
         }
 
