@@ -7,6 +7,7 @@ namespace Assets.Scripts.CL
     public class HorizontalAxisValues : AxisValues {
 
         private List<(Vector2, Vector2)> anchors = new List<(Vector2, Vector2)>();
+        private bool anchorsFromPositions;
 
         /// <summary>
         /// A fully transparent color tag lets padding characters take up width without being seen,
@@ -29,9 +30,10 @@ namespace Assets.Scripts.CL
         }
 
         private void SetAnchors(int lineCount) {
-            // Anchors are only rebuilt when the line count changes, since they depend on nothing
-            // else.
-            if (anchors.Count != lineCount) {
+            // Anchors are only rebuilt when the line count changes or when they were last set from
+            // custom positions.
+            if (anchors.Count != lineCount || anchorsFromPositions) {
+                anchorsFromPositions = false;
                 anchors.Clear();
                 // Anchors are spread evenly from 1 down to 0; for 5 lines the step is 0.25, giving
                 // 1, 0.75, 0.5, 0.25, 0; each label spans half a step on either side. A line count
@@ -62,6 +64,7 @@ namespace Assets.Scripts.CL
 
         private void SetAnchorsFromPositions(List<float> positions) {
             anchors.Clear();
+            anchorsFromPositions = true;
             // Each label here is a fixed 0.1 wide, centred on its position, e.g. position 0.3
             // spans 0.25 to 0.35.
             float halfLabelWidth = 0.1f * 0.5f;
