@@ -71,8 +71,8 @@ namespace Assets.Scripts.CL
         
         
         /// <summary>
-        /// Each call subscribes to the controller events again; OnDisable removes them, so the
-        /// window must be disabled between calls or the handlers run more than once.
+        /// Each call subscribes to the controller events once, replacing any earlier subscription;
+        /// OnDisable removes them.
         /// </summary>
         public void GetNewSensor(List<SensorDataForWidget> attachedSensorDatas, Action<SensorDataForWidget> chosenSensorCallback)
         {
@@ -81,6 +81,8 @@ namespace Assets.Scripts.CL
             this.attachedSensorDatas = attachedSensorDatas; 
             
             // Subscribed while open so the list is rebuilt when sensors appear or change state.
+            SensorsController.Instance.OnSensorStateChanged -= OnSensorChangedState;
+            SensorsController.Instance.OnSensorPortSwitched -= OnSensorPortSwitched;
             SensorsController.Instance.OnSensorStateChanged += OnSensorChangedState;
             SensorsController.Instance.OnSensorPortSwitched += OnSensorPortSwitched;
             
