@@ -252,6 +252,7 @@ namespace Assets.Scripts.CL {
             
             await StudyMediaManager.Instance.UploadMeasurement(filePath, studentID, REPORTED_BUCKET, () => {
                 Debug.LogError("uploaded measurement successfully");
+                callback?.Invoke();
             });
             File.Delete(filePath);
         }
@@ -260,8 +261,8 @@ namespace Assets.Scripts.CL {
             var (originalPath, dbFullEntityName, isDraft) = DataRepository.Instance.CreateMeasurementFile(sessionID, measurementID);
             
             var measurementDirectory = Path.GetDirectoryName(originalPath);
-            // Archive path is folder, entity name, then the extension as its own path segment.
-            archivePath = measurementDirectory + "/" + dbFullEntityName + "/" + ZIP_EXTENSION;
+            // Archive path is folder, then entity name with the extension appended.
+            archivePath = measurementDirectory + "/" + dbFullEntityName + ZIP_EXTENSION;
 
             // Drafts keep their original file; finished measurements have it removed after
             // zipping.
@@ -269,8 +270,8 @@ namespace Assets.Scripts.CL {
         }
 
         private void CreateZippedMeasurementFile(string originalPath, bool deleteOriginal, out string archivePath) {
-            // Cuts at the first '.', so a dot in a folder name also truncates the path.
-            archivePath = originalPath.Split('.')[0] + ZIP_EXTENSION;
+            // Cuts the file name at its first '.'; dots in folder names are kept.
+            archivePath = Path.Combine(Path.GetDirectoryName(originalPath) ?? "", Path.GetFileName(originalPath).Split('.')[0] + ZIP_EXTENSION);
             CreateZippedMeasurementFile(originalPath, archivePath, deleteOriginal);
         }
 
