@@ -55,6 +55,7 @@ namespace Assets.Scripts.CL
             }
 
             this.restartCallback = restartCallback;
+            launchCallback = null;
             PrepareWindowToShow(sensorData);
         }
 
@@ -223,7 +224,7 @@ namespace Assets.Scripts.CL
                 afterSetParams: () =>
                 {
                     Close();
-                    Launch(sensorData.Item2.ID, preset, (SDKSensor) sensor, launchCallback, acChannelChosen1, acChannelChosen2);
+                    Launch(sensorData.Item2.ID, preset, (SDKSensor) sensor, GetLaunchCallback(), acChannelChosen1, acChannelChosen2);
                 });
         }
 
@@ -392,7 +393,12 @@ namespace Assets.Scripts.CL
             Close();
             var acChannelChosen1 = IsChannelChosenAC(0);
             var acChannelChosen2 = IsChannelChosenAC(1);
-            Launch(sensorData.Item2.ID, preset, sensor, launchCallback, acChannelChosen1, acChannelChosen2);
+            Launch(sensorData.Item2.ID, preset, sensor, GetLaunchCallback(), acChannelChosen1, acChannelChosen2);
+        }
+
+        private Action<int, OscillographSensorPreferenceOnPage> GetLaunchCallback()
+        {
+            return launchCallback ?? ((_, __) => restartCallback?.Invoke());
         }
 
         /// <summary>
