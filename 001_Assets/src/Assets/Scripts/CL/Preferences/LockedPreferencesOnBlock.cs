@@ -42,8 +42,8 @@ namespace Assets.Scripts.CL.Preferences
 		}
 
 		/// <summary>
-		/// Throws NullReferenceException when no preference exists for the code and channel. Only
-		/// the stored value changes; its dictionary key keeps the old channel.
+		/// Throws NullReferenceException when no preference exists for the code and channel. The
+		/// stored value and its dictionary key both move to the new channel.
 		/// </summary>
 		public void UpdateChannel(string code, int channel, int newChannel)
 		{
@@ -51,6 +51,8 @@ namespace Assets.Scripts.CL.Preferences
 			var preferenceGetting = TryGetPreference(currentKey);
 			var preference = preferenceGetting.Item2;
 			preference.Channel = newChannel;
+			PreferencesForSensors.Remove(currentKey);
+			PreferencesForSensors[CreatePreferenceKey(code, newChannel)] = preference;
 		}
 		
 		private SensorDataForPreferences CreatePreferenceKey(string code, int channel)
