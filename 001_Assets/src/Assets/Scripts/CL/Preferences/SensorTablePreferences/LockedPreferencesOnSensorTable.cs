@@ -54,8 +54,12 @@ namespace Assets.Scripts.CL.Preferences.SensorTablePreferences
 		{
 			var currentKey = CreatePreferenceKey(code, channel);
 			var preferenceGetting = TryGetPreference(currentKey);
+			if (!preferenceGetting.Item1)
+				return;
 			var preference = preferenceGetting.Item2;
+			PreferencesForSensors.Remove(currentKey);
 			preference.Channel = newChannel;
+			PreferencesForSensors[CreatePreferenceKey(code, newChannel)] = preference;
 		}
 
 		public void UpdateFrequency(int frequency)
