@@ -98,7 +98,7 @@ namespace Assets.Scripts.CL
                     // Packet mode is part of the match, so a processor made in the other mode is
                     // not found and this index is -1.
                     int channelIndex = sensorOutputProcessors.FindIndex(p => p.CompareByParams(sensor.ID, i, sensor.IsInPacketMode()));
-                    if (sensor.IsInPacketMode())
+                    if (channelIndex != -1 && sensor.IsInPacketMode())
                     {
                         sensor.TryGetPacketSize(out var packetSize1);
                         sensorOutputProcessors[channelIndex].UpdatePacketSize(packetSize1);
@@ -109,7 +109,7 @@ namespace Assets.Scripts.CL
             foreach (ChannelInfo virtualChannel in virtualChannels)
             {
                 int virtualChannelIndex = sensorOutputProcessors.FindIndex(p => p.CompareByParams(sensor.ID, virtualChannel.IdAsHardware, sensor.IsInPacketMode()));
-                if (sensor.IsInPacketMode())
+                if (virtualChannelIndex != -1 && sensor.IsInPacketMode())
                 {
                     sensor.TryGetPacketSize(out var packetSize1);
                     sensorOutputProcessors[virtualChannelIndex].UpdatePacketSize(packetSize1);
