@@ -78,8 +78,8 @@ namespace Assets.Scripts.CL
 
         /// <summary>
         /// Builds "LOCKED_SENSOR_KEY:code:label:count:ch1:ch2..." with one record per locked
-        /// sensor, e.g. "LOCKED_SENSOR_KEY:A:NO_LABEL:2:0:3". A label or code that contains ":"
-        /// would shift every later field.
+        /// sensor, e.g. "LOCKED_SENSOR_KEY:A:NO_LABEL:2:0:3". A ":" in a label is written as "_";
+        /// a code that contains ":" would shift every later field.
         /// </summary>
         public (bool, string) GetLockedSensorCodeForData()
         {
@@ -92,7 +92,7 @@ namespace Assets.Scripts.CL
                     var channelsString = sensor.Channels.Count.ToString();
                     foreach (var ch in sensor.Channels)
                         channelsString += $"{KEY_DELIMITER}{ch}";
-                    var label = string.IsNullOrEmpty(sensor.Label) ? NO_LABEL : sensor.Label;
+                    var label = string.IsNullOrEmpty(sensor.Label) ? NO_LABEL : sensor.Label.Replace(KEY_DELIMITER, "_");
                     result += $"{KEY_DELIMITER}{sensor.Code}{KEY_DELIMITER}{label}{KEY_DELIMITER}{channelsString}";
                 }
 
