@@ -175,17 +175,17 @@ namespace Assets.Scripts.CL
 
         static void ConfigureStreamMode(bool modeAlreadySet, ISensor sensor, bool isNeedOscilloscopeMode, Action modeAlreadySetAction)
         {
-            if(modeAlreadySet)
+            var freqIsAlreadySet = CheckIfFrequencyAlreadySet(DEFAULT_FREQ_FOR_STREAM_MODE, sensor);
+            if(modeAlreadySet && freqIsAlreadySet)
             {
                 Debug.Log("Parameters are already fine");
                 modeAlreadySetAction();
                 return;
             }
 
-            // Does not skip the mode here, since the early return above already covers
-            // modeAlreadySet being true.
+            // Skips the mode or the frequency when it already matches the sensor.
             var modeParam = TryGetParamForSoundMode(modeAlreadySet, isNeedOscilloscopeMode);
-            var freqParam = TryGetParamForFreq(true, DEFAULT_FREQ_FOR_STREAM_MODE);
+            var freqParam = TryGetParamForFreq(freqIsAlreadySet, DEFAULT_FREQ_FOR_STREAM_MODE);
 
             SetStreamParametersAndLaunch((SDKSensor)sensor, modeParam, freqParam, modeAlreadySetAction);
         }
