@@ -45,7 +45,7 @@ namespace Assets.Scripts.CL
         {
             return pageEndingsY != null && pageEndingsY.Count > 0;
         }
-        private int GetPageCount() { return pageEndingsY.Count; }
+        private int GetPageCount() { return blocksByPages != null && blocksByPages.ContainsKey(pageEndingsY.Count) ? pageEndingsY.Count + 1 : pageEndingsY.Count; }
 
         private void SetPage(int page) { Page = page; }
 
