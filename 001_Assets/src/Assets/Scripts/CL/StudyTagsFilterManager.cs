@@ -258,8 +258,7 @@ namespace Assets.Scripts.CL
         {
             searchTagsFilter.Reset();
             FillListAndTurnOnPopupWindowAndPinned(resetedFilter.GetTypeOfHolder());
-            // When the search leaves no match, Find returns null and SetClosedState is then called
-            // on null.
+            // When the search leaves no match, no tag is closed.
             FindInTagListAndDoAction(activeTag => activeTag.Id == resetedFilter.Id,
                 element => element.SetClosedState());
             resetedFilter.ResetChosenData();
@@ -351,14 +350,17 @@ namespace Assets.Scripts.CL
             });
         }
         /// <summary>
-        /// Only guards against an empty list; a list with no match still passes null to the action.
+        /// Runs the action only on a match; an empty list or a list with no match does nothing.
         /// </summary>
         private void FindInTagListAndDoAction(Predicate<StudyTagData> condition, Action<StudyTagData> success)
         {
             if (activeTagList.Count > 0)
             {
                 var foundTag = activeTagList.Find(condition);
-                success(foundTag);
+                if (foundTag != null)
+                {
+                    success(foundTag);
+                }
             }
         }
     }
