@@ -412,14 +412,14 @@ namespace Assets.Scripts.CL
 		{
 			foreach (string entry in data)
 			{
-				// Matched with Contains, not StartsWith, so a text entry holding either tag is
-				// read as one.
-				if (entry.Contains(LAST_ID_LINK_TAG))
+				// Matched with StartsWith on the tag and delimiter, so only tagged entries are
+				// read as links.
+				if (entry.StartsWith($"{LAST_ID_LINK_TAG}{TAG_DELIMITER}"))
 				{
 					// Takes only the part after the first ':'.
 					int.TryParse(entry.Split(TAG_DELIMITER)[1], out lastLinkID);
 				}
-				else if (entry.Contains(LINK_TAG))
+				else if (entry.StartsWith($"{LINK_TAG}{TAG_DELIMITER}"))
 				{
 					ParseLink(entry);
 				}
