@@ -73,6 +73,7 @@ namespace Assets.Scripts.CL
             if (times.Count == 0)
             {
                 Debug.LogError("Got no times for transformation");
+                awaitingHistoricalValues = false;
                 return;
             }
             var parentPoints = parentRenderer.GetPointsOnScreen(0);
@@ -82,6 +83,7 @@ namespace Assets.Scripts.CL
             if (times[^1] < maxTimeForParent)
             {
                 Debug.LogError("Can't sync current and previous values");
+                awaitingHistoricalValues = false;
                 return;
             }
 
@@ -235,9 +237,9 @@ namespace Assets.Scripts.CL
 
         private void CalculateNewerValues(ListSpan<long> parentTimes, ListSpan<float?> parentValues)
         {
-            if (parentTimes[0] < cachedTimes[0])
+            if (parentTimes[^1] < cachedTimes[^1])
             {
-                throw new Exception("CalculateNewerValues: parentTimes[0] < minTimeCalculated");
+                throw new Exception("CalculateNewerValues: parentTimes[^1] < cachedTimes[^1]");
             }
             // The newest cached time must still be visible so the new segment joins the existing
             // integral; otherwise this throws.
