@@ -94,9 +94,10 @@ namespace Assets.Scripts.CL.UI
             int deltaForMin = - DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
             int deltaForMax = - DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
 
-            // At index 0 no column lies to the left, so xMin stays put. Example: union 0..2,
-            // deleting column 0 gives 0..1.
-            if (index == 0) //при удалении самой x левой колонки или row min координата не изменится
+            // Delete leaves a union starting at the index in place; only Append at index 0 would
+            // move xMin below zero, so xMin stays put there. Example: union 0..2, deleting column 0
+            // gives 0..1.
+            if (index == 0 && addState == AddToTableStates.Append) //при удалении самой x левой колонки или row min координата не изменится
                 deltaForMin = 0;
 
             ChangeUnionsByColumn(index, deltaForMin, deltaForMax, addState);
@@ -107,9 +108,10 @@ namespace Assets.Scripts.CL.UI
             int deltaForMin = - DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
             int deltaForMax = -DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
 
-            // At index 0 no row lies above, so yMin stays put. Example: union 0..2, deleting row 0
+            // Delete leaves a union starting at the index in place; only Append at index 0 would
+            // move yMin below zero, so yMin stays put there. Example: union 0..2, deleting row 0
             // gives 0..1.
-            if (index == 0) //при удалении самой верхней строки col min координата не изменится
+            if (index == 0 && addState == AddToTableStates.Append) //при удалении самой верхней строки col min координата не изменится
                 deltaForMin = 0;
 
             ChangeUnionsByRow(index, deltaForMin, deltaForMax, addState);
