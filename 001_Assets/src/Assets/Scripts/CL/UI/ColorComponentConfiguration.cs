@@ -15,10 +15,15 @@ namespace Assets.Scripts.CL.UI
         {
             foreach (var holder in colorHolders)
             {
-                // This subscribes the delegate OnColorChose holds at Awake. Handlers added to
-                // OnColorChose later are not reached from the holders.
-                holder.OnColorHolderClick += OnColorChose;
+                // This subscribes a forwarding method, so handlers added to OnColorChose
+                // later are also reached from the holders.
+                holder.OnColorHolderClick += HandleColorHolderClick;
             }
+        }
+
+        private void HandleColorHolderClick(Color color)
+        {
+            OnColorChose(color);
         }
 
         public void SetStateToColorHolders(bool state)
@@ -31,7 +36,7 @@ namespace Assets.Scripts.CL.UI
             foreach (var holder in colorHolders)
             {
                 // Unsubscribes on destroy so the holders keep no reference to this component.
-                holder.OnColorHolderClick -= OnColorChose;
+                holder.OnColorHolderClick -= HandleColorHolderClick;
             }
         }
     }
