@@ -27,7 +27,8 @@ namespace Assets.Scripts.CL.UI
 
         public void DeleteCell()
         {
-            // Removes only the list entry, not the cell object; throws when the row is empty.
+            // Destroys the last cell object and removes its list entry; throws when the row is empty.
+            Destroy(cells[cells.Count - 1]);
             cells.RemoveAt(cells.Count - 1);
         }
     }
