@@ -23,15 +23,16 @@ namespace Assets.Scripts.CL.UI
 
         public void OnClickClose()
         {
-            // The tag is hidden before the callback runs, which affects how GetIndex counts below.
+            // The index is taken before the tag is hidden, so GetIndex still finds it among active siblings.
+            int index = GetIndex();
             gameObject.SetActive(false);
-            onClickCloseAction(GetIndex());
+            onClickCloseAction(index);
         }
 
         /// <summary>
-        /// Counts active siblings before this one, then subtracts one. Since this object is already
-        /// inactive, the equality check never matches and the whole loop counts all active
-        /// siblings. For example, two active siblings give 1.
+        /// Counts active siblings before this one, then subtracts one. This object is still
+        /// active when called, so the loop stops when it reaches it.
+        /// For example, two active siblings before it give 1.
         /// </summary>
         private int GetIndex()
         {
