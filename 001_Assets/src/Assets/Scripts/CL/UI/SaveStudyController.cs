@@ -382,11 +382,14 @@ namespace Assets.Scripts.CL.UI
             Study studyToSave = await CanvasCL.Instance.GetStudyToSave();
             studyToSave.SetLabel(activeStudyNameController.NameOfCurrentStudy);
             studyToSave.SetID(CanvasCL.Instance.CurrentStudyID);
-            // A DLC picked in the dropdown overrides the one already stored for the study. This
-            // needs the study to be in MainStudyRepository when nothing is picked.
+            // A DLC picked in the dropdown overrides the one already stored for the study. When
+            // nothing is picked and the study is not in MainStudyRepository, the DLC holding it
+            // is used.
             string dlc = chosenDLC.Item1
                 ? chosenDLC.Item2
-                : MainStudyRepository.Instance.StudyById(CanvasCL.Instance.CurrentStudyID).dlc;
+                : MainStudyRepository.Instance.ContainsStudy(CanvasCL.Instance.CurrentStudyID)
+                    ? MainStudyRepository.Instance.StudyById(CanvasCL.Instance.CurrentStudyID).dlc
+                    : ClDlcRepositoryContainer.Instance.TryFindStudy(CanvasCL.Instance.CurrentStudyID).Item2;
             MainStudyRepository.Instance.UpdatePaidStudy(studyToSave, dlc, successCallback);
         }
 
@@ -430,7 +433,8 @@ namespace Assets.Scripts.CL.UI
         {
             ClearChosenDLC();
             
-            if (!CanvasCL.Instance.IsStudyAvailable)
+            if (!CanvasCL.Instance.IsStudyAvailable
+                || !MainStudyRepository.Instance.ContainsStudy(CanvasCL.Instance.CurrentStudyID))
             {
                 personalText.text = "";
                 rejectReasonText.text = "";
