@@ -317,7 +317,9 @@ namespace Assets.Scripts.CL.UI
             // If no DLC was picked since opening, the study keeps the DLC already stored on the
             // server record.
             string newDlc = chosenDLC.Item1 ? chosenDLC.Item2 :
-                MainStudyRepository.Instance.StudyById(currentCanvas.CurrentStudyID).dlc;
+                MainStudyRepository.Instance.ContainsStudy(currentCanvas.CurrentStudyID)
+                    ? MainStudyRepository.Instance.StudyById(currentCanvas.CurrentStudyID).dlc
+                    : GetStudyDLC(currentCanvas.CurrentStudyID);
             MainStudyRepository.Instance.UpdatePaidStudy(study, newDlc);
             callback?.Invoke();
         }
@@ -362,6 +364,13 @@ namespace Assets.Scripts.CL.UI
                 personalText.text = "";
                 rejectReasonText.text = "";
                 currentDlcLabel.text = "";
+                return;
+            }
+            if (!MainStudyRepository.Instance.ContainsStudy(currentCanvas.CurrentStudyID))
+            {
+                personalText.text = "";
+                rejectReasonText.text = "";
+                currentDlcLabel.text = GetStudyDLC(currentCanvas.CurrentStudyID);
                 return;
             }
             StudyResponseData respData = MainStudyRepository.Instance.StudyById(currentCanvas.CurrentStudyID);
