@@ -11,6 +11,8 @@ namespace Assets.Scripts.CL.UI
         [SerializeField]
         private Toggle showInReportToggle;
 
+        private Block boundEntity;
+
         #region InitAndActivationMethods
 
         public void InitAndActivateView(Block entity)
@@ -32,14 +34,17 @@ namespace Assets.Scripts.CL.UI
         #endregion InitAndActivationMethods
 
         /// <summary>
-        /// Adds a listener on every call without removing earlier ones, so calling Init again for
-        /// another block leaves the old block subscribed. The listener is added before isOn is set,
-        /// so that assignment also calls SetShowInReportFlag.
+        /// Removes the listener of the previously bound block, so only the current block is
+        /// subscribed. The listener is added before isOn is set, so that assignment also calls
+        /// SetShowInReportFlag.
         /// </summary>
         public void Init(Block entity)
         {
+            if (boundEntity != null)
+                showInReportToggle.onValueChanged.RemoveListener(boundEntity.SetShowInReportFlag);
             showInReportToggle.onValueChanged.AddListener(entity.SetShowInReportFlag);
             showInReportToggle.isOn = entity.ShowInReport == ShowInReport.Show;
+            boundEntity = entity;
         }
     }
 }
