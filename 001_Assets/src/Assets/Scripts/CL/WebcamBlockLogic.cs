@@ -99,8 +99,19 @@ namespace Assets.Scripts.CL
             display.texture = webCamTexture;
         }
 
-        private void ConfigureAspectFitter(WebCamTexture texture)
+        private async void ConfigureAspectFitter(WebCamTexture texture)
         {
+            // The texture reports a 16x16 placeholder until the first frame arrives.
+            while (texture == webCamTexture && texture.width <= 16)
+            {
+                await Task.Yield();
+            }
+
+            if (texture != webCamTexture)
+            {
+                return;
+            }
+
             var ratio = (float) texture.width / texture.height;
             aspectRatioFitter.aspectRatio = ratio;
         }
