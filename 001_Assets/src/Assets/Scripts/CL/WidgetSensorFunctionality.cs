@@ -197,7 +197,7 @@ namespace Assets.Scripts.CL
         
         private bool IsChosenIsLive()
         {
-            return chosenSensorData.Item1 && chosenSensorData.Item2.Type == ValueTypes.Live;
+            return chosenSensorData.Item1 && chosenSensorData.Item2?.Type == ValueTypes.Live;
         }
 
         private void SendEvent(UserEventType.EventType eventType, string details)
@@ -300,20 +300,20 @@ namespace Assets.Scripts.CL
                     Interlocked.Decrement(ref componentsLeft);
                     if (componentsLeft < 1)
                     {
-                        allComponentsProcessed.SetResult(true);
+                        allComponentsProcessed.TrySetResult(true);
                     }
                 });
             }
 
             // After 10 seconds pending components count as failed; a callback arriving after that
-            // would call SetResult on a cancelled source and throw.
+            // is ignored.
             SafeTaskRunner.Run(async () =>
             {
                 await Task.Delay(STOP_MEASUREMENT_TIMEOUT);
                 
                 if(!allComponentsProcessed.Task.IsCompleted)
                 {
-                    allComponentsProcessed.SetCanceled();
+                    allComponentsProcessed.TrySetCanceled();
                 }
             });
             
