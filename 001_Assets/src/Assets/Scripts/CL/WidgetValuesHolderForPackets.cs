@@ -242,7 +242,7 @@ namespace Assets.Scripts.CL
                 packets.InsertRange(0, loadedPackets);
                 displayingPacketIndex += loadedPackets.Count;
 
-                packets.RemoveRange(MAX_PACKET_COUNT, packets.Count - MAX_PACKET_COUNT);
+                packets.RemoveRange(Math.Min(MAX_PACKET_COUNT, packets.Count), Math.Max(0, packets.Count - MAX_PACKET_COUNT));
             }
             else
             {
@@ -256,7 +256,7 @@ namespace Assets.Scripts.CL
                 //На случай, если данных оказалось меньше чем PACKETS_LEFT_FOR_LOADING - обрезаем нагло уже всё
                 packets.AddRange(loadedPackets);
                 // Trimming the front means the shown index must drop by the same count.
-                var numToRemove = packets.Count - MAX_PACKET_COUNT;
+                var numToRemove = Math.Max(0, packets.Count - MAX_PACKET_COUNT);
                 packets.RemoveRange(0, numToRemove);
                 displayingPacketIndex -= numToRemove;
             }
