@@ -19,6 +19,7 @@ namespace Assets.Scripts.CL
         private List<(long time, float val)> timesAndValuesBuffer;
         private ValueSaverStream saver;
         private List<(long time, float val)> bufferCopy;
+        private readonly object bufferCopyLock = new object();
 
         protected override int EntriesCountSaveThreshold => entriesBeforeSave;
         protected override ValueSaver Saver => saver;
@@ -142,12 +143,17 @@ namespace Assets.Scripts.CL
                 var loadInfo = new DataRepository.LoadValuesRequestInfo(false, beginTime, MeasurementMetadata.MeasurementIdentifier , false, endTime);
                 // The load runs async while live data keeps trimming the buffer, so the callback
                 // works on a snapshot.
-                bufferCopy = new List<(long time, float val)>(timesAndValuesBuffer);
+                var snapshot = new List<(long time, float val)>(timesAndValuesBuffer);
                 DataRepository.Instance.GetValuesForMeasurementWithConditionAsync(
                     DataRepository.Instance.CurrentSessionID, loadInfo,
                     (loadedTimes, loadedValues, _, _, _) =>
                     {
-                        var timesToReturn = OnMissingDataLoaded(loadedTimes, loadedValues, startTime, lastTimeNeeded, msForPoint, shouldLoadBeginningFromDisk, shouldLoadEndingFromDisk);
+                        List<(long time, float? val)> timesToReturn;
+                        lock (bufferCopyLock)
+                        {
+                            bufferCopy = snapshot;
+                            timesToReturn = OnMissingDataLoaded(loadedTimes, loadedValues, startTime, lastTimeNeeded, msForPoint, shouldLoadBeginningFromDisk, shouldLoadEndingFromDisk);
+                        }
                         callback(timesToReturn);
                     }, -1);
             }
