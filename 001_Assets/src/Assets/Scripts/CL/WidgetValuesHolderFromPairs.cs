@@ -32,8 +32,7 @@ namespace Assets.Scripts.CL
         }
 
         /// <summary>
-        /// Null on empty input or a time after the last entry. A time before the first entry gives
-        /// index -1 and throws.
+        /// Null on empty input, a time after the last entry, or a time before the first entry.
         /// </summary>
         public float? TryGetValueByTime(long timeToFind)
         {
@@ -48,6 +47,11 @@ namespace Assets.Scripts.CL
             }
 
             var ind = times.FindLastIndex(t => t <= timeToFind);
+            if (ind == -1)
+            {
+                return null;
+            }
+
             return values[ind];
         }
 
