@@ -168,7 +168,7 @@ public class BaseTaskBreaker : MonoBehaviour
 
     public static BaseTaskBreaker Create(string breakerType, AbstractMeasureTask owner) {
         BaseTaskBreaker newInstance =
-            (BaseTaskBreaker) Activator.CreateInstance(owner.GetType().Assembly.GetType(breakerType));
+            (BaseTaskBreaker) new GameObject(breakerType).AddComponent(owner.GetType().Assembly.GetType(breakerType));
         newInstance.currentTask = owner;
         return newInstance;
     }
