@@ -47,10 +47,15 @@ namespace Assets.Scripts.Naurasha
             else
                 return;
 
-            // A missing fact is only logged; it is still passed to Show and to the save calls
-            // below.
+            // A missing fact is logged and nothing is shown or saved; the introduction task is
+            // stopped and the magnet flag cleared as closing the fact would do.
             if (fact == null)
+            {
                 Debug.LogError($"SpecificFactShow: fact is null. Tag {tag}, DLC {dlc}, ID {id}");
+                TaskManager.taskManager.IntroductionMode.StopTask();
+                magnetFact = false;
+                return;
+            }
 
             // The callback stops the introduction task and clears the magnet flag once the fact
             // closes.
