@@ -532,6 +532,7 @@ namespace Assets.Scripts.Naurasha
             Boy.Instance.PauseTalking();
             BaseTaskBreaker.instance.Break();
             ShowPausePanel(false);
+            PlayerSettings.SetCurrentScene(MAIN);
             UnSubscribe();
             ChangeScene();
             // UnPause is attached to scene-load completion, so the next scene doesn't start
