@@ -127,9 +127,14 @@ namespace Assets.Scripts.Naurasha {
         /// Matches the downloaded name with its extension removed against each blocked task's
         /// speeches; every matching task gets one decrement.
         /// </summary>
-        private static void SpeechDownloaded(string speech, bool success, int downloadsInQueue) => AfterDownload(Enumerable.ToList(Enumerable.Where(BlockedTasks.Keys, task => Enumerable.Any(task.taskData.speeches, spch => spch.Equals(PictureRepository.RemoveExtension(speech))))));
+        private static void SpeechDownloaded(string speech, bool success, int downloadsInQueue) => AfterDownload(success ? Enumerable.ToList(Enumerable.Where(BlockedTasks.Keys, task => Enumerable.Any(task.taskData.speeches, spch => spch.Equals(PictureRepository.RemoveExtension(speech))))) : new List<CustomTaskData>());
 
         private static void AfterDownload(List<CustomTaskData> tasksToUnBlock) {
+            if (DownloadCounters == null && tasksToUnBlock.Count > 0) {
+                InitDownloadCounters();
+                SetCounters();
+            }
+
             foreach (var task in tasksToUnBlock) {
                 var mission = MissionBox.TaskLocationToMission(task.location);
                 (int toDownload, int downloaded) = DownloadCounters[mission];
