@@ -579,7 +579,7 @@ namespace Assets.Scripts.Naurasha
         public void PressLessonsMode()
         {
             //если мы включаем Lessons мод
-            if (lessonsModeToggle.ActiveToggles().First().isOn == true)
+            if (lessonsModeToggle.ActiveToggles().Any(t => t.isOn))
             {
                 Debug.LogWarning("LessonMode");
                 if (_currentLessonId == 0)
@@ -597,7 +597,7 @@ namespace Assets.Scripts.Naurasha
                 scrollRect.enabled = true;
             }
 
-            if (lessonsModeToggle.ActiveToggles().First().isOn == true)
+            if (lessonsModeToggle.ActiveToggles().Any(t => t.isOn))
             {
                 PlaySoundLessonNumber();
             }
