@@ -636,10 +636,11 @@ namespace Assets.Scripts.Naurasha {
             }
             else {
                 // Blocked tasks are skipped by stepping repeatedly with wrap-around. If every task
-                // in actualTasks is blocked this loop never ends.
+                // in actualTasks is blocked the loop stops after one full cycle.
+                int steps = 0;
                 do {
                     UpdatePosition();
-                } while(MissionLoadingHolder.BlockedTasks.Any(task => task.Key.taskData._id.Equals(actualTasks[actualPosition].ID)));
+                } while(++steps < actualTasks.Count && MissionLoadingHolder.BlockedTasks.Any(task => task.Key.taskData._id.Equals(actualTasks[actualPosition].ID)));
             }
 
             void UpdatePosition() {
