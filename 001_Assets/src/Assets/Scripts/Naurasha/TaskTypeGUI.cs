@@ -71,8 +71,8 @@ namespace Assets.Scripts.Naurasha
                 TaskEditor.Instance.ResetCustomTask();
                 TaskEditor.Instance.ClearInputField();
                 TaskEditor.Instance.device = this;
-                // Stores the inverse of the toggle, so a selected type is saved as false here.
-                Data.isChecked = !_toggle.isOn;
+                // Stores the toggle state, so a selected type is saved as true here.
+                Data.isChecked = _toggle.isOn;
                 TaskEditor.Instance.DescriptionData = Data;
                 TaskEditor.Instance.TaskTypeChoosen();
                 TaskEditor.Instance.SetUpStateObjInWindow3(true, Data.type);
