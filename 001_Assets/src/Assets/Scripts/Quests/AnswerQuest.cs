@@ -30,8 +30,7 @@ namespace Assets.Scripts.Quests
             {
                 if (QuestController.Instance.GetHighPriorityQuestContainer().Quest.Id == Id)
                 {
-                    FailTest(testData);
-                    questComplete = true;
+                    questComplete = FailTest(testData);
                     return;
                 }
                 questComplete = false;
