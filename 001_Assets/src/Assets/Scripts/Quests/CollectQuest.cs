@@ -60,8 +60,8 @@ namespace Assets.Scripts.Quests
 
             QuestGUI.Instance.SetCurrentQuestLabel(null);
             QuestController.Instance.StopWaitingTerminators(this);
-            // Uses condition 0 rather than the collect condition index.
-            SaveController.Instance.GetGameDataFromSave.RemoveThings(Data.conditions[0].item);            
+            // Uses the collect condition index.
+            SaveController.Instance.GetGameDataFromSave.RemoveThings(Data.conditions[mainCollectCondition].item);            
         }
 
         protected override void FailPriorityQuest()
