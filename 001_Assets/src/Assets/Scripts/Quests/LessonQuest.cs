@@ -80,7 +80,7 @@ namespace Assets.Scripts.Quests
                     return false;
                 }
             }
-            if (Data.openQuests.Count == 0 || string.IsNullOrEmpty(Data.openQuests[0])) 
+            if (Data.openQuests == null || Data.openQuests.Count == 0 || string.IsNullOrEmpty(Data.openQuests[0])) 
             {
                 return false;
             }
