@@ -19,7 +19,7 @@ namespace Assets.Scripts.Quests
         private void StartCheckingSensor()
         {
             Debug.LogError($"StartCheckingSensor()");
-            if (SensorsController.TypedInstance.IsCurrentSensorConnected())
+            if (SensorsController.TypedInstance.IsCurrentSensorConnected() && !PauseController.instance.isPaused)
             {
                 Debug.LogError($"Instantly Completed SensorConnectQuest");
                 CompletePriorityQuest(null);
