@@ -141,6 +141,7 @@ namespace Assets.Scripts.Quests
                 {
                     case TestConditionComplete.CompleteTest:
                     case TestConditionComplete.CompleteAnyRandomTest:
+                    case TestConditionComplete.CompleteTagRandomTest:
                         // Only ids chosen for this quest count, and only under the same condition
                         // kind they were stored with.
                         if (testsIdForCompleteQuest.ContainsKey(testData._id) && testsIdForCompleteQuest[testData._id] == testConditionComplete)
