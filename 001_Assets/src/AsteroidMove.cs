@@ -58,7 +58,7 @@ public class AsteroidMove : MonoBehaviour
 		{
 			Destroy(gameObject);
 		}
-		else if (transform.position.y - 50 < -top)
+		else if (transform.localPosition.y - 50 < -top)
 		{
 			Destroy(gameObject);
 		}
