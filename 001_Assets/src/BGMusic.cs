@@ -67,9 +67,12 @@ public class BGMusic : MonoBehaviour
 		
 		audioSource.clip = clip;
 		audioSource.Play();
-		// Without loop the timer is not reset, so Update plays again on every frame.
+		// Without loop the timer is pushed out of reach, so Update does not play again.
 		if (!loop)
+		{
+			_trackTime = float.PositiveInfinity;
 			return;
+		}
 
 		_currentTime = Time.realtimeSinceStartup;
 		_trackTime = audioSource.clip.length;
