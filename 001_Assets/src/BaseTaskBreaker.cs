@@ -115,7 +115,7 @@ public class BaseTaskBreaker : MonoBehaviour {
     /// </summary>
     public virtual void SpeedUp () {
         Boy.boy.StopSaying();
-        client.SetValue();
+        if (client != null) client.SetValue();
         if (measurementReaction != null) {
             measurementReaction (ExitType.UserSpeedUp);
             ShutDown();
@@ -191,7 +191,7 @@ public class BaseTaskBreaker : MonoBehaviour {
     /// </summary>
     public static BaseTaskBreaker Create(string breakerType, AbstractMeasureTask owner)
     {
-        var instance = (BaseTaskBreaker) Activator.CreateInstance(owner.GetType().Assembly.GetType(breakerType));
+        var instance = (BaseTaskBreaker) new GameObject(breakerType).AddComponent(owner.GetType().Assembly.GetType(breakerType));
         instance.client = owner;
         return instance;
     }
