@@ -242,10 +242,11 @@ public class BaseTest
             SayRight(_ => Succeed(selected));
             return true;
         }
+        var answers = new List<string>(selected);
         SayWrong();
         // Fail runs right after SayWrong, which has already cleared selected, so the reported
-        // answers list is empty.
-        Fail(selected);
+        // answers come from a copy taken beforehand.
+        Fail(answers);
         return false;
     }
 
