@@ -96,7 +96,7 @@ public class BorderEditGUI : DataBinded
     /// </summary>
     private bool ParseInput(InputField text, float def, out float value){
         try{
-            value = float.Parse(text.text, CultureInfo.InvariantCulture);
+            value = float.Parse(text.text, NumberStyles.Float, CultureInfo.InvariantCulture);
             return true;
         }catch(Exception){
             value = def;
