@@ -236,6 +236,7 @@ public class Boy : MonoBehaviour
     {
         if (voice == null || string.IsNullOrEmpty(text))
         {
+            animator.SetBool("IsTalk", false);
             StopSaying();
             return;
         }
