@@ -1,6 +1,7 @@
 using Assets.Scripts.CL;
 using Assets.Scripts.CL.GraphRendering;
 using System;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -136,6 +137,7 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
             if (secondChosenRenderer.isChosen && secondChosenRenderer.renderer == renderer)
             {
                 UnsetChosenRenderer(false);
+                toggleForSecondAxis.isOn = false;
             }
         }
 
@@ -147,8 +149,7 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
 
         /// <summary>
         /// Reads the range back from the renderer, not from the stored fields. With the toggle off
-        /// this needs a chosen first renderer, since chosenRenderer.renderer is used without a
-        /// check.
+        /// and no first renderer chosen, the fields are left as they are.
         /// </summary>
         private void DisplayRanges()
         {
@@ -156,6 +157,8 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
 
             if (!toggleForSecondAxis.isOn)
             {
+                if (!chosenRenderer.isChosen)
+                    return;
                 range = chosenRenderer.renderer.GetCurrentValueRangeOfRenderer();
             }
             else
@@ -183,11 +186,11 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
 
         private void OnMinValueUpdated(string minValue)
         {
-            // The point is turned into a comma before float.TryParse, which uses the current
-            // culture, so "2.5" and "2,5" both parse where the decimal separator is a comma. Text
+            // The comma is turned into a point before float.TryParse with the invariant culture,
+            // so "2.5" and "2,5" both parse in any culture. Text
             // that does not parse is dropped without any message.
-            minValue = minValue.Replace('.', ',');
-            if (float.TryParse(minValue, out float min))
+            minValue = minValue.Replace(',', '.');
+            if (float.TryParse(minValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float min))
             {
                 if (!toggleForSecondAxis.isOn)
                 {
@@ -212,8 +215,8 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
 
         private void OnMaxValueUpdated(string maxValue)
         {
-            maxValue = maxValue.Replace('.', ',');
-            if (float.TryParse(maxValue, out float max))
+            maxValue = maxValue.Replace(',', '.');
+            if (float.TryParse(maxValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float max))
             {
                 if (!toggleForSecondAxis.isOn)
                 {
@@ -271,8 +274,8 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
         }
 
         /// <summary>
-        /// Called when a renderer changes its own range. Only the axis now shown, and only when it
-        /// holds this renderer, gets its stored bounds and field text updated.
+        /// Called when a renderer changes its own range. Every axis holding this renderer gets its
+        /// stored bounds updated; only the axis now shown gets its field text updated.
         /// </summary>
         public void OnRangeDynamicallyUpdated(GraphRendererBase renderer)
         {
@@ -289,6 +292,11 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
                     minValueField.SetTextWithoutNotify(currentMin.ToString());
                     maxValueField.SetTextWithoutNotify(currentMax.ToString());
                 }
+                if (secondChosenRenderer.isChosen && secondChosenRenderer.renderer == renderer)
+                {
+                    currentMinForSecondAxis = min;
+                    currentMaxForSecondAxis = max;
+                }
             }
             else
             {
@@ -298,6 +306,11 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
                     currentMaxForSecondAxis = max;
                     minValueField.SetTextWithoutNotify(currentMinForSecondAxis.ToString());
                     maxValueField.SetTextWithoutNotify(currentMaxForSecondAxis.ToString());
+                }
+                if (chosenRenderer.isChosen && chosenRenderer.renderer == renderer)
+                {
+                    currentMin = min;
+                    currentMax = max;
                 }
             }
         }
