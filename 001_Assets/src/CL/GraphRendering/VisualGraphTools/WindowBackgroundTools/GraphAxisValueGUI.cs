@@ -15,6 +15,10 @@ namespace CL.GraphRendering.VisualGraphTools.WindowBackgroundTools
         [SerializeField]
         private CardToolTipHolder toolTipHolder;
 
+        private Vector2 baseOffsetMax;
+        private Vector2 baseOffsetMin;
+        private bool baseOffsetsStored;
+
         private void Start()
         {
             toolTipHolder.SetResizeTextStateToHandler(false);
@@ -40,11 +44,15 @@ namespace CL.GraphRendering.VisualGraphTools.WindowBackgroundTools
                 }
                 rect.anchorMax = data.AnchorValuesMax;
                 rect.anchorMin = data.AnchorValuesMin;
-                // Multiplies the existing offsets instead of assigning them, so each call scales
-                // the previous result again; a coefficient of (1, -1), for example, flips the
-                // vertical offset on every call.
-                rect.offsetMax *= data.OffsetCoeffs;
-                rect.offsetMin *= data.OffsetCoeffs;
+                // Scales the label's original offsets, so repeated calls give the same result.
+                if (!baseOffsetsStored)
+                {
+                    baseOffsetMax = rect.offsetMax;
+                    baseOffsetMin = rect.offsetMin;
+                    baseOffsetsStored = true;
+                }
+                rect.offsetMax = baseOffsetMax * data.OffsetCoeffs;
+                rect.offsetMin = baseOffsetMin * data.OffsetCoeffs;
                 toolTipHolder.SetCardNameToToolTip(data.Text);
                 
                 ShowModel(true);
