@@ -211,14 +211,15 @@ namespace CL.Preferences
         }
 
         /// <summary>
-        /// On failure the old dictionary stays; JSON "null" leaves a null dictionary.
+        /// On failure the old dictionary stays; JSON "null" or empty data leaves an empty dictionary.
         /// </summary>
         public bool TryLoadOscillographPreferencesData(string data)
         {
             try
             {
                 oscillographPreferencesByPages =
-                    JsonConvert.DeserializeObject<Dictionary<int, List<OscillographSensorPreferenceOnPage>>>(data);
+                    JsonConvert.DeserializeObject<Dictionary<int, List<OscillographSensorPreferenceOnPage>>>(data)
+                    ?? new Dictionary<int, List<OscillographSensorPreferenceOnPage>>();
                 return true;
             }
             catch (Exception)
