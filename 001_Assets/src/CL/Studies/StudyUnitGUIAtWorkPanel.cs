@@ -55,9 +55,9 @@ namespace CL.Studies
 
         void GetContentForModerator()
         {
-            // The loading indicator is only cleared on success, since no error handler is given.
+            // The loading indicator is cleared on success and on error.
             LoadingProgress.isOn = true;
-            TemporaryStudyRepository.Instance.GetStudyWithMedia(data.ID, edit: false, onError: null, (Study study) =>
+            TemporaryStudyRepository.Instance.GetStudyWithMedia(data.ID, edit: false, onError: delegate { LoadingProgress.isOn = false; }, (Study study) =>
             {
                 study.SetID(data.ID);
                 CanvasCL.Instance.LoadStudy(study, CanvasCL.Mode.Edit, moderator: true);
