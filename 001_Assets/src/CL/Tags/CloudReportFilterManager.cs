@@ -256,9 +256,9 @@ namespace CL.Tags
 				reportToStart = reportResponseData;
 				picturesInDownloadQueue = pictureListToDownload.Count;
 				audioInDownloadQueue = audioListToDownload.Count;
-				// This counts all measurement IDs, not just the missing ones, because the
-				// measurement step finishes in one callback that sets the counter to zero.
-				measurementsInDownloadQueue = reportResponseData.content.measurementIDs.Count;
+				// When any are missing, this counts all measurement IDs, not just the missing ones,
+				// because the measurement step finishes in one callback that sets the counter to zero.
+				measurementsInDownloadQueue = hasMissingMeasurementsRes.missing ? reportResponseData.content.measurementIDs.Count : 0;
 				if (hasMissingPictures)
 				{
 					StartLoadingMissingPictures(pictureListToDownload, reportResponseData.student);
