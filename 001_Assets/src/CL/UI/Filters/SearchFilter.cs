@@ -17,8 +17,7 @@ namespace CL.UI.Filters
         public event Action OnEnterPressedOnField = ()=> { };
 
         /// <summary>
-        /// Added on every enable but removed only on destroy, so each disable and enable cycle adds
-        /// another listener.
+        /// Added on every enable and removed on disable, so only one listener is active at a time.
         /// </summary>
         private void OnEnable()
         {
@@ -97,6 +96,7 @@ namespace CL.UI.Filters
         /// </summary>
         private void OnDisable()
         {
+            inputField.onEndEdit.RemoveListener(CheckIfEditingEndByEnter);
             Reset();
         }
 
