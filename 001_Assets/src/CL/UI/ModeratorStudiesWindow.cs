@@ -160,6 +160,18 @@ namespace CL.UI
                 openedFolderId = openedFolderData.Item2.Id;
             }
 
+            // A late callback of a folder that is no longer opened is dropped.
+            System.Action<List<StudyResponseData>> IfFolderStillOpened(System.Action<List<StudyResponseData>> callback)
+            {
+                return datas =>
+                {
+                    if (openedFolderData.Item2.Id == openedFolderId)
+                    {
+                        callback(datas);
+                    }
+                };
+            }
+
             List<StudiesTabEntryData> unitsDatas = new List<StudiesTabEntryData>();
             // Most moderator folders load through callbacks, so the view can still show the
             // previous folder's content until the callback fires.
@@ -170,31 +182,31 @@ namespace CL.UI
                     break;
                 case NEW_DLC_STUDIES_ID:
                     MainStudyRepository.Instance.GetInitialPaidStudies(START_OF_LIST_INDEX,
-                        OnGotNewModeratorStudiesCallback);
+                        IfFolderStillOpened(OnGotNewModeratorStudiesCallback));
                     break;
                 case UPDATED_DLC_STUDIES_PERSONAL_ID:
                     MainStudyRepository.Instance.GetUpdatedPaidStudies(START_OF_LIST_INDEX, true,
-                        OnGotModeratorPersonalStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPersonalStudiesCallback));
                     break;
                 case UPDATED_DLC_STUDIES_PUBLISHED_ID:
                     MainStudyRepository.Instance.GetUpdatedPaidStudies(START_OF_LIST_INDEX, false,
-                        OnGotModeratorPublishedStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPublishedStudiesCallback));
                     break;
                 case ALL_DLC_STUDIES_PERSONAL_ID:
                     MainStudyRepository.Instance.GetAllPaidStudies(START_OF_LIST_INDEX, true,
-                        OnGotModeratorPersonalStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPersonalStudiesCallback));
                     break;
                 case ALL_DLC_STUDIES_PUBLISHED_ID:
                     MainStudyRepository.Instance.GetAllPaidStudies(START_OF_LIST_INDEX, false,
-                        OnGotModeratorPublishedStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPublishedStudiesCallback));
                     break;
                 case REVIEWED_DLC_STUDIES_PERSONAL_ID:
                     MainStudyRepository.Instance.GetReviewedPaidStudies(START_OF_LIST_INDEX, true,
-                        OnGotModeratorPersonalStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPersonalStudiesCallback));
                     break;
                 case REVIEWED_DLC_STUDIES_PUBLISHED_ID:
                     MainStudyRepository.Instance.GetReviewedPaidStudies(START_OF_LIST_INDEX, false,
-                        OnGotModeratorPublishedStudiesCallback);
+                        IfFolderStillOpened(OnGotModeratorPublishedStudiesCallback));
                     break;
                 // Empty id means no folder is opened yet, so nothing loads and the search stays
                 // disabled.
