@@ -6,15 +6,14 @@ namespace CL.UI.Resizers
     {
         public override void TryUpdatePositions(Vector2 pointerPosition)
         {
-            // Outside the band the pointer's y is clamped; a bottom handle clamps to yMax, the
-            // edge that keeps the minimum height.
+            // Outside the band the pointer's y is clamped to the nearest edge of the band.
             if (verticalAllowedRect.Contains(pointerPosition))
             {
                 UpdatePositions(pointerPosition, false, true);
             }
             else
             {
-                UpdatePositions(new Vector2(pointerPosition.x, bottomSide ? verticalAllowedRect.yMax : verticalAllowedRect.yMin), false, true);
+                UpdatePositions(new Vector2(pointerPosition.x, Mathf.Clamp(pointerPosition.y, verticalAllowedRect.yMin, verticalAllowedRect.yMax)), false, true);
             }
         }
     }
