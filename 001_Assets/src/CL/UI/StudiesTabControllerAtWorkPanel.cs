@@ -75,6 +75,7 @@ namespace CL.UI
         protected override List<StudiesTabEntryData> BuildUnitsOfGroupList()
         {
             List<StudiesTabEntryData> unitsOfGroupData = new List<StudiesTabEntryData>();
+            string requestedGroupId = groupIdOfOpenedGroup;
 
             // Own studies and free-content groups return data synchronously; moderator groups
             // return an empty list now and fill the view later from their callback.
@@ -83,31 +84,31 @@ namespace CL.UI
                 unitsOfGroupData = GetMyStudies();
             }
             else if (groupIdOfOpenedGroup == NEW_DLC_STUDIES_ID) {
-                MainStudyRepository.Instance.GetInitialPaidStudies(0, OnGotNewModeratorStudiesCallback);
+                MainStudyRepository.Instance.GetInitialPaidStudies(0, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotNewModeratorStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == UPDATED_DLC_STUDIES_PERSONAL_ID)
             {
-                MainStudyRepository.Instance.GetUpdatedPaidStudies(0, true, OnGotModeratorPersonalStudiesCallback);
+                MainStudyRepository.Instance.GetUpdatedPaidStudies(0, true, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPersonalStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == UPDATED_DLC_STUDIES_PUBLISHED_ID)
             {
-                MainStudyRepository.Instance.GetUpdatedPaidStudies(0, false, OnGotModeratorPublishedStudiesCallback);
+                MainStudyRepository.Instance.GetUpdatedPaidStudies(0, false, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPublishedStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == ALL_DLC_STUDIES_PERSONAL_ID)
             {
-                MainStudyRepository.Instance.GetAllPaidStudies(0, true, OnGotModeratorPersonalStudiesCallback);
+                MainStudyRepository.Instance.GetAllPaidStudies(0, true, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPersonalStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == ALL_DLC_STUDIES_PUBLISHED_ID)
             {
-                MainStudyRepository.Instance.GetAllPaidStudies(0, false, OnGotModeratorPublishedStudiesCallback);
+                MainStudyRepository.Instance.GetAllPaidStudies(0, false, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPublishedStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == REVIEWED_DLC_STUDIES_PERSONAL_ID)
             {
-                MainStudyRepository.Instance.GetReviewedPaidStudies(0, true, OnGotModeratorPersonalStudiesCallback);
+                MainStudyRepository.Instance.GetReviewedPaidStudies(0, true, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPersonalStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup == REVIEWED_DLC_STUDIES_PUBLISHED_ID)
             {
-                MainStudyRepository.Instance.GetReviewedPaidStudies(0, false, OnGotModeratorPublishedStudiesCallback);
+                MainStudyRepository.Instance.GetReviewedPaidStudies(0, false, list => { if (groupIdOfOpenedGroup == requestedGroupId) OnGotModeratorPublishedStudiesCallback(list); });
             }
             else if (groupIdOfOpenedGroup != "")
             {
