@@ -113,6 +113,7 @@ public class CardGUI : BaseCardGUI
     /// </summary>
     protected void BaseShow(FactCard factCard, Sprite shadowDeck, bool afterForgot = false)
     {
+        CancelTokenizeTasks();
         if (factCard == null)
         {
             _factCard = null;
@@ -249,8 +250,8 @@ public class CardGUI : BaseCardGUI
     /// </summary>
     protected virtual async void EarnedStateFact(int num)
     {
-        // Overwrites the previous source without cancelling it, so only the latest sequence can be
-        // stopped by OnDestroy.
+        // Replaces the previous source, which BaseShow has already cancelled, so only the latest
+        // sequence can be stopped by OnDestroy.
         cancellationTokenSource = new CancellationTokenSource();
         ClosedStateFact(num);
         if (await UniTaskExtension.DelayOrCancelling(1000, cancellationTokenSource))
