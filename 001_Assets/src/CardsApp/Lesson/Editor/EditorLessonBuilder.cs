@@ -195,9 +195,9 @@ namespace CardsApp.Lesson.Editor
             // MinSize grows to at least the number of required elements: 2 facts, 1 test and
             // elements of counts 2 and 3 give 8.
             data.MinSize = countGeneratedElements > data.MinSize ? countGeneratedElements : data.MinSize;
-            // The size is clamped into the range; if MinSize has risen above MaxSize, Mathf.Clamp
-            // returns MinSize.
-            data.Size = Mathf.Clamp(data.Size, data.MinSize, data.MaxSize);
+            // The size is clamped into the range; if MinSize has risen above MaxSize, Mathf.Max
+            // keeps MinSize.
+            data.Size = Mathf.Max(Mathf.Clamp(data.Size, data.MinSize, data.MaxSize), data.MinSize);
 
             data.TestTypesRequired = new List<TestData.TestTypes>(data.TestTypesRequired.Distinct());
 
