@@ -162,6 +162,7 @@ namespace CardsApp.Lesson.Editor
             if (factCard == null)
             {
                 DebugExtension.LogWithAllocation($"GeneratorLesson cant find fact: {id}. Skip.");
+                isGenerationElement = false;
                 return;
             }
             SerializablePicturesData serializableData = CreateDefaultFact(factCard);
@@ -237,6 +238,7 @@ namespace CardsApp.Lesson.Editor
             if (test == null)
             {
                 DebugExtension.LogWithAllocation($"GeneratorLesson cant find test: {id}. Skip.");
+                isGenerationElement = false;
                 return;
             }
             SerializablePicturesData serializableData = CreateDefaultTest(test);
@@ -328,6 +330,7 @@ namespace CardsApp.Lesson.Editor
         {
             if (currentElementIndex >= data.Size)
             {
+                isGenerationElement = false;
                 return;
             }
 
