@@ -110,8 +110,9 @@ public class CardsAppLessonsContainer
         {
             var lesson = Lessons[oldLessonId];
             Lessons.Remove(oldLessonId);
-            // The new id is set on the content before re-adding, so AddOrUpdateLesson files the
-            // lesson under the new key.
+            // The new id is set on the lesson and its content before re-adding, so AddOrUpdateLesson
+            // files the lesson under the new key.
+            lesson.id = newLessonId;
             lesson.content.SetId(newLessonId);
             AddOrUpdateLesson(lesson);
             return;
