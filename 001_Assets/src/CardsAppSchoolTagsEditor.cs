@@ -210,7 +210,7 @@ public class CardsAppSchoolTagsEditor : MonoBehaviour
         customTagsViewInSearch[viewIndex].Predicate =
         (TagGUI.TagGUIData tagGuiData) =>
         string.IsNullOrEmpty(selectedField) ? (tagGuiData != null && !nonSelectedFields.ContainsIgnoreCase(tagGuiData.Tag)) :
-            (tagGuiData.Tag.ContainsIgnoreCase(selectedField) && 
+            (tagGuiData != null && tagGuiData.Tag.ContainsIgnoreCase(selectedField) && 
             !tagGuiData.Tag.Equals(selectedField, StringComparison.OrdinalIgnoreCase) &&
             !nonSelectedFields.ContainsIgnoreCase(tagGuiData.Tag));
     }
