@@ -107,7 +107,14 @@ public class CardsAppSchoolTestController : TestController
     {
         if (CardsAppSchoolTestView.Instance.TestsIsShowed)
         {
-            TestByAvailableTests();
+            if (string.IsNullOrEmpty(ThemeViewSchoolController.Instance.CurrentTheme))
+            {
+                TestByAvailableTests();
+            }
+            else
+            {
+                TestByAvailableTestsByTag(ThemeViewSchoolController.Instance.CurrentTheme);
+            }
         }
     }
 
