@@ -77,9 +77,9 @@ public class CardsAppSchoolTestGUI : TestGUI, IQuickAddToLesson
 
     protected void SetMarkerTooltip()
     {
-        if (toolTipMarker != null)
+        if (toolTipMarker != null && TestData.Tags.Count > 0)
         {
-            // Assumes the test has at least one tag and that the tag has an entry in DeckSounds.
+            // Skipped for a test without tags; assumes the first tag has an entry in DeckSounds.
             toolTipMarker.SetCardNameToToolTip($"{LanguageControl.languagecontrol.GetbyIndex(TEST_FROM)} «{LanguageControl.languagecontrol.GetbyIndex(TagRepository.Instance.DeckSounds[TestData.Tags[0]])}»");
         }
 
