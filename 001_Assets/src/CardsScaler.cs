@@ -21,10 +21,12 @@ public class CardsScaler : MonoBehaviour
     private const float BORDER_OFFSET = 10;
 
     private GridLayoutGroup contentGrid;
+    private int baseLeftPadding;
 
     private void Awake()
     {
         contentGrid = content.GetComponent<GridLayoutGroup>();
+        baseLeftPadding = contentGrid.padding.left;
         prefabCardSize = prefabCard.GetWindowSize();
         gridCellWidth = contentGrid.cellSize.x;
         gridCellHeight = contentGrid.cellSize.y;
@@ -60,8 +62,8 @@ public class CardsScaler : MonoBehaviour
 
         contentGrid.spacing = new Vector2(cellWidth, cellHeight);
         contentGrid.padding.top = Mathf.RoundToInt((currCardSize - gridCellHeight) / 2 + BORDER_OFFSET * Coefficient);
-        // Adds to the current left padding, so every call moves the grid further right.
-        contentGrid.padding.left = Mathf.RoundToInt(contentGrid.padding.left + leftOffset);
+        // Adds to the original left padding, so repeated calls give the same result.
+        contentGrid.padding.left = Mathf.RoundToInt(baseLeftPadding + leftOffset);
     }
 
 }
