@@ -34,12 +34,12 @@ public class CardsViewController : CardsViewFabric<CardGUI>
     private Action hideCards;
 
     /// <summary>
-    /// With a non-empty tag it returns the cached index. With an empty tag it searches for a deck
-    /// whose theme is empty, caches that index, and returns 0.
+    /// With an empty tag it returns the cached index. With a non-empty tag it searches for a deck
+    /// with that theme, caches that index, and returns it.
     /// </summary>
     public int LastDeckNum(string tag = "")
     {
-        if (!string.IsNullOrEmpty(tag))
+        if (string.IsNullOrEmpty(tag))
         {
             return lastDeckNum;
         }
@@ -47,7 +47,7 @@ public class CardsViewController : CardsViewFabric<CardGUI>
         {
             lastDeckNum = deckViewDownCast.deckSelectorsList.FindIndex((deck => deck.Theme == tag));
             
-            return 0;
+            return lastDeckNum;
         }
     }
 
