@@ -20,8 +20,9 @@ public abstract class CardsViewFabric<T> : CardsViewBase where T : CardGUI
     public override void InstallGoldFrameForCurrentTag()
     {
         CardsInView.ForEach(card =>
-            card.ChangeFrame(card._factCard.quantity)
-        );
+        {
+            if (card._factCard != null) card.ChangeFrame(card._factCard.quantity);
+        });
     }
 
     public override void SetSpeedAnimationsCards(bool showAnimations)
