@@ -34,9 +34,9 @@ public class CheckModeTask : Task {
             return;
         }
         currentAction = sayCallbacks[0];
-        // Alternates between the short prompt (info 0) and the long one (info 3) on each retry,
-        // which assumes more infos than resourceCount declares.
-        if (sayLong) {
+        // Alternates between the short prompt (info 0) and the long one (info 3) on each retry;
+        // resourceCount only guarantees info 0, so without a fourth info the short one is said.
+        if (sayLong && _infos.Count > 3) {
             Boy.boy.Say (_infos[3], currentAction);
             sayLong = false;
         } else {
