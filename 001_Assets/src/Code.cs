@@ -569,7 +569,7 @@ public class Code : Window
         Method.Data DataMethod = (Method.Data)data;
 
         int n = lines.IndexOf(DataMethod.GetMethod);
-        if (n != 0)
+        if (n != -1)
         {
             lines[n].RunTimer = null;
         }
