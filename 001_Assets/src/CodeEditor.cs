@@ -183,7 +183,7 @@ public class CodeEditor : Window
     void AutoSelectClass()
     {
         // A negative position means the previously selected class is not in the current list.
-        if (_selectedPosition < 0) return;
+        if (_selectedPosition < 0 || _selectedPosition >= _classes.Count) return;
         if (!_classes[_selectedPosition].IsAvailable) return;
 
         SelectedClass = _classes[_selectedPosition].GetExistingData();
