@@ -92,7 +92,7 @@ public class CodeLineGUI : DataBinded, IBreakable
     public virtual void ErrorSelect()
     {
         backGround.sprite = errorHighlightedSprite;
-        (this as EmptyMethodGUI).SetSelection();
+        (this as EmptyMethodGUI)?.SetSelection();
     }
 
     protected IEnumerator OnRun(State state, Action then = null)
