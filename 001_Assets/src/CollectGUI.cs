@@ -49,7 +49,7 @@ public class CollectGUI : MonoBehaviour
         // the current priority quest's type. PriorityCollectData may return null.
         if (!collectData.GetPriorityData().questPriority &&
             collectGuiType != CollectGuiType.AnyItems &&
-            CollectGUIController.Instance.PriorityCollectData().collectGuiType != collectGuiType) return;
+            CollectGUIController.Instance.PriorityCollectData()?.collectGuiType != collectGuiType) return;
 
         remainQuantity = collectData.remainQuantity;
 
