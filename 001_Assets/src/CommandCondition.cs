@@ -55,7 +55,9 @@ public class CommandCondition : CommandSendMethod, IValueHolder
                 // locale.
                 var answer = Convert.ToSingle(log, CultureInfo.InvariantCulture);
                 ((SerialArduinoDevice) _class).RemoveResponseListener();
-                valueCallback(answer);
+                var callback = valueCallback;
+                valueCallback = null;
+                callback(answer);
             }else
                 base.OnGetLog(log);
         } catch (Exception e) {
