@@ -549,13 +549,13 @@ public class ContentController : MonoBehaviour, IExtractFirstFrame
         // Below the 30 card price no drain animation runs.
         if (energyBar.value >= 30)
         {
+            var target = energyBar.value - 30;
             lateUpdateAction = () =>
             {
                     energyBar.value -= PAY_CARD_ENERGY_COEFF * Time.deltaTime;
                     // Stops once the bar has dropped by 30 units; no final snap is done, so the
                     // bar can end slightly below the target.
-                    if (SaveController.Instance.Energy > 30 ? 30 >= energyBar.value
-                        : SaveController.Instance.Energy - 30 >= energyBar.value)
+                    if (target >= energyBar.value)
                     {
                         lateUpdateAction = null;
                     }
