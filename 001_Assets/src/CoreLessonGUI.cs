@@ -93,10 +93,14 @@ public class CoreLessonGUI : DataBinded,IExtractFirstFrame
         
         ProcessExtractFirstFrame = true;
         
-        // An inactive object skips the preview, and ProcessExtractFirstFrame then stays true.
+        // An inactive object skips the preview and clears ProcessExtractFirstFrame.
         if (gameObject.activeInHierarchy)
         {
             VideoPlayerUtility.CreateVideoPreview(videoPlayer , path , SetLessonSprite);
+        }
+        else
+        {
+            ProcessExtractFirstFrame = false;
         }
     }
 
