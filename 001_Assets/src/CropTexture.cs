@@ -162,8 +162,8 @@ public class CropTexture : MonoBehaviour
 		{
 			// Moving the selection only rewrites the centre fields. Because field listeners are
 			// active, this feeds back through ValueChangedCenterX/Y, which clamp the position.
-			SetCenterX((int)this.includedRT.anchoredPosition.x);
-			SetCenterY((int)this.includedRT.anchoredPosition.y);
+			SetCenterX((int)this.includedDragRT.anchoredPosition.x);
+			SetCenterY((int)this.includedDragRT.anchoredPosition.y);
 		});
 	}
 
@@ -248,8 +248,8 @@ public class CropTexture : MonoBehaviour
 		}
 		
 		this.halfMainWidth = this.mainImageRT.rect.width * 0.5f;
-		// Both halves are taken from the width.
-		this.halfMainHeight = this.mainImageRT.rect.width * 0.5f;
+		// Each half is taken from its own side.
+		this.halfMainHeight = this.mainImageRT.rect.height * 0.5f;
 
 		int halfNewSize = (int) (newSize * 0.5f);
 		// Every handle is limited to the shorter displayed side, so the square can never exceed
@@ -365,6 +365,7 @@ public class CropTexture : MonoBehaviour
 		Texture2D rotatedTexture = originalTexture.RotateTexture(clockwise);
 		image.sprite = Sprite.Create(rotatedTexture, new Rect(0, 0, rotatedTexture.width, rotatedTexture.height),new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect);
 		notIncluded.sprite = image.sprite;
+		RebuildImagesArea();
 	}
 
 	#region Field and val
@@ -425,7 +426,7 @@ public class CropTexture : MonoBehaviour
 		if (string.IsNullOrEmpty(this.centerX.text) || this.centerX.text == MINUS)
 			return;
 
-		float centerValue = Convert.ToSingle(this.centerX.text);
+		float centerValue = Convert.ToSingle(this.centerX.text, CultureInfo.InvariantCulture);
 		float halfWidthSideSize = this.includedRT.rect.width * 0.5f;
 		float limitRight = this.mainImageRT.rect.width - halfWidthSideSize;
 		
@@ -446,7 +447,7 @@ public class CropTexture : MonoBehaviour
 		if (string.IsNullOrEmpty(this.centerY.text) || this.centerY.text == MINUS)
 			return;
 
-		float centerValue = Convert.ToSingle(this.centerY.text);
+		float centerValue = Convert.ToSingle(this.centerY.text, CultureInfo.InvariantCulture);
 		float halfWidthSideSize = this.includedRT.rect.width * 0.5f;
 		float limitUp = this.mainImageRT.rect.height - halfWidthSideSize;
 		
