@@ -36,9 +36,10 @@ public class PdfReader : DocumentReader
             throw new System.ArgumentOutOfRangeException("pdf page is out of range");
         
         var size = document.PageSizes[page];
-        var image = document.Render(page, DPI, DPI, false);
-
-        return (ImageToTexture(image), new Vector2(size.Width, size.Height));
+        using (var image = document.Render(page, DPI, DPI, false))
+        {
+            return (ImageToTexture(image), new Vector2(size.Width, size.Height));
+        }
     }
 
     public override void Dispose()
@@ -53,17 +54,19 @@ public class PdfReader : DocumentReader
     /// </summary>
     private Texture2D ImageToTexture(System.Drawing.Image image)
     {
-        var bitmap = new System.Drawing.Bitmap(image);
-        var texture = new Texture2D(bitmap.Width, bitmap.Height);
-        
-        for (int y = 0; y < bitmap.Height; y++)
-        for (int x = 0; x < bitmap.Width; x++)
+        using (var bitmap = new System.Drawing.Bitmap(image))
         {
-            var color = bitmap.GetPixel(x, y);
-            texture.SetPixel(x, y, new Color32(color.R, color.G, color.B, color.A));
+            var texture = new Texture2D(bitmap.Width, bitmap.Height);
+            
+            for (int y = 0; y < bitmap.Height; y++)
+            for (int x = 0; x < bitmap.Width; x++)
+            {
+                var color = bitmap.GetPixel(x, y);
+                texture.SetPixel(x, y, new Color32(color.R, color.G, color.B, color.A));
+            }
+            
+            texture.Apply();
+            return texture;
         }
-        
-        texture.Apply();
-        return texture;
     }
 }
