@@ -97,14 +97,14 @@ namespace FFmpegUnityBind2.Components
         private const string SUBFOLDER_NAME_VIDEO = "webcam_videos";
         private const string VIDEO_SAVED_LABEL = "newcl_label_1413";
         /// <summary>
-        /// The date and time are local and culture-formatted. Spaces, dots and colons become dashes
+        /// The date and time are local and culture-formatted. Spaces, dots, colons and slashes become dashes
         /// so the text can be used both as a file name and, without its extension, as the cache
         /// subfolder name.
         /// </summary>
         private void StartREC(WebCamTexture webCamTexture, params IFFmpegCallbacksHandler[] handlers)
         {
             //generate automatic name and save
-            string fileName = DateTimeOffset.Now.LocalDateTime.ToString().Replace(' ', '-').Replace('.', '-').Replace(':', '-') + ".mp4";
+            string fileName = DateTimeOffset.Now.LocalDateTime.ToString().Replace(' ', '-').Replace('.', '-').Replace(':', '-').Replace('/', '-') + ".mp4";
             string path = Application.persistentDataPath + "/image/" + SUBFOLDER_NAME_VIDEO;
             if (!Directory.Exists(path))
             {
@@ -176,6 +176,16 @@ namespace FFmpegUnityBind2.Components
                     // that reads it.
                     soundRecorder.StopRecording(audioPath);
                 }
+                // Writers write under the lock, so holding it means no write is in flight; any
+                // frames still queued are written here before the encoder starts.
+                lock (framesLock)
+                {
+                    while (frames.Count > 0)
+                    {
+                        var frame = frames.Dequeue();
+                        File.WriteAllBytes(GetImgeFilePath(frame.Index), frame.RawData);
+                    }
+                }
                 this.CreateVideo();
 
                 State = FFmpegRECState.Processing;
@@ -184,6 +194,11 @@ namespace FFmpegUnityBind2.Components
 
         public void Cancel()
         {
+            if (State == FFmpegRECState.Capturing && audioSource != RecAudioSource.None)
+            {
+                soundRecorder.StopRecording(audioPath);
+            }
+
             if (State == FFmpegRECState.Processing)
             {
                 // The FFmpegProcess getter throws outside Processing, so the process is cancelled
