@@ -986,8 +986,11 @@ public class FactsController : Persistable, IUploadedContentRepository
             return;
         }
         UpdateFactInEntities(fact);
-        CardsViewBase.Instance.ChangeStateFactBySpeech(fact.speech);
-        CardsViewBase.Instance.DisableLoadingUIOnDecks(fact.tags);
+        if (CardsViewBase.Instance != null)
+        {
+            CardsViewBase.Instance.ChangeStateFactBySpeech(fact.speech);
+            CardsViewBase.Instance.DisableLoadingUIOnDecks(fact.tags);
+        }
         Debug.Log(("Remove fact in factLoading: " + fact._id) + " factLoadingCount: " + LoadingFacts.Count);
         PurchaseLoadingGUI.Instance.SetLoadingInfo();
         // The game is saved only once every card of this pack is past Listened. This throws if the
@@ -1098,6 +1101,18 @@ public class FactsController : Persistable, IUploadedContentRepository
         return result;
     }
 
+    private void FinishDownLoad(FactsObject loadedFacts)
+    {
+        Parse(JsonConvert.SerializeObject(loadedFacts));
+
+        if (VersionController.Instance.EditorVersion)
+            ResetVersion();
+
+        SetUpdated();
+        Save();
+        AfterDownload();
+    }
+
     public override void DownLoad()
     {
         PreventLongDownLoad();
@@ -1128,15 +1143,12 @@ public class FactsController : Persistable, IUploadedContentRepository
                     if(--callbackCounter != 0)
                         return;
 
-                    Parse(JsonConvert.SerializeObject(loadedFacts));
-
-                    if (VersionController.Instance.EditorVersion)
-                        ResetVersion();
-
-                    SetUpdated();
-                    Save();
-                    AfterDownload();
-                }, (resp, status) => { callbackCounter--; }), resp =>
+                    FinishDownLoad(loadedFacts);
+                }, (resp, status) =>
+                {
+                    if (--callbackCounter == 0 && loadedFacts.items.Count > 0)
+                        FinishDownLoad(loadedFacts);
+                }), resp =>
                 {
                     return CheckData(resp)
                         ? BaseResponse<FactsObject>.WrapOk(JsonConvert.DeserializeObject<FactsObject>(resp))
