@@ -29,7 +29,7 @@ public class FactsLoader : ContentLoader<FactsLoader, FactsController>
                 {
                     LoadingProgress.isOn = false;
                 }
-            ), (resp) => BaseResponse<System.Collections.Generic.List<Fact>>.WrapOk(JsonUtility.FromJson<System.Collections.Generic.List<Fact>>(resp))
+            ), (resp) => BaseResponse<System.Collections.Generic.List<Fact>>.WrapOk(JsonUtilityWrapper.GetJsonList<Fact>(resp))
         );
     }
 }
