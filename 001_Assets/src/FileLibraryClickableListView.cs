@@ -38,12 +38,14 @@ public class FileLibraryClickableListView : UnitsOfGroupClickableListView<FileLi
     }
 
     /// <summary>
-    /// forDownCastViewElements is a field and is never cleared, so each call adds the video entries
-    /// again to the earlier ones. The cast throws if a video entry's GUI is not a
+    /// forDownCastViewElements is a field and is cleared on each call, so it holds only the current
+    /// video entries. The cast throws if a video entry's GUI is not a
     /// FileListEntryVideoGUI.
     /// </summary>
     private List<FileListEntryVideoGUI> FindAndDownCastToVideoTypedGui()
     {
+        forDownCastViewElements.Clear();
+
         foreach (var viewElement in ViewElements)
         {
             if (viewElement.GetData() != null && viewElement.GetData().type == FileListEntryType.Video)
