@@ -5,7 +5,7 @@ public class FilterTextService
 {
     private FilterTextConfig config;
     private string regexPattern;
-    private const string ESCAPE_SEQUENCE = "-]";
+    private const string ESCAPE_SEQUENCE = "\\-]";
 
     public FilterTextService(FilterTextConfig config)
     {
@@ -46,15 +46,14 @@ public class FilterTextService
 
         acceptPattern += string.IsNullOrEmpty(config.AllowCustomSymbols) ? "" : PerformCharacterEscaping(config.AllowCustomSymbols);
 
-        // The trailing "*$" anchors the match to the end of the text, so only a run of disallowed
-        // characters at the very end is removed; with per-keystroke filtering that is normally the
-        // one just typed.
-        return "[^" + acceptPattern + "]*$";
+        // The class matches each disallowed character anywhere in the text, so all of them are
+        // removed, whether typed at any caret position or pasted.
+        return "[^" + acceptPattern + "]";
     }
 
     /// <summary>
-    /// Only '-' and ']' are escaped, since inside a character class those two would make a range or
-    /// close the class; other symbols pass through as typed.
+    /// Only '\', '-' and ']' are escaped, since inside a character class those would start an escape,
+    /// make a range or close the class; other symbols pass through as typed.
     /// </summary>
     private string PerformCharacterEscaping(string pattern)
     {
