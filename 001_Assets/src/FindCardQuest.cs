@@ -74,8 +74,8 @@ public class FindCardQuest : TalkingQuest
     }
 
     /// <summary>
-    /// Unlike the priority path, the collect GUI and quest label are not touched here, yet it still
-    /// uses the base priority completion.
+    /// Unlike the priority path, the collect GUI and quest label are not touched here; it
+    /// uses the base quest completion.
     /// </summary>
     protected override void CompleteQuest(object result)
     {
@@ -84,7 +84,7 @@ public class FindCardQuest : TalkingQuest
         RemainCollectQuantity--;
         
 
-        base.CompletePriorityQuest(result);
+        base.CompleteQuest(result);
     }
 
     private void GetCardIdByCondition()
