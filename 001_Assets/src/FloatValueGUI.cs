@@ -20,7 +20,8 @@ public class FloatValueGUI : NumericValueGUI
         if (_inputField.text.Length > 0 && _inputField.text[0] == '-')
             _inputField.text = _inputField.text.Remove(0, 1);
 
-        if (_inputField.text.Length == 0 || Convert.ToSingle(_inputField.text) < 0) _inputField.text = "0";
+        float parsed;
+        if (_inputField.text.Length == 0 || !float.TryParse(_inputField.text, out parsed) || parsed < 0) _inputField.text = "0";
         if (Convert.ToSingle(_inputField.text) > 999f) _inputField.text = "999";
 
         (_data.owner as NumericValue).FloatValue = Convert.ToSingle(_inputField.text);
