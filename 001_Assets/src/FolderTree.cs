@@ -229,7 +229,7 @@ public class FolderTree : ClosureTree.Tree<FolderEntity>
 
         // Assumes the node is attached; the fixed Root has no parent and cannot be removed this
         // way.
-        node.Parent.Children.Remove(node.Data);
+        node.Parent.Children.Remove(node.Parent.Children.Where((pair) => pair.Value == node).Select((pair) => pair.Key).FirstOrDefault() ?? node.Data);
         node.SetParent(null);
     }
 
