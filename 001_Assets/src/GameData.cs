@@ -135,9 +135,8 @@ public class GameData : IComparable
             return returnState;
 
         // Takes the first test whose pass count differs from the matching entry in the other save.
-        // First throws if the other save has no test with the same itemId, so both saves must list
-        // the same tests before they reach this step.
-        foreach (var step in testCompleations.Select((test) => test.quantity.CompareTo(obj.testCompleations.First( (_test) => _test.itemId == test.itemId).quantity)).Where((currentTestCompare) => currentTestCompare != 0))
+        // A test that the other save has not answered counts as zero passes there.
+        foreach (var step in testCompleations.Select((test) => test.quantity.CompareTo(obj.testCompleations.FirstOrDefault( (_test) => _test.itemId == test.itemId)?.quantity ?? 0)).Where((currentTestCompare) => currentTestCompare != 0))
         {
             returnState = step;
             break;
@@ -601,9 +600,9 @@ public class GameData : IComparable
         var lastStep = projectData.steps.LastOrDefault().items;
 
         // The array is sized by the total quantity of the last step, where version holds the
-        // count. Items with version 0 or 1 each take one slot, and larger ones are repeated
+        // count and a version below 1 counts as one. Items with version 0 or 1 each take one slot, and larger ones are repeated
         // version times, capped at size. For example, {a:1, b:3} gives ["a","b","b","b"].
-        var size = lastStep.Sum(item => item.version);
+        var size = lastStep.Sum(item => Math.Max(item.version, 1));
         var collection = new string[size];
 
         int index = 0;
