@@ -75,16 +75,18 @@ public abstract class GameMainControl : MainControl, IMainControl
     }
 
     /// <summary>
-    /// Both slider values are captured as the restore targets before being written; only the second
-    /// write passes true.
+    /// Both slider values are written; the music value and any audible sound value are captured as
+    /// restore targets. Only the second write passes true.
     /// </summary>
     public virtual void SaveVolumeSettings()
     {
         saveMusicVal = musicSliderController.SliderValue;
-        saveVolumeVal = volumeSliderController.SliderValue;
+        float volumeVal = volumeSliderController.SliderValue;
+        if (volumeVal > 0)
+            saveVolumeVal = volumeVal;
 
         PlayerSettings.SetMusicVolume(saveMusicVal,false);
-        PlayerSettings.SetVolume(saveVolumeVal,true);
+        PlayerSettings.SetVolume(volumeVal,true);
     }
 
     /// <summary>
