@@ -26,7 +26,7 @@ public class GameStages : NamedPersistable
 
     private string GeneralPath
     {
-        get { return Application.persistentDataPath + STAGE_PATH_WIN; }
+        get { return Application.persistentDataPath + STAGE_PATH_LIN; }
     }
 
     private void Awake()
@@ -35,7 +35,7 @@ public class GameStages : NamedPersistable
         {
             Directory.CreateDirectory(GeneralPath);
         }
-        _externalPath = Application.persistentDataPath + STAGE_PATH_WIN + id + JSON_EXTENSION;;
+        _externalPath = Application.persistentDataPath + STAGE_PATH_LIN + id + JSON_EXTENSION;;
     }
 
     public List<QuestProgressData> StartStage(int stage)
