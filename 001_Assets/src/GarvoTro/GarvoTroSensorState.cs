@@ -369,9 +369,12 @@ namespace GarvoTro
         private void OnSensorDisconnected(GarvoTroApi.GarvoTroDeviceType type, IntPtr handle)
         {
             // Find returns null for an unknown handle, for example a sensor that never launched,
-            // and DisconnectSensor would then fail on the null.
+            // and such a handle is ignored.
             SDKSensor removedSensor = sdkSensors.Find(sensor => sensor.Handle == handle);
-            DisconnectSensor(removedSensor);
+            if (removedSensor != null)
+            {
+                DisconnectSensor(removedSensor);
+            }
         }
 
         private void DisconnectSensor(SDKSensor sdkSensor)
