@@ -575,6 +575,8 @@ namespace GarvoTro
                 }
                 else
                 {
+                    EnableReadingMode();
+                    StartGettingValues(this);
                     failureCallback(answer);
                     tcs.SetResult(false);
                 }
