@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 
@@ -87,15 +88,14 @@ public class Geyser : MonoBehaviour, IConfigurable
         // Config is "idle" or "idle-fountain" in seconds; each value fixes both its minimum and
         // maximum, so timing becomes fixed.
         var arr = config.Split(COFIG_DIVIDER);
-        // float.Parse uses the current culture here, unlike ObjectMovement, which parses
-        // invariantly.
-        var time = float.Parse(arr[0]);
+        // float.Parse uses the invariant culture here, like ObjectMovement.
+        var time = float.Parse(arr[0], CultureInfo.InvariantCulture);
         idleTimeMin = time;
         idleTimeMax = time;
 
         if (arr.Length < 2)
             return;
-        time = float.Parse(arr[1]);
+        time = float.Parse(arr[1], CultureInfo.InvariantCulture);
         FountainTimeMin = time;
         FountainTimeMax = time;
     }
