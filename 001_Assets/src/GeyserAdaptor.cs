@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class GeyserAdaptor : MonoBehaviour, IConfigurable
@@ -18,7 +19,7 @@ public class GeyserAdaptor : MonoBehaviour, IConfigurable
         if (arr.Length < 2)
             return;
         
-        var scale = float.Parse(arr[1]);
+        var scale = float.Parse(arr[1], CultureInfo.InvariantCulture);
         _transform.localScale = new Vector3(scale, scale, _transform.localScale.z);
     }
 
