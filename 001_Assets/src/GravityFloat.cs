@@ -56,6 +56,7 @@ public class GravityFloat : MonoBehaviour
 
     private void FixedUpdate()
     {
+        delta = transform.position.y - Y0;
         // An active leave move overrides both floating and pause until ResetMoving ends it.
         if(leavesAction != null)
         {
