@@ -183,7 +183,7 @@ public abstract class HelpElement : MonoBehaviour
     /// </summary>
     public void Pause()
     {
-        _isPlaying = true;
+        _isPlaying = false;
         alreadyPlayedTime = Time.time - startTime;
         if (clip != null)
         {
@@ -219,9 +219,10 @@ public abstract class HelpElement : MonoBehaviour
                 noiseEndTime = noiseStartTime + noise.length;
             }
 
-            if (noiseEndTime > playTime)
+            float lifeTime = clip != null ? clipTime + 2*borderSilenceTimes : playTime;
+            if (noiseEndTime > lifeTime)
             {
-                noiseEndTime = playTime - Time.deltaTime;
+                noiseEndTime = lifeTime - Time.deltaTime;
             }
         }
 
