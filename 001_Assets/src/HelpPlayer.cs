@@ -53,8 +53,9 @@ public class HelpPlayer : MonoBehaviour {
     }
 
     public void Previous() {
+        int index = currentElement;
         StopCurrent();
-        currentElement--;
+        currentElement = index - 1;
         if (currentElement < 0) {
             currentElement = 0;
         }
