@@ -51,6 +51,10 @@ public class Hint : Blink
 
 	void OnDestroy()
 	{
+		if (HintController.Instance == null)
+		{
+			return;
+		}
 		HintController.Instance.RemoveHint(HintName);
 	}
 	#endregion // MonoBehaviour
