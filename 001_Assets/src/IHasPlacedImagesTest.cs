@@ -47,13 +47,17 @@ public class PlacedImagesTest : BasePlacedImagesTest
     {
         int count = testData.PlacedImages.Count;
         int[] tempArray = new int[count];
+        bool[] used = new bool[count];
         testData.CorrectImages.Shuffle();   //Перемешиваем список правильных ответов (ничего не меняем)
         for (int j = 0; j < count; j++) //Проходим по всем ответам для расстановки
         {
             int val = testData.PlacedImages[j];
-            // Equal values can swap, so the first match is fine; every value must be present in
+            // Equal values can swap, so the first free match is fine; every value must be present in
             // CorrectImages.
-            int myCorectImageAnswerPosition = testData.CorrectImages.FindIndex(x => x == val); //ищем индекс элемента, который должен заменить текущий - здесь равные элементы в PropStrings здесь не важны, т.к. все равно они будут взаимозаменяемыми
+            int myCorectImageAnswerPosition = -1; //ищем индекс элемента, который должен заменить текущий - здесь равные элементы в PropStrings здесь не важны, т.к. все равно они будут взаимозаменяемыми
+            for (int k = 0; k < count && myCorectImageAnswerPosition < 0; k++)
+                if (!used[k] && testData.CorrectImages[k] == val) myCorectImageAnswerPosition = k;
+            used[myCorectImageAnswerPosition] = true;
             tempArray[myCorectImageAnswerPosition] = val;  //помещаем на место которое заменит текущий элемент
         }
         // PlacedImages is rewritten into the order of the shuffled CorrectImages.
@@ -80,9 +84,9 @@ public class MisplacedImagesTest : BasePlacedImagesTest
 
     public override void ShuffelPlacedImage(TestData testData)
     {
-        bool sameAsCorrect = true;
-        // Reshuffles until the order differs from the correct one; this never ends if every order
-        // is equal to it, for example with one image or identical entries.
+        bool sameAsCorrect = testData.PlacedImages.Distinct().Count() > 1;
+        // Reshuffles until the order differs from the correct one; with one image or identical
+        // entries every order is the same, so no shuffle is done.
         while (sameAsCorrect)
         {
             testData.PlacedImages.Shuffle();
