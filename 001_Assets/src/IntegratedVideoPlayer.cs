@@ -86,14 +86,19 @@ public class IntegratedVideoPlayer : MonoBehaviour
         prevVideo.interactable = currentPlayList.Count > 1;
         nextVideo.interactable = currentPlayList.Count > 1;
 
-        // The started handler is added on every call and never removed, so each SetVideo adds one
-        // more notification per start.
-        if (startPlayingVideo != null) videoPlayer.started += _ => { startPlayingVideo(fileName); };
+        // The started handler is removed before it is added, so one notification is sent per start.
+        videoPlayer.started -= OnVideoStarted;
+        if (startPlayingVideo != null) videoPlayer.started += OnVideoStarted;
         SetActivePlayingButtons(true);
     }
 
 
     public void LinkToStartPlayingVideo(Action<string> action) => startPlayingVideo += action;
+
+    private void OnVideoStarted(UnityEngine.Video.VideoPlayer source)
+    {
+        startPlayingVideo?.Invoke(currentVideoFile);
+    }
 
 
     public void ShowVideoWindow()
