@@ -87,14 +87,18 @@ public class Item : Interactable
 
 
 	/// <summary>
-	/// Pickup is blocked only through Touch; the collider is disabled and saving still happens even
-	/// when garbage is nearby.
+	/// Pickup is blocked through Touch when garbage is nearby; the collider then stays enabled and
+	/// nothing is saved.
 	/// </summary>
 	public virtual void OnTriggerEnter(Collider other)
 	{
 		if (AirBaloonController.instance.BODY_TAGS.Any(other.CompareTag))
 		{
 			Touch();
+			if (CheckGarbageAroundItem)
+			{
+				return;
+			}
 			collider.enabled = false;
 			AudioManager.instance.Play("Balloon take item");
 			if (LegalCollectionItem) { 
