@@ -23,7 +23,9 @@ public class ItemsStatus : MonoBehaviour {
 	/// </summary>
 	private IEnumerator TimedItems()
 	{
-		yield return new CustomWaitForBoolean(() => { return QuestController.Instance.CurrentScene != currentScene; }, null, ()=> {
+		while (true)
+		{
+		yield return new CustomWaitForBoolean(() => { return QuestController.Instance.CurrentScene == currentScene; }, ()=> {
 			if (currentItem != null)
 			{
 				Destroy(currentItem);
@@ -34,6 +36,8 @@ public class ItemsStatus : MonoBehaviour {
 			
 			currentItem = Instantiate(artefact[index], new Vector3(coordinates[index].x, coordinates[index].y,0), Quaternion.identity);
 		});
+		currentScene = QuestController.Instance.CurrentScene;
+		}
 	}
 
 	private void OnDisable()
