@@ -38,11 +38,13 @@ public class JapanSchoolMissionControl : MissionControl
     }
     public override void Home()
     {
+        if (IsNotReadyForExecution)
+            return;
         // Scene must be set before base.Home, whose ChangeScene later loads whatever
         // PlayerSettings holds.
         PlayerSettings.SetCurrentScene("Main");
-        // Tasks of the current mission's location are destroyed before leaving; base.Home can
-        // still return early, leaving tasks destroyed while staying in the scene.
+        // Tasks of the current mission's location are destroyed before leaving; this only
+        // happens once the readiness check above has passed.
         GameDataController.gameDataComtroller.GetController(MissionBox.GetLocation(TaskManager.taskManager.mission)).DestroyTasks();
         base.Home();
         // The master-settings window is only closed when online.
