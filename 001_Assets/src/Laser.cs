@@ -64,8 +64,8 @@ public class Laser : MonoBehaviour
         }
         else
         {
-            // Far point is the direction scaled by 50, not offset from startPoint.
-            point = (endPoint.position - startPoint.position) * 50;
+            // Far point is the direction scaled by 50, offset from startPoint.
+            point = startPoint.position + (endPoint.position - startPoint.position) * 50;
             point.z = 0f;
             lineRenderer.SetPosition(1, point);
         }
