@@ -94,7 +94,7 @@ public class LessonCustomRepetitionsUtility
             CardsAppLessonData lesson = CardsAppLessonsController.Instance.CurrentLesson;
             // Short-circuit evaluation means the lesson is searched for an option only when it
             // contains the fact.
-            bool hasLessonRepetitions = lesson.ContainsFactInLesson(fact) && context.TryGetRepetitionsFromLesson(lesson, out lessonRepetitions);
+            bool hasLessonRepetitions = (lesson?.ContainsFactInLesson(fact) ?? false) && context.TryGetRepetitionsFromLesson(lesson, out lessonRepetitions);
             bool hasSettingsRepetitions = SettingsController.Instance.RepetitionsCustomContainer.TryGetValue(fact.GetId(), out int repetitionsSettings);
 
             // Priority order: the lesson value in the player or editor window, then the settings
