@@ -140,6 +140,7 @@ public class LessonElementFactRequestGUI : DataBinded, IExtractFirstFrame
 
     protected virtual void TryGetPicture()
     {
+        string picture = factImageId;
         PictureRepository
             .Instance
             .TryGetAndPut(
@@ -149,16 +150,16 @@ public class LessonElementFactRequestGUI : DataBinded, IExtractFirstFrame
                     // Fallback chain: repository result, then custom picture, then lesson picture.
                     if (cachedPicture.sprite != null)
                     {
-                        SetFactImageSprite(cachedPicture.sprite, factImageId);
+                        SetFactImageSprite(cachedPicture.sprite, picture);
                     }
                     else
                     {
-                        Sprite image = (await PictureRepository.Instance.GetCustomPicture(factImageId, factImage)).sprite;
+                        Sprite image = (await PictureRepository.Instance.GetCustomPicture(picture, factImage)).sprite;
                         if (image == null)
                         {
-                            image = (await PictureRepository.Instance.GetLessonPicture(factImageId, factImage)).sprite;
+                            image = (await PictureRepository.Instance.GetLessonPicture(picture, factImage)).sprite;
                         }
-                        SetFactImageSprite(image, factImageId);
+                        SetFactImageSprite(image, picture);
                     }
                 }
             , factImage);
