@@ -417,6 +417,8 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
             {
                 Debug.LogError($"Speech not record. Not internet connection. Speech text: {requestText}");
                 LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"), null, 3f, true);
+                LoadingProgress.isOn = false;
+                onFailed?.Invoke();
                 return;
             }
 
@@ -431,9 +433,9 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
                     {
                         Debug.Log(response);
                         LoadRoboVoice(response.data, requestText, successCallback,
-                            () => ShowErrorRoboVoice($"Not create voice, respons not ok: {requestText}"));
+                            () => { ShowErrorRoboVoice($"Not create voice, respons not ok: {requestText}"); onFailed?.Invoke(); });
                     },
-                    (responseObj, status) => ShowErrorRoboVoice($"Not create voice, respons not ok: {requestText}"));
+                    (responseObj, status) => { ShowErrorRoboVoice($"Not create voice, respons not ok: {requestText}"); onFailed?.Invoke(); });
             Statistics.statistics.SendInThreadPoolWithCustomParsing(apiCall, ParseRoboVoiceResponse);
         });
     }
@@ -965,6 +967,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
             {
                 Debug.LogError($"Not internet connection. Not create custom image link: {imageName}");
                 LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"), null, 3f, true);
+                LoadingProgress.isOn = false;
                 // On failure the callback receives null, so every caller must accept a null
                 // response.
                 successCallback(null);
