@@ -66,6 +66,7 @@ public class LessonElementTestRequestGUI : DataBinded
         {
             // The loop index is copied so each async callback fills its own image slot.
             var order = i;
+            var request = ElementWithPosition;
             PictureRepository.Instance.TryGetAndPut(ElementWithPosition.ElementData.images[i],
                                                     PictureRepository.GetFactPicturePath(ElementWithPosition.ElementData.images[i]),
                                                     async (cachedPicture) =>
@@ -78,15 +79,19 @@ public class LessonElementTestRequestGUI : DataBinded
                 {
                     // Without a cached sprite a custom picture is tried first, then a lesson
                     // picture; the slot is activated even when both give null.
-                    var sprite = (await PictureRepository.Instance.GetCustomPicture(ElementWithPosition.ElementData.images[order], images[order])).sprite;
+                    var sprite = (await PictureRepository.Instance.GetCustomPicture(request.ElementData.images[order], images[order])).sprite;
                     if (sprite == null)
                     {
-                        sprite = (await PictureRepository.Instance.GetLessonPicture(ElementWithPosition.ElementData.images[order], images[order])).sprite;
+                        sprite = (await PictureRepository.Instance.GetLessonPicture(request.ElementData.images[order], images[order])).sprite;
                     } 
                     SetImageAndActive(sprite);
                 }
                 void SetImageAndActive(Sprite sprite)
                 {
+                    if (request != ElementWithPosition)
+                    {
+                        return;
+                    }
                     images[order].sprite = sprite;
                     images[order].gameObject.SetActive(true);
                 }
