@@ -49,9 +49,11 @@ public class LessonHistory : OnlyHddSavable
     {
         get
         {
-            // Lessons without elements are dropped before saving, while LessonResults is saved
-            // whole, so after a reload the two lists can shift out of index alignment.
-            var stack = new LessonStack(Lessons.Where(lesson => lesson.HaveAnyElement).ToList(), LessonResults);
+            // Lessons without elements are dropped before saving together with their results,
+            // so after a reload the two lists stay index-aligned.
+            var kept = Enumerable.Range(0, Lessons.Count).Where(i => Lessons[i].HaveAnyElement).ToList();
+            var stack = new LessonStack(kept.Select(i => Lessons[i]).ToList(),
+                kept.Where(i => i < LessonResults.Count).Select(i => LessonResults[i]).ToList());
             return JsonConvert.SerializeObject(stack);
         }
     }
