@@ -159,8 +159,6 @@ public class LessonLogoGUI : DataBinded, IExtractFirstFrame
 
     protected void NullifyLogoSprite()
     {
-        ProcessExtractFirstFrame = false;
-
         logoImage.sprite = null;
     }
 
