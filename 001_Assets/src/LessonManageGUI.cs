@@ -159,7 +159,7 @@ public class LessonManageGUI : MonoBehaviour
     {
         // Does nothing until an element is linked and its window is active. Either condition being
         // false leaves the buttons in their current state.
-        if (lessonManageData == null || !lessonManageData.LinkedWindowActiveSelf())
+        if (lessonManageData == null || lessonManageData.LinkedWindowActiveSelf?.Invoke() != true)
             return;
 
         SetInteractableAddButton();
@@ -191,7 +191,7 @@ public class LessonManageGUI : MonoBehaviour
 
     public virtual void DisableCorrectedButtons()
     {
-        if (lessonManageData == null || !lessonManageData.LinkedWindowActiveSelf())
+        if (lessonManageData == null || lessonManageData.LinkedWindowActiveSelf?.Invoke() != true)
             return;
 
         DisableAddButton();
