@@ -22,6 +22,8 @@ public class LessonViewGUI : MonoBehaviour
     /// </summary>
     private const string SPRITE_PATH = "image/robot/";
 
+    private readonly System.Collections.Generic.List<GameObject> spawnedItems = new System.Collections.Generic.List<GameObject>();
+
     public void SetLessonData(WindowSelectLessonControl.LessonData lessonData)
     {
         // The delegates read the lesson fields when the caption is refreshed, so a language change
@@ -34,13 +36,17 @@ public class LessonViewGUI : MonoBehaviour
         if (lessonData.Targets != null && lessonData.Targets.Count > 0 && !string.IsNullOrEmpty(lessonData.Targets[0]))
             targetImage.sprite = GetSprite(lessonData.Targets[0]);
 
+        foreach (var oldItem in spawnedItems)
+            Destroy(oldItem);
+        spawnedItems.Clear();
+
         AddAvalibleItems(lessonData.AvalibleCommands, CommandsImagesLine);
         AddAvalibleItems(lessonData.AvalibleOperators, OperatorsImagesLine);
     }
 
     private void AddAvalibleItems(System.Collections.Generic.List<string> avalibleItems, GameObject line)
     {
-        // Lines stay in their current state when there are no items, so an empty list shows no
+        // Lines keep their current active state when there are no items, so an empty list shows no
         // header row.
         if (avalibleItems != null && avalibleItems.Count > 0)
         {
@@ -49,6 +55,7 @@ public class LessonViewGUI : MonoBehaviour
             foreach (var imageId in avalibleItems)
             {
                 var item = GameObject.Instantiate(ItemImagePrefab);
+                spawnedItems.Add(item);
                 item.GetComponent<Image>().sprite = GetSprite(imageId);
                 // Passing false keeps the prefab's local layout instead of its world position when
                 // it joins the line.
