@@ -272,10 +272,10 @@ public class LevelMap: MonoBehaviour, ILevelSource
 
     public void ShowFinishButton()
     {
-        // ConsumeEnergy both checks and deducts. A map whose energy cost can be paid shows the
-        // success button; otherwise only the test route is offered. The label is the victory text
-        // only when there is no next map.
-        if (SaveController.Instance.ConsumeEnergy(maps[CurrentSavedMap].energy))
+        // Energy is only checked here and is deducted when moving on to the next map. A map whose
+        // energy cost can be paid shows the success button; otherwise only the test route is
+        // offered. The label is the victory text only when there is no next map.
+        if (SaveController.Instance.Energy >= maps[CurrentSavedMap].energy)
         {
             BlockedShadow.SetActive(true);
             SuccessButton.SetActive(true);
@@ -299,6 +299,7 @@ public class LevelMap: MonoBehaviour, ILevelSource
         // With no next map, the overlay just closes and the player stays on the finished map.
         if (!string.IsNullOrEmpty(maps[CurrentSavedMap].next))
         {
+            SaveController.Instance.ConsumeEnergy(maps[CurrentSavedMap].energy);
             SaveController.Instance.SetCurrentMap(maps[CurrentSavedMap].next);
             OpenNextMap();
             SaveController.Instance.SaveObject();
@@ -448,9 +449,22 @@ public class LevelMap: MonoBehaviour, ILevelSource
             msg = LanguageControl.languagecontrol.GetbyIndex("quest_label_28");
             return true;
         });
-        // A new handler is added on every start and none is removed, so they build up across
-        // levels.
-        SceneLoadController.Instance.onSceneLoaded +=() => { SetControlsInteractable(true); };
+        // The handler is replaced on every start, so only one stays subscribed.
+        SceneLoadController.Instance.onSceneLoaded -= OnLevelSceneLoaded;
+        SceneLoadController.Instance.onSceneLoaded += OnLevelSceneLoaded;
+    }
+
+    private void OnLevelSceneLoaded()
+    {
+        SetControlsInteractable(true);
+    }
+
+    private void OnDestroy()
+    {
+        if (SceneLoadController.Instance != null)
+        {
+            SceneLoadController.Instance.onSceneLoaded -= OnLevelSceneLoaded;
+        }
     }
 
     private void GetLevelsForSelectedMap()
