@@ -16,9 +16,14 @@ public class PupilTestGUIRequest : PlayerElementTestGUIRequest
         {
             // The index is copied per iteration so the callbacks below each keep their own slot.
             int index = i;
+            var request = ElementWithPosition;
 
             void ShowImage(Sprite sprite)
             {
+                if (request != ElementWithPosition)
+                {
+                    return;
+                }
                 images[index].sprite = sprite;
                 images[index].gameObject.SetActive(true);
             }
@@ -31,7 +36,7 @@ public class PupilTestGUIRequest : PlayerElementTestGUIRequest
                     ShowImage(cachedPicture.sprite);
                     return;
                 }
-                var sprite = await PictureRepository.Instance.GetLessonPicture(PictureRepository.ChangeExtensionToPNG(ElementWithPosition.ElementData.images[index]), images[index]);
+                var sprite = await PictureRepository.Instance.GetLessonPicture(PictureRepository.ChangeExtensionToPNG(request.ElementData.images[index]), images[index]);
                 ShowImage(sprite.sprite);
             }, images[index]);
         }
