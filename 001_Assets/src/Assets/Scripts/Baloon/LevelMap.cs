@@ -164,7 +164,7 @@ namespace Assets.Scripts.Baloon
         
         public void ShowFinishButton()
         {
-            if (Rewards.Instance.ConsumeEnergy(maps[CurrentSavedMap].energy))
+            if (SaveController.Instance.Energy >= maps[CurrentSavedMap].energy)
             {
                 BlockedShadow.SetActive(true);
                 SuccessButton.SetActive(true);
@@ -187,6 +187,7 @@ namespace Assets.Scripts.Baloon
         {
             if (!string.IsNullOrEmpty(maps[CurrentSavedMap].next))
             {
+                Rewards.Instance.ConsumeEnergy(maps[CurrentSavedMap].energy);
                 SaveController.Instance.SetCurrentMap(maps[CurrentSavedMap].next);
                 OpenNextMap();           
                 SaveController.Instance.SaveObject();
