@@ -156,6 +156,33 @@ namespace Game.Tests.Baloon
         }
 
         [Fact]
+        public void AMapFinishedBeforeARestartIsPaidForOnlyWhenThePlayerMovesOn()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var save = Station();
+            save.GetGameDataFromSave.currentLevel = LevelMap.FINAL_LEVEL;
+            save.GetGameDataFromSave.energy = 10;
+
+            var map = MapScreen<LevelMap>(out _, out _);
+            var success = new GameObject("Success");
+            foreach (var (field, value) in new (string, object)[] { ("BlockedShadow", new GameObject("Shadow")), ("SuccessButton", success),
+                ("SuccessNoEnergyButton", new GameObject("No energy")), ("VictoryText", new GameObject("Victory")), ("NextMapButtonText", NewText("Next map text")) })
+            {
+                PreloaderScene.Set(map, field, value);
+            }
+            EngineLoop.Frame();
+
+            // The finished map is shown again at the start; its energy is only checked.
+            Assert.True(success.activeSelf);
+            Assert.Equal(10, save.Energy);
+
+            map.SuccessButtonPress();
+
+            Assert.Equal(0, save.Energy);
+            Assert.Equal("river", save.GetGameDataFromSave.currentMap);
+        }
+
+        [Fact]
         public void TheLabChosenOnTheVrScreenLoadsItsScene()
         {
             Station();
