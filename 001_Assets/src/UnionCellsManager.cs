@@ -154,7 +154,7 @@ public class UnionCellsManager : MonoBehaviour, IResizing
         int deltaForMaxCoordinates = -DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
 
         //-- по левому краю с 0 индекса - минимальный минимальная координата индекса на 0, а не на -1
-        if (index == 0)
+        if (index == 0 && addState == ModifyTableStates.Add)
         {
             deltaForMinCoordinates = 0;
         }
@@ -168,7 +168,7 @@ public class UnionCellsManager : MonoBehaviour, IResizing
         int deltaForMaxCoordinates = -DEFAULT_AMOUNT_CHANGE_OF_ROWS_COLUMNS;
 
         //-- по верхнему краю с 0 индекса - минимальный минимальная координата индекса на 0, а не на -1
-        if (index == 0)
+        if (index == 0 && addState == ModifyTableStates.Add)
         {
             deltaForMinCoordinates = 0;
         }
