@@ -63,6 +63,24 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void TheIntegralFollowsAWindowZoomedOutAtBothEnds()
+        {
+            var integral = new TransformationToIntegral(500);
+            ClJobTests.SetField(integral, "awaitingHistoricalValues", false);
+            integral.Transform(Span(500L, 1000L), Span<float?>(2f, 4f), 0, false);
+
+            // Zooming out shows a point before and a point after the cached ones: the newer end is
+            // added first, the older one on the next redraw.
+            var zoomedOut = Span(0L, 500L, 1000L, 1500L);
+            var zoomedOutValues = Span<float?>(2f, 2f, 4f, 4f);
+            integral.Transform(zoomedOut, zoomedOutValues, 0, false);
+            var redrawn = integral.Transform(zoomedOut, zoomedOutValues, 0, false);
+
+            Assert.Equal(new[] { 0L, 500L, 1000L, 1500L }, redrawn.Item1);
+            Assert.Equal(new float?[] { -1f, 0f, 1.5f, 3.5f }, redrawn.Item2);
+        }
+
+        [Fact]
         public void TheNearestExtremumInTheWindowIsFound()
         {
             var values = new List<float?> { 0f, 2f, 5f, 2f, 1f, 1f, -3f, 1f, 2f };
