@@ -124,6 +124,73 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void AMergedCellMovesLeftWhenTheFirstColumnIsDeleted()
+        {
+            var mode = CanvasCL.Mode;
+            typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, new EditMode(ModeIntention.Edit_ContentCreation));
+            try
+            {
+                var manager = new GameObject("table").AddComponent<UnionCellsManager>();
+                manager.InitCellInfoGetter(new CellGrid(2, 3));
+                manager.SetOrUpdateCachedUnionsData(new List<List<Vector2Int>>
+                {
+                    new List<Vector2Int> { new Vector2Int(1, 0), new Vector2Int(2, 0) }
+                });
+                manager.UnionCellDatas[0].SetCellGUI(CellGrid.NewCell(new GameObject("row")));
+
+                // Columns 1 and 2 become columns 0 and 1.
+                manager.TryShiftOrDecreaseUnionsByColumn(0, ModifyTableStates.Delete);
+
+                Assert.Equal(0, manager.UnionCellDatas[0].TopLeftCell.X);
+                Assert.Equal(1, manager.UnionCellDatas[0].BottomRightCell.X);
+            }
+            finally
+            {
+                typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, mode);
+            }
+        }
+
+        private class CellGrid : global::CL.Blocks.CustomTable.ICellInfoGetter
+        {
+            private readonly CustomRowElementGUI[,] cells;
+
+            public CellGrid(int rows, int columns)
+            {
+                cells = new CustomRowElementGUI[rows, columns];
+                for (int row = 0; row < rows; row++)
+                {
+                    var rowObject = new GameObject("row " + row);
+                    rowObject.AddComponent<RectTransform>();
+                    for (int column = 0; column < columns; column++)
+                    {
+                        cells[row, column] = NewCell(rowObject);
+                    }
+                }
+            }
+
+            internal static CustomRowElementGUI NewCell(GameObject row)
+            {
+                var cellObject = new GameObject("cell");
+                cellObject.transform.SetParent(row.transform);
+                var rect = cellObject.AddComponent<RectTransform>();
+                var inputField = new GameObject("input").AddComponent<TMPro.TMP_InputField>();
+                var placeholder = new GameObject("placeholder").AddComponent<TMPro.TextMeshProUGUI>();
+                var holder = ClJobTests.NewComponent<global::CL.Blocks.CustomTable.InputFieldHolder>(("inputField", inputField), ("placeholder", placeholder));
+                var cell = cellObject.AddComponent<CustomRowElementGUI>();
+                ClJobTests.SetField(cell, "inputFieldHolder", holder);
+                ClJobTests.SetField(cell, "rectTransform", rect);
+                ClJobTests.SetField(cell, "model", new GameObject("model"));
+                ClJobTests.SetField(cell, "formulaTooltipObj", new GameObject("tooltip"));
+                ClJobTests.SetField(cell, "data", new CustomRowElementData(new CustomTableRowElementInputFieldData(), null));
+                return cell;
+            }
+
+            public CustomRowElementGUI GetCellGui(int rowIndex, int columnIndex) => cells[rowIndex, columnIndex];
+            public CustomRowElementData GetCellGuiData(int rowIndex, int columnIndex) => cells[rowIndex, columnIndex].GetData();
+            public RectTransform GetCellGuiRect(int rowIndex, int columnIndex) => cells[rowIndex, columnIndex].GetRectTransform();
+        }
+
+        [Fact]
         public void AFormulaIsCheckedByRunningItOnTestValues()
         {
             var twoCells = new List<ITableCell> { null, null };
