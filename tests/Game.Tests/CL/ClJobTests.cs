@@ -540,6 +540,23 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void AColourClickedInTheGraphsColourPanelReachesTheGraph()
+        {
+            var button = new GameObject("colour button").AddComponent<Button>();
+            var image = new GameObject("colour").AddComponent<Image>();
+            image.color = UnityEngine.Color.red;
+            var holder = NewComponent<global::CL.UI.ColorHolder>(("holderButton", button), ("holderImage", image));
+            var panel = NewComponent<ColorComponentConfiguration>(("colorHolders", new[] { holder }));
+            // The graph's buttons join the panel after it woke up, as GraphButtons does.
+            UnityEngine.Color? chosen = null;
+            panel.OnColorChose += color => chosen = color;
+
+            button.onClick.Invoke();
+
+            Assert.Equal(UnityEngine.Color.red, chosen);
+        }
+
+        [Fact]
         public void ASensorPutOnAGraphAfterTheSettingsSwitchIsTurnedToNotSlopedIsDrawnNotSloped()
         {
             // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
