@@ -80,8 +80,8 @@ namespace Assets.Scripts.Quests
         protected override void CompleteQuest(object result)
         {
             RemainCollectQuantity -= 1; //Temp fix, not complete when player give card
-            // The default path also goes through the priority completion of the base class.
-            base.CompletePriorityQuest(result);
+            // The default path goes through the base quest completion.
+            base.CompleteQuest(result);
         }
 
         private void GetCardIdByCondition()
