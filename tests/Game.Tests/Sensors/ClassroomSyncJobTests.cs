@@ -134,5 +134,23 @@ namespace Game.Tests.Sensors
             Assert.Equal(3, received.GetCard("card_1").version);
             Assert.Equal(4, received.GetCard("card_2").version);
         }
+
+        /// <summary>
+        /// A test answered on this PC that the received save does not hold yet keeps the local save
+        /// (a Cards build, where maps are not compared).
+        /// </summary>
+        [Fact]
+        public void AReceivedSaveWithoutALocalTestAnswerKeepsTheLocalSave()
+        {
+            using var world = new StartWorld();
+            world.Singletons(BuildConfig.Cards);
+            GameDataContainer Save(string tests) => new GameDataContainer(JObject.Parse(
+                "{\"listGameData\":[{\"_id\":\"school\",\"stage\":1,\"currentMap\":\"\",\"testCompleations\":[" + tests + "]}],\"cards\":[]}"));
+            var received = Save("");
+
+            new ComparerGameData().CompareSaves(Save("{\"itemId\":\"test_1\",\"quantity\":2}"), received);
+
+            Assert.Equal(2, received.GetGameData("school").testCompleations.Single(test => test.itemId == "test_1").quantity);
+        }
     }
 }
