@@ -113,6 +113,31 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void SoundOnAfterSoundOffReturnsToTheVolumeThePlayerSet()
+        {
+            world.Singletons();
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            var control = menu.AddComponent<ObolochkaMainControl>();
+            var volume = LabJobTests.Slider<ChangeVolumeController>("Volume");
+            PreloaderScene.Set(control, "volumeSliderController", volume);
+            PreloaderScene.Set(control, "musicSliderController", LabJobTests.Slider<ChangeMusicVolume>("Music"));
+            PreloaderScene.Set(control, "volumeOffBtn", new GameObject("Sound off").AddComponent<Button>());
+            PreloaderScene.Set(control, "volumeOnBtn", new GameObject("Sound on").AddComponent<Button>());
+            MainControl.mainControl = control;
+            // The player drags the sound slider to 0.8.
+            volume.OnBeginDrag(null);
+            volume.SetSliderValue(0.8f);
+            volume.OnEndDrag(null);
+
+            control.VolumeOff();
+            control.VolumeOn();
+
+            Assert.Equal(0.8f, volume.SliderValue);
+            Assert.Equal(0.8f, SettingsController.GameSettings.volume);
+        }
+
+        [Fact]
         public void ExitingTheLabQuitsTheApplication()
         {
             // The exit runs on the engine's thread, as in the game: what it starts in the background is not awaited here.
