@@ -6,15 +6,14 @@ namespace CL.UI.Resizers
     {
         public override void TryUpdatePositions(Vector2 pointerPosition)
         {
-            // Outside the band the pointer's x is clamped; a left handle clamps to xMax, the edge
-            // that keeps the minimum width.
+            // Outside the band the pointer's x is clamped to the nearest edge of the band.
             if (horizontalAllowedRect.Contains(pointerPosition))
             {
                 UpdatePositions(pointerPosition, true, false); 
             }
             else
             {
-                UpdatePositions(new Vector2(leftSide ? horizontalAllowedRect.xMax : horizontalAllowedRect.xMin, pointerPosition.y), true, false);
+                UpdatePositions(new Vector2(Mathf.Clamp(pointerPosition.x, horizontalAllowedRect.xMin, horizontalAllowedRect.xMax), pointerPosition.y), true, false);
             }
         }
     }
