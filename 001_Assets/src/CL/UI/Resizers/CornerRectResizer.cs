@@ -18,11 +18,10 @@ namespace CL.UI.Resizers
             var horizontalResizingState = horizontalAllowedRect.Contains(pointerPosition);
             var verticalResizingState = verticalAllowedRect.Contains(pointerPosition);
 
-            // A left side clamps to xMax, the edge that keeps the minimum width; a right side
-            // clamps to xMin for the same reason.
-            var horizontalResizingToPoint = horizontalResizingState ? pointerPosition.x : leftSide ? horizontalAllowedRect.xMax : horizontalAllowedRect.xMin;
-            // The same rule applies vertically: a bottom side clamps to yMax, a top side to yMin.
-            var verticalResizingToPoint = verticalResizingState ? pointerPosition.y : bottomSide ? verticalAllowedRect.yMax : verticalAllowedRect.yMin;
+            // Outside the band the pointer is clamped to the nearest edge of the band.
+            var horizontalResizingToPoint = horizontalResizingState ? pointerPosition.x : Mathf.Clamp(pointerPosition.x, horizontalAllowedRect.xMin, horizontalAllowedRect.xMax);
+            // The same rule applies vertically.
+            var verticalResizingToPoint = verticalResizingState ? pointerPosition.y : Mathf.Clamp(pointerPosition.y, verticalAllowedRect.yMin, verticalAllowedRect.yMax);
             
             UpdatePositions(new Vector2(horizontalResizingToPoint, verticalResizingToPoint), true, true);
         }
