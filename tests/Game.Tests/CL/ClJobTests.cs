@@ -607,6 +607,57 @@ namespace Game.Tests.CL
             Assert.False(renderer.IsSloped);
         }
 
+        [Fact]
+        public void ADecimalTypedAsTheGraphsLowerBoundSetsItsVerticalRange()
+        {
+            // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            StartWorld.LoadingWindow();
+            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
+            NewComponent<SettingsNCL>();
+            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
+            NewComponent<GraphStandardPreferencesHolder>();
+
+            // A stream graph as its block enables it, its buttons with their images.
+            var block = new GameObject("graph block");
+            block.SetActive(false);
+            var window = StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
+            var graph = StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
+                ("abscissaRangeSetter", StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
+                    ("msOptions", new List<int> { 10000, -1, -2 }))));
+            foreach (var button in block.GetComponentsInChildren<Button>(true))
+            {
+                button.image = button.gameObject.AddComponent<Image>();
+            }
+            foreach (var button in block.GetComponentsInChildren<ButtonWithExtendedGUIUpdate>(true))
+            {
+                SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
+            }
+            graph.EarlyInit(window, () => -1);
+            block.SetActive(true);
+            graph.Init(_ => false, _ => { }, new LockedPreferencesOnGraph());
+
+            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 20f, 22f, 21f });
+            var (_, metadata) = repository.TryGetMetadataForMeasurement(repository.CurrentSessionID, measurement);
+            var attached = graph.AttachLoadedMeasurement(new LoadedMeasurementInfoData(metadata, repository.CurrentSessionID));
+            Assert.True(attached.IsCompletedSuccessfully, attached.Exception?.ToString());
+            var renderer = graph.RealGraphRenderers.Single();
+            Assert.True(WaitFor(() => !renderer.IsEmpty));
+
+            // The user types 2.5 into the lower bound field of the vertical axis and leaves it.
+            var rangeSetter = block.GetComponentInChildren<global::CL.GraphRendering.VisualGraphTools.WindowAxisTools.OrdinataRangeSetter>(true);
+            var minField = (TMP_InputField)typeof(global::CL.GraphRendering.VisualGraphTools.WindowAxisTools.OrdinataRangeSetter)
+                .GetField("minValueField", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rangeSetter);
+            minField.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            EngineLoop.Frame();
+            minField.text = "2.5";
+            minField.OnDeselect(null);
+
+            Assert.Equal(2.5f, renderer.GetCurrentValueRangeOfRenderer().x);
+        }
+
         private static void PressWithLeftControl(KeyCode key)
         {
             Input.SimulateKeyDown(KeyCode.LeftControl);
