@@ -607,20 +607,18 @@ namespace Game.Tests.CL
             Assert.False(renderer.IsSloped);
         }
 
-        [Fact]
-        public void ADecimalTypedAsTheGraphsLowerBoundSetsItsVerticalRange()
+        /// <summary>
+        /// A stream graph as its block enables it, its buttons with their images, showing a recorded measurement; its block
+        /// and its curve.
+        /// </summary>
+        private static (GameObject block, GraphRendererBase renderer) NewStreamGraphWithAMeasurement()
         {
-            // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            using var world = new StartWorld();
-            world.Singletons();
             StartWorld.LoadingWindow();
             SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
             NewComponent<SettingsNCL>();
             File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
             NewComponent<GraphStandardPreferencesHolder>();
 
-            // A stream graph as its block enables it, its buttons with their images.
             var block = new GameObject("graph block");
             block.SetActive(false);
             var window = StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
@@ -645,6 +643,17 @@ namespace Game.Tests.CL
             Assert.True(attached.IsCompletedSuccessfully, attached.Exception?.ToString());
             var renderer = graph.RealGraphRenderers.Single();
             Assert.True(WaitFor(() => !renderer.IsEmpty));
+            return (block, renderer);
+        }
+
+        [Fact]
+        public void ADecimalTypedAsTheGraphsLowerBoundSetsItsVerticalRange()
+        {
+            // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            var (block, renderer) = NewStreamGraphWithAMeasurement();
 
             // The user types 2.5 into the lower bound field of the vertical axis and leaves it.
             var rangeSetter = block.GetComponentInChildren<global::CL.GraphRendering.VisualGraphTools.WindowAxisTools.OrdinataRangeSetter>(true);
@@ -656,6 +665,28 @@ namespace Game.Tests.CL
             minField.OnDeselect(null);
 
             Assert.Equal(2.5f, renderer.GetCurrentValueRangeOfRenderer().x);
+        }
+
+        [Fact]
+        public void AGraphsSlicePutOnASensorTableFillsItsColumnAndItsButtons()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            var (_, renderer) = NewStreamGraphWithAMeasurement();
+            // One time slice marked on the curve, as the graph's "slices to table" button hands it to a new sensor table.
+            var slice = new TimeSliceData(0.1f, 100, 1, new (GraphRendererBase, NullableTimedValue, long)[]
+                { (renderer, new NullableTimedValue(0.1f, 22f), renderer.MeasurementStartTime + 100) });
+            var holder = new WidgetValuesHolderBasedOnSlices(renderer, new List<TimeSliceData> { slice });
+
+            var table = StartWorld.Wired<SensorTableFunctionality>("table", null, 8);
+            var detachable = false;
+            SetField(table, "changeDetachmentButtonState", (Action<bool>)(state => detachable = state));
+            var attached = table.AttachLoadedMeasurementFromPairsHolders(new List<WidgetValuesHolderFromPairs> { holder });
+
+            Assert.True(attached.IsCompletedSuccessfully, attached.Exception?.ToString());
+            Assert.False(table.IsEmpty());
+            Assert.True(detachable);
         }
 
         private static void PressWithLeftControl(KeyCode key)
