@@ -31,6 +31,16 @@ namespace Game.Tests.Baloon
             protected override string[] PortNames() => new[] { Port };
         }
 
+        /// <summary>
+        /// The controller scans no port until the test's robot is plugged in.
+        /// </summary>
+        private sealed class LatePortController : ArduinoSerialController
+        {
+            public static string Port;
+
+            protected override string[] PortNames() => Port == null ? new string[0] : new[] { Port };
+        }
+
         public void Dispose()
         {
             world.Dispose();
@@ -224,6 +234,23 @@ namespace Game.Tests.Baloon
             robot.Run("t 90", replies.Enqueue);
             Assert.True(StartWorld.WaitFor(() => replies.Contains("done")));
             Assert.Equal(new[] { "t 90" }, device.Commands.ToArray());
+        }
+
+        [Fact]
+        public void ARobotPluggedInAfterTheStartIsFound()
+        {
+            world.Singletons(BuildConfig.Robot);
+            LatePortController.Port = null;
+            var controller = new GameObject("Serial").AddComponent<LatePortController>();
+            // The first scans find no port at all.
+            System.Threading.Thread.Sleep(700);
+            Assert.False(controller.IsReady);
+
+            device = new RobotDevice("done");
+            LatePortController.Port = device.PortPath;
+
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady, 20000));
+            Assert.Equal(1, device.Handshakes);
         }
     }
 }
