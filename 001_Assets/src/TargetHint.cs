@@ -57,7 +57,7 @@ public class TargetHint : Blink, IMovable
         }
         else
 		{
-            Hide();
+            base.Hide();
         }
 	}
 
