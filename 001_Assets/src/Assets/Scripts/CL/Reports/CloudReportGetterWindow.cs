@@ -256,9 +256,10 @@ namespace Assets.Scripts.CL.Reports
 
 		        if (hasMissingMeasurements)
 		        {
-			        // Passes every measurement id of the report, not just the missing ones.
+			        // Passes only the missing measurement ids, so those found locally are not
+			        // requested again.
 			        StartLoadingMissingMeasurements(
-				        reportResponseData.content.measurementIDs.ToList(),
+				        measurementsListToDownload,
 				        reportResponseData.student, reportResponseData.result.ID);
 		        }
 
@@ -497,6 +498,7 @@ namespace Assets.Scripts.CL.Reports
         private void GettingAudioFailed()
         {
 	        Debug.LogError("Failed to copy audio files from student's folder to yours");
+	        SoundResourceLoader.Instance.CustomClipDownloaded -= OnCustomAudioDownloaded;
 	        LoadingProgress.instance.RedProgramMessageShow(FILE_COPY_ON_SERVER_FAILED);
 	        LoadingProgress.isOn = false;
         }
