@@ -67,11 +67,16 @@ namespace Assets.Scripts.CL.Database
 
             CheckOrAddMeasurementToSessionPacket(metadata);
 
-            GetQueuePacket(metadata.MeasurementIdentifier).Enqueue(new WriteRequestPacket(metadata.MeasurementIdentifier, count, packets, GetToken(metadata.MeasurementIdentifier, false), callback));
+            var packetQueue = GetQueuePacket(metadata.MeasurementIdentifier);
 
-            if (GetQueuePacket(metadata.MeasurementIdentifier).Count == 1)
+            lock (packetQueue)
             {
-                StartNewWritingDataThreadPacket(metadata.MeasurementIdentifier);
+                packetQueue.Enqueue(new WriteRequestPacket(metadata.MeasurementIdentifier, count, packets, GetToken(metadata.MeasurementIdentifier, false), callback));
+
+                if (packetQueue.Count == 1)
+                {
+                    StartNewWritingDataThreadPacket(metadata.MeasurementIdentifier);
+                }
             }
         }
 
@@ -215,9 +220,18 @@ namespace Assets.Scripts.CL.Database
                     {
                         Debug.LogError($"Writing data to {measurementID} cancelled. Clearing queue.");
 
-                        GetQueuePacket(measurementID).Clear();
+                        var queue = GetQueuePacket(measurementID);
+                        queue.TryDequeue(out var cancelled);
+                        while (queue.TryPeek(out var pending) && pending.CancellationToken.IsCancellationRequested)
+                        {
+                            queue.TryDequeue(out cancelled);
+                        }
 
-                        return;
+                        continue;
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError($"Writing data to {measurementID} failed: {e}");
                     }
 
                     if (success == true)
