@@ -218,6 +218,31 @@ namespace Game.Tests.Baloon
             Assert.Contains("board.LED(1);}voidloop(void){board.Move(FORWARD,10);}", System.Text.RegularExpressions.Regex.Replace(sketch, @"\s", ""));
         }
 
+        /// <summary>
+        /// The Artec turn block writes a turn, not a move forward, into the board's sketch.
+        /// </summary>
+        [Fact]
+        public void TheArtecTurnBlockWritesATurnIntoTheSketch()
+        {
+            world.Singletons(BuildConfig.Robot);
+            var artec = new GameObject("Artec").AddComponent<ArtecController>();
+            var robotObject = new GameObject("Artec robot");
+            robotObject.SetActive(false);
+            var robot = robotObject.AddComponent<Robot>();
+            PreloaderScene.Set(robot, "_artecController", artec);
+            robotObject.SetActive(true);
+            var blockObject = new GameObject("turn");
+            blockObject.SetActive(false);
+            var turn = blockObject.AddComponent<ArtecMethodTurn>();
+            PreloaderScene.Set(turn, "_class", robot);
+            blockObject.SetActive(true);
+
+            Assert.ThrowsAny<System.ComponentModel.Win32Exception>(() => turn.Run(new State(), _ => { }));
+
+            string sketch = System.IO.File.ReadAllText(Application.persistentDataPath + @"\sketch\sketch.ino");
+            Assert.Contains("board.Move(RIGHT,", System.Text.RegularExpressions.Regex.Replace(sketch, @"\s", ""));
+        }
+
         [Fact]
         public void ARobotThatIsUnpluggedIsFoundAgain()
         {
