@@ -539,6 +539,36 @@ namespace Game.Tests.CL
             }
         }
 
+        /// <summary>
+        /// A block's activation handler that woke before the block's components handed it the block
+        /// still makes the block the chosen one when the block is clicked.
+        /// </summary>
+        [Fact]
+        public void AClickedBlockIsChosenThoughItsHandlerWokeFirst()
+        {
+            using var world = new Game.Tests.Start.StartWorld();
+            world.Singletons();
+            var canvas = NewLabCanvas();
+            NewComponent<BlockClickManager>();
+            StartWorld.Wired<ToolsTabController>("tools", null);
+            StartWorld.Wired<global::CL.UI.BlockToolbar.BlockToolbar>("block toolbar", null);
+            canvas.SetStudyOnField(new Study(5, "Pages", "", "", new List<BlockData>(), new HashSet<string>(), new HashSet<string>(),
+                new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()));
+            var handler = NewComponent<ActivationHandler>(("binderRealisatorsObj", new GameObject[0]));
+            var block = NewBlock<EndPageBlock>(("currentPageText", new GameObject("page").AddComponent<TextMeshProUGUI>()),
+                ("blockActivationHandler", handler), ("moverImageUpdater", StartWorld.Wired<ImageColorUpdater>("mover", null)));
+            var data = new BlockData(new List<string>(), "endpage", new LocationOnCanvas(10, EndPageBlock.HEIGHT, 0, 0), 1,
+                new Dictionary<int, string>());
+            Assert.True(canvas.CreateAndConfigureBlock(block, data, "Page end", 5).IsCompletedSuccessfully);
+            block.SetID(1);
+            NewComponent<EndPageComponents>(("activationHandler", handler), ("block", block));
+
+            handler.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+
+            // The chosen block's handler is switched off, so further clicks are not a new choice.
+            Assert.False(handler.GetStateOfHandler());
+        }
+
         [Fact]
         public void AColourClickedInTheGraphsColourPanelReachesTheGraph()
         {
