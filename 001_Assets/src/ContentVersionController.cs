@@ -80,8 +80,7 @@ public class ContentVersionController : Persistable
             return;
         }
 
-        // The path is always built with the backslash form, even though a slash form is declared.
-        _externalPath = Application.persistentDataPath + PATH_WIN;
+        _externalPath = Application.persistentDataPath + PATH_LIN;
         AuthorizationController.Instance.AuthorizeCompleted += OnAuth;
     }
 
