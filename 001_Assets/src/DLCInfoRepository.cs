@@ -34,7 +34,7 @@ public class DLCInfoRepository : NamedPersistable
 
     private string GeneralPath
     {
-        get { return Application.persistentDataPath + DLCINFO_DIR_WIN; }
+        get { return Application.persistentDataPath + DLCINFO_DIR_LIN; }
     }
 
     private void Awake()
@@ -45,7 +45,7 @@ public class DLCInfoRepository : NamedPersistable
         }
         // One file per repository id, for example id "main" gives dlcinfo_main with the JSON
         // extension.
-        _externalPath = Application.persistentDataPath + DLCINFO_PATH_WIN + id + JSON_EXTENSION;
+        _externalPath = Application.persistentDataPath + DLCINFO_PATH_LIN + id + JSON_EXTENSION;
     }
 
     void Start()
