@@ -51,7 +51,7 @@ public class DLCsRepository : EncodedPersistable
             Instance = this;
         }
 
-        externalPath = Application.persistentDataPath + PATH_WIN;
+        externalPath = Application.persistentDataPath + PATH_LIN;
         SetAvailabilityInitializer();
         Load();
         // Each Awake that gets this far adds another handler, so ManualAwake also adds one.
