@@ -11,9 +11,6 @@ public class DescriptionController : Persistable
     [SerializeField]
     private TextAsset _textAsset;
 
-    /// <summary>
-    /// Only the Windows separator is used to build the external path; PATH_LIN is not used here.
-    /// </summary>
     public const string PATH_WIN = "\\task-descriptions.json";
     public const string PATH_LIN = "/task-descriptions.json";
     private string _externalPath;
@@ -117,7 +114,7 @@ public class DescriptionController : Persistable
         }
 
         // This must be set before Start calls Load, which reads Path.
-        _externalPath = Application.persistentDataPath + PATH_WIN;
+        _externalPath = Application.persistentDataPath + PATH_LIN;
 
         // This registers the controller for content downloads only on the surviving instance.
         ContentVersionController.Instance.AddLinkingPersistablesForDownload(this);
