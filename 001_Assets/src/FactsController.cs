@@ -55,8 +55,7 @@ public class FactsController : Persistable, IUploadedContentRepository
             }
         }
 
-        // The Windows-style separator is used on every platform.
-        _externalPath = Application.persistentDataPath + STAGE_PATH_WIN;
+        _externalPath = Application.persistentDataPath + STAGE_PATH_LIN;
     }
 
     private void Start()
