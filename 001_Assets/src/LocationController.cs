@@ -43,8 +43,7 @@ public class LocationController : NamedPersistable
     {
         get
         {
-            // This always uses the backslash folder variant.
-            return Application.persistentDataPath + LOCATIONS_PATH_WIN;
+            return Application.persistentDataPath + LOCATIONS_PATH_LIN;
         }
     }
     public override TextAsset TextAsset
@@ -69,7 +68,7 @@ public class LocationController : NamedPersistable
         {
             Directory.CreateDirectory(GeneralPath);
         }
-        _externalPath = Application.persistentDataPath + LOCATIONS_PATH_WIN + _id + JSON_EXTENSION;
+        _externalPath = Application.persistentDataPath + LOCATIONS_PATH_LIN + _id + JSON_EXTENSION;
     }
 
     private void Start()
