@@ -43,7 +43,7 @@ public class ProjectController : NamedPersistable
 
     private string GeneralPath
     {
-        get { return Application.persistentDataPath + FOLDER_WIN; }
+        get { return Application.persistentDataPath + FOLDER_LIN; }
     }
 
     private void Awake()
@@ -53,7 +53,7 @@ public class ProjectController : NamedPersistable
             Directory.CreateDirectory(GeneralPath);
         }
         // One file per id, for example id "a" gives projects_a with the JSON extension.
-        _externalPath = Application.persistentDataPath + PATH_WIN + id + JSON_EXTENSION;
+        _externalPath = Application.persistentDataPath + PATH_LIN + id + JSON_EXTENSION;
     }
 
     public ProjectData GetCurrentProject(int completedProjects, int stage)
