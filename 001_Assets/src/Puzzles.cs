@@ -344,8 +344,7 @@ public class CoursesController : EncodedPersistable
     }
     protected void InitPaths()
     {
-        // The Windows-style separator is used on every platform.
-        _externalPath = Application.persistentDataPath + COURSES_PATH_WIN;
+        _externalPath = Application.persistentDataPath + COURSES_PATH_LIN;
     }
     
     public override void SetJson()
