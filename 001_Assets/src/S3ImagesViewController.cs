@@ -75,8 +75,7 @@ public class S3ImagesViewController : EncodedPersistable
 
     void Awake()
     {
-        // Only the Windows style separator is used here, so PATH_LIN never takes part in the path.
-        externalPath = Application.persistentDataPath + PATH_WIN;
+        externalPath = Application.persistentDataPath + PATH_LIN;
     }
 
     void Start()
