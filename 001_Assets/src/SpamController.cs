@@ -234,8 +234,7 @@ public class SpamController : Persistable
             }
         }
 
-        // The Windows separator is used on every platform.
-        _externalPath = Application.persistentDataPath + ADS_PATH_WIN;
+        _externalPath = Application.persistentDataPath + ADS_PATH_LIN;
     }
 
     #endregion
