@@ -158,8 +158,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 			}
 			Instance = this;
 		}
-		// Always uses the backslash path constant, even on platforms other than Windows.
-		_externalPath = Application.persistentDataPath + PATH_WIN;
+		_externalPath = Application.persistentDataPath + PATH_LIN;
 	}
 
 	/// <summary>
