@@ -19,7 +19,8 @@ namespace Assets.Scripts.CL.Functions
             FormulaParser.TokenResult tokenAfterOperatorResult = FormulaParser.FindNextToken(formula, caretPosition);
             string tokenAfterOperator = tokenAfterOperatorResult.Value;
             string newFormula = OPERATION_SYMBOL_FOR_CALCULATING + "(" + tokenAfterOperator + ")";
-            string formulaInStringFormat = formula.Remove(caretPosition, tokenAfterOperatorResult.Position + tokenAfterOperatorResult.Length - caretPosition).Insert(caretPosition, newFormula);
+            int removalEnd = tokenAfterOperatorResult.Position < 0 ? formula.Length : tokenAfterOperatorResult.Position + tokenAfterOperatorResult.Length;
+            string formulaInStringFormat = formula.Remove(caretPosition, removalEnd - caretPosition).Insert(caretPosition, newFormula);
             
             return (true, formulaInStringFormat);
         }
