@@ -340,8 +340,8 @@ namespace Assets.Scripts.CL
         {        
             float valueDisplayCenterX = cachedRectXLength * xRatio;
             
-            display.offsetMin = new Vector2((valueDisplayCenterX - halfDisplayWidth) * resolutionCompensator, 0);
-            display.offsetMax = new Vector2((valueDisplayCenterX + halfDisplayWidth) * resolutionCompensator, maxValueDisplayOffsetY);
+            display.offsetMin = new Vector2(valueDisplayCenterX * resolutionCompensator - halfDisplayWidth, 0);
+            display.offsetMax = new Vector2(valueDisplayCenterX * resolutionCompensator + halfDisplayWidth, maxValueDisplayOffsetY);
         }
 
         public void SetValueDisplayContentHolderOffsetsOnShowing(RectTransform display, float yRatio)
@@ -396,8 +396,8 @@ namespace Assets.Scripts.CL
         {
             float valueDisplayCenterX = cachedRectXLength * xRatio;
 
-            rectTransform.offsetMin = new Vector2((valueDisplayCenterX - halfWidth) * resolutionCompensator, rectTransform.offsetMin.y);
-            rectTransform.offsetMax = new Vector2((valueDisplayCenterX + halfWidth) * resolutionCompensator, rectTransform.offsetMax.y);
+            rectTransform.offsetMin = new Vector2(valueDisplayCenterX * resolutionCompensator - halfWidth, rectTransform.offsetMin.y);
+            rectTransform.offsetMax = new Vector2(valueDisplayCenterX * resolutionCompensator + halfWidth, rectTransform.offsetMax.y);
         }
 
         public void SetTimeAreaOffsets(RectTransform area, float xMin, float xMax)
