@@ -261,5 +261,35 @@ namespace Game.Tests.CL
             Assert.Contains(world.Server.Requests, request => request.Method == "GET" && link.EndsWith(request.Path));
             Assert.True(pictures.TempImageExistHdd("leaf.png"));
         }
+    
+
+        [Fact]
+        public void AMeasurementSavedByTheTeacherIsSentZippedToTheUploadLink()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons();
+            typeof(StudyMediaManager).GetProperty(nameof(StudyMediaManager.Instance)).SetValue(null, null);
+            NewComponent<StudyMediaManager>();
+            typeof(MeasurementsController).GetProperty(nameof(MeasurementsController.Instance)).SetValue(null, null);
+            NewComponent<MeasurementsController>();
+            var repository = new GameObject("database").AddComponent<Assets.Scripts.CL.Database.DataRepository>();
+            EngineLoop.Run(1);
+            var start = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000;
+            var measurement = Assets.Scripts.CL.Database.DataRepository.GetMeasurementIdentifier(0, new SensorDataForWidget("temperature-1", "T", 0, false), start);
+            bool recorded = false, uploaded = false;
+            repository.ScheduleValuesSave(new MeasurementMetadata(measurement, "Temperature", "C", "Thermometer", -20, 120, 100, 0),
+                new System.Collections.Concurrent.ConcurrentQueue<long>(new[] { start, start + 100 }),
+                new System.Collections.Concurrent.ConcurrentQueue<float>(new[] { 20.5f, 21f }), () => recorded = true);
+            Assert.True(StartWorld.WaitFor(() => recorded));
+
+            MeasurementsController.Instance.UploadMeasurementAsSaved(repository.CurrentSessionID, measurement, -1, () => uploaded = true);
+
+            Assert.True(StartWorld.WaitFor(() => uploaded));
+            var upload = world.Server.Requests.Single(request => request.Method == "PUT" && request.Path.StartsWith(GameServer.GameServerStandIn.UPLOADS));
+            Assert.EndsWith(MeasurementsController.ZIP_EXTENSION, upload.Path);
+            using var client = new HttpClient();
+            using var zip = Ionic.Zip.ZipFile.Read(new System.IO.MemoryStream(client.GetByteArrayAsync(world.Server.BaseUrl + upload.Path).Result));
+            Assert.Single(zip.Entries);
+        }
     }
 }
