@@ -719,6 +719,49 @@ namespace Game.Tests.CL
             Assert.True(detachable);
         }
 
+        [Fact]
+        public void AMeasurementOfThePupilsProgressIsPutOnAGraphNotUsedYet()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            StartWorld.LoadingWindow();
+            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
+            NewComponent<SettingsNCL>();
+            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
+            NewComponent<GraphStandardPreferencesHolder>();
+            var block = new GameObject("graph block");
+            block.SetActive(false);
+            var components = StartWorld.Wired<GraphComponents>("components", block.transform, 5);
+            foreach (var range in block.GetComponentsInChildren<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>(true))
+            {
+                SetField(range, "msOptions", new List<int> { 10000, -1, -2 });
+            }
+            foreach (var marking in block.GetComponentsInChildren<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.MarkingFrequencyDropdownHandler>(true))
+            {
+                var dropdown = (TMP_Dropdown)typeof(global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.MarkingFrequencyDropdownHandler)
+                    .GetField("dropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(marking);
+                dropdown?.options.AddRange(Enumerable.Range(1, 20).Select(count => new TMP_Dropdown.OptionData(count.ToString())));
+            }
+            foreach (var button in block.GetComponentsInChildren<Button>(true))
+            {
+                button.image = button.gameObject.AddComponent<Image>();
+            }
+            foreach (var button in block.GetComponentsInChildren<ButtonWithExtendedGUIUpdate>(true))
+            {
+                SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
+            }
+            block.SetActive(true);
+            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 20f, 22f, 21f });
+
+            var adding = components.TryAddMeasurementFromProgress(repository.CurrentSessionID, measurement);
+
+            Assert.True(WaitFor(() => adding.IsCompleted));
+            Assert.True(adding.IsCompletedSuccessfully, adding.Exception?.ToString());
+            var renderer = components.GetSensorFunctionality().RealGraphRenderers.Single();
+            Assert.Equal(measurement, renderer.GetMeasurementIdentifier());
+        }
+
         private static void PressWithLeftControl(KeyCode key)
         {
             Input.SimulateKeyDown(KeyCode.LeftControl);
