@@ -719,11 +719,12 @@ namespace Game.Tests.CL
             Assert.True(detachable);
         }
 
-        [Fact]
-        public void AMeasurementOfThePupilsProgressIsPutOnAGraphNotUsedYet()
+        /// <summary>
+        /// A graph block's components as the block's prefab holds them, no sensor or measurement on
+        /// them yet.
+        /// </summary>
+        private static GraphComponents NewGraphComponents(StartWorld world)
         {
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            using var world = new StartWorld();
             world.Singletons();
             StartWorld.LoadingWindow();
             SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
@@ -752,6 +753,15 @@ namespace Game.Tests.CL
                 SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
             }
             block.SetActive(true);
+            return components;
+        }
+
+        [Fact]
+        public void AMeasurementOfThePupilsProgressIsPutOnAGraphNotUsedYet()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            var components = NewGraphComponents(world);
             var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 20f, 22f, 21f });
 
             var adding = components.TryAddMeasurementFromProgress(repository.CurrentSessionID, measurement);
@@ -760,6 +770,26 @@ namespace Game.Tests.CL
             Assert.True(adding.IsCompletedSuccessfully, adding.Exception?.ToString());
             var renderer = components.GetSensorFunctionality().RealGraphRenderers.Single();
             Assert.Equal(measurement, renderer.GetMeasurementIdentifier());
+        }
+
+        [Fact]
+        public void ASteadyMeasurementOnTheGraphsAutomaticRangeKeepsARangeToBeDrawnIn()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            var components = NewGraphComponents(world);
+            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 21f, 21f, 21f });
+            var adding = components.TryAddMeasurementFromProgress(repository.CurrentSessionID, measurement);
+            Assert.True(WaitFor(() => adding.IsCompleted));
+            var renderer = components.GetSensorFunctionality().RealGraphRenderers.Single();
+            Assert.True(WaitFor(() => !renderer.IsEmpty));
+
+            // The range's automatic switch turned on, then the block resized.
+            renderer.EnableDynamicValueRange();
+            components.OnWindowResized();
+
+            var range = renderer.GetCurrentValueRangeOfRenderer();
+            Assert.True(range.x < 21f && 21f < range.y, range.ToString());
         }
 
         private static void PressWithLeftControl(KeyCode key)
