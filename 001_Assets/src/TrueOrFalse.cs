@@ -17,8 +17,9 @@ public class TrueOrFalse : BaseTest
 			});
 			return true;
 		}
+		var answers = selected.ToList();
 		SayWrong();
-		base.Fail(selected);
+		base.Fail(answers);
 		return false;
 	}
 
