@@ -13,8 +13,9 @@ public class FalseOrTrue : BaseTest
         }
         else
         {
+            var answers = selected.ToList();
             SayWrong();
-            Fail(selected);
+            Fail(answers);
             return false;
         }
     }
