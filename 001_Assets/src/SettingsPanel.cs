@@ -418,7 +418,7 @@ public class SettingsPanel : MonoBehaviour
     {
         // Turning lesson mode on starts at lesson 1 when none was set, and scrolling is locked;
         // turning it off returns to free mode.
-        if (lessonsModeToggle.ActiveToggles().First().isOn)
+        if (lessonsModeToggle.ActiveToggles().Any(t => t.isOn))
         {
             Debug.LogWarning("LessonMode");
             if (_currentLessonId == 0)
@@ -433,7 +433,7 @@ public class SettingsPanel : MonoBehaviour
             scrollRect.enabled = true;
         }
 
-        if (lessonsModeToggle.ActiveToggles().First().isOn)
+        if (lessonsModeToggle.ActiveToggles().Any(t => t.isOn))
         {
             PlaySoundLessonNumber();
         }
