@@ -73,9 +73,8 @@ public class TaskTypeGUI : DataBinded
             TaskEditor.Instance.ResetCustomTask();
             TaskEditor.Instance.ClearInputField();
             TaskEditor.Instance.device = this;
-            // isChecked is stored as the inverse of the on state, so a chosen type is saved as
-            // false.
-            Data.isChecked = !_toggle.isOn;
+            // isChecked is stored as the on state, so a chosen type is saved as true.
+            Data.isChecked = _toggle.isOn;
             TaskEditor.Instance.DescriptionData = Data;
             TaskEditor.Instance.TaskTypeChoosen();
             TaskEditor.Instance.SetUpStateObjInWindow3(true, Data.type);
