@@ -59,9 +59,9 @@ public class CollectQuest : TakeQuest
     private void Terminate() {
         QuestGUI.Instance.SetCurrentQuestLabel(null);
         QuestController.Instance.StopWaitingTerminators(this);
-        // Removes the saved things for the first condition's item, whether the quest completes or
-        // fails.
-        SaveController.Instance.GetGameDataFromSave.RemoveThings(Data.conditions[0].item);
+        // Removes the saved things for the collect condition's item, whether the quest completes
+        // or fails.
+        SaveController.Instance.GetGameDataFromSave.RemoveThings(Data.conditions[MainCollectCondition()].item);
     }
 
     protected override void FailPriorityQuest()
