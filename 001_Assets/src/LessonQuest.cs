@@ -73,7 +73,7 @@ public class LessonQuest : TalkingQuest
         }
 
         // Without a next quest id the quest is never completed, even when all targets match.
-        if (Data.openQuests.Count == 0 || string.IsNullOrEmpty(Data.openQuests[0])) return false;
+        if (Data.openQuests == null || Data.openQuests.Count == 0 || string.IsNullOrEmpty(Data.openQuests[0])) return false;
 
         // All conditions met 
         CompletePriorityQuest(null);
