@@ -225,6 +225,52 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AQuizAnsweredWrongKeepsTheChosenPictureInItsWrongAnswer()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Cards);
+            Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            Build<PauseController>("Pause");
+            var facts = new GameObject("Fact window");
+            facts.SetActive(false);
+            PreloaderScene.Set(facts.AddComponent<FactGUI>(), "window", facts);
+            typeof(FactGUI).GetProperty(nameof(FactGUI.Instance)).SetValue(null, facts.GetComponent<FactGUI>());
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            new GameObject("Quests").AddComponent<QuestController>();
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            Speaker(NPC.IRA_TEST_NPC);
+            // One right picture of two: a single pick decides the quiz.
+            var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"which_cat\",\"type\":\"ForPicturesOneRight\",\"quest\":\"which_cat_quest\"," +
+                "\"right\":\"which_cat_right\",\"wrong\":[\"which_cat_wrong\"],\"idle\":[],\"images\":[\"cat.svg\",\"dog.svg\"],\"correctImages\":[0],\"placedImages\":[],\"tags\":[\"animals\"]}"));
+            var repository = new GameObject("Tests repository");
+            repository.SetActive(false);
+            TestsRepository.Instance = repository.AddComponent<TestsRepository>();
+            TestsRepository.Instance.AvailableTests.Add(test._id, test);
+            var card = Wired<TestGUI>("Test card", null, ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
+            var floating = new GameObject("Ira body");
+            floating.SetActive(false);
+            Wired<TestView>("Test view", null, ("images", new List<TestButton> { Wired<TestButton>("Answer 1", null), Wired<TestButton>("Answer 2", null) }),
+                ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
+            var controller = Wired<TestController>("Test controller", null, ("testGuiView", Wired<TestGUIView>("Test cards", null, ("testElements", new List<TestGUI> { card }))));
+            card.SetData(test);
+            foreach (var speech in new[] { test.Quest, test.Wrong[0] })
+            {
+                var path = SoundResourceLoader.Instance.GetTempAudioPath(speech, Language.Russian);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
+            }
+            EngineLoop.Run(2);
+            controller.StartCoroutine(controller.StartTest(test, null));
+            Assert.True(StartWorld.WaitFor(() => controller.ActiveTest != null && controller.TestReadyToInteract));
+
+            controller.ActiveTest.OnClickButtonTestAction("dog.svg");
+
+            // The wrong answer is kept with the picture the pupil chose.
+            var occasions = (List<TestOccasion>)typeof(TestEventDetails).GetField("occasions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(controller.testEventDetails);
+            Assert.Equal("dog.svg", Assert.Single(occasions, occasion => occasion.attempt == 1).answer);
+        }
+
+        [Fact]
         public void RateOpensTheStorePageOfTheApp()
         {
             world.Singletons(BuildConfig.Cards);
