@@ -345,7 +345,7 @@ public class CropTexture : MonoBehaviour
 
 	public void GoToCenterY()
 	{
-		int centerImage = ((int)mainImageRT.rect.width / 2);
+		int centerImage = ((int)mainImageRT.rect.height / 2);
 		SetCenterY(centerImage);
 	}
 
