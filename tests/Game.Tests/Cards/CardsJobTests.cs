@@ -94,6 +94,35 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AGeneratedLessonSkipsARequiredFactNotFoundAndIsStillDelivered()
+        {
+            // The facts are built in the background and the generator runs on the engine's thread, as in the game.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.CardsMaster);
+            Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            var host = Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            new GameObject("Tags").AddComponent<TagRepository>();
+            var inactive = new GameObject("Facts");
+            inactive.SetActive(false);
+            var facts = inactive.AddComponent<FactsController>();
+            typeof(FactsController).GetProperty(nameof(FactsController.Instance)).SetValue(null, facts);
+            facts.Parse("{\"_id\":\"facts\",\"items\":[{\"_id\":\"cat\",\"dlc\":\"\",\"image\":\"cat.svg\",\"speech\":\"cat_speech\",\"tags\":[\"animals\"],\"resources\":[]}]}");
+            facts.RebuildFactsCardsApp();
+            Assert.True(StartWorld.WaitFor(() => facts.GetFactCardById("cat") != null));
+
+            // The teacher asks for two facts, one of them no longer in the library.
+            var request = new CardsApp.Lesson.Editor.EditorLessonBuilder().SizeRange(new RangeInt(1, 1)).Size(2).RequiredFacts("ghost", "cat").Build();
+            LessonResponseData generated = null;
+            new CardsApp.Lesson.Editor.GeneratorLessonRandomElements().Create(new CardsApp.Lesson.Editor.DataForGeneration
+            {
+                Data = request, Mono = host, OnDone = lesson => generated = lesson
+            });
+
+            Assert.True(StartWorld.WaitFor(() => generated != null, 3000));
+            Assert.Equal(new[] { "cat" }, generated.content.ObjectsInLesson.Select(element => element._id));
+        }
+
+        [Fact]
         public void TheElementEditorsSwitchesAreKeptInTheSettingsAndReadBackOnTheNextStart()
         {
             world.Singletons(BuildConfig.CardsMaster);
