@@ -47,10 +47,10 @@ namespace Game.Tests.Baloon
             device?.Dispose();
         }
 
-        private SerialArduinoDevice Robot(out ArduinoSerialController controller)
+        private SerialArduinoDevice Robot(out ArduinoSerialController controller, string reply = "done")
         {
             world.Singletons(BuildConfig.Robot);
-            device = new RobotDevice("done");
+            device = new RobotDevice(reply);
             TestPortController.Port = device.PortPath;
             controller = new GameObject("Serial").AddComponent<TestPortController>();
             var robotObject = new GameObject("Robot");
@@ -158,6 +158,36 @@ namespace Game.Tests.Baloon
             Assert.Equal(new[] { "f 100", "t 90" }, device.Commands.ToArray());
             Assert.Equal("turn", code.State.Get("robot").item);
             Assert.True(robot.IsAvailable);
+        }
+
+        /// <summary>
+        /// A condition block asked once for the robot's reading, then run as a command: its reply
+        /// goes to the terminal and ends the block.
+        /// </summary>
+        [Fact]
+        public void AConditionBlockAskedForItsValueThenRunShowsItsReplyOnTheTerminal()
+        {
+            var robot = Robot(out var controller, "21.5");
+            var (terminal, code) = CodeWindow(controller);
+            Assert.True(StartWorld.WaitFor(() => controller.IsReady));
+            var body = (Text)typeof(Terminal).GetField("bodyText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(terminal);
+            var blockObject = new GameObject("temperature");
+            blockObject.SetActive(false);
+            var condition = blockObject.AddComponent<CommandCondition>();
+            condition.id = "temperature";
+            PreloaderScene.Set(condition, "_class", robot);
+            PreloaderScene.Set(condition, "_command", "t");
+            blockObject.SetActive(true);
+
+            var values = new System.Collections.Concurrent.ConcurrentQueue<float>();
+            condition.RetrieveValue(values.Enqueue);
+            Assert.True(StartWorld.WaitFor(() => values.Count == 1));
+            bool stopped = false;
+            condition.Run(code.State, _ => stopped = true);
+
+            Assert.True(StartWorld.WaitFor(() => body.text == "21.5 "));
+            Assert.True(StartWorld.WaitFor(() => stopped, 20000));
+            Assert.Equal(new[] { 21.5f }, values.ToArray());
         }
 
         /// <summary>
