@@ -228,6 +228,20 @@ namespace Game.Tests.Baloon
         }
 
         /// <summary>
+        /// A robot joined to the Artec board's controller, as its scene joins them.
+        /// </summary>
+        private static Robot ArtecRobot()
+        {
+            var artec = new GameObject("Artec").AddComponent<ArtecController>();
+            var robotObject = new GameObject("Artec robot");
+            robotObject.SetActive(false);
+            var robot = robotObject.AddComponent<Robot>();
+            PreloaderScene.Set(robot, "_artecController", artec);
+            robotObject.SetActive(true);
+            return robot;
+        }
+
+        /// <summary>
         /// The Artec board's sketch is written from the blocks' code; the Arduino tool that would
         /// upload it is not installed here, and starting it fails as the program reports it.
         /// </summary>
@@ -235,12 +249,7 @@ namespace Game.Tests.Baloon
         public void AnArtecSketchIsWrittenAndTheMissingUploadToolIsReported()
         {
             world.Singletons(BuildConfig.Robot);
-            var artec = new GameObject("Artec").AddComponent<ArtecController>();
-            var robotObject = new GameObject("Artec robot");
-            robotObject.SetActive(false);
-            var robot = robotObject.AddComponent<Robot>();
-            PreloaderScene.Set(robot, "_artecController", artec);
-            robotObject.SetActive(true);
+            var robot = ArtecRobot();
 
             Assert.ThrowsAny<System.ComponentModel.Win32Exception>(() => robot.RunOnArtec("board.LED(1);", "board.Move(FORWARD, 10);"));
 
@@ -255,12 +264,7 @@ namespace Game.Tests.Baloon
         public void TheArtecTurnBlockWritesATurnIntoTheSketch()
         {
             world.Singletons(BuildConfig.Robot);
-            var artec = new GameObject("Artec").AddComponent<ArtecController>();
-            var robotObject = new GameObject("Artec robot");
-            robotObject.SetActive(false);
-            var robot = robotObject.AddComponent<Robot>();
-            PreloaderScene.Set(robot, "_artecController", artec);
-            robotObject.SetActive(true);
+            var robot = ArtecRobot();
             var blockObject = new GameObject("turn");
             blockObject.SetActive(false);
             var turn = blockObject.AddComponent<ArtecMethodTurn>();

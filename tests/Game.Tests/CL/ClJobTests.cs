@@ -593,12 +593,7 @@ namespace Game.Tests.CL
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             using var world = new StartWorld();
             world.Singletons();
-            StartWorld.LoadingWindow();
-            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
-            NewComponent<SettingsNCL>();
-            // The holder reads the sensors' standard preferences from the program's data folder.
-            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
-            NewComponent<GraphStandardPreferencesHolder>();
+            NewGraphLab();
 
             // The settings panel's slope switch, its toggle joined to the panel as the scene joins it.
             var toggle = new GameObject("slope toggle").AddComponent<Toggle>();
@@ -607,13 +602,31 @@ namespace Game.Tests.CL
             toggle.onValueChanged.AddListener(panel.OnSlopedToggleChanged);
             toggle.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
 
-            // A stream graph as its block enables it, its buttons with their images.
-            var block = new GameObject("graph block");
-            block.SetActive(false);
-            var window = StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
-            var graph = StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
-                ("abscissaRangeSetter", StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
-                    ("msOptions", new List<int> { 10000, -1, -2 }))));
+            // A recorded sensor's measurement put on a stream graph.
+            var (_, renderer) = NewStreamGraphWithAMeasurement();
+
+            Assert.False(renderer.IsSloped);
+        }
+
+        /// <summary>
+        /// The lab a graph is shown in: the loading window, the lab canvas, the CL settings and the
+        /// sensors' standard preferences, read from the program's data folder.
+        /// </summary>
+        private static void NewGraphLab()
+        {
+            StartWorld.LoadingWindow();
+            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
+            NewComponent<SettingsNCL>();
+            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
+            NewComponent<GraphStandardPreferencesHolder>();
+        }
+
+        /// <summary>
+        /// A graph block's buttons as its prefab holds them: each with its image, and the tab buttons
+        /// with an empty list of updaters.
+        /// </summary>
+        private static void WireButtons(GameObject block)
+        {
             foreach (var button in block.GetComponentsInChildren<Button>(true))
             {
                 button.image = button.gameObject.AddComponent<Image>();
@@ -622,19 +635,6 @@ namespace Game.Tests.CL
             {
                 SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
             }
-            graph.EarlyInit(window, () => -1);
-            block.SetActive(true);
-            graph.Init(_ => false, _ => { }, new LockedPreferencesOnGraph());
-
-            // A recorded sensor's measurement put on the graph.
-            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 10000, new[] { 20f, 22f, 21f });
-            var (_, metadata) = repository.TryGetMetadataForMeasurement(repository.CurrentSessionID, measurement);
-            var attached = graph.AttachLoadedMeasurement(new LoadedMeasurementInfoData(metadata, repository.CurrentSessionID));
-            Assert.True(attached.IsCompletedSuccessfully, attached.Exception?.ToString());
-            var renderer = graph.RealGraphRenderers.Single();
-            Assert.True(WaitFor(() => !renderer.IsEmpty));
-
-            Assert.False(renderer.IsSloped);
         }
 
         /// <summary>
@@ -643,26 +643,13 @@ namespace Game.Tests.CL
         /// </summary>
         private static (GameObject block, GraphRendererBase renderer) NewStreamGraphWithAMeasurement()
         {
-            StartWorld.LoadingWindow();
-            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
-            NewComponent<SettingsNCL>();
-            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
-            NewComponent<GraphStandardPreferencesHolder>();
-
             var block = new GameObject("graph block");
             block.SetActive(false);
             var window = StartWorld.Wired<GraphWindowController>("window", block.transform, 4);
             var graph = StartWorld.Wired<GraphFunctionalityStream>("stream", block.transform, 4,
                 ("abscissaRangeSetter", StartWorld.Wired<global::CL.GraphRendering.VisualGraphTools.WindowBackgroundTools.AbscissaRangeDropdownHandler>("range", block.transform,
                     ("msOptions", new List<int> { 10000, -1, -2 }))));
-            foreach (var button in block.GetComponentsInChildren<Button>(true))
-            {
-                button.image = button.gameObject.AddComponent<Image>();
-            }
-            foreach (var button in block.GetComponentsInChildren<ButtonWithExtendedGUIUpdate>(true))
-            {
-                SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
-            }
+            WireButtons(block);
             graph.EarlyInit(window, () => -1);
             block.SetActive(true);
             graph.Init(_ => false, _ => { }, new LockedPreferencesOnGraph());
@@ -683,6 +670,7 @@ namespace Game.Tests.CL
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             using var world = new StartWorld();
             world.Singletons();
+            NewGraphLab();
             var (block, renderer) = NewStreamGraphWithAMeasurement();
 
             // The user types 2.5 into the lower bound field of the vertical axis and leaves it.
@@ -703,6 +691,7 @@ namespace Game.Tests.CL
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             using var world = new StartWorld();
             world.Singletons();
+            NewGraphLab();
             var (_, renderer) = NewStreamGraphWithAMeasurement();
             // One time slice marked on the curve, as the graph's "slices to table" button hands it to a new sensor table.
             var slice = new TimeSliceData(0.1f, 100, 1, new (GraphRendererBase, NullableTimedValue, long)[]
@@ -726,11 +715,7 @@ namespace Game.Tests.CL
         private static GraphComponents NewGraphComponents(StartWorld world)
         {
             world.Singletons();
-            StartWorld.LoadingWindow();
-            SetField(NewLabCanvas(), "mainCanvas", new GameObject("main canvas").AddComponent<Canvas>());
-            NewComponent<SettingsNCL>();
-            File.WriteAllText(Application.dataPath + "\\Data\\sensorPreferences.json", "[]");
-            NewComponent<GraphStandardPreferencesHolder>();
+            NewGraphLab();
             var block = new GameObject("graph block");
             block.SetActive(false);
             var components = StartWorld.Wired<GraphComponents>("components", block.transform, 5);
@@ -744,14 +729,7 @@ namespace Game.Tests.CL
                     .GetField("dropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(marking);
                 dropdown?.options.AddRange(Enumerable.Range(1, 20).Select(count => new TMP_Dropdown.OptionData(count.ToString())));
             }
-            foreach (var button in block.GetComponentsInChildren<Button>(true))
-            {
-                button.image = button.gameObject.AddComponent<Image>();
-            }
-            foreach (var button in block.GetComponentsInChildren<ButtonWithExtendedGUIUpdate>(true))
-            {
-                SetField(button, "tabButtonUpdaters", new List<ButtonUpdater>());
-            }
+            WireButtons(block);
             block.SetActive(true);
             return components;
         }

@@ -152,6 +152,43 @@ namespace Game.Tests.Cards
             Assert.Equal("zoo_pack", market.currentProduct);
         }
 
+        /// <summary>
+        /// A quiz on its card as the cards screen holds it: the fact window, sounds, quests, pictures
+        /// and Ira (returned), the test one of the tests repository's available tests, one answer
+        /// button a picture, and the given speeches (a second of MP3 silence each) waiting in the
+        /// downloaded speeches.
+        /// </summary>
+        private static (TestController controller, GameObject ira) QuizOnItsCard(TestData test, params string[] speeches)
+        {
+            var facts = new GameObject("Fact window");
+            facts.SetActive(false);
+            PreloaderScene.Set(facts.AddComponent<FactGUI>(), "window", facts);
+            typeof(FactGUI).GetProperty(nameof(FactGUI.Instance)).SetValue(null, facts.GetComponent<FactGUI>());
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            new GameObject("Quests").AddComponent<QuestController>();
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            var ira = Speaker(NPC.IRA_TEST_NPC);
+            // The tests repository's loading is not needed: the test is one of its available tests.
+            var repository = new GameObject("Tests repository");
+            repository.SetActive(false);
+            TestsRepository.Instance = repository.AddComponent<TestsRepository>();
+            TestsRepository.Instance.AvailableTests.Add(test._id, test);
+            var card = Wired<TestGUI>("Test card", null, ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
+            var floating = new GameObject("Ira body");
+            floating.SetActive(false);
+            Wired<TestView>("Test view", null, ("images", test.Images.Select(image => Wired<TestButton>("Answer " + image, null)).ToList()),
+                ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
+            var controller = Wired<TestController>("Test controller", null, ("testGuiView", Wired<TestGUIView>("Test cards", null, ("testElements", new List<TestGUI> { card }))));
+            card.SetData(test);
+            foreach (var speech in speeches)
+            {
+                var path = SoundResourceLoader.Instance.GetTempAudioPath(speech, Language.Russian);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
+            }
+            return (controller, ira);
+        }
+
         [Fact]
         public void AQuizAnsweredRightFinishesAfterItsMp3PraiseWithEnergySaveAndCooldown()
         {
@@ -171,35 +208,9 @@ namespace Game.Tests.Cards
                 var decks = new GameObject("Decks");
                 decks.SetActive(false);
                 typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, decks.AddComponent<ThemeViewController>());
-                var facts = new GameObject("Fact window");
-                facts.SetActive(false);
-                PreloaderScene.Set(facts.AddComponent<FactGUI>(), "window", facts);
-                typeof(FactGUI).GetProperty(nameof(FactGUI.Instance)).SetValue(null, facts.GetComponent<FactGUI>());
-                Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
-                new GameObject("Quests").AddComponent<QuestController>();
-                Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
-                var ira = Speaker(NPC.IRA_TEST_NPC);
                 var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"is_cat\",\"type\":\"TrueOrFalse\",\"quest\":\"is_cat_quest\"," +
                     "\"right\":\"is_cat_right\",\"wrong\":[],\"idle\":[],\"images\":[\"cat.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"animals\"]}"));
-                // The tests repository's loading is not needed: the test is one of its available tests.
-                var repository = new GameObject("Tests repository");
-                repository.SetActive(false);
-                TestsRepository.Instance = repository.AddComponent<TestsRepository>();
-                TestsRepository.Instance.AvailableTests.Add(test._id, test);
-                var card = Wired<TestGUI>("Test card", null, ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
-                var floating = new GameObject("Ira body");
-                floating.SetActive(false);
-                Wired<TestView>("Test view", null, ("images", new List<TestButton> { Wired<TestButton>("Answer", null) }),
-                    ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
-                var controller = Wired<TestController>("Test controller", null, ("testGuiView", Wired<TestGUIView>("Test cards", null, ("testElements", new List<TestGUI> { card }))));
-                card.SetData(test);
-                // The question and praise speeches (a second of MP3 silence each) wait in the downloaded speeches.
-                foreach (var speech in new[] { test.Quest, test.Right })
-                {
-                    var path = SoundResourceLoader.Instance.GetTempAudioPath(speech, Language.Russian);
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
-                }
+                var (controller, ira) = QuizOnItsCard(test, test.Quest, test.Right);
                 EngineLoop.Run(2);
                 int energy = save.Energy, reward = controller.CalculateEnergyRewards(test);
                 controller.StartCoroutine(controller.StartTest(test, null));
@@ -231,34 +242,10 @@ namespace Game.Tests.Cards
             world.Singletons(BuildConfig.Cards);
             Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
             Build<PauseController>("Pause");
-            var facts = new GameObject("Fact window");
-            facts.SetActive(false);
-            PreloaderScene.Set(facts.AddComponent<FactGUI>(), "window", facts);
-            typeof(FactGUI).GetProperty(nameof(FactGUI.Instance)).SetValue(null, facts.GetComponent<FactGUI>());
-            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
-            new GameObject("Quests").AddComponent<QuestController>();
-            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
-            Speaker(NPC.IRA_TEST_NPC);
             // One right picture of two: a single pick decides the quiz.
             var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"which_cat\",\"type\":\"ForPicturesOneRight\",\"quest\":\"which_cat_quest\"," +
                 "\"right\":\"which_cat_right\",\"wrong\":[\"which_cat_wrong\"],\"idle\":[],\"images\":[\"cat.svg\",\"dog.svg\"],\"correctImages\":[0],\"placedImages\":[],\"tags\":[\"animals\"]}"));
-            var repository = new GameObject("Tests repository");
-            repository.SetActive(false);
-            TestsRepository.Instance = repository.AddComponent<TestsRepository>();
-            TestsRepository.Instance.AvailableTests.Add(test._id, test);
-            var card = Wired<TestGUI>("Test card", null, ("blockedObjects", new List<GameObject> { new GameObject("Not target") }));
-            var floating = new GameObject("Ira body");
-            floating.SetActive(false);
-            Wired<TestView>("Test view", null, ("images", new List<TestButton> { Wired<TestButton>("Answer 1", null), Wired<TestButton>("Answer 2", null) }),
-                ("testGrid", new[] { new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>() }), ("iraBodyManager", floating.AddComponent<GravityFloat>()));
-            var controller = Wired<TestController>("Test controller", null, ("testGuiView", Wired<TestGUIView>("Test cards", null, ("testElements", new List<TestGUI> { card }))));
-            card.SetData(test);
-            foreach (var speech in new[] { test.Quest, test.Wrong[0] })
-            {
-                var path = SoundResourceLoader.Instance.GetTempAudioPath(speech, Language.Russian);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
-            }
+            var (controller, _) = QuizOnItsCard(test, test.Quest, test.Wrong[0]);
             EngineLoop.Run(2);
             controller.StartCoroutine(controller.StartTest(test, null));
             Assert.True(StartWorld.WaitFor(() => controller.ActiveTest != null && controller.TestReadyToInteract));
