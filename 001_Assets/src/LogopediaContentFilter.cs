@@ -63,6 +63,8 @@ public abstract class LogopediaContentFilter : MonoBehaviour
 
     private void Awake() => Initialize();
 
+    private void OnDestroy() => ProductFilter.OnFilterChanged -= FilterProductChangeHandler;
+
     /// <summary>
     /// Without a logopedia license the object is disabled and nothing is subscribed or built.
     /// </summary>
