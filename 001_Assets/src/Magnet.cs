@@ -48,8 +48,8 @@ public class Magnet : MonoBehaviour
         }
         else
         {
-            // Far point is the direction scaled by 100, not offset from startPoint.
-            point = (endPoint.position - startPoint.position) * 100;
+            // Far point is the direction scaled by 100, offset from startPoint.
+            point = startPoint.position + (endPoint.position - startPoint.position) * 100;
             point.z = 0f;
             lineRenderer.SetPosition(1, point);
         }
