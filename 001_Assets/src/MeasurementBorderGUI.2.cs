@@ -58,9 +58,8 @@ public class MeasurementBorderGUI : DataBinded
 
         if (_borderData == null) return;
         _text.text = _borderData.label;
-        // "F" formats with the current culture and two decimals, while parsing uses invariant
-        // culture.
-        _inputField.text = _borderData.value.ToString("F");
+        // "R" formats with invariant culture at full precision, matching the invariant parsing.
+        _inputField.text = _borderData.value.ToString("R", CultureInfo.InvariantCulture);
     }
 
     public override object GetData()
@@ -95,7 +94,7 @@ public class MeasurementBorderGUI : DataBinded
         {
             // Restores the field to the last valid value; the reparse then gives the same value
             // back.
-            _inputField.text = _borderData.value.ToString();
+            _inputField.text = _borderData.value.ToString("R", CultureInfo.InvariantCulture);
             _borderData.value = Double.Parse(_inputField.text, CultureInfo.InvariantCulture);
         }
     }
