@@ -95,7 +95,7 @@ public class MeasurementBorderGUI : DataBinded
         }
         catch (Exception e)
         {
-            _inputField.text = _borderData.value.ToString();
+            _inputField.text = _borderData.value.ToString(CultureInfo.InvariantCulture);
             _borderData.value = double.Parse(_inputField.text, NumberStyles.Any, CultureInfo.InvariantCulture);
         }
     }
