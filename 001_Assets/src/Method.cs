@@ -303,15 +303,16 @@ public class Method : CodeElement, IPrefabHolder, IBreakable, IRunTimer {
     }
 
     public Method Copy (Action<Binder> OnSelect) {
-        return new Method () {
+        Method copy = new Method () {
             _class = this._class,
                 onStop = this.onStop,
                 log = this.log,
-                _data = InitAndGetMethodData (OnSelect),
                 sprite = this.sprite,
                 id = this.id,
                 OnChange = this.OnChange
         };
+        copy.InitAndGetMethodData (OnSelect);
+        return copy;
     }
 
     //навыки
