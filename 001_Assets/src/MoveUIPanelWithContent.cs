@@ -67,9 +67,9 @@ public abstract class MoveUIPanelWithContent : MonoBehaviour
     {
         if (!HideOpenButtonAfterOpening)
         {
-            // This compares against the direction already stored in currentDirection, which
-            // StartMove sets after calling ActiveButtons(false).
-            showButton.enabled = !(currentDirection == showDirection);
+            // The show button stays disabled while a move runs, and afterwards while the panel
+            // is shown.
+            showButton.enabled = active && !(currentDirection == showDirection);
         }
         else
         {
