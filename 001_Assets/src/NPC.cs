@@ -19,6 +19,7 @@ public class NPC : Talking {
 	public const string ID_IRA_NPC = "IRA";
 
 	private float defaultIdleTalkDelay;
+	private bool removedFromQuestController;
 	protected QuestSpeeches questSpeeches;
 	protected NPCAnimations animations;
 	protected System.Action onClick;
@@ -61,6 +62,10 @@ public class NPC : Talking {
 	}
 	
 	protected virtual void OnEnable() {
+		if ( removedFromQuestController ) {
+			QuestController.Instance.AddNpc(this);
+			removedFromQuestController = false;
+		}
 		LinkingToQuestController();
 	}
 
@@ -69,6 +74,7 @@ public class NPC : Talking {
 		QuestController.Instance.OnStateChanged -= GetCurrentQuestAsync;
 		QuestController.Instance.OnStageChanged -= GetCurrentQuestAsync;
 		QuestController.Instance.RemoveNpc(id);
+		removedFromQuestController = true;
 	}
 
 	protected override void Awake()
