@@ -351,7 +351,7 @@ public class NauraPulseSensor : NauraSensor
             }
             else
             {
-                if ((T[i] - T[startIndex]) > MINLR)
+                if ((T[startIndex] - T[i]) > MINLR)
                 {
                     Proceed = false;
                 }
