@@ -534,8 +534,8 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
         {
             // The parked entry goes first so a vanished device cannot later be revived by
             // TryRetrieveAwaitingSensor.
-            if (awaitingSensors.ContainsKey(port.Key))
-                awaitingSensors.TryRemove(port.Key, out var delAwait);
+            if (awaitingSensors.ContainsKey(port.Key) && awaitingSensors.TryRemove(port.Key, out var delAwait))
+                ClosePort(delAwait.serialPort);
             taskList.Add(SensorsController.ManagedInstance.TryRemovePortAfterDelay(port.Key, 0));
         }
         // Port bookkeeping is cleared before sensors are disconnected. Disconnecting may pull a
