@@ -196,9 +196,9 @@ public class NaurashaMainControl : GameMainControl
         // reset, so the next try waits a full idle period.
         if (SpeechCashe.speechCashe.PlayingClip.Item1) return;
         
-        // The wrap uses the idleClips length but indexes IdleSpeeches, so both sizes must agree or
-        // the index runs out of range.
-        if (idleClipIndex >= idleClips.Length) idleClipIndex = 0;
+        // The wrap uses the smaller of the idleClips length and the IdleSpeeches count, so the
+        // index stays within IdleSpeeches.
+        if (idleClipIndex >= Mathf.Min(idleClips.Length, IdleSpeeches.Count)) idleClipIndex = 0;
         SpeechCashe.speechCashe.Play(IdleSpeeches[idleClipIndex]);
         idleClipIndex++;
     }
