@@ -23,6 +23,8 @@ public class NumericValueGUI : CodeLineGUI
         if (_inputField.text.Length == 0) _inputField.text = "0";
         //Remove the "-" character from the beginning of the text if present.
         if (_inputField.text[0] == '-') _inputField.text = _inputField.text.Remove(0,1);
+        //If only the "-" character was entered, set the text to "0".
+        if (_inputField.text.Length == 0) _inputField.text = "0";
         //Limits the value of the text to 999.
         if (_inputField.text.Length > 3) _inputField.text = "999";
         //Convert the text to an integer and set it as the value of the NumericValue object.
