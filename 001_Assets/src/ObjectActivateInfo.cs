@@ -32,6 +32,13 @@ public class ObjectActivateInfo : MonoBehaviour, IPointerEnterHandler, IPointerE
         UnSubscribeManagerInputSystem();
     }
 
+    protected virtual void OnEnable()
+    {
+        UnSubscribeManagerInputSystem();
+        SubscribeManagerInputSystem();
+        SwitchToMouseHandler(managerInputSystem.IsSwitchedToMouse);
+    }
+
     protected virtual void OnDestroy()
     {
         UnSubscribeManagerInputSystem();
