@@ -25,12 +25,14 @@ public class OneTimeSubscriptionEvent<THandler> where THandler : Delegate
     /// </summary>
     public void Invoke(Action<THandler> action)
     {
-        foreach (var handler in handlers)
+        var snapshot = new List<THandler>(handlers);
+
+        // Cleared before the loop, so handlers added during it wait for the next Invoke.
+        handlers.Clear();
+
+        foreach (var handler in snapshot)
         {
             action(handler);
         }
-
-        // Cleared after the loop, so handlers added later wait for the next Invoke.
-        handlers.Clear();
     }
 }
