@@ -62,7 +62,7 @@ public class OpenCardsQuest : Quest
         if (!CardQuestComplete(new FactGUI.FactListenData(false, "")))
             base.PrepareQuest();
         else
-            Npc.React(0, delegate { base.CompletePriorityQuest(null); });
+            Npc.React(0, delegate { base.CompleteQuest(null); });
         
         AddOrUpdateCollectData();
     }
