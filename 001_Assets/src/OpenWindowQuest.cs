@@ -9,7 +9,11 @@ public class OpenWindowQuest : TalkingQuest
 
     protected override void PrepareQuest()
     {
-        PrepareOpenWindowQuest();
+        if (CheckShowedWindow())
+            return;
+
+        base.PrepareQuest();
+        QuestController.Instance.AddTerminators(this);
     }
 
     private bool PrepareOpenWindowQuest()
