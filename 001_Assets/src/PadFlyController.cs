@@ -135,7 +135,7 @@ public class PadFlyController : MonoBehaviour
 
     private Vector3 GetDirection(Vector3 target)
     {
-        return (target - transform.TransformPoint(transform.position)).normalized;
+        return (target - transform.position).normalized;
     }
 
     public void MakeScreenshot()
