@@ -125,11 +125,11 @@ public class PadMenu : MonoBehaviour
         {
             // A Lerp factor of 0.05 * deltaTime is tiny, so each frame the pad moves only a small
             // fraction of the distance.
-            Vector3 padBodyNewPos = Vector3.Lerp(padBodyButton.transform.TransformPoint(padBodyButton.transform.position), Vector3.zero, 0.05f * Time.deltaTime);
-            Vector3 padEngineNewPos = Vector3.Lerp(padEngine.transform.TransformPoint(padEngine.transform.position), Vector3.zero, 0.05f * Time.deltaTime);
+            Vector3 padBodyNewPos = Vector3.Lerp(padBodyButton.transform.position, Vector3.zero, 0.05f * Time.deltaTime);
+            Vector3 padEngineNewPos = Vector3.Lerp(padEngine.transform.position, Vector3.zero, 0.05f * Time.deltaTime);
 
-            padBodyButton.transform.position = padBodyButton.transform.InverseTransformPoint(padBodyNewPos);
-            padEngine.transform.position = padEngine.transform.InverseTransformPoint(padEngineNewPos);
+            padBodyButton.transform.position = padBodyNewPos;
+            padEngine.transform.position = padEngineNewPos;
 
             Vector2 padSize = padBodyTransform.sizeDelta;
             Vector2 padEngineSize = padEngineTransform.sizeDelta;
