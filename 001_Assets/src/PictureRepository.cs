@@ -314,20 +314,25 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
                 },
                 async (resp, status) =>
                 {
-                    if (--limitOfAttempts == 0)
+                    bool skipped = false;
+                    if (--limitOfAttempts <= 0)
                     {
                         Debug.LogError("Failed to load picture of 10 attempts. The download will be aborted. Id: " + picture.Key);
                         SendFeedback.SendCrashMessage(LanguageControl.languagecontrol.GetbyIndex("upload_failed"), picture.Key);
                         pictures.RemoveAt(0);
+                        skipped = true;
                     }
                     Debug.Log("Retry download picture. Url: " + picture.Value + " Id: " + picture.Key);
                     await UniTask.Delay(1000);
                     while (!await InternetChecker.CheckInternet())
                     {
                         await UniTask.Delay(2000);
-                        if (--limitOfAttempts == 0)
+                        if (--limitOfAttempts <= 0)
                         {
-                            pictures.RemoveAt(0);
+                            if (!skipped)
+                            {
+                                pictures.RemoveAt(0);
+                            }
                             break;
                         }
                     }
@@ -363,11 +368,13 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
                 },
                 async (resp, status) =>
                 {
+                    bool skipped = false;
                     if (--limitOfAttempts <= 0)
                     {
                         Debug.LogError($"Failed to load resource after 10 attempts. The download will be aborted. Resource: {resource.Key}");
                         SendFeedback.SendCrashMessage(LanguageControl.languagecontrol.GetbyIndex("upload_failed"), resource.Key);
                         resources.RemoveAt(0);
+                        skipped = true;
                     }
 
                     Debug.Log($"Retry download resource. Url: {resource.Value} Resource path: {resource.Key}");
@@ -378,7 +385,10 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
                         await UniTask.Delay(2000);
                         if (--limitOfAttempts <= 0)
                         {
-                            resources.RemoveAt(0);
+                            if (!skipped)
+                            {
+                                resources.RemoveAt(0);
+                            }
                             break;
                         }
                     }
@@ -654,7 +664,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
                             if (!files.Contains(safetyPictureId) &&
                                 !GetCustomFilesInHdd().Contains(safetyDirectoriesPictureId))
                             {
-                                WaitingForUpdateCustomFiles.Add(pictureId, pictureFullLink);
+                                lock (WaitingForUpdateCustomFiles) WaitingForUpdateCustomFiles[pictureId] = pictureFullLink;
                             }
                         }
                         Debug.Log("Custom pictures count for loading: " + WaitingForUpdateCustomFiles.Count);
@@ -678,7 +688,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         if (lastSlashIndex == pictureId.Length - 1)
         {
             Debug.LogError($"Non-correct file. This is a folder: {pictureId}");
-            WaitingForUpdateCustomFiles.Remove(pictureId);
+            lock (WaitingForUpdateCustomFiles) WaitingForUpdateCustomFiles.Remove(pictureId);
             DownloadCustomPictures();
             return;
         }
@@ -688,7 +698,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         if (!IsPathInsideFolder(externalPathCustomImage, externalPath))
         {
             Debug.LogError($"Custom picture path is outside of custom folder: {pictureId}");
-            WaitingForUpdateCustomFiles.Remove(pictureId);
+            lock (WaitingForUpdateCustomFiles) WaitingForUpdateCustomFiles.Remove(pictureId);
             CustomImageDownloaded.Invoke(pictureId, false, WaitingForUpdateCustomFiles.Count);
             DownloadCustomPictures();
             return;
@@ -701,14 +711,14 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         Statistics.statistics.SendInThreadPool(new Statistics.ApiCall<BaseResponse>(pictureFullLink, Statistics.HttpMethod.GetResource, externalPath, new System.IO.FileStream(externalPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None),
             resOk =>
             {
-                WaitingForUpdateCustomFiles.Remove(pictureId);
+                lock (WaitingForUpdateCustomFiles) WaitingForUpdateCustomFiles.Remove(pictureId);
                 CustomImageDownloaded.Invoke(pictureId, true, WaitingForUpdateCustomFiles.Count);
                 DownloadCustomPictures();
                 Debug.Log($"Custom picture load success: {pictureId} remained pictures: {WaitingForUpdateCustomFiles.Count}");
             },
             (resp, status) =>
             {
-                WaitingForUpdateCustomFiles.Remove(pictureId);
+                lock (WaitingForUpdateCustomFiles) WaitingForUpdateCustomFiles.Remove(pictureId);
                 CustomImageDownloaded.Invoke(pictureId, false, WaitingForUpdateCustomFiles.Count);
                 DownloadCustomPictures();
                 Debug.Log($"Custom picture NOT loading: {pictureId} remained pictures: {WaitingForUpdateCustomFiles.Count}");
