@@ -30,7 +30,7 @@ public class PracticeLessonPlayer : QuestLessonPlayer
             return false;
 
         // Pupil slides have no attempt limit.
-        if (LessonPlayerController.Instance.CurrentLessonElement.Type == "PupilSlide")
+        if (LessonPlayerController.Instance.PassedElementsLesson[element].Type == "PupilSlide")
             return true;
         
         int attemptCount = LessonPlayerController.Instance.PassedElementsLesson[element].Attempts.Count;
