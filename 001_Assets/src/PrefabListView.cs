@@ -78,6 +78,8 @@ public class PrefabListView : ListView
             return;
         // Several rows can share a data id; the last one is used, and a missing id gives null.
         var needed = holder.content.GetComponentsInChildren<CodeLineGUI>().Where(child=>child.GetDataID().Equals(dataID)).LastOrDefault();
+        if (needed == null)
+            return;
         if (error)
         {
             needed.ErrorSelect();
@@ -99,6 +101,6 @@ public class PrefabListView : ListView
         // target's bottom meets the viewport's bottom.
         float localTargetY = holder.transform.InverseTransformPoint(holder.content.position).y - holder.transform.InverseTransformPoint(new Vector2(holder.content.position.x,target.position.y)).y;
         localTargetY = localTargetY - target.rect.height + holder.viewport.rect.height;
-        holder.content.anchoredPosition = new Vector2 (holder.content.position.x, localTargetY);
+        holder.content.anchoredPosition = new Vector2 (holder.content.anchoredPosition.x, localTargetY);
     }
 }
