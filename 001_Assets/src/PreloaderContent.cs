@@ -105,8 +105,8 @@ public class PreloaderContent : MonoBehaviour
         }
         catch (Exception e)
         {
-            // This LogError is an error too, so it comes back through this handler.
-            Debug.LogError(e?.Message);
+            // This is logged as a warning, which this handler skips.
+            Debug.LogWarning(e?.Message);
         }
     }
 
