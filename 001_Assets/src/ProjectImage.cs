@@ -48,8 +48,8 @@ public class ProjectImage : InitStartResourceImage
 
     protected override void Start()
     {
-        // With an active project saved, only the text is enabled and no image loads.
-        if (SaveController.Instance.GetGameDataFromSave.HasActiveProject)
+        // With no active project saved, only the text is enabled and no image loads.
+        if (!SaveController.Instance.GetGameDataFromSave.HasActiveProject)
         {
 	        ProjectButton.Instance.EnableText();
             return;
