@@ -280,7 +280,8 @@ public class ProjectPageController : MonoBehaviour
         BaseTaskBreaker.instance.Break();
         SceneSensorConnector.instance.ChangeScene();
         QuestController.Instance.FailRunningQuest();
-        MissionControl.missionControl.UnSubscribe();
+        if (MissionControl.missionControl != null)
+            MissionControl.missionControl.UnSubscribe();
 
         SaveController.Instance.GetGameDataFromSave.SetupThings();
         SceneLoadController.Instance.SetStyle(Style.baloon);
