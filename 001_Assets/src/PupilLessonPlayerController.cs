@@ -177,6 +177,10 @@ public class PupilLessonPlayerController : LessonPlayerController
         lessonHistory.UpdateLessonsToHistory(LessonPlayerController.PlayingLesson, report);
         ThemeViewController.Instance.LessonHistorySetUp();
 
+        // Returns false when nothing was attempted or the data match what was last sent.
+        if (PassedElementsLesson.All(element => element.Attempts.Count < 1) || EqualReportAndLastPassedData(PassedElementsLesson))
+            return false;
+
         // Without a student, a second report for the same lesson is refused, even if its data
         // differ.
         if (currentStudentId < 0)
@@ -187,11 +191,7 @@ public class PupilLessonPlayerController : LessonPlayerController
                 return false;
         }
 
-        // Returns false when nothing was attempted or the data match what was last sent.
-        if (PassedElementsLesson.All(element => element.Attempts.Count < 1) || EqualReportAndLastPassedData(PassedElementsLesson))
-            return false;
-        else
-            return true;
+        return true;
     }
 
     public override void ReportWindowShow(bool show)
