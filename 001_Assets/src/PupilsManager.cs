@@ -303,7 +303,7 @@ public class PupilsManager : PupilManagerBase
     {
         GetSchedule(false,()=>
         {
-            if (RelevantLessonData != null && RelevantLessonData.Count < 1)
+            if (RelevantLessonData != null && RelevantLessonData.Count > 0)
             {
                 ContentController.Instance.RebuildLessonNotification();
                 
