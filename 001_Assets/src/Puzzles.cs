@@ -57,9 +57,9 @@ public class CardsAppSchoolCourseView: SectionListView
 
     public override List<object> DataElements { get => _dataElements; set 
         { base.DataElements = value;
-            // Passes true when there are lessons, so the "not found" object is shown exactly when
-            // the list is not empty.
-            ShowNotFoundObj(_dataElements.Count > 0);
+            // Passes true when there are no lessons, so the "not found" object is shown exactly when
+            // the list is empty.
+            ShowNotFoundObj(_dataElements.Count == 0);
         } }
 
     public void ShowView(bool show)
@@ -386,7 +386,8 @@ public class CoursesController : EncodedPersistable
             {
                 Debug.LogError("Course not saved. Not internet connection.");
                 LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"));
-                // This exit leaves the loading flag on.
+                // This exit turns the loading flag off.
+                LoadingProgress.isOn = false;
                 return;
             }
             // The loading flag is set again inside the callback, because the check may finish
@@ -409,6 +410,7 @@ public class CoursesController : EncodedPersistable
                    //onError
                    (responseObj, status) =>
                    {
+                       LoadingProgress.isOn = false;
                        Debug.LogError("Not uploaded course! Details: "+LanguageControl.languagecontrol.GetbyIndex(ConnectionStatus.ConvertErrorToMessage(responseObj.details)));
 
                        // Only default errors show a message to the user. Other statuses are logged
@@ -687,8 +689,8 @@ public class DataView<D, M> : MonoBehaviour where M : DataHolderGUI<D> where D :
     }
     public M GetGUI(D data)
     {
-        // Looks the slot up by its data, so a slot holding null data will throw here.
-        return ViewElements.Find(gui => gui.GetData().Equals(data));
+        // Looks the slot up by its data, and slots holding null data are skipped.
+        return ViewElements.Find(gui => gui.GetData() != null && gui.GetData().Equals(data));
     }
     public virtual void SetUpView()
     {        
