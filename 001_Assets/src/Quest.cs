@@ -179,15 +179,15 @@ public abstract class Quest : QuestTypeHandler, IQuestObject {
     protected override void CompletePriorityQuest(object result) {
         QuestGUI.Instance.SetCurrentQuestLabel(null);
         QuestController.Instance.StopWaitingTerminators(this);
-        // Both completion and failure go through OnComplete, so a failed main quest is logged and
-        // rewarded as completed.
+        // Completion goes through OnComplete, which logs the quest as completed and reports the
+        // energy reward.
         OnComplete(null, this, Npc);
     }
 
     protected override void FailPriorityQuest() {
         QuestGUI.Instance.SetCurrentQuestLabel(null);
         QuestController.Instance.StopWaitingTerminators(this);
-        OnComplete(null, this, Npc);
+        OnFailQuest(null, this, Npc);
     }
 
     protected override void PrepareQuest() {
@@ -202,7 +202,7 @@ public abstract class Quest : QuestTypeHandler, IQuestObject {
 
     protected override void FailQuest() {
         QuestController.Instance.StopWaitingTerminators(this);
-        OnComplete(null, this, Npc);
+        OnFailQuest(null, this, Npc);
     }
 
     public virtual string GetCollectItemPath() {
