@@ -716,7 +716,7 @@ public class QuestController : MonoBehaviour
         Reward(quest, data =>
         {
             callback?.Invoke();
-            if (!quest.Data.hidden && !nextQuestNpcs.Contains(quest.Npc.Id))
+            if (!quest.Data.hidden && quest.Npc != null && !nextQuestNpcs.Contains(quest.Npc.Id))
             {
                 quest.Npc.Ok();
             }
@@ -729,14 +729,15 @@ public class QuestController : MonoBehaviour
     }
 
     /// <summary>
-    /// Unlike OnQuestComplete, this method does not check the index before RemoveQuestFromRunning.
-    /// A quest that is not running gives -1, and RemoveAt then throws. Every open quest is started
+    /// Like OnQuestComplete, this method checks the index before RemoveQuestFromRunning.
+    /// A quest that is not running is not removed, and the rest still runs. Every open quest is started
     /// here without a FindQuestData lookup.
     /// </summary>
     private void OnQuestFail(Action callback, Quest quest)
     {
         int indexToRemove = GetQuestIndexInRunning(quest.Data._id);
-        RemoveQuestFromRunning(indexToRemove, quest.Data._id);
+        if (indexToRemove > -1)
+            RemoveQuestFromRunning(indexToRemove, quest.Data._id);
         CompleteDailyQuest(quest.Data._id);
 
         List<QuestProgressData> nextQuests = quest.Data.openQuests.Where((string qst) => !string.IsNullOrEmpty(qst)).Select(
@@ -1073,8 +1074,12 @@ public class QuestController : MonoBehaviour
             {
                 foreach (var reward in rewards)
                 {
-                    if (AddCardThing(reward.item, reward.quantity, out nextFact))
+                    Fact rewardFact;
+                    if (AddCardThing(reward.item, reward.quantity, out rewardFact))
+                    {
                         foundArtifact = true;
+                        nextFact = rewardFact;
+                    }
                 }
 
                 if (foundArtifact)
@@ -1100,8 +1105,12 @@ public class QuestController : MonoBehaviour
                 foreach (QuestData.Reward reward in rewards.Where((QuestData.Reward reward) =>
                     !reward.item.Contains("Artefact_4")))
                 {
-                    if (AddCardThing(reward.item, reward.quantity, out nextFact))
+                    Fact rewardFact;
+                    if (AddCardThing(reward.item, reward.quantity, out rewardFact))
+                    {
                         foundArtifact = true;
+                        nextFact = rewardFact;
+                    }
                 }
             }
         }
