@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -81,13 +82,13 @@ public class QuestData : MongoDbData {
                     exclude = new HashSet<string>(excludedIds);
                 } else if (variableSplit[0] == DX) {
                     try {
-                        dX = float.Parse(variableSplit[1]);
+                        dX = float.Parse(variableSplit[1], CultureInfo.InvariantCulture);
                     } catch (Exception e) {
                         // Invalid float
                     }
                 } else if (variableSplit[0] == DY) {
                     try {
-                        dY = float.Parse(variableSplit[1]);
+                        dY = float.Parse(variableSplit[1], CultureInfo.InvariantCulture);
                     } catch (Exception e) {
                         // Invalid float
                     }
