@@ -227,7 +227,7 @@ public class QuestGUI : MonoBehaviour
 
     public string CheckPlayerName()
     {
-        if(!string.IsNullOrEmpty(Name))
+        if(string.IsNullOrEmpty(Name))
             return "";
         return Name;
 	}
