@@ -205,7 +205,7 @@ public class QuestLessonPlayer : BaseLessonPlayer
 		bool delayed = await UniTaskExtension.DelayOrCancelling(1000, cancellationTokenSource);
 		if (delayed)
 		{
-			while (QuestController.GetNPC("IRA_TEST_SPEAKER").IsTalkingNow)
+			while (delayed && QuestController.GetNPC("IRA_TEST_SPEAKER").IsTalkingNow)
 			{
 				delayed = await UniTaskExtension.DelayOrCancelling(500, cancellationTokenSource);
 			}
