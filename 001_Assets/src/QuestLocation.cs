@@ -55,7 +55,8 @@ public class QuestLocation : MonoBehaviour, IQuestObject
 
     void OnDestroy()
     {
-        Destroy(Instance);
+        if (Instance == this)
+            Instance = null;
     }
 
 
