@@ -69,7 +69,7 @@ namespace Recognation
         public override void StopRecognizeSpeech(Action<string> voiceRecognized, Action<string> onError)
         {
             base.StopRecognizeSpeech(voiceRecognized, onError);
-            androidRecognizer.Stop();
+            androidRecognizer?.Stop();
         }
 
         public override void ExtractWords()
