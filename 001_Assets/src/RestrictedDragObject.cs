@@ -75,7 +75,10 @@ public class RestrictedDragObject : MouseEventDragObject
     public override void OnDrag(PointerEventData eventData)
     {
         if (StopDrag)
+        {
             onDragAction?.Invoke(eventData);
+            return;
+        }
         // Moves by the pointer delta in canvas units.
         rectTransform.anchoredPosition += eventData.delta;
         onDragAction?.Invoke(eventData);
