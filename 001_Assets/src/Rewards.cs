@@ -342,7 +342,6 @@ public class Rewards : MonoBehaviour
            image.sprite = null;
         }
         CallBack();
-        UpdateUI(currentRewards.Where(reward => reward.item == ENERGY).Sum(reward => reward.quantity));
         rewardFlag = false;
     }
 
@@ -388,7 +387,8 @@ public class Rewards : MonoBehaviour
             PauseController.instance.AddCallback(_callBack);
             return;
         }
+        var energyAmount = currentRewards.Where(reward => reward.item == ENERGY).Sum(reward => reward.quantity);
         _callBack?.Invoke();
-        UpdateUI(currentRewards.Where(reward => reward.item == ENERGY).Sum(reward => reward.quantity));
+        UpdateUI(energyAmount);
     }
 }
