@@ -22,6 +22,7 @@ public class RewardsWithScatteringOfArtifact : Rewards
     void Start()
     {
         Instance = this;
+        partsOfArtifactController = FindObjectOfType<PartsOfArtifactController>();
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
@@ -75,12 +76,18 @@ public class RewardsWithScatteringOfArtifact : Rewards
     }
     
     /// <summary>
-    /// Uses the first inactive comet. If every comet is active, Find returns null and the next line
-    /// fails.
+    /// Uses the first inactive comet. If every comet is active, the first active one saves its piece
+    /// at once and is reused.
     /// </summary>
     public void ActivateComets(Vector3 target, GameObject obj, string id, int currentIndex, string scene)
     {
         var comet = comets.Find(comet1 => !comet1.activeSelf);
+        if (comet == null)
+        {
+            comet = comets.Find(comet1 => comet1.activeSelf);
+            comet.GetComponent<AnimationMoveComet>().SavePartOfArtifactData();
+            comet.SetActive(false);
+        }
         var animData = comet.GetComponent<AnimationMoveComet>();
             
         animData.target = target;
