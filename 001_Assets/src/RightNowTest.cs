@@ -141,6 +141,8 @@ public class RightNowTest : BaseTest
                                 TestController.Instance.IRAPlaySpeech(testData.Right);
                         }
                 );
+                else
+                    afterSay?.Invoke(false);
             }
         );
     }
