@@ -34,7 +34,8 @@ public class RightOrWrongCompareOrFailTask : AbstractTwoMeasurementTask {
             if (SensorsController.sensorsController.CurrentSensor.Type == SensorType.Magnet ||
                 SensorsController.sensorsController.CurrentSensor.Type == SensorType.Electricity) {
                 // Speech 3 when strictly larger and 4 otherwise; electric and magnetic readings
-                // are compared by magnitude, though success uses the signed comparison.
+                // are compared by magnitude, for both speech and success.
+                isSuccessfull = reversed ? Math.Abs (CurrentValue) < Math.Abs (_firstPhaseValue) : Math.Abs (_firstPhaseValue) < Math.Abs (CurrentValue);
                 Resume (3 + (Math.Abs (_firstPhaseValue) < Math.Abs (CurrentValue) ? 0 : 1));
             } else {
                 Resume (3 + (_firstPhaseValue < CurrentValue ? 0 : 1));
