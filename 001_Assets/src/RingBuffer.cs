@@ -109,9 +109,9 @@ public class RingBuffer
         timer.Start();
         double now = timer.ElapsedMilliseconds;
 
-        // Expected time of the next sample minus now; with lastTime 100, sampling 1 and now 95 the
-        // delay is 6.
-        double delay = lastTime + sampling - now;
+        // Now minus expected time of the next sample; with lastTime 100, sampling 1 and now 105 the
+        // delay is 4.
+        double delay = now - (lastTime + sampling);
 
         if (delay > maxLag)
         {
@@ -125,7 +125,7 @@ public class RingBuffer
 
                     // pos walks one slot ahead of pointer, which holds the previous value, so
                     // filled samples repeat the last real value.
-                    pos++;  pos = MovePoint(pos);
+                    pos = MovePoint(pointer + 1);
 
                     lastTime = lastTime + sampling;
 
