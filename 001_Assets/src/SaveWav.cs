@@ -42,9 +42,9 @@ public class SaveWav : MonoBehaviour
 
     private static void ConvertAndWrite(Stream fileStream, AudioClip clip)
     {
-        // GetData with the sample count reads only that many floats; for a stereo clip only part
-        // of the interleaved data is read.
-        var array1 = new float[clip.samples];
+        // GetData fills the whole buffer; it is sized samples * channels so all interleaved data
+        // of a multi-channel clip is read.
+        var array1 = new float[clip.samples * clip.channels];
         clip.GetData(array1, 0);
         var array2 = new short[array1.Length];
         var numArray = new byte[array1.Length * 2];
