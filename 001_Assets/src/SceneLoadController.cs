@@ -249,6 +249,7 @@ public class SceneLoadController : MonoBehaviour
         // entry.
         var styleX = sliders.First(data => data.style == style);
         _slider = styleX.slider;
+        _slider.gameObject.SetActive(true);
         _text = styleX.sliderText;
     }
 
