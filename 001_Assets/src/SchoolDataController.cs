@@ -297,6 +297,13 @@ public class SchoolDataController : MonoBehaviour
 
                 LoadingProgress.isOn = true;
 
+                if (SchoolData == null)
+                {
+                    LoadingProgress.isOn = false;
+                    LoadingProgress.instance.StaffRedMessageShow(false, "");
+                    return;
+                }
+
                 // Fields are copied into SchoolData before serialising, so the PUT body holds the
                 // edited values. After this copy fieldsChanged reads false.
                 SetValues();
@@ -324,6 +331,7 @@ public class SchoolDataController : MonoBehaviour
                 {
                     LoadingProgress.isOn = false;
                     sendFailed = true;
+                    SetupSaveButton();
 
                     // Any status other than ResponseCorrect means the server could not be reached. Only a
                     // ResponseCorrect status carries error details that are turned into a message.
