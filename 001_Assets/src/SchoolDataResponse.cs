@@ -50,7 +50,7 @@ public class SchoolData
     /// </summary>
     public SchoolData(SchoolData newData)
     {
-        username = newData.name;
+        username = newData.username;
         name = newData.name;
         region = newData.region;
         city = newData.city;
