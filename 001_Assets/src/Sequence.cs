@@ -106,6 +106,7 @@ public class Sequence : BaseTest
             }
             else
             {
+                images[currImageIndex] = (images[currImageIndex].Id, true);
                 string alias = imagesAlias[imageInTest.Position];
                 TestView.Instance.ShowSequenceImage(currImageIndex, imageInTest.Id, alias);
             }
