@@ -6,7 +6,15 @@ public class SerializablePartOfArtifactData : SerializableData
 {
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        object id = _id;
+        object lbl = label;
+        unchecked
+        {
+            int hash = 17;
+            hash = hash * 31 + (id == null ? 0 : id.GetHashCode());
+            hash = hash * 31 + (lbl == null ? 0 : lbl.GetHashCode());
+            return hash;
+        }
     }
 
     /// <summary>
