@@ -87,7 +87,18 @@ public class SerializablePicturesData<T>
 
     public override int GetHashCode()
     {
-        return _id.GetHashCode() ^ images.GetHashCode() ^ sounds.GetHashCode() ^ entity.GetHashCode();
+        return _id.GetHashCode() ^ ListHash(images) ^ ListHash(sounds) ^ entity.GetHashCode();
+    }
+
+    private static int ListHash(List<string> list)
+    {
+        if (list == null) return 0;
+        unchecked
+        {
+            int hash = 17;
+            foreach (string item in list) hash = hash * 31 + (item == null ? 0 : item.GetHashCode());
+            return hash;
+        }
     }
 
     public override bool Equals(object obj)
