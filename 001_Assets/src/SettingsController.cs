@@ -554,6 +554,7 @@ public class SettingsController : EncodedPersistable
     {
         SaveObject();
         SaveController.Instance.SaveObject();
+        var localSync = GameSettings.sync;
         if (VersionController.Instance.IsMasterNaurasha)
         {
             GameSettings.sync = Sync.Slave;
@@ -569,6 +570,11 @@ public class SettingsController : EncodedPersistable
         else
         {
             saveRequest = new SaveSettingsRequest(EncodedJson, SaveController.Instance.EncodedJson);
+        }
+        if (VersionController.Instance.IsMasterNaurasha)
+        {
+            GameSettings.sync = localSync;
+            SetJson();
         }
 
         var logged = Authorization.AuthorizationController.Instance.AllLoggedInProducts;

@@ -69,6 +69,10 @@ namespace Game.Tests.Sensors
                 PlayerSettings.SetRepeatCount(SensorType.Temperature, 3);
                 StartWorld.Build<MasterSettings>("master settings")
                     .EditDeviceData(new DeviceData { hardwareId = AuthorizationController.HardwareId, isChecked = true });
+                // The teacher keeps his own sync; the upload is marked slave, as SaveAndUploadSavesSettings marks it.
+                Assert.NotEqual(Sync.Slave, SettingsController.GameSettings.sync);
+                SettingsController.GameSettings.sync = Sync.Slave;
+                SettingsController.Instance.SetJson();
                 // The upload goes once per logged-in product, and nobody can log in against the
                 // stand-in: the test sends what SaveAndUploadSavesSettings sends.
                 uploaded = JsonConvert.SerializeObject(new SaveSettingsRequestWithHardwares(SettingsController.Instance.EncodedJson,
