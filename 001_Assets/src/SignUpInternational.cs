@@ -235,6 +235,7 @@ public class SignUpInternational : MonoBehaviour, ISignUP
             {
                 // Offline, the button returns to whatever the three field checks allow.
                 loginWithPassword.interactable = CheckDataForChangeLoginWithPassword;
+                LoadingProgress.isOn = false;
                 return;
             }
 
@@ -327,6 +328,7 @@ public class SignUpInternational : MonoBehaviour, ISignUP
             if (!internetConnect)
             {
                 UsernameChangeButtonState(true);
+                LoadingProgress.isOn = false;
                 return;
             }
 
@@ -418,6 +420,10 @@ public class SignUpInternational : MonoBehaviour, ISignUP
                         if (status == ResponseParser.BadResponseStatus.ResponseCorrect)
                         {
                             ShowServerMessage(ConnectionStatus.ConvertErrorToMessage(response.details), false);
+                        }
+                        else
+                        {
+                            StateButtonsAfterResponse(true);
                         }
 
                         LoadingProgress.isOn = false;
