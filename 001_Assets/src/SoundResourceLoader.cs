@@ -100,6 +100,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
     private string externalSoundsDataPath;
     private static readonly object LockSaveDescriptor = new object();
     private static readonly object LockSaveSounds = new object();
+    private static readonly object LockUpdatingDescriptors = new object();
     private bool isExpectedSaveDictionary = false;
     private bool isDelayUpdateDescriptorsCoroutineStopped = false;
     private Coroutine delayUpdateDescriptorsCoroutine;
@@ -210,9 +211,9 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
         }
         catch (Exception e)
         {
-            // In this fallback only storedDescriptors is set. updatingStoredDescriptors keeps
-            // whatever was parsed before the failure, or stays null.
+            // In this fallback both descriptor copies are parsed again from the bundled asset.
             storedDescriptors = JsonConvert.DeserializeObject<AudioDescriptors>(dictionary.text);
+            updatingStoredDescriptors = JsonConvert.DeserializeObject<AudioDescriptors>(dictionary.text);
             Debug.Log("Error reading descriptors file - " + e.Message + "; now getting dictionary from resources.");
         }
 
@@ -245,7 +246,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
     public void DeleteAllTempAudio(string language)
     {
         Parallel.ForEach(Directory.EnumerateFiles($"{_tempAudioPath}{language.ToLower()}", "*", SearchOption.AllDirectories).AsParallel(), File.Delete);
-        Parallel.ForEach(Directory.EnumerateDirectories($"{_tempAudioPath}{language.ToLower()}", "*", SearchOption.AllDirectories).AsParallel(), dir => new DirectoryInfo(dir).Delete(true));
+        Parallel.ForEach(Directory.EnumerateDirectories($"{_tempAudioPath}{language.ToLower()}", "*", SearchOption.TopDirectoryOnly).AsParallel(), dir => new DirectoryInfo(dir).Delete(true));
     }
 
     private bool AudioFileExistHdd(string path, LanguageDescriptor descriptor)
@@ -698,8 +699,8 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
 
     public void FillWaitingForUpdate()
     {
-        // This is built only once per run. Later calls return at once, so a newer dictionary does
-        // not add its new speeches to the queue.
+        // The queue is created only once per run. Later calls keep it and add the speeches of a
+        // newer dictionary that are not queued yet.
         if (WaitingForUpdate == null) //this need because when user return to main activity order downloaded speeches using queue
         {
             WaitingForUpdate = new Dictionary<UpdateResourceKey, MongoDbData>();
@@ -713,7 +714,6 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
         else
         {
             Debug.Log("waitingForUpdate not null when try initialization");
-            return;
         }
 
         foreach (var language in VersionController.Instance.availableLanguages)
@@ -1247,11 +1247,10 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
         //create dirs if present directories
         var dirEndIndex = id.LastIndexOfAny(PictureRepository.SLASHES);
         // An index of 0 means a leading slash with no folder, so nothing is created. The folder is
-        // made under the current UI language, which can differ from the language of the target
-        // path.
+        // made under the language of the target path.
         if (dirEndIndex > 0)
         {
-            Directory.CreateDirectory(CustomVoicesCustomPath() + id.Substring(0, dirEndIndex));
+            Directory.CreateDirectory(CustomVoicesCustomPath(language) + id.Substring(0, dirEndIndex));
         }
 
         Statistics.statistics.SendInThreadPool(
@@ -1314,7 +1313,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
             return;
         }
 
-        var selectedLanguage = LanguageControl.languagecontrol.Language.ToString();
+        var selectedLanguage = LanguageControl.languagecontrol.Language.ToString().ToLower();
 
         for (int i = 0; i < newSoundsNames.Count; i++)
         {
@@ -1820,8 +1819,11 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
         {
             Debug.Log(" start DownloadAudio ");
             // The entry is removed from the queue before SaveClip marks the speech "on disk".
-            WaitingForUpdate.Remove(UpdateResourceKey.CreateKey(id, language).key);
-            SaveClip(id, language);
+            lock (LockUpdatingDescriptors)
+            {
+                WaitingForUpdate.Remove(UpdateResourceKey.CreateKey(id, language).key);
+                SaveClip(id, language);
+            }
             speeches.RemoveAt(0);
             DownloadWaitingForUpdateSpeeches(speeches, language);
         }, language, () =>
