@@ -75,6 +75,7 @@ public class SpeechCashe : MonoBehaviour
     public (bool, string) PlayingClip => source.isPlaying ? (true, source.clip.name) : (false, null);
     private Coroutine stopPlayCoroutine;
     private Action<bool> afterPlay;
+    private Action<bool> pendingAfterPlay;
     private Action<SpeechCacheObject> beforePlay;
     private Cache<SpeechCacheObject, AudioSource> cache;
     /// <summary>
@@ -142,6 +143,7 @@ public class SpeechCashe : MonoBehaviour
     public void Play(string id, Action<SpeechCacheObject> beforePlay = null, Action<bool> afterPlay = null)
     {
         this.beforePlay = beforePlay;
+        this.pendingAfterPlay = afterPlay;
         StopSourceAndCoroutines();
         // If this same id is already loading on this source, returns without starting a second
         // load; that load's completion plays as usual.
@@ -152,7 +154,7 @@ public class SpeechCashe : MonoBehaviour
         {
             // afterPlay is set only once the clip is ready, so stopping during loading won't call
             // it.
-            this.afterPlay = afterPlay;
+            this.afterPlay = this.pendingAfterPlay;
             this.beforePlay?.Invoke(speechObj);
             Play(speechObj);
             // Completion is timed by clip length on real time, not by polling the source, so
