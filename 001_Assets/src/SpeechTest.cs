@@ -328,6 +328,7 @@ public class SpeechTest : BaseTest, ISpeechListener
                 }
                 else
                 {
+                    ResetRememberAnswer();
                     SayQuestWithDelay();    
                 }
             }
