@@ -9,6 +9,7 @@ public class StagedGUI : MonoBehaviour
     [SerializeField] protected int to = 999999999;
     [SerializeField] protected GameObject model;
     protected VersionObject versionObject;
+    private bool started;
 
     public virtual void OnStageChanged(int stage)
     {
@@ -30,7 +31,16 @@ public class StagedGUI : MonoBehaviour
             versionObject = GetComponent<VersionObject>();
             OnStageChanged(QuestController.Instance.Stage);
             QuestController.Instance.AddStagedGuiToList(this);
+            started = true;
         });
+    }
+
+    protected void OnEnable()
+    {
+        if (!started)
+            return;
+        OnStageChanged(QuestController.Instance.Stage);
+        QuestController.Instance.AddStagedGuiToList(this);
     }
 
     protected void OnDisable()
