@@ -143,7 +143,8 @@ public class SubtitlesBox : MonoBehaviour
         if (!PlayerSettings.GetSubtitlesState())
             return;
         ChangeStateSubs(state);
-        SetShowSubs(state);
+        if (subtitlesBox != null)
+            SetShowSubs(state);
     }
 
     public static void ChangeStateSubs(bool state)
