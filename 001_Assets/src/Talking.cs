@@ -21,6 +21,7 @@ public class Talking : Interactable
     
     protected Coroutine sayNextCoroutine;
     protected Coroutine playVoiceCoroutine;
+    private bool sayNextPaused;
 
     protected ITalking animatedObject;
 
@@ -124,6 +125,7 @@ public class Talking : Interactable
     protected virtual void StopAndTrySayNext(bool fullListening)
     {
         (string id, Action<bool> afterSay, Action<SpeechCashe.SpeechCacheObject>)next;
+        sayNextPaused = false;
         animatedObject.Stop();
         audioSource.Stop();
         audioSource.clip = null;
@@ -169,13 +171,27 @@ public class Talking : Interactable
     }
     public virtual void PauseTalking()
     {
-        if(audioSource.isPlaying) {audioSource.Pause();}
+        if(audioSource.isPlaying)
+        {
+            audioSource.Pause();
+            if(sayNextCoroutine != null)
+            {
+                StopCoroutine(sayNextCoroutine);
+                sayNextCoroutine = null;
+                sayNextPaused = true;
+            }
+        }
         animatedObject.Pause();
     }
     public virtual void ContinueTalking()
     {
         // UnPause is called unconditionally, so it also runs when nothing was paused.
         audioSource.UnPause();
+        if(sayNextPaused && audioSource.clip != null)
+        {
+            sayNextPaused = false;
+            sayNextCoroutine = StartCoroutine( SayNext(Mathf.Max(0f, audioSource.clip.length - audioSource.time)) );
+        }
         animatedObject.UnPause();
     }
 }
