@@ -40,6 +40,7 @@ public class TaskData : SerializableData
         speeches = data.speeches.ToList();
         lessonId = data.lessonId;
         filterType = data.filterType;
+        reversed = data.reversed;
         measurementBorders = new List<double>(data.measurementBorders);
         // The breaker list is new, but the TaskBreakerData elements are shared with the source.
         breakers = new List<TaskBreakerData>(data.breakers);
