@@ -714,6 +714,8 @@ public class TaskManager : SceneSensorConnector
                     return;
                 }
 
+                if (currentTaskNum == -1)
+                    currentLessonId++;
                 currentTaskNum = -1;
                 currentLessonId--;
                 currentLessonId++;
@@ -835,6 +837,8 @@ public class TaskManager : SceneSensorConnector
                         return;
                     }
 
+                    if (currentTaskNum == -1)
+                        currentLessonId++;
                     currentTaskNum = -1;
                     currentLessonId--;
                     currentLessonId++;
@@ -923,7 +927,7 @@ public class TaskManager : SceneSensorConnector
             {
                 var find = false;
                 // Searches backwards within the current lesson, then wraps to the last task of
-                // that lesson; the wrap loop stops before index 0.
+                // that lesson; the wrap loop includes index 0.
                 for (var i = currentTaskNum - 1; i > -1; i--)
                 {
                     if (tasks[i].lessonId == currentLessonId)
@@ -941,7 +945,7 @@ public class TaskManager : SceneSensorConnector
                     return;
                 }
 
-                for (var i = tasks.Count - 1; i > 0; i--)
+                for (var i = tasks.Count - 1; i >= 0; i--)
                 {
                     if (tasks[i].lessonId == currentLessonId)
                     {
@@ -953,6 +957,7 @@ public class TaskManager : SceneSensorConnector
                 }
 
                 currentLessonId--;
+                currentLessonId++;
                 currentLessonId++;
             }
         }
