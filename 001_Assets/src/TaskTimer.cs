@@ -54,9 +54,9 @@ public class TaskTimer : MonoBehaviour
         // Times of waitOnEnd or less never advance, so the bar stays at 0.
         if (isPaused || !(playTime > waitOnEnd)) return;
         
-        // Example: playTime 3 fills at 1/2.5 per second and stops at 2.5/3 ≈ 0.83, reached after
-        // about 2.08 s.
-        slider.value += Time.deltaTime / (playTime - waitOnEnd);
+        // Example: playTime 3 fills at 1/3 per second and stops at 2.5/3 ≈ 0.83, reached after
+        // 2.5 s.
+        slider.value += Time.deltaTime / playTime;
 
         if (slider.value >= (playTime-waitOnEnd) / playTime)
         {
