@@ -61,7 +61,7 @@ public class TerrainData : ISerializationCallbackReceiver
         var result = new List<CurveSection>();
         var totalPoints = endX - startX + 1;
         // Integer Range excludes the top, so three or four pieces.
-        var cnt = UnityEngine.Random.Range(3, 5);
+        var cnt = _random.Next(3, 5);
         // Integer division drops the remainder, which the last piece absorbs by ending at endX.
         var unitStep = totalPoints / cnt;
         var x = startX - 1;
@@ -71,7 +71,7 @@ public class TerrainData : ISerializationCallbackReceiver
             var beginning = x + 1;
             x = beginning + unitStep;
             // Hills vary the height by at most ±0.002 from the previous piece.
-            var height1 = startHeight + UnityEngine.Random.RandomRange(-FLAT_HILL, FLAT_HILL);
+            var height1 = startHeight + (float) (_random.NextDouble() * 2 - 1) * FLAT_HILL;
             var section = new CurveSection
             {
                 startPoint = beginning,
@@ -126,6 +126,7 @@ public class TerrainData : ISerializationCallbackReceiver
 
     private List<CurveSection> _sections;
     private const float FLAT_HILL = 0.002f;
+    private readonly System.Random _random = new System.Random();
 
     public void OnBeforeSerialize()
     {
