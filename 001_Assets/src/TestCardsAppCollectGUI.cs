@@ -40,6 +40,7 @@ public class TestCardsAppCollectGUI : CardsAppCollectGUI
         {
             var lastCollectData = CollectGUIController.Instance.CollectDataList.LastOrDefault(collect => 
                 collect.collectGuiType == collectGuiType &&
+                collect.GetPriorityData().questIndex >= 0 &&
                 !(QuestController.Instance.RunningQuests[collect.GetPriorityData().questIndex].Quest is Assets.Scripts.Quests.AnswerQuest));
             if (lastCollectData != null)
             {
