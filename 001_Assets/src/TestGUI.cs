@@ -50,6 +50,7 @@ public class TestGUI : DataBinded
 
     private readonly TimeSpan nullTimeSpan = new TimeSpan(0, 0, 0, 0);
     Action lateUpdateAction;
+    private int setDataVersion;
 
     protected virtual void OnEnable()
     {
@@ -66,6 +67,7 @@ public class TestGUI : DataBinded
     {
         // Stops any ClockJob left running for the data this card showed before.
         StopAllCoroutines();
+        var version = ++setDataVersion;
 
         BaseSetDataTestGUI(data);
 
@@ -99,11 +101,15 @@ public class TestGUI : DataBinded
             !TestController.Instance.TestInCurrentLesson(TestData) &&
             !QuestController.Instance.TryGetHighPriorityQuest("BigOpenTheme").Item1)
         {
-            // Waits for the test view to be visible before starting the clock; it polls every 300
-            // ms with no timeout.
-            while (!TestView.Instance.TestsIsShowed)
+            // Waits for the test view to be visible and this card to be active before starting the
+            // clock; it polls every 300 ms and stops if the card gets new data.
+            while (!TestView.Instance.TestsIsShowed || !isActiveAndEnabled)
             {
                 await UniTask.Delay(300);
+                if (this == null || version != setDataVersion)
+                {
+                    return;
+                }
             }
             StartCoroutine(ClockJob());
         }
