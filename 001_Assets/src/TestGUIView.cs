@@ -65,7 +65,7 @@ public class TestGUIView : ListView
 
         for (int i = 0; i < testElements.Count; i++)
         {
-            testElements[i].SetData(dataPos + 1 <= _dataElements.Count ? _dataElements[dataPos] : null);
+            testElements[i].SetData(dataPos >= 0 && dataPos + 1 <= _dataElements.Count ? _dataElements[dataPos] : null);
             dataPos++;
         }
 
