@@ -131,12 +131,19 @@ public class TestQuest : FailableQuest
         
         // Saved value is the count completed including this answer. Example: quantity 5 with
         // RemainCollectQuantity 3 before the decrement saves 3.
-        var questQuantity = Data.conditions[mainCollectCondition].quantity - RemainCollectQuantity + 1;
+        var questQuantity = (mainCollectCondition < 0 ? 1 : Data.conditions[mainCollectCondition].quantity) - RemainCollectQuantity + 1;
+        var usesTargetTests = testConditionComplete == TestConditionComplete.CompleteTest ||
+                              testConditionComplete == TestConditionComplete.CompleteAnyRandomTest ||
+                              testConditionComplete == TestConditionComplete.CompleteTagRandomTest;
         // Written to both the quest and daily-quest slots, so either slot can restore progress in
         // SetRemainQuantityFromSave.
-        SaveController.Instance.GetGameDataFromSave.SetQuantityItemForQuest(Id,questQuantity);
-        SaveController.Instance.GetGameDataFromSave.SetQuantityItemForDailyQuest(Id, questQuantity);
-        SettingsController.Instance.SaveObject();
+        if (!usesTargetTests || (testsIdForCompleteQuest.TryGetValue(testData._id, out var targetCondition) &&
+                                 targetCondition == testConditionComplete))
+        {
+            SaveController.Instance.GetGameDataFromSave.SetQuantityItemForQuest(Id,questQuantity);
+            SaveController.Instance.GetGameDataFromSave.SetQuantityItemForDailyQuest(Id, questQuantity);
+            SettingsController.Instance.SaveObject();
+        }
         
         if (testConditionComplete == TestConditionComplete.CompleteTest)
         {
@@ -337,11 +344,11 @@ public class TestQuest : FailableQuest
             case TestConditionComplete.CompleteTag:
                 var quantity = completeQuantity;
                 RemainCollectQuantity -= quantity;
-                // Indexes condition 0 rather than mainCollectCondition, so the tag counter lines
-                // up only when the tag condition comes first.
-                if (!tagForCompleteQuest.ContainsKey(Data.conditions[0].item))
-                    tagForCompleteQuest.Add(Data.conditions[0].item, 0);
-                tagForCompleteQuest[Data.conditions[0].item] -= quantity;
+                // The tag counter is keyed by the main collect condition and reset to minus the
+                // saved count.
+                if (!tagForCompleteQuest.ContainsKey(Data.conditions[mainCollectCondition].item))
+                    tagForCompleteQuest.Add(Data.conditions[mainCollectCondition].item, 0);
+                tagForCompleteQuest[Data.conditions[mainCollectCondition].item] = -quantity;
                 break;
             case TestConditionComplete.CompleteTagRandomTest:
                 RemainCollectQuantity -= completeQuantity;
@@ -397,7 +404,7 @@ public class TestQuest : FailableQuest
         return new CollectData(
             GetCollectItemPath(), 
             RemainCollectQuantity, 
-            Data.conditions[mainCollectCondition].quantity, 
+            mainCollectCondition < 0 ? 1 : Data.conditions[mainCollectCondition].quantity, 
             Id,
             CollectGuiType.TestsItems, 
             true);
