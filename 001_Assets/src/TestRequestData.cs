@@ -43,7 +43,12 @@ public class TestRequestData : ICreateInstanceDelegate<TestRequestData>
 
     public override int GetHashCode()
     {
-        return testType.GetHashCode() ^ rightAnswers.GetHashCode();
+        unchecked
+        {
+            int hash = testType.GetHashCode();
+            foreach (int answer in rightAnswers) hash = hash * 31 + answer;
+            return hash;
+        }
     }
 
     public override bool Equals(object obj)
