@@ -193,20 +193,31 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				AvailableTests.Add(test.GetId(), test);
 			}
 		}
-		// The second pass runs on a worker thread and adds items whose pack is not valid but whose
-		// pictures and clips are already on hand. Shuffling waits until this pass has finished.
+		// The second pass looks on a worker thread for items whose pack is not valid but whose
+		// pictures and clips are already on hand, and they are added on the main thread afterwards.
+		// Shuffling waits until this pass has finished.
+		List<TestData> items = _tests.items;
+		HashSet<string> availableIds = new HashSet<string>(AvailableTests.Keys);
+		List<TestData> found = new List<TestData>();
 		await UniTask.Run(delegate
 		{
-			foreach (TestData item in from _test in _tests.items
-				where !AvailableTests.ContainsKey(_test._id)
+			foreach (TestData item in from _test in items
+				where !availableIds.Contains(_test._id)
 				select _test)
 			{
 				if (HasResourcesForTests(item))
 				{
-					AvailableTests.Add(item._id, item);
+					found.Add(item);
 				}
 			}
 		});
+		foreach (TestData item in found)
+		{
+			if (!AvailableTests.ContainsKey(item._id))
+			{
+				AvailableTests.Add(item._id, item);
+			}
+		}
 		GetTestsSounds();
 		RandomizeSortAllTestDictionary();
 	}
@@ -217,24 +228,33 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	/// </summary>
 	public async void AddTestToTestsByStage()
 	{
+		HashSet<int> filledStages = new HashSet<int>(AvailableTestsByStageProgress.Keys);
+		Dictionary<int, List<TestData>> newStages = new Dictionary<int, List<TestData>>();
 		await UniTask.Run(delegate
 		{
 			for (int j = 0; j <= QuestController.Instance.Stage; j++)
 			{
-				if (!AvailableTestsByStageProgress.ContainsKey(j))
+				if (!filledStages.Contains(j))
 				{
 					GameStageData gameStageData = GameStagesControllersContainer.Instance.CurrentGameStages[j];
-					AvailableTestsByStageProgress.Add(j, FilterByTagsAndOrder(gameStageData.tags, gameStageData.orderMin, gameStageData.orderMax).Values.ToList());
+					newStages.Add(j, FilterByTagsAndOrder(gameStageData.tags, gameStageData.orderMin, gameStageData.orderMax).Values.ToList());
 				}
 			}
-			foreach (TestData item in from testList in AvailableTestsByStageProgress.Values
-				from test in testList
-				where !AvailableTestsStageSort.ContainsKey(test._id)
-				select test)
-			{
-				AvailableTestsStageSort.Add(item._id, item);
-			}
 		});
+		foreach (KeyValuePair<int, List<TestData>> newStage in newStages)
+		{
+			if (!AvailableTestsByStageProgress.ContainsKey(newStage.Key))
+			{
+				AvailableTestsByStageProgress.Add(newStage.Key, newStage.Value);
+			}
+		}
+		foreach (TestData item in from testList in AvailableTestsByStageProgress.Values
+			from test in testList
+			where !AvailableTestsStageSort.ContainsKey(test._id)
+			select test)
+		{
+			AvailableTestsStageSort.Add(item._id, item);
+		}
 	}
 
 	private void GetTestsSounds()
@@ -472,6 +492,10 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 		bool flag = false;
 		foreach (string image in data.Images)
 		{
+			if (string.IsNullOrEmpty(image))
+			{
+				continue;
+			}
 			if (PictureRepository.Instance.FromResourcesPictureList.Dictionary.ContainsKey(image) && PictureRepository.Instance.FromResourcesPictureList.Dictionary[image] > -1)
 			{
 				flag = true;
