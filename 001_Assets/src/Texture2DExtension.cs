@@ -8,16 +8,17 @@ public static class Texture2DExtension
 
         combination.SetPixels(texture2D.GetPixels());
 
-        // The overlay is scaled so its long side equals the base width, then centered along the
-        // other axis.
+        // The overlay is scaled so its long side equals the base width, reduced further if it is
+        // taller than the base, then centered along the other axis.
         overlayingTexture2D = ResizeToRecommendedParameters(overlayingTexture2D, combination.width);
+        if (overlayingTexture2D.height > combination.height)
+            overlayingTexture2D = ResizeToRecommendedParameters(overlayingTexture2D, overlayingTexture2D.width * combination.height / overlayingTexture2D.height, combination.height);
 
         int widthOffset = 0;
         int heightOffset = 0;
 
         // Equal widths mean the overlay was wider than tall, so it is centered vertically;
-        // otherwise it is centered horizontally. An overlay larger than the base writes outside
-        // its bounds.
+        // otherwise it is centered horizontally. The overlay always fits within the base.
         if (combination.width == overlayingTexture2D.width)
             heightOffset = (combination.height - overlayingTexture2D.height) / 2;
         else
@@ -63,10 +64,13 @@ public static class Texture2DExtension
     {
         var dst = new Texture2D(width, height, TextureFormat.RGBA32, false, false);
         var rt = new RenderTexture(width, height, 16);
-        // RenderTexture.active is left pointing at rt, and rt is never released.
+        // The previous active render target is restored and rt is released after reading.
+        var previous = RenderTexture.active;
         RenderTexture.active = rt;
         Graphics.Blit(texture2D, rt);
         dst.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+        RenderTexture.active = previous;
+        rt.Release();
         dst.Apply(true, false);
         return dst;
     }
