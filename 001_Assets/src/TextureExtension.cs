@@ -3,7 +3,7 @@ using UnityEngine;
 public static class TextureExtension
 {
     /// <summary>
-    /// Copies through a temporary RenderTexture, which is never released. The result is RGB24, so
+    /// Copies through a temporary RenderTexture, which is released afterwards. The result is RGB24, so
     /// alpha is dropped.
     /// </summary>
     public static Texture2D ToTexture2D(this Texture texture)
@@ -17,6 +17,7 @@ public static class TextureExtension
         texture2D.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
         texture2D.Apply();
         RenderTexture.active = previous;
+        renderTexture.Release();
         return texture2D;
     }
 }
