@@ -107,7 +107,7 @@ public class UpdateNotificationControl : MonoBehaviour
     /// </summary>
     void Awake()
     {
-        if (Instance == null)
+        if (Instance == null || Instance == this)
         {
             Instance = this;
         }
