@@ -127,7 +127,7 @@ public class CheckerTests : MonoBehaviour
 
 		// Only SpeechTest entries are checked and only their IDs set the padding.
 		var filteredTests = tests.Where((test) => test.TestType == TestData.TestTypes.SpeechTest);
-		int idLengthMax = CalculateTestIDLengthMax(filteredTests);
+		int idLengthMax = filteredTests.Any() ? CalculateTestIDLengthMax(filteredTests) : 0;
 
 		foreach (TestData test in filteredTests)
 		{
