@@ -25,7 +25,7 @@ public class ValidationBrokenFiles : MonoBehaviour
 
     private void Awake()
     {
-        if (Instance == null)
+        if (Instance == null || Instance == this)
         {
             Instance = this;
         }
@@ -108,13 +108,13 @@ public class ValidationBrokenFiles : MonoBehaviour
     /// <summary>
     /// The stored length is always 0.
     /// </summary>
-    public void AddDownloadableSound(string filePath) => downloadableFiles.AddFile(filePath, 0);
-    public void AddDownloadableFile(string filePath) => downloadableFiles.AddFile(filePath, 0);
-    public void RemoveDownloadableFile(string filePath) => downloadableFiles.RemoveFile(filePath);
+    public void AddDownloadableSound(string filePath) { lock (locker) downloadableFiles.AddFile(filePath, 0); }
+    public void AddDownloadableFile(string filePath) { lock (locker) downloadableFiles.AddFile(filePath, 0); }
+    public void RemoveDownloadableFile(string filePath) { lock (locker) downloadableFiles.RemoveFile(filePath); }
     /// <summary>
     /// Key match is by exact path string.
     /// </summary>
-    public bool ExistDownloadableFile(string filePath) => downloadableFiles.files.ContainsKey(filePath);
+    public bool ExistDownloadableFile(string filePath) { lock (locker) return downloadableFiles.files.ContainsKey(filePath); }
 
     public bool TryDeleteDownloadableFile(string filePath)
     {
