@@ -67,7 +67,10 @@ public class VideoPlayer : MonoBehaviour
         // read, 0 dB is used.
         if (mainMixer.GetFloat("Boy", out float vol))
         {
-            mainVolume = vol;
+            if (vol > -80f)
+            {
+                mainVolume = vol;
+            }
         }
         else
         {
@@ -153,15 +156,18 @@ public class VideoPlayer : MonoBehaviour
     }
     void Update()
     {
-        // This unmutes every frame and so undoes MuteMain as soon as the next frame runs.
-        UnMuteMain();
-        if (mainPlayed)
+        // The main group is restored whenever the lesson clip is not playing.
+        if (!source.isPlaying)
+        {
+            UnMuteMain();
+        }
+        if (mainPlayed && !source.isPlaying)
         {
             StartMain();
         }
-        // Any playback of mainSource is stopped, and it is restarted on the following frame via
-        // mainPlayed.
-        if (mainSource != null && mainSource.isPlaying)
+        // Playback of mainSource is stopped while the lesson clip plays, and it is restarted once
+        // the clip is no longer playing via mainPlayed.
+        if (mainSource != null && mainSource.isPlaying && source.isPlaying)
         {
             mainSource.Stop();
             mainPlayed = true;
