@@ -304,6 +304,12 @@ public class VideoPlayerGUI : MonoBehaviour
                     videoPlayer.Events.RemoveListener(onMediaEvent);
                 }, -1, true, 1000, 100);
             }
+            else if (eventType == MediaPlayerEvent.EventType.Error)
+            {
+                Debug.LogError("Failed open video for thumbnail: " + videoPath);
+                videoPlayer.Events.RemoveListener(onMediaEvent);
+                createdSprite?.Invoke(null);
+            }
         };
         videoPlayer.Events.AddListener(onMediaEvent);
 
