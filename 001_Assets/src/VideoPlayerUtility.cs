@@ -122,6 +122,9 @@ public static class VideoPlayerUtility
             // ReadPixels reads from the active render target, which Blit sets to renderTexture.
             texture2D.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
             texture2D.Apply();
+            RenderTexture.active = null;
+            renderTexture.Release();
+            UnityEngine.Object.Destroy(renderTexture);
 
             return texture2D;
         }
