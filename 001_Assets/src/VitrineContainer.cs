@@ -38,7 +38,7 @@ public class VitrineContainer : MongoDbData
 
     public bool IsEmpty()
     {
-        return vitrines.Count > 0;
+        return vitrines.Count == 0;
     }
 
     /// <summary>
