@@ -222,9 +222,9 @@ public class WebCamManager : MonoBehaviour, ISaveRecordingFile
         }
         LoadingProgress.isOn = false;
         
-        // This check also fails when the camera becomes ready on the last attempt, since attempts
-        // then equals the maximum.
-        if (attempts >= WEBCAM_TAKE_PIXEL_MAX_ATTEMPTS)
+        // The camera is reported as unsupported only when it is still not ready after the last
+        // attempt.
+        if (attempts >= WEBCAM_TAKE_PIXEL_MAX_ATTEMPTS && !IsInitWebCam())
         {
             NotSupportedCamera();
             Debug.Log(string.Format("Не смог провести запуск WebCamTexture, затрачено попыток: {0}", attempts));
