@@ -145,7 +145,7 @@ public class While : Construction
         var log = methods[0] as Logical;
         // When inversed, the order of methods[1] and methods[2] is swapped, which needs at least
         // three methods in the list.
-        if (log.Inversed)
+        if (log.Inversed && methods.Count > 2)
         {
             finalCommand += log.Command + ":";
             finalCommand += methods[2].Command + ":";
