@@ -75,8 +75,8 @@ namespace TestsObjects
         public void RollBackUpdated(Dictionary<string, int> updated)
         {
             foreach (var image in updated) {
-                // Keys are PNG names, so this matches only Images stored in that form.
-                foreach (var test in tests.items.Where(item => item.Images.Contains(image.Key))) {
+                // Keys are PNG names, so Images are matched in both PNG and SVG form.
+                foreach (var test in tests.items.Where(item => item.Images.Contains(image.Key) || item.Images.Contains(PictureRepository.ChangeExtensionToSVG(image.Key)))) {
                     test.version = updated[image.Key];
                 }
             }
