@@ -53,6 +53,23 @@ namespace Game.Tests.Checkers
         }
 
         [Fact]
+        public void TheSpeechTestAnswerReportIsWrittenWhenTheProductsHaveNoSpeechTest()
+        {
+            world.Singletons();
+            Build<SoundResourceLoader>("Sounds", true, ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            world.Server.SetContent("/game/course/knowledge/tests/object/school",
+                "{\"items\":[{\"_id\":\"pick_owl\",\"type\":\"ForPicturesOneRight\",\"quest\":\"q3\",\"idle\":[\"q3\"],\"correctImages\":[0]}]}");
+            string report = Path.Combine(Application.persistentDataPath, "SpeechTest проверка поля правильного ответа.txt");
+
+            Build<UtilityClass.Checkers.Tests.CheckerTests>("Checker", true,
+                ("type", CheckerTestsTypes.FieldAnswerSpeechTest),
+                ("products", new[] { StatisticsProduct.school }));
+
+            Assert.True(StartWorld.WaitFor(() => File.Exists(report)));
+            Assert.DoesNotContain("Test ID", File.ReadAllText(report));
+        }
+
+        [Fact]
         public void TheTestDoublesListTheLessonsThatTheQuestsOfAServerSceneAskFor()
         {
             world.Singletons();
