@@ -191,6 +191,28 @@ namespace Game.Tests.Baloon
         }
 
         /// <summary>
+        /// A number block's field on the code window given only a minus sign: the minus is dropped
+        /// and the block's value becomes 0.
+        /// </summary>
+        [Fact]
+        public void ANumberFieldGivenOnlyAMinusSignSetsTheBlockToZero()
+        {
+            var robot = Robot(out var controller);
+            CodeWindow(controller);
+            var number = StartWorld.Build<NumericValue>("number", ("_class", robot));
+            number.IntValue = 5;
+            var view = StartWorld.Wired<NumericValueGUI>("Number line", null);
+            view.SetData(number.InitAndGetMethodData(null));
+            var field = (InputField)typeof(CodeLineGUI).GetField("_inputField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+
+            field.text = "-";
+            view.OnUserInput();
+
+            Assert.Equal("0", field.text);
+            Assert.Equal(0, number.IntValue);
+        }
+
+        /// <summary>
         /// A block program saved as the code window saves it (each block's save object, in JSON, in
         /// its file), read back, rebuilt by the code editor from the class and method names and run
         /// line by line: the robot gets the loaded commands in their order.
