@@ -215,6 +215,7 @@ public class CodeLineGUI : DataBinded, IBreakable
 
         if (_inputField.text[0] == '-')
             _inputField.text = _inputField.text.Remove(0, 1);
+        if (_inputField.text.Length == 0) _inputField.text = "0";
 
         if (_inputField.text.Length > 3)
             _inputField.text = "999";
