@@ -109,5 +109,24 @@ namespace Game.Tests.Baloon
             Assert.Equal(2, data.GetThing("log").quantity);
             Assert.Equal(0, data.project.stepIndex);
         }
+
+        [Fact]
+        public void TheProjectButtonShowsItsTextWhenTheSaveHasNoActiveProject()
+        {
+            var save = Station();
+            save.GetGameDataFromSave.project = new Project();
+            var text = new GameObject("Project text");
+            text.SetActive(false);
+            var button = new GameObject("Project button");
+            button.SetActive(false);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+            PreloaderScene.Set(button.AddComponent<ProjectButton>(), "textFiller", text);
+            button.SetActive(true);
+
+            EngineLoop.Frame();
+
+            Assert.True(text.activeSelf);
+        }
     }
 }
