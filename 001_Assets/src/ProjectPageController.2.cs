@@ -307,7 +307,8 @@ public class ProjectPageController : MonoBehaviour
         
         QuestController.Instance.FailRunningQuest();
         
-        MissionControl.missionControl.DeleteSubscribeSensors();
+        if (MissionControl.missionControl != null)
+            MissionControl.missionControl.DeleteSubscribeSensors();
         SaveController.Instance.GetGameDataFromSave.SetupThings();
         GameDataController.gameDataComtroller.GetController(MissionBox.GetLocation(TaskManager.taskManager.mission)).DestroyTasks();
 
