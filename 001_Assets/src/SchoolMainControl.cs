@@ -285,9 +285,9 @@ public class SchoolMainControl : MainControl
 
     protected override void PlayIdle()
     {
-        // The wrap is checked against idleClips.Length while the speech is read from idleSpeeches,
-        // which holds 6 entries; with 6 clips the prompts cycle 0..5.
-        if (idleClipIndex >= idleClips.Length)
+        // The wrap uses the smaller of the idleClips length and the idleSpeeches count, so the
+        // index stays within idleSpeeches.
+        if (idleClipIndex >= Mathf.Min(idleClips.Length, idleSpeeches.Count))
         {
             idleClipIndex = 0;
         }
