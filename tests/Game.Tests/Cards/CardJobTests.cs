@@ -258,6 +258,31 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void ASpeechPausedLongerThanItsClipGoesOnToItsEndOnceTalkingContinues()
+        {
+            world.Singletons(BuildConfig.Cards);
+            new GameObject("Quests").AddComponent<QuestController>();
+            var ira = Speaker(NPC.IRA_TEST_NPC).GetComponent<NPC>();
+            var path = SoundResourceLoader.Instance.GetTempAudioPath("is_cat_quest", Language.Russian);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Cards", "silence.mp3"), path);
+            EngineLoop.Run(2);
+            bool? heard = null;
+            ira.Say("is_cat_quest", full => heard = full);
+            Assert.True(StartWorld.WaitFor(() => ira.IsTalkingNow));
+
+            // The pause outlasts the second of silence.
+            ira.PauseTalking();
+            EngineLoop.Run(90);
+
+            Assert.Null(heard);
+            Assert.NotNull(ira.AudioSource.clip);
+            ira.ContinueTalking();
+            Assert.True(StartWorld.WaitFor(() => heard != null));
+            Assert.True(heard);
+        }
+
+        [Fact]
         public void RateOpensTheStorePageOfTheApp()
         {
             world.Singletons(BuildConfig.Cards);
