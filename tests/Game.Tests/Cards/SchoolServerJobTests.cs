@@ -250,6 +250,36 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void APupilWithoutAnAccountWhoPausedBeforeAnsweringIsReportedAfterAnswering()
+        {
+            // The internet check and the report run in the background, as in the game.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Cards);
+            LoadingWindow();
+            Build<FileExplorerManager>("Files");
+            var lesson = Stored("Cats", false).content;
+            // The decks screen lists the lessons played, one slot a lesson; its scene-bound Awake is not needed (the screen stays inactive).
+            var screen = new GameObject("Cards screen");
+            screen.SetActive(false);
+            var slot = new GameObject("Lesson slot").AddComponent<DataBinded>();
+            PreloaderScene.Set(slot, "window", new GameObject("Lesson slot window"));
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, Wired<ThemeViewController>("Decks", screen.transform,
+                ("lessonsInDecksView", Wired<LessonsInDecksView>("Lessons played", screen.transform, ("viewElements", new List<DataBinded> { slot })))));
+            typeof(LessonPlayerController).GetProperty(nameof(LessonPlayerController.Instance)).SetValue(null, null);
+            var player = Wired<PupilLessonPlayerController>("Pupil player", null, 1, ("lessonHistory", Build<LessonHistory>("History")));
+            player.SetPlayingLesson(lesson);
+            player.SetUpPassedElements(lesson, null);
+            player.SetCurrentLessonElement(0);
+
+            Application.SimulatePause(true);
+            EngineLoop.Run(30);
+            player.PassedQuestPracticeElement(new LessonPlayerController.CompleteElementData(true, new[] { "cat" }));
+            Application.SimulatePause(true);
+
+            Assert.True(StartWorld.WaitFor(() => world.Server.Requests.Any(request => request.Path == "/game/lessons/students/save")));
+        }
+
+        [Fact]
         public void APupilsResultsAreShownToTheTeacherByLesson()
         {
             world.Singletons(BuildConfig.CardsMaster);
