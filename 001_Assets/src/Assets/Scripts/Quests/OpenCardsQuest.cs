@@ -77,7 +77,7 @@ namespace Assets.Scripts.Quests
             }
             else
             {
-                base.CompletePriorityQuest(null);
+                base.CompleteQuest(null);
             }
         }
 
