@@ -428,9 +428,8 @@ namespace Assets.Scripts.Quests
 
         protected override CollectData QuestCollectData()
         {
-            // Reads Data.conditions[mainCollectCondition], so it expects a known condition type to
-            // have been found.
-            return new CollectData(GetCollectItemPath(), RemainCollectQuantity, Data.conditions[mainCollectCondition].quantity, Id, CollectGuiType.TestsItems, true);
+            // With no known condition type (CompleteAnyOneTest) one pass is the target.
+            return new CollectData(GetCollectItemPath(), RemainCollectQuantity, mainCollectCondition < 0 ? 1 : Data.conditions[mainCollectCondition].quantity, Id, CollectGuiType.TestsItems, true);
         }
 
         public override string GetCollectItemPath()
