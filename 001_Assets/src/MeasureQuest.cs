@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -35,12 +36,11 @@ public class MeasureQuest : Quest
             switch (cond.type)
             {
                 case MIN_VALUE:
-                    // float.Parse throws on text that is not a number, using the current culture's
-                    // format.
-                    min = float.Parse(cond.item);
+                    // float.Parse throws on text that is not a number.
+                    min = float.Parse(cond.item, CultureInfo.InvariantCulture);
                     break;
                 case MAX_VALUE:
-                    max = float.Parse(cond.item);
+                    max = float.Parse(cond.item, CultureInfo.InvariantCulture);
                     break;
             }
         }

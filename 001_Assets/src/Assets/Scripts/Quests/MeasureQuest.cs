@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -99,10 +100,10 @@ namespace Assets.Scripts.Quests
                 switch (condition.type)
                 {
                     case MIN_VALUE:
-                        min = float.Parse(condition.item);
+                        min = float.Parse(condition.item, CultureInfo.InvariantCulture);
                         break;
                     case MAX_VALUE:
-                        max = float.Parse(condition.item);
+                        max = float.Parse(condition.item, CultureInfo.InvariantCulture);
                         break;
                 }
             }
