@@ -90,5 +90,19 @@ namespace Game.Tests.Baloon
             Assert.Equal(1, save.GetGameDataFromSave.GetThing("rope").quantity);
             Assert.Equal(1, quests.Stage);
         }
+
+        [Fact]
+        public void AnNpcHiddenAndShownAgainStillGetsItsQuests()
+        {
+            var (_, quests) = Station();
+            var ira = QuestController.GetNPC("IRA");
+
+            ira.gameObject.SetActive(false);
+            ira.gameObject.SetActive(true);
+            quests.StartEventSideQuest(new NpcQuestData("IRA", Quest("fix_raft", true)));
+
+            Assert.Same(ira, quests.RunningQuests.Single().Quest.Npc);
+            Assert.Same(quests.RunningQuests.Single().Quest, ira.Quest);
+        }
     }
 }
