@@ -104,5 +104,23 @@ namespace Game.Tests.Baloon
             Assert.Same(ira, quests.RunningQuests.Single().Quest.Npc);
             Assert.Same(quests.RunningQuests.Single().Quest, ira.Quest);
         }
+
+        [Fact]
+        public void ATestQuestWithNoTestConditionStartsWithOnePassToGo()
+        {
+            var (_, quests) = Station();
+
+            quests.StartEventSideQuest(new NpcQuestData("IRA", new QuestData("pass_a_test", 0, null, "quest_label_pass_a_test", "Test",
+                new QuestSpeeches("", "", new List<string>(), new List<string>()), new List<QuestData.Condition>(),
+                new List<string>(), new List<string>(), new List<QuestData.Reward>(), "", true)));
+
+            var running = quests.RunningQuests.Single();
+            Assert.IsType<TestQuest>(running.Quest);
+            Assert.Same(running.Quest, QuestController.GetNPC("IRA").Quest);
+            var collect = CollectGUIController.Instance.PriorityCollectData();
+            Assert.Equal("pass_a_test", collect.quest);
+            Assert.Equal(1, collect.remainQuantity);
+            Assert.Equal(1, collect.quantity);
+        }
     }
 }
