@@ -24,7 +24,8 @@ namespace Assets.Scripts.Naurasha {
                 if (SensorsController.TypedInstance.ActualSensorType == SensorType.Magnet ||
                     SensorsController.TypedInstance.ActualSensorType == SensorType.Electricity) {
                     // Speech 3 when the second value is strictly larger, otherwise 4; magnet and
-                    // electricity readings are compared by magnitude.
+                    // electricity readings are compared by magnitude, for both speech and success.
+                    isSuccessfull = reversed ? System.Math.Abs(CurrentValue) < System.Math.Abs(_firstPhaseValue) : System.Math.Abs(_firstPhaseValue) < System.Math.Abs(CurrentValue);
                     Resume(3 + (System.Math.Abs(_firstPhaseValue) < System.Math.Abs(CurrentValue) ? 0 : 1));
                 } else {
                     Resume(3 + (_firstPhaseValue < CurrentValue ? 0 : 1));
