@@ -34,6 +34,7 @@ public class RightOrWrongFailOrCompareTask : AbstractTwoMeasurementTask {
 
             if (SensorsController.sensorsController.CurrentSensor.Type == SensorType.Magnet ||
                 SensorsController.sensorsController.CurrentSensor.Type == SensorType.Electricity) {
+                isSuccessfull = compareAbsPhasesResult;
                 Resume (3 + (Math.Abs (_firstPhaseValue) <= Math.Abs (CurrentValue) ? 0 : 1));
             } else {
                 Resume (3 + (_firstPhaseValue <= CurrentValue ? 0 : 1));
