@@ -26,6 +26,7 @@ namespace Assets.Scripts.Naurasha {
                     SensorsController.TypedInstance.ActualSensorType == SensorType.Electricity) {
                     // A tie counts as "larger" here (<=), unlike the strict comparison in
                     // RightOrWrongCompareOrFailTask.
+                    isSuccessfull = compareAbsPhasesResult;
                     Resume(3 + (System.Math.Abs(_firstPhaseValue) <= System.Math.Abs(CurrentValue) ? 0 : 1));
                 } else {
                     Resume(3 + (_firstPhaseValue <= CurrentValue ? 0 : 1));
