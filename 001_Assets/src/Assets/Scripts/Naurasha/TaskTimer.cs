@@ -50,12 +50,10 @@ namespace Assets.Scripts.Naurasha
             //Двигаем слайдер
             if (!PauseController.instance.isPaused && playTime > waitOnEnd)
             {
-                // The bar takes playTime − waitOnEnd seconds to cross the range. For example, with
-                // a playTime of 4 it advances 1/3.5 per second.
-                slider.value += Time.deltaTime / (playTime - waitOnEnd);
+                // The bar advances 1/playTime per second, 1/4 when playTime is 4.
+                slider.value += Time.deltaTime / playTime;
                 // The bar stops at (playTime − waitOnEnd)/playTime, which is 0.875 when playTime
-                // is 4. Since the bar climbs to 1 over the full span, it stops at about 0.875
-                // rather than full.
+                // is 4, reached after playTime − waitOnEnd seconds, 3.5 s.
                 if (slider.value >= (playTime - waitOnEnd) / playTime)
                 {
                     Stop();    //Останавливаем слайдер
