@@ -555,7 +555,7 @@ public class SettingsPanel : MonoBehaviour
 
         // When every type filter ends up off, the earlier manual selection is restored instead of
         // leaving all boxes off.
-        if (!FiltersOn)
+        if (!FilterToggleIsOn)
         {
             GetBoxesOn();
         }
@@ -570,7 +570,7 @@ public class SettingsPanel : MonoBehaviour
         if (_currentLessonId > 0)
         {
             FiltersOn = false;
-            foreach (TaskBox tb in tasks.Where(tb => tb.task != null))
+            foreach (TaskBox tb in tasks.Where(tb => tb.task != null && tb.task.gameObject.activeSelf))
             {
                 tb.IsOn = tb.task.lessonId == _currentLessonId;
                 tb.gameObject.SetActive(true);
@@ -578,7 +578,7 @@ public class SettingsPanel : MonoBehaviour
         }
         else
         {
-            foreach (TaskBox tb in tasks.Where(tb => tb.task != null))
+            foreach (TaskBox tb in tasks.Where(tb => tb.task != null && tb.task.gameObject.activeSelf))
             {
                 switch (tb.task.type)
                 {
