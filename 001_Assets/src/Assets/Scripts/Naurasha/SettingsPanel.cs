@@ -693,7 +693,7 @@ namespace Assets.Scripts.Naurasha
             UpdateCheck();
             // Once the last type filter is off, the manual snapshot comes back instead of leaving
             // every box off.
-            if (!FiltersOn)
+            if (!FilterToggleIsOn)
             {
                 GetBoxesOn();
             }
