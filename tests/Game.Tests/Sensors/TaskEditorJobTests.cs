@@ -147,5 +147,52 @@ namespace Game.Tests.Sensors
             Assert.Empty(SettingsController.Instance.GetCustomTasksForScene("temperature"));
             Assert.Empty(editor.MyTaskList.TasksList);
         }
+
+        /// <summary>
+        /// A custom task of the temperature lab stored earlier, opened from the editor's list for
+        /// editing.
+        /// </summary>
+        private static TaskEditor EditorOnStoredTask(TaskData stored)
+        {
+            SettingsController.Instance.AddCustomText(new CustomExpressionData("speech", Language.Russian.ToString(), "Warm the water", "speech_1"));
+            SettingsController.Instance.AddCustomTask(new CustomTaskData("temperature", CustomTaskData.STATUS_READY, stored, SettingsController.GameSettings._language, false),
+                new List<CustomExpressionData> { new CustomExpressionData("label", Language.Russian.ToString(), "Heat to forty", stored.label) });
+            var editor = Editor();
+            var content = new GameObject("content");
+            content.SetActive(false);
+            PreloaderScene.Set(content.AddComponent<ContentVersionController>(), "persistablesDependentContentVersion", new List<Persistable>());
+            PreloaderScene.Set(content.AddComponent<DescriptionController>(), "_textAsset", new TextAsset(DESCRIPTIONS));
+            content.SetActive(true);
+            EngineLoop.Frame();
+            var sceneButton = Field<List<RadioButton>>(editor, "scenesButtons").Single();
+            sceneButton.GetComponent<Toggle>().isOn = true;
+            sceneButton.OnClick();
+            Assert.Single(editor.MyTaskList.TasksList).EditData();
+            Assert.True(StartWorld.WaitFor(() => editor.ShowedEditorWindowByIndex(2)));
+            return editor;
+        }
+
+        private static List<double> SavedAfterEdit(TaskEditor editor)
+        {
+            editor.SetCustomTaskBorders();
+            editor.OnSpeechesSet();
+            editor.OnBreakersSet();
+            editor.SaveFlag();
+            return Assert.Single(SettingsController.Instance.GetCustomTasksForScene("temperature")).taskData.measurementBorders;
+        }
+
+        [Fact]
+        public void AReversedCustomTaskEditedFromTheListStaysReversed()
+        {
+            using var world = new StartWorld();
+            world.Singletons(BuildConfig.TaldaniaMaster);
+            var editor = EditorOnStoredTask(new TaskData(nameof(MeasureTask), "label_1", new[] { "speech_1" }, CustomTaskData.FILTER_TYPE,
+                new List<double> { 20, 40 }, new List<TaskBreakerData>()) { _id = "temperature_1", reversed = true });
+
+            Type(Field<BorderScrollListView>(editor, "bordersList").TaskBordersList[1], "50");
+
+            Assert.Equal(new List<double> { 20, 50 }, SavedAfterEdit(editor));
+            Assert.True(Assert.Single(SettingsController.Instance.GetCustomTasksForScene("temperature")).taskData.reversed);
+        }
     }
 }
