@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Naurasha;
@@ -193,6 +194,30 @@ namespace Game.Tests.Sensors
 
             Assert.Equal(new List<double> { 20, 50 }, SavedAfterEdit(editor));
             Assert.True(Assert.Single(SettingsController.Instance.GetCustomTasksForScene("temperature")).taskData.reversed);
+        }
+
+        [Fact]
+        public void UnreadableTextInABorderOnACommaDecimalMachineGivesTheStoredBorderBack()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                using var world = new StartWorld();
+                world.Singletons(BuildConfig.TaldaniaMaster);
+                var editor = EditorOnStoredTask(new TaskData(nameof(MeasureTask), "label_1", new[] { "speech_1" }, CustomTaskData.FILTER_TYPE,
+                    new List<double> { 1.5, 40 }, new List<TaskBreakerData>()) { _id = "temperature_1" });
+                var border = Field<BorderScrollListView>(editor, "bordersList").TaskBordersList[0];
+
+                Type(border, "abc");
+                border.OnEndEdit();
+
+                Assert.Equal(new List<double> { 1.5, 40 }, SavedAfterEdit(editor));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
