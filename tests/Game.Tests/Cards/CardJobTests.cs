@@ -283,6 +283,36 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void ASequenceQuizShowsEachOfItsRepeatedPicturesForItsOwnSlot()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Cards);
+            Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            Build<PauseController>("Pause");
+            // Sun, moon, sun again: three slots, none placed beforehand.
+            var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"day_and_night\",\"type\":\"Sequence\",\"quest\":\"day_and_night_quest\"," +
+                "\"right\":\"day_and_night_right\",\"wrong\":[],\"idle\":[],\"images\":[\"sun.svg\",\"moon.svg\",\"sun.svg\"],\"correctImages\":[0,1,2],\"placedImages\":[],\"tags\":[\"sky\"]}"));
+            var (controller, _) = QuizOnItsCard(test, test.Quest);
+            // The quiz view's sequence window: three pictures to drag and three slots.
+            var pictures = Enumerable.Range(0, 3).Select(i => Wired<SequenseTestButton>("Picture " + i, null)).ToArray();
+            foreach (var (field, value) in new (string, object)[] { ("sequenceImages", pictures),
+                ("sequencePlacesForDrops", Enumerable.Range(0, 3).Select(i => Wired<PlaceForDropTestButton>("Slot " + i, null)).ToArray()),
+                ("sequencesGrids", new[] { new GameObject("Sequence grid", typeof(RectTransform)).AddComponent<UnityEngine.UI.GridLayoutGroup>() }),
+                ("imagesToChooseHolder", new[] { new GameObject("Pictures to choose") }), ("verticalSequenceImages", new SequenseTestButton[0]),
+                ("verticalSequencePlacesForDrops", new PlaceForDropTestButton[0]), ("verticalSequencesGrids", new UnityEngine.UI.GridLayoutGroup[0]) })
+            {
+                PreloaderScene.Set(TestView.Instance, field, value);
+            }
+            EngineLoop.Run(2);
+
+            controller.StartCoroutine(controller.StartTest(test, null));
+
+            Assert.True(StartWorld.WaitFor(() => pictures.All(picture => picture.gameObject.activeSelf)));
+            Assert.Equal(new[] { 0, 1, 2 }, pictures.Select(picture => picture.positionInTest).OrderBy(position => position));
+            Assert.Equal(new[] { "moon.svg", "sun.svg", "sun.svg_2" }, pictures.Select(picture => picture.AliasImage).OrderBy(alias => alias));
+        }
+
+        [Fact]
         public void RateOpensTheStorePageOfTheApp()
         {
             world.Singletons(BuildConfig.Cards);
