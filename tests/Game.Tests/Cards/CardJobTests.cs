@@ -313,6 +313,36 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void ACardGivenAFreeTestWhileItsBlockedTestWaitedForTheQuizViewShowsNoClock()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.Cards);
+            Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            Build<PauseController>("Pause");
+            var free = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"is_cat\",\"type\":\"TrueOrFalse\",\"quest\":\"is_cat_quest\"," +
+                "\"right\":\"is_cat_right\",\"wrong\":[],\"idle\":[],\"images\":[\"cat.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"animals\"]}"));
+            var blocked = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"is_dog\",\"type\":\"TrueOrFalse\",\"quest\":\"is_dog_quest\"," +
+                "\"right\":\"is_dog_right\",\"wrong\":[],\"idle\":[],\"images\":[\"dog.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"animals\"]}"));
+            var (controller, _) = QuizOnItsCard(free);
+            var card = controller.TestGuiView.TestElements.Single();
+            var lockOverlay = ((List<GameObject>)typeof(TestGUI).GetField("blockedObjects", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(card)).Single();
+            // The quiz view is closed, and the other test is in its cooldown after an answer.
+            var quizView = (GameObject)typeof(TestView).GetField("model", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(TestView.Instance);
+            quizView.SetActive(false);
+            TestsRepository.Instance.AvailableTests.Add(blocked._id, blocked);
+            controller.TestsWithUsedAttempt.Add(blocked._id, new UsedTestData(blocked._id, true, 1, DateTime.UtcNow.AddHours(1), 5));
+            card.SetData(blocked);
+            card.SetData(free);
+            Assert.False(lockOverlay.activeSelf);
+
+            quizView.SetActive(true);
+            EngineLoop.Run(30);
+
+            // The blocked test's wait ended with the new data: no clock starts on the free test.
+            Assert.False(lockOverlay.activeSelf);
+        }
+
+        [Fact]
         public void RateOpensTheStorePageOfTheApp()
         {
             world.Singletons(BuildConfig.Cards);
