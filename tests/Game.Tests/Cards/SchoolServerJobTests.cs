@@ -328,5 +328,38 @@ namespace Game.Tests.Cards
             Assert.Equal(("olga@school.test", "Olga"), (teachers.Teachers[0].Email, teachers.Teachers[0].Name));
             Assert.Equal("Olga", teachers.GetTeacherName("olga@school.test"));
         }
+
+        [Fact]
+        public void TheSchoolsDataIsSentBackUnderTheSchoolsOwnLogin()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.CardsMaster);
+            var red = new GameObject("RedMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(red.transform);
+            var green = new GameObject("GreenMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(green.transform);
+            Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", red),
+                ("greenMessage", green), ("transpatent", new GameObject("Transparent")));
+            Build<ConnectionStatus>("Connection");
+            Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(SpeechCashe).GetProperty(nameof(SpeechCashe.speechCashe)).SetValue(null, null);
+            Build<SpeechCashe>("Speech", ("source", new GameObject("Speech source").AddComponent<AudioSource>()));
+            // As the school's program sent it: its login differs from its name.
+            Send("PUT", "/game/school/my", new { username = "school12@school.test", name = "School 12", city = "Riga", master = true });
+            typeof(SchoolDataController).GetProperty(nameof(SchoolDataController.Instance)).SetValue(null, null);
+            var schoolData = Wired<SchoolDataController>("School data", null, ("dataFields", new List<SchoolDataField>()));
+            // The window is opened once its start has run.
+            EngineLoop.Run(1);
+            schoolData.Show();
+            Assert.True(StartWorld.WaitFor(() => schoolData.SchoolData != null));
+
+            schoolData.SendSchoolData();
+
+            Assert.True(StartWorld.WaitFor(() => world.Server.Requests.Count(request => request.Method == "PUT" && request.Path == "/game/school/my") == 2));
+            var kept = Send("GET", "/game/school/my", "")["data"];
+            Assert.Equal(("school12@school.test", "School 12"), ((string)kept["username"], (string)kept["name"]));
+        }
     }
 }
