@@ -85,19 +85,8 @@ namespace Game.Tests.Sensors
             world.Singletons(BuildConfig.TaldaniaMaster);
             // A speech the teacher recorded earlier.
             SettingsController.Instance.AddCustomText(new CustomExpressionData("speech", Language.Russian.ToString(), "Warm the water", "speech_1"));
-            var editor = Editor();
-            // The descriptions load as the start's content does, here from the bundled file.
-            var content = new GameObject("content");
-            content.SetActive(false);
-            PreloaderScene.Set(content.AddComponent<ContentVersionController>(), "persistablesDependentContentVersion", new List<Persistable>());
-            PreloaderScene.Set(content.AddComponent<DescriptionController>(), "_textAsset", new TextAsset(DESCRIPTIONS));
-            content.SetActive(true);
-            EngineLoop.Frame();
-            var sceneButton = Field<List<RadioButton>>(editor, "scenesButtons").Single();
-
             // The temperature lab's button: its task types are listed.
-            sceneButton.GetComponent<Toggle>().isOn = true;
-            sceneButton.OnClick();
+            var editor = EditorOnTheTemperatureLab();
             var shownType = Assert.Single(editor.TaskTypesList.TaskTypesList, type => type.gameObject.activeSelf);
             Assert.Equal("MeasureTask", shownType.Data.type);
             Assert.Empty(editor.MyTaskList.TasksList);
@@ -150,14 +139,11 @@ namespace Game.Tests.Sensors
         }
 
         /// <summary>
-        /// A custom task of the temperature lab stored earlier, opened from the editor's list for
-        /// editing.
+        /// The editor with the descriptions loaded as the start's content does, here from the
+        /// bundled file, and the temperature lab's button clicked.
         /// </summary>
-        private static TaskEditor EditorOnStoredTask(TaskData stored)
+        private static TaskEditor EditorOnTheTemperatureLab()
         {
-            SettingsController.Instance.AddCustomText(new CustomExpressionData("speech", Language.Russian.ToString(), "Warm the water", "speech_1"));
-            SettingsController.Instance.AddCustomTask(new CustomTaskData("temperature", CustomTaskData.STATUS_READY, stored, SettingsController.GameSettings._language, false),
-                new List<CustomExpressionData> { new CustomExpressionData("label", Language.Russian.ToString(), "Heat to forty", stored.label) });
             var editor = Editor();
             var content = new GameObject("content");
             content.SetActive(false);
@@ -168,6 +154,19 @@ namespace Game.Tests.Sensors
             var sceneButton = Field<List<RadioButton>>(editor, "scenesButtons").Single();
             sceneButton.GetComponent<Toggle>().isOn = true;
             sceneButton.OnClick();
+            return editor;
+        }
+
+        /// <summary>
+        /// A custom task of the temperature lab stored earlier, opened from the editor's list for
+        /// editing.
+        /// </summary>
+        private static TaskEditor EditorOnStoredTask(TaskData stored)
+        {
+            SettingsController.Instance.AddCustomText(new CustomExpressionData("speech", Language.Russian.ToString(), "Warm the water", "speech_1"));
+            SettingsController.Instance.AddCustomTask(new CustomTaskData("temperature", CustomTaskData.STATUS_READY, stored, SettingsController.GameSettings._language, false),
+                new List<CustomExpressionData> { new CustomExpressionData("label", Language.Russian.ToString(), "Heat to forty", stored.label) });
+            var editor = EditorOnTheTemperatureLab();
             Assert.Single(editor.MyTaskList.TasksList).EditData();
             Assert.True(StartWorld.WaitFor(() => editor.ShowedEditorWindowByIndex(2)));
             return editor;
