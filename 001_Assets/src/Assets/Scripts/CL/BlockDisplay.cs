@@ -64,10 +64,10 @@ namespace Assets.Scripts.CL
 			// blocks were created only for the window and are destroyed instead.
 			if (showingBlock.Item1 && showingBlock.Item4 != BlockDisplayType.Virtual)
 			{
-				((Component)showingBlock.Item2).transform.parent = previousRealState.Item1;
-				((Component)showingBlock.Item2).transform.localPosition = previousRealState.Item2;
+				showingBlock.Item2.transform.parent = previousRealState.Item1;
+				showingBlock.Item2.transform.localPosition = previousRealState.Item2;
 
-				((Component)showingBlock.Item2).gameObject.SetActive(previousRealState.Item3);
+				showingBlock.Item2.gameObject.SetActive(previousRealState.Item3);
 
 				// Only full-screen expansion changed the anchors and offsets, so only that mode
 				// restores the saved rect.
@@ -80,11 +80,11 @@ namespace Assets.Scripts.CL
 				showingBlock.Item2.OnReturnedFromBlockDisplay();
 
 				// Clearing here keeps a stale parent from being reused by a later close.
-				previousRealState = ((Transform)null, Vector3.zero, false);
+				previousRealState = (null, Vector3.zero, false);
 			}
 			else
 			{
-				Destroy(((Component)showingBlock.Item2).gameObject);
+				Destroy(showingBlock.Item2.gameObject);
 			}
 
 
@@ -196,14 +196,14 @@ namespace Assets.Scripts.CL
 			// The size is applied before the rect is read for centering, so width and height
 			// reflect the block's location size.
 			block.SetSizeFromLocation();
-			((Component)block).gameObject.transform.parent = parent;
+			block.gameObject.transform.parent = parent;
 
 
 			if (centerByRect)
 			{
 				float width = block.WidgetRect.rect.width;
 				float height = block.WidgetRect.rect.height;
-				((Component)block).gameObject.transform.localPosition = new Vector3(width * -0.5f, height * 0.5f, 0);
+				block.gameObject.transform.localPosition = new Vector3(width * -0.5f, height * 0.5f, 0);
 			}
 			else
 			{
@@ -215,16 +215,16 @@ namespace Assets.Scripts.CL
 				ExpandBlockSize(block);
 			}
 
-			((Component)block).gameObject.SetActive(true);
+			block.gameObject.SetActive(true);
 
 			block.OnMovedToOrFromBlockDisplay();
 		}
 
 		private void SavePreviousState(Block block)
 		{
-			Transform parent = ((Component)block).gameObject.transform.parent;
-			Vector3 vector = ((Component)block).gameObject.transform.localPosition;
-			bool activeSelf = ((Component)block).gameObject.activeSelf;
+			Transform parent = block.gameObject.transform.parent;
+			Vector3 vector = block.gameObject.transform.localPosition;
+			bool activeSelf = block.gameObject.activeSelf;
 			previousRealState = (parent, vector, activeSelf);
 		}
 
