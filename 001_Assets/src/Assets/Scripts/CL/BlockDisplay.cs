@@ -223,9 +223,9 @@ namespace Assets.Scripts.CL
 		private void SavePreviousState(Block block)
 		{
 			Transform parent = block.gameObject.transform.parent;
-			Vector3 vector = block.gameObject.transform.localPosition;
+			Vector3 localPosition = block.gameObject.transform.localPosition;
 			bool activeSelf = block.gameObject.activeSelf;
-			previousRealState = (parent, vector, activeSelf);
+			previousRealState = (parent, localPosition, activeSelf);
 		}
 
 		public void ShowSensorBlockLive(string type, SensorDataForWidget sensorData)
