@@ -125,14 +125,14 @@ namespace Assets.Scripts.CL
 
         private Dictionary<string, BlockData> GetUserTemplates()
         {
-            var userTemplates = ((IDictionary<string, BlockData>)customTemplates).Where(template => !template.Value.IsSecurity)
+            var userTemplates = customTemplates.Where(template => !template.Value.IsSecurity)
                                     .ToDictionary(t => t.Key, t => t.Value);
             return userTemplates;
         }
         public Dictionary<string, BlockData> GetSecurityTemplates()
         {
             // customTemplates must already be loaded here. This method does not load it.
-            var securityTemplates = ((IDictionary<string, BlockData>)customTemplates).Where(template => template.Value.IsSecurity)
+            var securityTemplates = customTemplates.Where(template => template.Value.IsSecurity)
                                     .ToDictionary(t => t.Key, t => t.Value);
             return securityTemplates;
         }
