@@ -60,7 +60,7 @@ namespace Assets.Scripts.CL
                 // below.
                 var aloneStudy = study.GetStudyWithContentPriority(false);
                 unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label,
-                    (long) aloneStudy.ID, study.author, StudiesTabEntryData.StudyTabType.DLC, aloneStudy.Tags));
+                    aloneStudy.ID, study.author, StudiesTabEntryData.StudyTabType.DLC, aloneStudy.Tags));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Assets.Scripts.CL
             foreach (var study  in MainStudyRepository.Instance.GetStudyList())
             {
                 Study aloneStudy = study.GetStudyWithDraftPriority(false);
-                unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label, (long) aloneStudy.ID,
+                unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label, aloneStudy.ID,
                     study.author, StudiesTabEntryData.StudyTabType.Authored, aloneStudy.Tags));
             }
 
@@ -89,7 +89,7 @@ namespace Assets.Scripts.CL
             foreach (var study  in MainStudyRepository.Instance.GetStudyList())
             {
                 Study aloneStudy = study.GetStudyWithDraftPriority(false);
-                unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label, (long) aloneStudy.ID,
+                unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label, aloneStudy.ID,
                     study.author, StudiesTabEntryData.StudyTabType.Authored, aloneStudy.Tags));
             }
             
@@ -97,7 +97,7 @@ namespace Assets.Scripts.CL
             {
                 var aloneStudy = study.GetStudyWithContentPriority(false);
                 unitsDatas.Add(new StudiesTabEntryData(aloneStudy.Label,
-                    (long) aloneStudy.ID, study.author, StudiesTabEntryData.StudyTabType.DLC, aloneStudy.Tags));
+                    aloneStudy.ID, study.author, StudiesTabEntryData.StudyTabType.DLC, aloneStudy.Tags));
             }
 
             return unitsDatas;
