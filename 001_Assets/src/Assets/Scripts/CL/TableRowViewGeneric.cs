@@ -38,7 +38,7 @@ namespace Assets.Scripts.CL
             // GUI elements beyond the data count receive null, which clears them.
             for (int index = 0; index < ViewElements.Count; index++)
             {
-                DataHolderGUI<D> viewElement = (DataHolderGUI<D>)ViewElements[index];
+                DataHolderGUI<D> viewElement = ViewElements[index];
 
                 D data = dataElements.Count <= index? null : dataElements[index];
 
@@ -109,12 +109,12 @@ namespace Assets.Scripts.CL
         /// </summary>
         public float GetHeightOfTableElement()
         {
-            return ((TableRowGUI<D, T>)ViewElements[0]).rectTransform.rect.height;
+            return ViewElements[0].rectTransform.rect.height;
         }
 
         public float GetWidthOfTableElement()
         {
-            return ((TableRowGUI<D, T>)ViewElements[0]).GetWidthOfTableElement();
+            return ViewElements[0].GetWidthOfTableElement();
         }
     }
 }
