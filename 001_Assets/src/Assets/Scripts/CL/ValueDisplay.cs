@@ -65,7 +65,7 @@ namespace Assets.Scripts.CL
             canvasGroup.alpha = 1f;
             // A missing translation falls back to an empty label instead of null.
             string timeLabel = LanguageControl.languagecontrol.GetbyIndex(TIME_LABEL) ?? "";
-            string shortValueInSec = FloatShortener.GetShortStringFromFloat((float)data.TimeInSec, 3) ?? "";
+            string shortValueInSec = FloatShortener.GetShortStringFromFloat(data.TimeInSec, 3) ?? "";
             timeValueEntryGUI.SetData(new GraphDataDisplayEntryData(timeLabel, "с", Color.clear, shortValueInSec, GraphDataDisplayEntryData.ValueType.Label));
 
             // When the renderer count is unchanged, the existing entries are updated in place.
