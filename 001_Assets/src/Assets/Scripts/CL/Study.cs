@@ -200,8 +200,7 @@ namespace Assets.Scripts.CL
 
         public bool TryGetOriginalResolutionWidth(out int width)
         {
-            bool res = TryGetOptionInt(RESOLUTION_WIDTH, out width);
-            return res;
+            return TryGetOptionInt(RESOLUTION_WIDTH, out width);
         }
 
         public void SetSensorDigitizationPreferences(string sensorDigitizationPreferences)
@@ -211,8 +210,7 @@ namespace Assets.Scripts.CL
         
         public bool TryGetOriginalSensorDigitizationPreferences(out string sensorDigitizationPreferences)
         {
-            bool res = TryGetOptionString(SENSOR_DIGITIZATION_PREFERENCES_BY_PAGES, out sensorDigitizationPreferences);
-            return res;
+            return TryGetOptionString(SENSOR_DIGITIZATION_PREFERENCES_BY_PAGES, out sensorDigitizationPreferences);
         }
         
         public void SetSensorOscillographPreferences(string oscillographPreferences)
@@ -222,8 +220,7 @@ namespace Assets.Scripts.CL
         
         public bool TryGetOriginalOscillographPreferences(out string oscillographPreferences)
         {
-            bool res = TryGetOptionString(OSCILLOGRAPH_PREFERENCES_BY_PAGES, out oscillographPreferences);
-            return res;
+            return TryGetOptionString(OSCILLOGRAPH_PREFERENCES_BY_PAGES, out oscillographPreferences);
         }
         
         public void SetSensorSoundPreferences(string soundPreferences)
@@ -233,8 +230,7 @@ namespace Assets.Scripts.CL
         
         public bool TryGetOriginalSoundPreferences(out string soundPreferences)
         {
-            bool res = TryGetOptionString(SOUND_PREFERENCES_BY_PAGES, out soundPreferences);
-            return res;
+            return TryGetOptionString(SOUND_PREFERENCES_BY_PAGES, out soundPreferences);
         }
         
         public void SetOriginalCellSize(int size)
@@ -244,8 +240,7 @@ namespace Assets.Scripts.CL
 
         public bool TryGetOriginalCellSize(out int size)
         {
-            bool res = TryGetOptionInt(CELL_SIZE, out size);
-            return res;
+            return TryGetOptionInt(CELL_SIZE, out size);
         }
         
         public void SetOriginalGapSize(int size)
@@ -255,8 +250,7 @@ namespace Assets.Scripts.CL
         
         public bool TryGetOriginalGapSize(out int size)
         {
-            bool res = TryGetOptionInt(GAP_SIZE, out size);
-            return res;
+            return TryGetOptionInt(GAP_SIZE, out size);
         }
 
         /// <summary>
