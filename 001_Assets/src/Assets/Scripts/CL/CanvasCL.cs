@@ -566,8 +566,7 @@ public class CanvasCL : MonoBehaviour, IAutoScrollable {
     }
     
     public List<StudyTagData> GetCurrentStudyTags() {
-        var study = CurrentStudy.Item2.GetTags();
-        return study;
+        return CurrentStudy.Item2.GetTags();
     }
     
     private void SetCurrentStudy(StudyOnCellField study) {
