@@ -377,13 +377,13 @@ namespace Assets.Scripts.CL
 
         private static List<ChannelInfo> CreatePhysicalChannelInfos(WritableParameter ch1, WritableParameter ch2)
         {
-            var list1 = new List<InfoParameter> {ch1};
-            var list2 = new List<InfoParameter> {ch2};
+            var firstChannelParameters = new List<InfoParameter> {ch1};
+            var secondChannelParameters = new List<InfoParameter> {ch2};
 
             // Physical channels are numbered 0 and 1, the same indexes used by
             // TryGetOscilloscopeSignalMode.
-            var channel1 = new ChannelInfo(0, list1);
-            var channel2 = new ChannelInfo(1, list2);
+            var channel1 = new ChannelInfo(0, firstChannelParameters);
+            var channel2 = new ChannelInfo(1, secondChannelParameters);
             
             return new List<ChannelInfo>{channel1, channel2};
         }
