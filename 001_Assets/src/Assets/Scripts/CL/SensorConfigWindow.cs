@@ -119,10 +119,10 @@ namespace Assets.Scripts.CL
 
         protected bool TryGetChosenPreset(out PacketSensorParamsPreset preset)
         {
-            var val = timeWindowDropdown.value;
+            var chosenEntryIndex = timeWindowDropdown.value;
             // The blank entry means nothing was chosen. The user is warned and the caller must not
             // launch.
-            if (val == 0)
+            if (chosenEntryIndex == 0)
             {
                 LoadingProgress.instance.RedProgramMessageShow(CHOOSE_PARAMETERS_LABEL, null, 1.5f, true);
                 Debug.LogError("Choose options first");
@@ -130,7 +130,7 @@ namespace Assets.Scripts.CL
                 return false;
             }
 
-            preset = CurrentPresets[val - 1];
+            preset = CurrentPresets[chosenEntryIndex - 1];
             return true;
         }
 
