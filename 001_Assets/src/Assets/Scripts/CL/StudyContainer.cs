@@ -84,8 +84,8 @@ namespace Assets.Scripts.CL
         {
             if (objData != null)
             {
-                var val = objData.Value<int>("CurrentIdOfLocalStudy");
-                if (val < CurrentIdOfLocalStudy) CurrentIdOfLocalStudy = val;
+                var loadedId = objData.Value<int>("CurrentIdOfLocalStudy");
+                if (loadedId < CurrentIdOfLocalStudy) CurrentIdOfLocalStudy = loadedId;
             }
         }
 
