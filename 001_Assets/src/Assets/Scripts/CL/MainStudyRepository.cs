@@ -224,11 +224,11 @@ namespace Assets.Scripts.CL
             List<StudyResponseData> studiesList = new List<StudyResponseData>();
             if (objData != null)
             {
-                foreach (var obj in objData)
+                foreach (var studyJson in objData)
                 {
                     try
                     {
-                        StudyResponseData studyResp = new StudyResponseData(obj);
+                        StudyResponseData studyResp = new StudyResponseData(studyJson);
                         studiesList.Add(studyResp);
 
                         // The processor runs only after the entry has been added, so an entry can
