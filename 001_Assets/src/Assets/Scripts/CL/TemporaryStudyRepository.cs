@@ -225,8 +225,7 @@ namespace Assets.Scripts.CL
 
         private static MediaStudyResponse ParseMediaStudyResponseObj(string json)
         {
-            JObject obj = (JObject) Newtonsoft.Json.JsonConvert.DeserializeObject(json);
-            return new MediaStudyResponse(obj);
+            return new MediaStudyResponse((JObject) Newtonsoft.Json.JsonConvert.DeserializeObject(json));
         }
 
         private void DownloadStudyContent(MediaStudyResponseData mediaResponse, Action<StudyResponseData> onDownloadedResponse, bool isDraft)
