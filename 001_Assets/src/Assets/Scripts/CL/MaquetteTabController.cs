@@ -70,10 +70,10 @@ namespace Assets.Scripts.CL
         public void SetMaquette(int maquetteID)
         {
             // maquetteID is a list index, not a study id; an out-of-range index throws.
-            var study = MaquettesStudyRepository.Instance.GetStudyList()[maquetteID].GetStudyWithDraftPriority(false, out var r);
+            var study = MaquettesStudyRepository.Instance.GetStudyList()[maquetteID].GetStudyWithDraftPriority(false, out var gotDraft);
             UpdateNewOpenedMaquette(study.ID);
             // Loads the study in demo mode; the empty string is passed through unchanged.
-            CanvasCL.Instance.LoadStudyWithMediaCheck(study, r, "", new DemoMode());
+            CanvasCL.Instance.LoadStudyWithMediaCheck(study, gotDraft, "", new DemoMode());
         }
 
         /// <summary>
