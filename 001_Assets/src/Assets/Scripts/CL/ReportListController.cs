@@ -42,8 +42,8 @@ namespace Assets.Scripts.CL
                 }
 
                 TryGetResearchLabel(reports, out string studyLabel);
-                string res = string.IsNullOrEmpty(studyLabel) ? request.research.ToString() : studyLabel;
-                labelText += LanguageControl.languagecontrol.GetbyIndex(REPORTS_FOR_STUDY_LABEL) + " " + res;
+                string studyLabelOrId = string.IsNullOrEmpty(studyLabel) ? request.research.ToString() : studyLabel;
+                labelText += LanguageControl.languagecontrol.GetbyIndex(REPORTS_FOR_STUDY_LABEL) + " " + studyLabelOrId;
             }
 
             label.text = labelText;
