@@ -194,8 +194,8 @@ namespace Assets.Scripts.CL
 
         public virtual (bool found, ChosenSensorData chosenSensorData) TryGetChosenSensorData()
         {
-            var s = widgetSensorFunctionality.GetChosenSensorData();
-            return (s.Item1, s.Item2);
+            var chosen = widgetSensorFunctionality.GetChosenSensorData();
+            return (chosen.Item1, chosen.Item2);
         }
 
         public virtual (bool, ChosenSensorData, List<int>) GetChosenSensorData()
