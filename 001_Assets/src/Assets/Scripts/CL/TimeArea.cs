@@ -109,8 +109,8 @@ namespace Assets.Scripts.CL {
             foreach (var rendererValue in LeftTimeSlice.Values) {
                 List<float?> range;
                 if (isStream) {
-                    var s = RightTimeSlice.Values.First(sd => sd.renderer == rendererValue.renderer);
-                    range = rendererValue.renderer.GetValueRange(rendererValue.time, s.time);
+                    var rightRendererValue = RightTimeSlice.Values.First(sd => sd.renderer == rendererValue.renderer);
+                    range = rendererValue.renderer.GetValueRange(rendererValue.time, rightRendererValue.time);
                 } else {
                     range = rendererValue.renderer.GetValueRangeByIndexes(LeftTimeSlice.PointIndex, RightTimeSlice.PointIndex);
                 }
