@@ -115,13 +115,13 @@ namespace Assets.Scripts.CL
             float crossHalfWidth = parentRectTransform.rect.width * 0.5f;
             if (rectTransform.anchoredPosition.x < crossHalfWidth)
             {
-                float p = crossHalfWidth - rectTransform.anchoredPosition.x;
-                parentRectTransform.anchoredPosition = new Vector2(p, parentRectTransform.anchoredPosition.y);
+                float shiftX = crossHalfWidth - rectTransform.anchoredPosition.x;
+                parentRectTransform.anchoredPosition = new Vector2(shiftX, parentRectTransform.anchoredPosition.y);
             }
             else if (rectTransform.anchoredPosition.x > toolZoneRect.rect.width - crossHalfWidth)
             {
-                float p = toolZoneRect.rect.width - crossHalfWidth - rectTransform.anchoredPosition.x;
-                parentRectTransform.anchoredPosition = new Vector2(p, parentRectTransform.anchoredPosition.y);
+                float shiftX = toolZoneRect.rect.width - crossHalfWidth - rectTransform.anchoredPosition.x;
+                parentRectTransform.anchoredPosition = new Vector2(shiftX, parentRectTransform.anchoredPosition.y);
             }
             else
             {
