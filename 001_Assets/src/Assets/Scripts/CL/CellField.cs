@@ -653,17 +653,17 @@ namespace Assets.Scripts.CL
 
         private void PrintField()
         {
-            string s = "";
+            string fieldMap = "";
             foreach (var widgetsInRow in widgetCells)
             {
                 foreach (var cell in widgetsInRow)
                 {
-                    s += cell.Occupied ? " x" : " o";
+                    fieldMap += cell.Occupied ? " x" : " o";
                 }
 
-                s += "\n";
+                fieldMap += "\n";
             }
-            Debug.LogWarning(s);
+            Debug.LogWarning(fieldMap);
         }
         public void PrintFilledRowCount(string title)
         {
