@@ -100,8 +100,8 @@ namespace Assets.Scripts.CL
                     int channelIndex = sensorOutputProcessors.FindIndex(p => p.CompareByParams(sensor.ID, i, sensor.IsInPacketMode()));
                     if (channelIndex != -1 && sensor.IsInPacketMode())
                     {
-                        sensor.TryGetPacketSize(out var packetSize1);
-                        sensorOutputProcessors[channelIndex].UpdatePacketSize(packetSize1);
+                        sensor.TryGetPacketSize(out var packetSize);
+                        sensorOutputProcessors[channelIndex].UpdatePacketSize(packetSize);
                     }
                 }
             }
@@ -111,8 +111,8 @@ namespace Assets.Scripts.CL
                 int virtualChannelIndex = sensorOutputProcessors.FindIndex(p => p.CompareByParams(sensor.ID, virtualChannel.IdAsHardware, sensor.IsInPacketMode()));
                 if (virtualChannelIndex != -1 && sensor.IsInPacketMode())
                 {
-                    sensor.TryGetPacketSize(out var packetSize1);
-                    sensorOutputProcessors[virtualChannelIndex].UpdatePacketSize(packetSize1);
+                    sensor.TryGetPacketSize(out var packetSize);
+                    sensorOutputProcessors[virtualChannelIndex].UpdatePacketSize(packetSize);
                 }
             }
         }
