@@ -115,10 +115,10 @@ namespace Assets.Scripts.CL
 
         public (bool isFound, StudyResponseData study) TryGetStudy(long id)
         {
-            foreach (var cntrllr in controllers)
+            foreach (var controller in controllers)
             {
-                if (cntrllr.Value.ContainsStudy(id))
-                    return (true, cntrllr.Value.StudyById(id));
+                if (controller.Value.ContainsStudy(id))
+                    return (true, controller.Value.StudyById(id));
             }
             return (false, null);
         }
