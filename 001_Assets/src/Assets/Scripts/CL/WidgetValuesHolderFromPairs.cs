@@ -46,13 +46,13 @@ namespace Assets.Scripts.CL
                 return null;
             }
 
-            var ind = times.FindLastIndex(t => t <= timeToFind);
-            if (ind == -1)
+            var timeIndex = times.FindLastIndex(t => t <= timeToFind);
+            if (timeIndex == -1)
             {
                 return null;
             }
 
-            return values[ind];
+            return values[timeIndex];
         }
 
         /// <summary>
@@ -63,14 +63,14 @@ namespace Assets.Scripts.CL
             var newValues = new List<float?>();
             foreach (var t in timesOnTable)
             {
-                var ind = times.IndexOf(t);
-                if (ind == -1)
+                var timeIndex = times.IndexOf(t);
+                if (timeIndex == -1)
                 {
                     newValues.Add(null);
                 }
                 else
                 {
-                    newValues.Add(values[ind]);
+                    newValues.Add(values[timeIndex]);
                 }
             }
 
