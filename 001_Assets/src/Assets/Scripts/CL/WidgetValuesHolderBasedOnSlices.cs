@@ -138,13 +138,13 @@ namespace Assets.Scripts.CL
                 // Finds the pair of anchors around i. Example: anchors 10 and 20 with values 1 and
                 // 3 give 1 + 2 * 0.5 = 2 at i = 15.
                 var gapIndex = Enumerable.Range(0, pointIndexes.Count - 1).First(j => pointIndexes[j] < i && i < pointIndexes[j + 1]);
-                var exact1 = pointIndexes[gapIndex];
-                var exact2 = pointIndexes[gapIndex + 1];
-                var diff = exact2 - exact1;
+                var leftAnchor = pointIndexes[gapIndex];
+                var rightAnchor = pointIndexes[gapIndex + 1];
+                var diff = rightAnchor - leftAnchor;
 
-                var delta = parentRenderer.GetValuesToShow()[exact2] - parentRenderer.GetValuesToShow()[exact1];
-                var stepsTaken = (i - exact1) / (float)diff;
-                var newValue = parentRenderer.GetValuesToShow()[exact1] + delta * stepsTaken;
+                var delta = parentRenderer.GetValuesToShow()[rightAnchor] - parentRenderer.GetValuesToShow()[leftAnchor];
+                var stepsTaken = (i - leftAnchor) / (float)diff;
+                var newValue = parentRenderer.GetValuesToShow()[leftAnchor] + delta * stepsTaken;
                 outValue.Add(newValue);
             }
 
