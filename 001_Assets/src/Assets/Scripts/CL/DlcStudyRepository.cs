@@ -370,10 +370,10 @@ namespace Assets.Scripts.CL
         private void DownloadContentForStudy(long studyID)
         {
             List<Pair> pairs = studyContentChecker.GetResourcePairsForStudy(studyID);
-            var trueDLList = PrepareDownloadList(pairs, studyID);
+            var downloadList = PrepareDownloadList(pairs, studyID);
             // Downloads with the value 10 passed through to DownloadResources; the callback
             // removes this study from the pending set.
-            PictureRepository.Instance.DownloadResources(trueDLList, 10, () =>
+            PictureRepository.Instance.DownloadResources(downloadList, 10, () =>
             {
                 OnStudyUpdated(studyID);
             });
