@@ -168,8 +168,8 @@ namespace Assets.Scripts.CL
 			// are accepted whatever the system locale.
 			if (float.TryParse(newValue, NumberStyles.Float, CultureInfo.CurrentCulture, out float value))
 				SetThreshold(value);
-			else if (float.TryParse(newValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float valueInv))
-				SetThreshold(valueInv);
+			else if (float.TryParse(newValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float invariantValue))
+				SetThreshold(invariantValue);
 			else
 				SetThreshold(DEFAULT_THRESHOLD);
 			UpdateClampingParams();
