@@ -109,9 +109,9 @@ namespace Assets.Scripts.CL
                 if (updatedTimes[i] > maxTimeForParent)
                     break;
 
-                float t = (updatedTimes[i] - updatedTimes[i - 1]) * 0.001f;
-                float integralVal = (updatedValues[i - 1] + updatedValues[i]) * 0.5f * t;
-                initialValue += integralVal;
+                float intervalSec = (updatedTimes[i] - updatedTimes[i - 1]) * 0.001f;
+                float trapezoidArea = (updatedValues[i - 1] + updatedValues[i]) * 0.5f * intervalSec;
+                initialValue += trapezoidArea;
             }
 
             PerformInitialCalculation(parentPoints.times, parentPoints.values, initialValue);
