@@ -878,10 +878,10 @@ namespace Assets.Scripts.CL
             for (int i = 0; i < amountOfUnionCellPairs; i++)
             {
                 // Union i occupies entries i*4 to i*4+3 of its part.
-                Vector2Int topLeftCell = new(int.Parse(coordinatesOfUnionsFromDataParts[i * 4]),
-                    int.Parse(coordinatesOfUnionsFromDataParts[i * 4 + 1]));
-                Vector2Int bottomRightCell = new(int.Parse(coordinatesOfUnionsFromDataParts[i * 4 + 2]),
-                    int.Parse(coordinatesOfUnionsFromDataParts[i * 4 + 3]));
+                Vector2Int topLeftCell = new(int.Parse(coordinatesOfUnionsFromDataParts[i * DATA_AMOUNT_OF_COORDINATES_OF_ONE_UNION]),
+                    int.Parse(coordinatesOfUnionsFromDataParts[i * DATA_AMOUNT_OF_COORDINATES_OF_ONE_UNION + 1]));
+                Vector2Int bottomRightCell = new(int.Parse(coordinatesOfUnionsFromDataParts[i * DATA_AMOUNT_OF_COORDINATES_OF_ONE_UNION + 2]),
+                    int.Parse(coordinatesOfUnionsFromDataParts[i * DATA_AMOUNT_OF_COORDINATES_OF_ONE_UNION + 3]));
                 List<Vector2Int> coordinatesOfUnion = new() { topLeftCell, bottomRightCell };
                 dataForUnions.Add(coordinatesOfUnion);
             }
