@@ -934,15 +934,12 @@ namespace Assets.Scripts.CL
 
             List<string> ParseRowDataFromDataParts()
             {
-                var rowDataParts = separatedParts[DATA_INDEX_WHERE_ROWS_DATA_START];
-
-                return rowDataParts;
+                return separatedParts[DATA_INDEX_WHERE_ROWS_DATA_START];
             }
 
             List<string> ParseColumnDataFromDataParts()
             {
-                var cellDataParts = separatedParts[DATA_INDEX_WHERE_COLUMNS_DATA_START];
-                return cellDataParts;
+                return separatedParts[DATA_INDEX_WHERE_COLUMNS_DATA_START];
             }
         }
 
