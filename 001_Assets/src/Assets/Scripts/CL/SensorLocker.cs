@@ -155,7 +155,7 @@ namespace Assets.Scripts.CL
                 var label = split[i + LABEL_INDEX_POSITION] == NO_LABEL ? "" : split[i + LABEL_INDEX_POSITION];
                 var channelsCount = int.Parse(split[i + CHANNELS_COUNT_INDEX_POSITION]);
                 var channels = ReadChannels(split, i, channelsCount);
-                i += 3 + channelsCount;
+                i += CHANNELS_START_INDEX_POSITION + channelsCount;
                 lockedSensors.Add(new LockedSensor(code, label, channels));
             }
         }
