@@ -109,7 +109,7 @@ namespace Assets.Scripts.CL
                 var listOfClassIDs = new List<string>();
 
                 // 2 - id класса
-                foreach (var classID in moduleParse[2].Split(','))
+                foreach (var classID in moduleParse[INDEX_OF_CLASS_ID].Split(','))
                 {
                     listOfClassIDs.Add(classID);
                 }
