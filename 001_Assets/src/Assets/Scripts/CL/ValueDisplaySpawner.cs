@@ -67,8 +67,8 @@ namespace Assets.Scripts.CL
         /// </summary>
         protected void UpdateDisplayPosition(ValueDisplay display)
         {
-            (bool find, float offset) = graphComponents.GetSensorFunctionality().TryFindRelTimeOnGraph(display.Data.RelativeTime, display.Data.PointIndex);
-            if (find)
+            (bool isFound, float offset) = graphComponents.GetSensorFunctionality().TryFindRelTimeOnGraph(display.Data.RelativeTime, display.Data.PointIndex);
+            if (isFound)
             {
                 toolZone.SetValueDisplayOffsets(display.GetRectTransform(), offset);
                 display.UpdateDisplayPosition(toolZone.GetRectTransform());
