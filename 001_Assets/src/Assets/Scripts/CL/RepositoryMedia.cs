@@ -207,14 +207,12 @@ namespace Assets.Scripts.CL
         /// </summary>
         public bool IsImageOrVideoUsed(string fileID, out HashSet<long> studies)
         {
-            bool isUsed = imagesAndVideo.TryGetValue(fileID, out studies);
-            return isUsed;
+            return imagesAndVideo.TryGetValue(fileID, out studies);
         }
 
         public bool IsAudioUsed(string fileID, out HashSet<long> studies)
         {
-            bool isUsed = audio.TryGetValue(fileID, out studies);
-            return isUsed;
+            return audio.TryGetValue(fileID, out studies);
         }
     }
 }
