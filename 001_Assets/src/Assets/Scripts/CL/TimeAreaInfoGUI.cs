@@ -32,8 +32,8 @@ namespace Assets.Scripts.CL {
             label.text = data.Caption;
             toolTipGraphColor.color = data.RendererColor;
             // The row shows only the caption; the tooltip shows label and caption together.
-            string cardGoodNameInfo = data.Label + ", " + data.Caption;
-            labelToolTip.SetCardNameToToolTip(cardGoodNameInfo);
+            string cardName = data.Label + ", " + data.Caption;
+            labelToolTip.SetCardNameToToolTip(cardName);
             leftBorder.text = FloatShortener.GetShortStringFromFloat(data.LeftBorder, 3);
             rightBorder.text = FloatShortener.GetShortStringFromFloat(data.RightBorder, 3);
             min.text = FloatShortener.GetShortStringFromFloat(data.Min, 3);
