@@ -227,8 +227,8 @@ namespace Assets.Scripts.CL {
             nameText.text = data.Caption + ": ";
             timeBordersText.text = lowerBorderString + " - " + upperBorderString + " (" + valueDelta + ") [Σ t = " + totalTime + "s]";
 
-            string cardGoodNameInfo = data.SensorName + ", " + data.Caption;
-            labelToolTip.SetCardNameToToolTip(cardGoodNameInfo);
+            string cardName = data.SensorName + ", " + data.Caption;
+            labelToolTip.SetCardNameToToolTip(cardName);
             toolTipGraphColor.color = data.RendererColor;
 
             string rangesString = "";
