@@ -916,13 +916,13 @@ namespace Assets.Scripts.CL
         /// </summary>
         private void InsertSplittingTagWithArgumentAfterMe(ArgumentedTagSetterDetails details)
         {
-            int nextText = details.Parts.FindIndex(details.PartOfEndSelection + 1, p => p.IsText);
-            if (nextText < 0)
+            int nextTextIndex = details.Parts.FindIndex(details.PartOfEndSelection + 1, p => p.IsText);
+            if (nextTextIndex < 0)
             {
                 return;
             }
 
-            var nextTextPart = details.Parts[nextText];
+            var nextTextPart = details.Parts[nextTextIndex];
             if (!nextTextPart.HasTextPropertyWithDifferentArgument(details.OpeningTag, details.Argument))
             {
                 return;
@@ -933,7 +933,7 @@ namespace Assets.Scripts.CL
 
             if (details.PartOfEndSelection < details.Parts.Count - 1)
             {
-                for (int i = details.PartOfEndSelection + 1; i < nextText; i++)
+                for (int i = details.PartOfEndSelection + 1; i < nextTextIndex; i++)
                 {
                     if (details.Parts[i].HasTagOrPropertyWithArgument(details.OpeningTag, arg))
                     {
@@ -943,7 +943,7 @@ namespace Assets.Scripts.CL
             }
             if (!openingTagSet)
             {
-                InsertTagPartWithCustomArgument(details, nextText, true, arg);
+                InsertTagPartWithCustomArgument(details, nextTextIndex, true, arg);
             }
         }
 
