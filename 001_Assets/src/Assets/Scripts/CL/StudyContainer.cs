@@ -107,11 +107,11 @@ namespace Assets.Scripts.CL
                 return;
             }
             
-            var data = response.GetStudyWithWarning(isDraft);
+            var study = response.GetStudyWithWarning(isDraft);
             
             if (Studies.ContainsKey(response.id))
             {
-                Studies[response.id].SetStudyWithID(isDraft, data, response.id);
+                Studies[response.id].SetStudyWithID(isDraft, study, response.id);
             }
             else
             {
@@ -122,11 +122,11 @@ namespace Assets.Scripts.CL
         
         public void AddOrUpdateStudyDraft(StudyResponseData response)
         {
-            var data = response.GetStudyWithDraftPriority(true);
+            var study = response.GetStudyWithDraftPriority(true);
             
             if (Studies.ContainsKey(response.id))
             {
-                Studies[response.id].SetDraftWithID(data, response.id);
+                Studies[response.id].SetDraftWithID(study, response.id);
             }
             else
             {
