@@ -510,7 +510,7 @@ namespace Assets.Scripts.CL.GraphRendering {
         }
 
         public long FindClosestTimeRelative(double relTime) {
-            double absTimeShot = (double) MeasurementStartTime + relTime;
+            double absTimeShot = MeasurementStartTime + relTime;
             foreach (long itemTimeMs in timesToShow) {
                 // Returns the first sample strictly later than the requested time, not the nearest
                 // one; if none is later, falls back to the first sample. Throws when there are no
