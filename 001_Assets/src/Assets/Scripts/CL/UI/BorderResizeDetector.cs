@@ -46,7 +46,7 @@ namespace Assets.Scripts.CL.UI
 
                 // The offset of the pointer from the handle's screen position is the amount this
                 // frame's drag moves the edge.
-                Vector2 eventData = data.position - (Vector2)RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
+                Vector2 eventData = data.position - RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
                 switch (side)
                 {
                     case Side.Left:
