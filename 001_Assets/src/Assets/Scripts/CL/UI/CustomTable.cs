@@ -20,7 +20,7 @@ namespace Assets.Scripts.CL.UI
 
             int index = cells.Count;
             newCell.transform.localPosition = 
-                new Vector3((float)(STEP_BETWEEN_CELLS * index), 0);
+                new Vector3(STEP_BETWEEN_CELLS * index, 0);
 
             cells.Add(newCell);
         }
