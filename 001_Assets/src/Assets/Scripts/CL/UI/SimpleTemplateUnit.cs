@@ -19,7 +19,7 @@ namespace Assets.Scripts.CL.UI
             {
                 try
                 {
-                    var block = Instantiate(widgetPrefab, CanvasCL.Instance.GetBlocksRoot()) as Block;
+                    var block = Instantiate(widgetPrefab, CanvasCL.Instance.GetBlocksRoot());
                     if (!data.IsCustom)
                     {
                         CanvasCL.Instance.CreateBlockByButton(block, data.Label);
