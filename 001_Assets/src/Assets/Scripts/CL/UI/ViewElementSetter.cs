@@ -32,7 +32,7 @@ namespace Assets.Scripts.CL.UI
                 // A view slot past the end of the data list gets null, which clears it and skips
                 // placement; extra data items beyond the view count are ignored.
                 D data = dataElements.Count > i ? dataElements[i] : default(D);
-                (viewElements[i] as DataHolderGUI<D>).SetData(data);
+                viewElements[i].SetData(data);
 
                 if (data != null)
                 {
