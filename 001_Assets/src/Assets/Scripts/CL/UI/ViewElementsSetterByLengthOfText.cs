@@ -27,7 +27,7 @@ namespace Assets.Scripts.CL.UI
 
         protected override void SetNewElementInView<M, D>(M elementGUI)
         {
-            var rect = (RectTransform)(elementGUI as Component).transform;
+            var rect = (RectTransform)elementGUI.transform;
             rect.SetParent(rectTransformOfParentContent, false);
             float width = rect.rect.size.x;
             if (rows == 0 || usedWidth + width > RowWidth)
