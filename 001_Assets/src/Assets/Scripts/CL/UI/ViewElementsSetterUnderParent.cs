@@ -13,7 +13,7 @@ namespace Assets.Scripts.CL.UI
         /// </summary>
         protected override void SetNewElementInView<M, D>(M elementGUI)
         {
-            (elementGUI as Component).transform.SetParent(parentContent);
+            elementGUI.transform.SetParent(parentContent);
         }
     }
 }
