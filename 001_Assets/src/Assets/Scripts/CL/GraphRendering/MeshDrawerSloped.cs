@@ -11,7 +11,7 @@ namespace Assets.Scripts.CL.GraphRendering
     {
         private const int VERTEX_BETWEEN_POINTS = 4;
 
-        protected override int VertexBetweenPoints => 4;
+        protected override int VertexBetweenPoints => VERTEX_BETWEEN_POINTS;
         
         protected override int GetSegmentNumber(int pointsCount)
         {
@@ -25,7 +25,7 @@ namespace Assets.Scripts.CL.GraphRendering
             Vector2 point2 = Vector2.zero;
             Vector2 firstNormal = Vector2.zero; //Rectangle normal
             
-            int vertI = start * 4;
+            int vertI = start * VERTEX_BETWEEN_POINTS;
             float magnitude = 0;
 
             int pointAdder = splitPairs ? 2 : 1;
@@ -39,7 +39,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 {
                     // A gap with a missing value keeps its four vertex slots, so later segments
                     // stay at the same indexes; the old vertices in those slots remain.
-                    vertI += 4;
+                    vertI += VERTEX_BETWEEN_POINTS;
                     continue;
                 }
                 
@@ -65,7 +65,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 vertices[vertI + 1].x = point2.x - firstNormal.x;
                 vertices[vertI + 1].y = point2.y - firstNormal.y;
 
-                vertI += 4;
+                vertI += VERTEX_BETWEEN_POINTS;
             }
         }
     }
