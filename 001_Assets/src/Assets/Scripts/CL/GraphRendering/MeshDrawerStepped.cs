@@ -11,7 +11,7 @@ namespace Assets.Scripts.CL.GraphRendering
     {
         private const int VERTEX_BETWEEN_POINTS = 8;
 
-        protected override int VertexBetweenPoints => 8;
+        protected override int VertexBetweenPoints => VERTEX_BETWEEN_POINTS;
         
         protected override int GetSegmentNumber(int pointsCount)
         {
@@ -24,7 +24,7 @@ namespace Assets.Scripts.CL.GraphRendering
             Vector2 point1 = Vector2.zero; //these allocations will occur only once
             Vector2 point2 = Vector2.zero; //these allocations will occur only once
             
-            int vertI = start * 8;
+            int vertI = start * VERTEX_BETWEEN_POINTS;
 
             int pointAdder = splitPairs ? 2 : 1;
             float halfThickness = thickness * 0.5f;
@@ -33,7 +33,7 @@ namespace Assets.Scripts.CL.GraphRendering
             {
                 if (!points[j].HasValue() || !points[j + 1].HasValue())
                 {
-                    vertI += 8;
+                    vertI += VERTEX_BETWEEN_POINTS;
                     continue;
                 }
                 
@@ -68,7 +68,7 @@ namespace Assets.Scripts.CL.GraphRendering
                 vertices[vertI + 7].x = point2.x - halfThickness;
                 vertices[vertI + 7].y = point1.y + halfThickness;
                         
-                vertI += 8;
+                vertI += VERTEX_BETWEEN_POINTS;
             }
         }
         
