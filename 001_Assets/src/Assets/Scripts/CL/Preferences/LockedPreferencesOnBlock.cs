@@ -34,11 +34,11 @@ namespace Assets.Scripts.CL.Preferences
 			return (preferenceGetting.Item1, preferenceGetting.Item2);
 		}
 
-		private (bool, P) TryGetPreference(SensorDataForPreferences preferences)
+		private (bool, P) TryGetPreference(SensorDataForPreferences key)
 		{
-			P getPreferences;
-			var returnValue = PreferencesForSensors.TryGetValue(preferences, out getPreferences);
-			return (returnValue, getPreferences);
+			P foundPreference;
+			var isFound = PreferencesForSensors.TryGetValue(key, out foundPreference);
+			return (isFound, foundPreference);
 		}
 
 		/// <summary>
