@@ -43,11 +43,11 @@ namespace Assets.Scripts.CL.Preferences.SensorTablePreferences
 			return (preferenceGetting.Item1, preferenceGetting.Item2);
 		}
 
-		private (bool, SensorPreferencesOnTable) TryGetPreference(SensorDataForPreferences preferences)
+		private (bool, SensorPreferencesOnTable) TryGetPreference(SensorDataForPreferences key)
 		{
-			SensorPreferencesOnTable getPreferences;
-			var returnValue = PreferencesForSensors.TryGetValue(preferences, out getPreferences);
-			return (returnValue, getPreferences);
+			SensorPreferencesOnTable foundPreference;
+			var isFound = PreferencesForSensors.TryGetValue(key, out foundPreference);
+			return (isFound, foundPreference);
 		}
 
 		public void UpdateChannel(string code, int channel, int newChannel)
