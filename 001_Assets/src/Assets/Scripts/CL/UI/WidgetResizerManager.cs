@@ -43,8 +43,7 @@ namespace Assets.Scripts.CL.UI
             {
                 // GetComponents collects all matching components, so one GameObject can add
                 // several entries, and one with none adds nothing.
-                var castedObject = element.GetComponents<T>();
-                castedList.AddRange(castedObject);
+                castedList.AddRange(element.GetComponents<T>());
             }
 
             return castedList;
