@@ -34,8 +34,7 @@ namespace Assets.Scripts.CL.UI
 
         private void UpdateOnlyActiveCellsList()
         {
-            List<CustomRowElementGUI> onlyActiveCells = ViewElements.Where(cell => cell.GetState()).ToList();
-            activeCells = onlyActiveCells;
+            activeCells = ViewElements.Where(cell => cell.GetState()).ToList();
         }
 
         public void UpdateSizesAndPositionsOfRowElements()
