@@ -899,8 +899,7 @@ namespace Assets.Scripts.CL.GraphRendering
                     // The anchor positions stored here are fractions of the width from 0 to 1, not
                     // bounds units. SwitchAndMoveLines writes them straight into the anchors.
                     var nextHorizontalPosPercent = currentHorizontalPos / boundsDistance;
-                    var nextDividedByPSBPosPercent = nextHorizontalPosPercent;
-                    currentHorizontalPositions.Add(nextDividedByPSBPosPercent);
+                    currentHorizontalPositions.Add(nextHorizontalPosPercent);
                     currentVerticalTimeMS += msBetweenLines;
                     currentHorizontalPos += positionDistance;
                 }
