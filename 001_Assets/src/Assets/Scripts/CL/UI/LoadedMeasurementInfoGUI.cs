@@ -58,9 +58,9 @@ namespace Assets.Scripts.CL.UI
 
         public void SetChosenState(bool state)
         {
-            foreach (var upd in buttonUpdaters)
+            foreach (var buttonUpdater in buttonUpdaters)
             {
-                upd.UpdateButtonState(state);
+                buttonUpdater.UpdateButtonState(state);
             }
         }
 
