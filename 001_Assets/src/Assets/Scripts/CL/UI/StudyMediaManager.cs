@@ -436,25 +436,25 @@ namespace Assets.Scripts.CL.UI
 			if (type == FileListEntryType.Image || type == FileListEntryType.Video)
 			{
 				HashSet<long> usedStudies;
-				bool res = MainStudyRepository.Instance.IsVisualFileUsedInStudies(fileID, out usedStudies);
-				if (res)
+				bool isUsed = MainStudyRepository.Instance.IsVisualFileUsedInStudies(fileID, out usedStudies);
+				if (isUsed)
 				{
 					Debug.LogError("media " + fileID + " is used in studies: " + string.Join(" ", usedStudies));
 				}
 
-				return res;
+				return isUsed;
 			}
 
 			if (type == FileListEntryType.Audio)
 			{
 				HashSet<long> usedStudies;
-				bool res = MainStudyRepository.Instance.IsAudioFileUsedInStudies(fileID, out usedStudies);
-				if (res)
+				bool isUsed = MainStudyRepository.Instance.IsAudioFileUsedInStudies(fileID, out usedStudies);
+				if (isUsed)
 				{
 					Debug.LogError("media " + fileID + " is used in studies: " + string.Join(" ", usedStudies));
 				}
 
-				return res;
+				return isUsed;
 			}
 			return true;
 		}
