@@ -46,7 +46,7 @@ namespace Assets.Scripts.CL.UI
 
                 // The offset of the pointer from the handle's screen position is the amount this
                 // frame's drag moves the edge.
-                Vector2 eventData = data.position - RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
+                Vector2 pointerOffset = data.position - RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
                 switch (side)
                 {
                     case Side.Left:
@@ -54,7 +54,7 @@ namespace Assets.Scripts.CL.UI
                         // window also moves by dx.
                         var oldWidthValue = currentWindowWidth;
 
-                        var newCursorXMovedValue = (int)eventData.x;
+                        var newCursorXMovedValue = (int)pointerOffset.x;
                         currentWindowWidth -= newCursorXMovedValue;
 
                         // When the width is clamped to the screen, the move is recomputed from the
@@ -79,7 +79,7 @@ namespace Assets.Scripts.CL.UI
 
                         break;
                     case Side.Right:
-                        currentWindowWidth += (int)eventData.x;
+                        currentWindowWidth += (int)pointerOffset.x;
 
                         if (currentWindowWidth > Screen.currentResolution.width)
                         {
@@ -99,11 +99,11 @@ namespace Assets.Scripts.CL.UI
                     case Side.Top:
                         // A positive y offset (pointer above the handle) grows the window upward,
                         // and the window is moved by the same y.
-                        currentWindowHeight += (int)eventData.y;
+                        currentWindowHeight += (int)pointerOffset.y;
 
                         if (currentWindowHeight > limitationsY)
                         {
-                            WindowFrameDllFunctions.MoveWindowSize(0, (int)eventData.y, currentWindowWidth,
+                            WindowFrameDllFunctions.MoveWindowSize(0, (int)pointerOffset.y, currentWindowWidth,
                                 currentWindowHeight);
                         }
                         else
@@ -115,7 +115,7 @@ namespace Assets.Scripts.CL.UI
                     case Side.Bottom:
                         // A pointer below the bottom handle gives a negative y, so subtracting it
                         // grows the window.
-                        currentWindowHeight -= (int)eventData.y;
+                        currentWindowHeight -= (int)pointerOffset.y;
 
                         if (currentWindowHeight > limitationsY)
                         {
@@ -131,10 +131,10 @@ namespace Assets.Scripts.CL.UI
                     // applied.
                     case Side.LeftTop:
                         var oldWidth = currentWindowWidth;
-                        var leftCursorX = (int)eventData.x;
+                        var leftCursorX = (int)pointerOffset.x;
                         currentWindowWidth -= leftCursorX;
 
-                        var topCursorY = (int)eventData.y;
+                        var topCursorY = (int)pointerOffset.y;
                         currentWindowHeight += topCursorY;
 
                         if (currentWindowWidth > Screen.currentResolution.width)
@@ -156,10 +156,10 @@ namespace Assets.Scripts.CL.UI
                         break;
                     case Side.LeftBottom:
                         var oldWidth2 = currentWindowWidth;
-                        var leftCursorX2 = (int)eventData.x;
+                        var leftCursorX2 = (int)pointerOffset.x;
                         currentWindowWidth -= leftCursorX2;
 
-                        var topCursorY2 = (int)eventData.y;
+                        var topCursorY2 = (int)pointerOffset.y;
                         currentWindowHeight -= topCursorY2;
 
                         if (currentWindowWidth > Screen.currentResolution.width)
@@ -180,10 +180,10 @@ namespace Assets.Scripts.CL.UI
 
                         break;
                     case Side.RightTop:
-                        var rightCursorX = (int)eventData.x;
+                        var rightCursorX = (int)pointerOffset.x;
                         currentWindowWidth += rightCursorX;
 
-                        var topCursorY3 = (int)eventData.y;
+                        var topCursorY3 = (int)pointerOffset.y;
                         currentWindowHeight += topCursorY3;
 
                         if (currentWindowWidth > Screen.currentResolution.width)
@@ -202,10 +202,10 @@ namespace Assets.Scripts.CL.UI
 
                         break;
                     case Side.RightBottom:
-                        var rightCursorX2 = (int)eventData.x;
+                        var rightCursorX2 = (int)pointerOffset.x;
                         currentWindowWidth += rightCursorX2;
 
-                        var topCursorY4 = (int)eventData.y;
+                        var topCursorY4 = (int)pointerOffset.y;
                         currentWindowHeight -= topCursorY4;
 
                         if (currentWindowWidth > Screen.currentResolution.width)
