@@ -285,9 +285,9 @@ namespace Assets.Scripts.CL.UI
             }
 
 
-            foreach (var obj in eventData.hovered)
+            foreach (var hoveredObject in eventData.hovered)
             {
-                if (obj.CompareTag("Border"))
+                if (hoveredObject.CompareTag("Border"))
                 {
                     return;
                 }
