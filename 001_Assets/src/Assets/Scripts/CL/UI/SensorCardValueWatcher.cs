@@ -158,17 +158,17 @@ namespace Assets.Scripts.CL.UI
         {
             // For a live card that was stopped, the metadata comes from the holder, which must
             // still be set at this point.
-            var data = isLoaded ? this.chosenSensorData.Metadata : valuesHolder.MeasurementMetadata;
+            var metadata = isLoaded ? this.chosenSensorData.Metadata : valuesHolder.MeasurementMetadata;
             var session = chosenSensorData.Session;
-            var loadedMeasurementInfoData = new LoadedMeasurementInfoData(data, session);
+            var loadedMeasurementInfoData = new LoadedMeasurementInfoData(metadata, session);
             BlockDisplay.Instance.ShowSensorBlockLoaded("graph", loadedMeasurementInfoData);
         }
 
         private void ShowCurrentMeasurementAsLoadedOnTable(ChosenSensorData chosenSensorData)
         {
-            var data = isLoaded ? this.chosenSensorData.Metadata : valuesHolder.MeasurementMetadata;
+            var metadata = isLoaded ? this.chosenSensorData.Metadata : valuesHolder.MeasurementMetadata;
             var session = chosenSensorData.Session;
-            var loadedMeasurementInfoData = new LoadedMeasurementInfoData(data, session);
+            var loadedMeasurementInfoData = new LoadedMeasurementInfoData(metadata, session);
             BlockDisplay.Instance.ShowSensorBlockLoaded("table", loadedMeasurementInfoData);
         }
 
