@@ -148,14 +148,14 @@ namespace Assets.Scripts.CL.UI
         /// </summary>
         public (bool result, DeviceGroupData Value) TryGetDataFromList(string sensorID)
         {
-            var value = groupsActiveView.DataElements.FirstOrDefault(s=>s.Id == sensorID);
+            var groupData = groupsActiveView.DataElements.FirstOrDefault(s=>s.Id == sensorID);
 
-            if (value == null)
+            if (groupData == null)
             {
-                return (false, value);
+                return (false, groupData);
             }
 
-            return (true, value);
+            return (true, groupData);
         }
 
         /// <summary>
