@@ -333,7 +333,7 @@ namespace Assets.Scripts.Baloon
             if (currentSpeedVertical > 0 || currentSpeedHorizontal > 0)
             {
                 AudioManager.instance.Play("Flying sound");
-                AudioManager.instance.PlayWithVolume("Acceleration", (float)currentSpeedVertical / speedVerticalMax);
+                AudioManager.instance.PlayWithVolume("Acceleration", currentSpeedVertical / speedVerticalMax);
             }
             else
             {
@@ -379,13 +379,13 @@ namespace Assets.Scripts.Baloon
             {
                 // On land the balloon cannot descend: Y is the maximum of current, current plus
                 // step, the corrected previous Y, and the previous Y plus step.
-                onUpdateBaloonPositionY = Mathf.Max(this.transform.position.y, this.transform.position.y + (float)currentSpeedVertical * Time.fixedDeltaTime);
+                onUpdateBaloonPositionY = Mathf.Max(this.transform.position.y, this.transform.position.y + currentSpeedVertical * Time.fixedDeltaTime);
                 onUpdateBaloonPositionY = Mathf.Max(onUpdateBaloonPositionY, previousPosition.y);
-                onUpdateBaloonPositionY = Mathf.Max(onUpdateBaloonPositionY, previousPosition.y + (float)currentSpeedVertical * Time.fixedDeltaTime);
+                onUpdateBaloonPositionY = Mathf.Max(onUpdateBaloonPositionY, previousPosition.y + currentSpeedVertical * Time.fixedDeltaTime);
             }
             else
             {
-                onUpdateBaloonPositionY = this.transform.position.y + (float)currentSpeedVertical * Time.fixedDeltaTime;
+                onUpdateBaloonPositionY = this.transform.position.y + currentSpeedVertical * Time.fixedDeltaTime;
             }
         }
 
