@@ -329,7 +329,7 @@ namespace Assets.Scripts.Quests
                 else
                 {
                     AddLastOccasion(QuestOccasion.Complete);
-                    EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestCompleted, quest.Data._id, (SimpleEventDetails)_eventDetails);
+                    EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestCompleted, quest.Data._id, _eventDetails);
                 }
                 ReportEnergyReward();
                 onComplete(action, quest);
@@ -350,7 +350,7 @@ namespace Assets.Scripts.Quests
                 else
                 {
                     AddLastOccasion(QuestOccasion.Fail);
-                    EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestCompleted, quest.Data._id, (SimpleEventDetails)_eventDetails);
+                    EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestCompleted, quest.Data._id, _eventDetails);
                 }
                 onFailQuest(action, quest);
             };
@@ -436,7 +436,7 @@ namespace Assets.Scripts.Quests
             else
             {                    
                 AddLastOccasion(QuestOccasion.Abandon);
-                EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestAbandoned, Data._id, (SimpleEventDetails)_eventDetails);
+                EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestAbandoned, Data._id, _eventDetails);
             }
         }
 
