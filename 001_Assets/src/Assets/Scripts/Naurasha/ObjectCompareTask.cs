@@ -33,8 +33,7 @@ namespace Assets.Scripts.Naurasha {
                         Resume(IsAbsLessThen(borders[0]) ? 3 : 5);
                     } else {
                         isSuccessfull = IsAbsLessThen(borders[0]);
-                        bool random = isSuccessfull;
-                        Resume(random ? 6 : 4);
+                        Resume(isSuccessfull ? 6 : 4);
                     }
                 } else {
                     Resume(7);
