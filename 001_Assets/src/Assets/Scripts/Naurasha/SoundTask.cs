@@ -62,8 +62,7 @@ namespace Assets.Scripts.Naurasha {
                 y = 2;
             }
             // Loudness picks the row and pitch the column, e.g. loud with high pitch is 1*3+2 = 5.
-            var calcRes = x * 3 + y;
-            return calcRes;
+            return x * 3 + y;
         }
 
         protected override int resourceCount => RESOURCE_COUNT;
