@@ -13,7 +13,7 @@ namespace Assets.Scripts.Naurasha {
         public override void SetUp() {
             base.SetUp();
             measurementReactions.Add(delegate (BaseTaskBreaker.ExitType exitType) {
-                var indx = GetSoundResourceIndex();
+                var measuredIndex = GetSoundResourceIndex();
                 // A reading under borders[4] is handled first as too quiet and gives speech 5, and
                 // the exit type is not set.
                 if (CurrentValue < borders[4])//быстрый фикс бага 47 
@@ -22,18 +22,18 @@ namespace Assets.Scripts.Naurasha {
                     Resume(5);
                 }
                 else { 
-                    int resultRes = (int)Math.Round(borders[3]);
-                    isSuccessfull = indx == resultRes;
+                    int expectedIndex = (int)Math.Round(borders[3]);
+                    isSuccessfull = measuredIndex == expectedIndex;
                     _exitType = exitType;
                     if (isSuccessfull) {
                         Resume();
                     } else {
                         // Same loudness row but a different pitch gives speech 4; the same pitch
                         // column with the wrong loudness gives 3; both wrong gives 2.
-                        if (indx < 3 && resultRes < 3 || indx >= 3 && resultRes >= 3) {
+                        if (measuredIndex < 3 && expectedIndex < 3 || measuredIndex >= 3 && expectedIndex >= 3) {
                             // высота не совпала
                             Resume(4);
-                        } else if (indx % 3 == resultRes % 3) {
+                        } else if (measuredIndex % 3 == expectedIndex % 3) {
                             Resume(3);
                         } else {
                             Resume(2);
