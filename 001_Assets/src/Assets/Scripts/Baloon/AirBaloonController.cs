@@ -421,9 +421,9 @@ namespace Assets.Scripts.Baloon
             }
         }
 
-        public void FreezeMovement(bool b)
+        public void FreezeMovement(bool isFrozen)
         {
-            baloonRigidbody.isKinematic = b;
+            baloonRigidbody.isKinematic = isFrozen;
         }
 
         /// <summary>
@@ -431,12 +431,12 @@ namespace Assets.Scripts.Baloon
         /// animation starts 1.1 s later and the heal particles at 3.5 s. spriteId must index
         /// artifactSprites.
         /// </summary>
-        public void StartAnimationTakes(GameObject obj, int spriteId, string soundName)
+        public void StartAnimationTakes(GameObject pickedObject, int spriteId, string soundName)
         {
-            obj.transform.parent = this.transform;
-            obj.GetComponent<Artifact>().EndPosition = artifactAnimator.transform.localPosition;
-            obj.GetComponent<Artifact>().StartMove();
-            obj.GetComponent<ParticleHint>().Hide();
+            pickedObject.transform.parent = this.transform;
+            pickedObject.GetComponent<Artifact>().EndPosition = artifactAnimator.transform.localPosition;
+            pickedObject.GetComponent<Artifact>().StartMove();
+            pickedObject.GetComponent<ParticleHint>().Hide();
             handAnimator.ResetTrigger("Stop");
             artifactAnimator.ResetTrigger("Stop");
             handAnimator.SetTrigger("Play");
@@ -607,8 +607,8 @@ namespace Assets.Scripts.Baloon
                     {
                         if (i == 0)
                         {
-                            var obj = healingEffects[0].gameObject;
-                            healingEffects[0].PlayParticle(null, () => { obj.transform.Rotate(0, 0, 5); });
+                            var effectObject = healingEffects[0].gameObject;
+                            healingEffects[0].PlayParticle(null, () => { effectObject.transform.Rotate(0, 0, 5); });
                         }
                         else
                         {
