@@ -131,9 +131,9 @@ namespace Assets.Scripts.Baloon
 
         public bool IsVisible => window.activeSelf;
 
-        public void SetVisible(bool b)
+        public void SetVisible(bool visible)
         {
-            window.SetActive(b);
+            window.SetActive(visible);
         }
 
         public void Show(bool showRestart, bool showPlay, bool showCancel)
