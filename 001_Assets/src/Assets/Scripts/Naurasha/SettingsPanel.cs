@@ -643,12 +643,12 @@ namespace Assets.Scripts.Naurasha
             }
         }
         //Изменить состояние задачи
-        public void ChangeTask(GameObject tb, bool value)
+        public void ChangeTask(GameObject taskObject, bool value)
         {
             // A manual task pick drops the lesson mode and type filters, and then restores the
             // snapshot taken just before.
             ToggleLessonIsOnOff();
-            var taskBox = tb.gameObject.GetComponent<TaskBox>();
+            var taskBox = taskObject.gameObject.GetComponent<TaskBox>();
             if (taskBox == null)
             {
                 return;
