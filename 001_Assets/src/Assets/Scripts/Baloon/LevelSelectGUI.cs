@@ -84,9 +84,9 @@ namespace Assets.Scripts.Baloon
             // The fact total is the number of facts for the level's stage, and the collected count
             // is taken over that same key list.
             var facts = FactsController.Instance.Filter(GameStagesControllersContainer.Instance.CurrentStageData(Data.stage)).Keys.ToList();
-            var findItemsForClevel = LevelController.FindItemsForLevel(Data);
+            var levelItems = LevelController.FindItemsForLevel(Data);
 
-            collectItemMapView.SetDataElements(findItemsForClevel, Data._id);
+            collectItemMapView.SetDataElements(levelItems, Data._id);
 
             completeFacts.text = SaveController.Instance.QuantityCollectFactOnLevel(facts).ToString();
             this.facts.text = facts.Count.ToString();
