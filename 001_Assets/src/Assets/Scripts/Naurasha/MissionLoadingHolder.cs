@@ -55,14 +55,14 @@ namespace Assets.Scripts.Naurasha {
         }
 
         private static bool TryFillCustomTasks() {
-            var tmp = GetCustomTasksForCurrentLanguage();
+            var currentLanguageTasks = GetCustomTasksForCurrentLanguage();
             // Same count plus a full intersection means the task set is unchanged, so the rebuild
             // is skipped and counters keep their progress.
-            if (customTasks.Count == tmp.Count && customTasks.Count == Enumerable.ToList(Enumerable.Intersect(customTasks, tmp)).Count) {
+            if (customTasks.Count == currentLanguageTasks.Count && customTasks.Count == Enumerable.ToList(Enumerable.Intersect(customTasks, currentLanguageTasks)).Count) {
                 return false;
             }
 
-            customTasks = tmp;
+            customTasks = currentLanguageTasks;
             return true;
         }
 
