@@ -36,10 +36,10 @@ namespace Assets.Scripts.Naurasha
             taskTimer = this;
 
             slider = GetComponent<Slider>();            //Выборка слайдера
-            var tmArr = slider.GetComponentsInChildren<Image>();    //Выборка заливки
+            var sliderImages = slider.GetComponentsInChildren<Image>();    //Выборка заливки
             // Finds the fill image by the child name "Fill", so renaming that child breaks the
             // colouring.
-            fill = tmArr.FirstOrDefault(t => t.name == "Fill");
+            fill = sliderImages.FirstOrDefault(t => t.name == "Fill");
             
             measureColor = new Color32(82, 151, 22, 255);
             speechColor = new Color32(83, 108, 235, 255);
