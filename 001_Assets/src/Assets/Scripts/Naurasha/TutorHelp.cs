@@ -62,12 +62,12 @@ namespace Assets.Scripts.Naurasha
         private void ChangeColor(SchoolHelpData helpData,Color color)
         {
             helpData.page.GetComponentInChildren<Text>().color = color;
-            var nc = helpData.page.GetComponentInChildren<Toggle>().colors;
-            nc.normalColor = color;
-            nc.highlightedColor = color;
-            nc.pressedColor = color;
-            nc.disabledColor = color;
-            helpData.page.GetComponentInChildren<Toggle>().colors = nc;
+            var toggleColors = helpData.page.GetComponentInChildren<Toggle>().colors;
+            toggleColors.normalColor = color;
+            toggleColors.highlightedColor = color;
+            toggleColors.pressedColor = color;
+            toggleColors.disabledColor = color;
+            helpData.page.GetComponentInChildren<Toggle>().colors = toggleColors;
         }
 
         public void SelectPagesByTags(SchoolHelpData currentHelpData)
