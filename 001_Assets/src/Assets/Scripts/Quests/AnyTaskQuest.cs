@@ -17,9 +17,9 @@ namespace Assets.Scripts.Quests
         {
 
             // The result must be a Task; any other object is logged and ignored.
-            var res = result as Task;
+            var task = result as Task;
 
-            if (res == null)
+            if (task == null)
             {
                 Debug.LogError("Task null in complete quest!");
                 return;
@@ -27,13 +27,13 @@ namespace Assets.Scripts.Quests
 
             // The quest completes only when the task succeeded and lab rewards are on. Otherwise
             // the task is just stopped.
-            if (res.isSuccessfull && VersionController.Instance.RewardInLabs)
+            if (task.isSuccessfull && VersionController.Instance.RewardInLabs)
             {
-                OnComplete.Invoke(res.OnStop, this);
+                OnComplete.Invoke(task.OnStop, this);
             }
             else
             {
-                res.OnStop();
+                task.OnStop();
             }
             
         }
