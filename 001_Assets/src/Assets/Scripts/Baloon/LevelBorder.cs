@@ -60,12 +60,12 @@ namespace Assets.Scripts.Baloon
         /// </summary>
         public void Configure(string config)
         {
-            var list = config.Split(DELIMITER).ToList();
-            startX = float.Parse(list[0], CultureInfo.InvariantCulture);
-            finishX = float.Parse(list[1], CultureInfo.InvariantCulture);
-            startY = float.Parse(list[2], CultureInfo.InvariantCulture);
-            finishY = float.Parse(list[3], CultureInfo.InvariantCulture);
-            upBorder = list[4] == "up";
+            var parts = config.Split(DELIMITER).ToList();
+            startX = float.Parse(parts[0], CultureInfo.InvariantCulture);
+            finishX = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            startY = float.Parse(parts[2], CultureInfo.InvariantCulture);
+            finishY = float.Parse(parts[3], CultureInfo.InvariantCulture);
+            upBorder = parts[4] == "up";
         }
 
         public void Reset() { }
