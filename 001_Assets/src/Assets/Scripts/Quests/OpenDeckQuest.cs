@@ -51,14 +51,14 @@ namespace Assets.Scripts.Quests
 
         public override bool AttemptToTerminate(Message message)
         {
-            var findThem = SaveController.Instance.GetGameDataFromSave.themsProgress.Any(theme => theme.itemId == Data.conditions[MainCollectCondition()].item);
+            var isThemeFound = SaveController.Instance.GetGameDataFromSave.themsProgress.Any(theme => theme.itemId == Data.conditions[MainCollectCondition()].item);
 
-            if (findThem)
+            if (isThemeFound)
             {
                 base.CompleteQuest(null);
             }
 
-            return findThem;
+            return isThemeFound;
         }
 
         protected override CollectData QuestCollectData()
