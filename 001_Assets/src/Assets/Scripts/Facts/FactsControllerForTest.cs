@@ -32,8 +32,8 @@ namespace Assets.Scripts.Facts
                     continue;
                 }
 
-				var item = JsonConvert.DeserializeObject<FactsObject>(totalString);
-                factsObject.items = factsObject.items.Union(item.items).ToList();
+				var productFacts = JsonConvert.DeserializeObject<FactsObject>(totalString);
+                factsObject.items = factsObject.items.Union(productFacts.items).ToList();
             }
 
 			var newFacts = JsonConvert.SerializeObject(factsObject);
