@@ -33,10 +33,10 @@ namespace Assets.Scripts.Tests
                     continue;
                 }
 
-                var item = JsonUtility.FromJson<TestsObject>(totalString);
+                var productTests = JsonUtility.FromJson<TestsObject>(totalString);
                 // Union drops entries equal to ones already merged, so items repeated across
                 // products count once.
-                testsObject.items = testsObject.items.Union(item.items).ToList();
+                testsObject.items = testsObject.items.Union(productTests.items).ToList();
             }
 
             var newTests = JsonUtility.ToJson(testsObject);
