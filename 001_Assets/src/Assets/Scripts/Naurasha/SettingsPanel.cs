@@ -410,9 +410,9 @@ namespace Assets.Scripts.Naurasha
 
         private void FindLessonAndRepeatToggle()
         {
-            var _listLessonsToggle = lessonsModeToggle.GetComponentsInChildren<Toggle>();
+            var lessonToggles = lessonsModeToggle.GetComponentsInChildren<Toggle>();
 
-            foreach (var lessonToggle in _listLessonsToggle)
+            foreach (var lessonToggle in lessonToggles)
             {
                 // The lesson number is parsed from the toggle's label text, so each label must be
                 // a plain integer or Convert throws.
@@ -431,8 +431,8 @@ namespace Assets.Scripts.Naurasha
             // Calling this with every toggle off sets _currentLessonId to 0.
             LessonNumInc(TaskManager.taskManager.CurrentLessonId);
 
-            var _listModeToggle = repeatModeToggle.GetComponentsInChildren<Toggle>();
-            foreach (var modeToggle in _listModeToggle)
+            var modeToggles = repeatModeToggle.GetComponentsInChildren<Toggle>();
+            foreach (var modeToggle in modeToggles)
             {
                 // The repeat toggle is matched by comparing its label text with RepeatCount.
                 modeToggle.isOn = modeToggle.GetComponentInChildren<Text>().text == TaskManager.taskManager.RepeatCount.ToString() ? true : false;
