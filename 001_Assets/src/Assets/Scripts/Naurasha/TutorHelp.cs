@@ -80,12 +80,12 @@ namespace Assets.Scripts.Naurasha
             // so one page always stays selected.
             if (!HelpDatas.Any((helpdata) => helpdata.page.GetComponentInChildren<Toggle>().isOn))
             {
-                SchoolHelpData _helpdata = HelpDatas.Find((help) => help.Thispage.activeSelf);
+                SchoolHelpData shownHelpData = HelpDatas.Find((help) => help.Thispage.activeSelf);
 
-                _helpdata.page.GetComponentInChildren<Toggle>().isOn = true;
-                ChangeColor(_helpdata, thisPageColor);
-                _helpdata.Thispage.SetActive(true);
-                HelpDatasPages.Find((help) => help.pageNum == _helpdata.pageNum).page.SetActive(true);
+                shownHelpData.page.GetComponentInChildren<Toggle>().isOn = true;
+                ChangeColor(shownHelpData, thisPageColor);
+                shownHelpData.Thispage.SetActive(true);
+                HelpDatasPages.Find((help) => help.pageNum == shownHelpData.pageNum).page.SetActive(true);
 
                 return;
             }
