@@ -56,8 +56,8 @@ namespace Assets.Scripts.Naurasha
                 return;
             }
             wasClicked = false;
-            var borderToggled = gameObject.GetComponent<Toggle>();
-            SettingsPanel.settingsPanel.ToggleTypeInfo(borderToggled.isOn);
+            var typeToggle = gameObject.GetComponent<Toggle>();
+            SettingsPanel.settingsPanel.ToggleTypeInfo(typeToggle.isOn);
             SettingsPanel.settingsPanel.IsFreeFormSelected = true;
         }
         /// <summary>
@@ -72,8 +72,8 @@ namespace Assets.Scripts.Naurasha
                 return;
             }
             wasClicked = false;
-            var borderToggled = gameObject.GetComponent<Toggle>();
-            SettingsPanel.settingsPanel.ToggleTypeMeasure(borderToggled.isOn);
+            var typeToggle = gameObject.GetComponent<Toggle>();
+            SettingsPanel.settingsPanel.ToggleTypeMeasure(typeToggle.isOn);
             SettingsPanel.settingsPanel.IsFreeFormSelected = true;
             filterClick = false;
         }
@@ -85,8 +85,8 @@ namespace Assets.Scripts.Naurasha
                 return;
             }
             wasClicked = false;
-            var borderToggled = gameObject.GetComponent<Toggle>();
-            SettingsPanel.settingsPanel.ToggleTypeCompareMeasure(borderToggled.isOn);
+            var typeToggle = gameObject.GetComponent<Toggle>();
+            SettingsPanel.settingsPanel.ToggleTypeCompareMeasure(typeToggle.isOn);
             SettingsPanel.settingsPanel.IsFreeFormSelected = true;
             filterClick = false;
         }
@@ -98,8 +98,8 @@ namespace Assets.Scripts.Naurasha
                 return;
             }
             wasClicked = false;
-            var borderToggled = gameObject.GetComponent<Toggle>();
-            SettingsPanel.settingsPanel.ToggleTypePlayMeasure(borderToggled.isOn);
+            var typeToggle = gameObject.GetComponent<Toggle>();
+            SettingsPanel.settingsPanel.ToggleTypePlayMeasure(typeToggle.isOn);
             SettingsPanel.settingsPanel.IsFreeFormSelected = true;
             filterClick = false;
         }
