@@ -88,17 +88,17 @@ namespace Assets.Scripts.Baloon
 
         public void onPointerDown(BaseEventData input)
         {
-            PointerEventData _onPointerDownEventData = input as PointerEventData;
+            PointerEventData pointerData = input as PointerEventData;
             // Only the left button sets the held state; right and middle clicks do nothing.
-            if (_onPointerDownEventData.button == PointerEventData.InputButton.Left)
+            if (pointerData.button == PointerEventData.InputButton.Left)
             {
                 upPressed = true;
             }
         }
         public void onPointerUp(BaseEventData input)
         {
-            PointerEventData _onPointerDownEventData = input as PointerEventData;
-            if (_onPointerDownEventData.button == PointerEventData.InputButton.Left)
+            PointerEventData pointerData = input as PointerEventData;
+            if (pointerData.button == PointerEventData.InputButton.Left)
             {
                 upPressed = false;
                 // Releasing the mouse while space is still held re-presses the button so elevation
