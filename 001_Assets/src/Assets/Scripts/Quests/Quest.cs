@@ -261,8 +261,8 @@ namespace Assets.Scripts.Quests
         {
             if (Data.conditions == null)
                 return;
-            var appearNPCConditions = Data.conditions.FindAll(cond => cond.type == Quest.HIDE_NPC_CONDITION);
-            foreach (var hide in appearNPCConditions)
+            var hideNPCConditions = Data.conditions.FindAll(cond => cond.type == Quest.HIDE_NPC_CONDITION);
+            foreach (var hide in hideNPCConditions)
             {
                 if (string.IsNullOrEmpty(hide.item))
                 {
