@@ -162,8 +162,8 @@ namespace Assets.Scripts.Naurasha {
         /// </summary>
         static void CheckData(TaskData data) {
             CheckId(data.label);
-            foreach (var res in data.speeches) {
-                CheckId(res);
+            foreach (var speechId in data.speeches) {
+                CheckId(speechId);
             }
         }
 
