@@ -40,10 +40,10 @@ namespace Assets.Scripts.Quests
             // The input dialog opens 1.8 seconds after the quest starts.
             yield return new CustomWaitForSeconds(WAIT_BEFORE_INPUT, () =>
             {
-                QuestGUI.Instance.AskForInput(Data.name, res =>
+                QuestGUI.Instance.AskForInput(Data.name, playerName =>
                     {
-                        QuestGUI.Instance.SetPlayerName(res);
-                        CompletePriorityQuest(res);
+                        QuestGUI.Instance.SetPlayerName(playerName);
+                        CompletePriorityQuest(playerName);
                     },
                     () =>
                     {
