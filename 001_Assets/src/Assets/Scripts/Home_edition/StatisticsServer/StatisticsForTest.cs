@@ -78,9 +78,9 @@ namespace Assets.Scripts.Home_edition.StatisticsServer
                 {
                     using (Stream stream = response.GetResponseStream())
                     {
-                        using (StreamReader sender = new StreamReader(stream))
+                        using (StreamReader reader = new StreamReader(stream))
                         {
-                            return sender.ReadToEnd();
+                            return reader.ReadToEnd();
                         }
                     }
                 }
