@@ -155,7 +155,7 @@ namespace Assets.Scripts.Quests
         protected override void CompletePriorityQuest(object result)
         {
             // Non-listen results are checked as empty listens, so they only refresh the count.
-            bool completeQuest = CardQuestComplete(result is FactGUI.FactListenData c ? c : new FactGUI.FactListenData());
+            bool completeQuest = CardQuestComplete(result is FactGUI.FactListenData listenData ? listenData : new FactGUI.FactListenData());
 
             SetCollectGUI();
             if (completeQuest)
@@ -168,7 +168,7 @@ namespace Assets.Scripts.Quests
         /*      default checker   */
         protected override void CompleteQuest(object result)
         {
-            bool completeQuest = CardQuestComplete(result is FactGUI.FactListenData c ? c : new FactGUI.FactListenData());
+            bool completeQuest = CardQuestComplete(result is FactGUI.FactListenData listenData ? listenData : new FactGUI.FactListenData());
 
             if (completeQuest)
             {
