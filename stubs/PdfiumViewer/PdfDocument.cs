@@ -59,7 +59,7 @@ namespace PdfiumViewer
                 var body = obj.Groups[1].Value;
                 var box = Regex.Match(body, @"/MediaBox\s*\[\s*([-\d.]+)\s+([-\d.]+)\s+([-\d.]+)\s+([-\d.]+)\s*\]");
                 float F(int g) => float.Parse(box.Groups[g].Value, CultureInfo.InvariantCulture);
-                SizeF? size = box.Success ? new SizeF(F(3) - F(1), F(4) - F(2)) : (SizeF?)null;
+                SizeF? size = box.Success ? new SizeF(F(3) - F(1), F(4) - F(2)) : null;
                 if (Regex.IsMatch(body, @"/Type\s*/Pages\b")) inherited = size ?? inherited;
                 else if (Regex.IsMatch(body, @"/Type\s*/Page\b")) sizes.Add(size ?? inherited);
             }
