@@ -32,7 +32,7 @@ namespace UniRx.Async
         /// <summary>Waits the given milliseconds of simulated time (scaled Time.time, or Time.realtimeSinceStartup when ignoreTimeScale).</summary>
         public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
-            Func<float> clock = ignoreTimeScale ? (Func<float>)(() => Time.realtimeSinceStartup) : () => Time.time;
+            Func<float> clock = ignoreTimeScale ? () => Time.realtimeSinceStartup : () => Time.time;
             float until = clock() + millisecondsDelay / 1000f;
             return FrameWaits.Until(() => clock() >= until, cancellationToken);
         }
