@@ -54,7 +54,7 @@ namespace UnityEngine.Video
         public double clockTime => m_Time;
 
         // The decoded picture: blank, of the video's size.
-        public Texture texture => renderMode == VideoRenderMode.RenderTexture && targetTexture != null ? (Texture)targetTexture : m_Texture;
+        public Texture texture => renderMode == VideoRenderMode.RenderTexture && targetTexture != null ? targetTexture : m_Texture;
 
         public double time
         {
