@@ -246,9 +246,9 @@ namespace CL.Blocks.CustomTable.FromTableToGraph
 
             Debug.Log(string.Format("Table cells to graph: holders created {0}.", holders.Count));
 
-            var gfs = holders.Cast<WidgetValuesHolderFromPairs>().ToList();
+            var pairsHolders = holders.Cast<WidgetValuesHolderFromPairs>().ToList();
 
-            BlockDisplay.Instance.ShowSensorBlockFromPairsHolders("graph", gfs, maxTime);
+            BlockDisplay.Instance.ShowSensorBlockFromPairsHolders("graph", pairsHolders, maxTime);
         }
 
         /// <summary>
