@@ -171,9 +171,9 @@ namespace WindowTree
             // so the runtime argument is passed instead of the value stored in the Inspector.
             target = new UnityEvent<object>();
 
-            var persoanEventCount = helper.GetPersistentEventCount();
+            var persistentEventCount = helper.GetPersistentEventCount();
 
-            for (var i = 0; i < persoanEventCount; i++)
+            for (var i = 0; i < persistentEventCount; i++)
             {
                 var targetObject = helper.GetPersistentTarget(i);
                 var methodName = helper.GetPersistentMethodName(i);
