@@ -728,8 +728,7 @@ namespace GarvoTro
             {
                 var id = data.Value<string>("id");
                 var value = data.Value<string>("value");
-                var instance = new InfoParameter(id, value);
-                return instance;
+                return new InfoParameter(id, value);
             }
         }
 
