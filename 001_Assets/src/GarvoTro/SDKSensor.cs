@@ -247,9 +247,7 @@ namespace GarvoTro
 
         public string GetModel()
         {
-            string model = CharsToString(info.model);
-
-            return model;
+            return CharsToString(info.model);
         }
 
         public string GetID()
@@ -308,10 +306,10 @@ namespace GarvoTro
                 var srcChannelCheck = sdkParams.TryGetSrcChannel();
                 if (srcChannelCheck.Item1)
                 {
-                    var list = srcChannelCheck.Item3;
+                    var srcChannels = srcChannelCheck.Item3;
 
                     // Starts at 1 because the device is already on channel 0 after opening.
-                    for (int i = 1; i < list.Count; i++)
+                    for (int i = 1; i < srcChannels.Count; i++)
                     {
                         ChangeChannelAndGetParams(i);
                     }
@@ -322,9 +320,9 @@ namespace GarvoTro
 
             InitSensorAfterOpening();
 
-            var c = EnableReadingMode();
+            var readingStatus = EnableReadingMode();
 
-            return Task.FromResult(c == GarvoTroApi.GarvoTroStatus.SE_OK ? "OK" : "Failed");
+            return Task.FromResult(readingStatus == GarvoTroApi.GarvoTroStatus.SE_OK ? "OK" : "Failed");
         }
         
         private GarvoTroApi.GarvoTroStatus Open()
@@ -534,9 +532,9 @@ namespace GarvoTro
                 SetParamsViaSensorsController(paramsForSetting, tcs, successCallback, OnParametersSettingFailed);
             });
 
-            var result = await Task.WhenAny(tcs.Task, delayTask);
+            var finishedTask = await Task.WhenAny(tcs.Task, delayTask);
             // Result is read only when the completion task won the race, so it cannot block here.
-            if (result == tcs.Task && tcs.Task.Result)
+            if (finishedTask == tcs.Task && tcs.Task.Result)
             {
                 LoadingProgress.instance.GreenProgramMessageShow(PARAMETERS_SET_SUCCESSFULLY_LABEL, 1.5f);
             }
@@ -615,16 +613,16 @@ namespace GarvoTro
         /// </summary>
         private string CharsToString(char[] chars)
         {
-            var device = "";
+            var result = "";
             foreach (var c in chars)
             {
                 if (c != 0)
                 {
-                    device += c;
+                    result += c;
                 }
             }
 
-            return device;
+            return result;
         }
 
         /// <summary>
