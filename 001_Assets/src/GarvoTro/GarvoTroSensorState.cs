@@ -210,8 +210,7 @@ namespace GarvoTro
                 // answer callback without disconnecting.
                 return (GarvoTroApi.GarvoTroStatus.SE_GENERAL_ERROR, null);
             }
-            (GarvoTroApi.GarvoTroStatus Status, float[][] Values) answer = sdkSensor.GetData(channel);
-            return (answer.Status, answer.Values);
+            return sdkSensor.GetData(channel);
         }
 
         private async Task<(GarvoTroApi.GarvoTroStatus Status, float[][] Values)> RequestValueFromVirtualChannel(SDKSensor sdkSensor, ushort channel, int delay = DELAY_SENSOR_TIME_1)
@@ -407,9 +406,9 @@ namespace GarvoTro
                 GarvoTroApi.GarvoTroDeviceType deviceType = SdkConnector.DeviceTypes[i];
                 Debug.Log($"GetConnectedRespond: InitConnected for type {deviceType}");
                 // InitConnected returns how many devices of this type exist; each index gets its
-                // own launch request, and a size of 0 launches nothing.
-                int size = SdkConnector.InitConnected(deviceType);
-                foreach (int index in Enumerable.Range(0, size))
+                // own launch request, and a count of 0 launches nothing.
+                int sensorCount = SdkConnector.InitConnected(deviceType);
+                foreach (int index in Enumerable.Range(0, sensorCount))
                 {
                     SDKSensor newSensor = CreateSDKSensor(deviceType, index);
                     SensorsController.ManagedInstance.SendGetConnected(
