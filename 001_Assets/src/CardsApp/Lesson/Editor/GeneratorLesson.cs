@@ -495,11 +495,11 @@ namespace CardsApp.Lesson.Editor
         {
             // The text is fixed. Facts request a male voice and tests a female one, and the
             // language name is lowercased.
-            string text = "Я был сгенирирован с помощью генератора урока";
+            string speechText = "Я был сгенирирован с помощью генератора урока";
             Pair typePair = new Pair("SoundType", SoundType.Robot.ToString());
             CreateVoiceRequest createVoiceRequest = new CreateVoiceRequest
             {
-                text = text,
+                text = speechText,
                 tags = new List<Pair>() { typePair },
                 language = LanguageControl.languagecontrol.Language.ToString().ToLower(),
                 female = requestType != "FactRequest"
