@@ -166,11 +166,11 @@ namespace CardsApp.Lesson.Editor
         {
             // Without an argument, all punctuation is stripped, unlike picture IDs which keep '.',
             // '_' and '-'.
-            var punctuationFacts = factsRequiredInputField.text.RemoveAllPunctuationMarks();
-            var punctuationTests = testsRequiredInputField.text.RemoveAllPunctuationMarks();
+            var factsWithoutPunctuation = factsRequiredInputField.text.RemoveAllPunctuationMarks();
+            var testsWithoutPunctuation = testsRequiredInputField.text.RemoveAllPunctuationMarks();
 
-            string[] requiredFacts = punctuationFacts.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-            string[] requiredTests = punctuationTests.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            string[] requiredFacts = factsWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            string[] requiredTests = testsWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
 
             lessonBuilder.RequiredFacts(requiredFacts).RequiredTests(requiredTests);
         }
@@ -211,8 +211,8 @@ namespace CardsApp.Lesson.Editor
 
         private string[] PickPicturesID(string text)
         {
-            var punctuation = text.RemoveAllPunctuationMarks(new char[] { '.', '_', '-' });
-            return punctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            var textWithoutPunctuation = text.RemoveAllPunctuationMarks(new char[] { '.', '_', '-' });
+            return textWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
         }
 
         public void OnChooseTypeTest(int typeID)
