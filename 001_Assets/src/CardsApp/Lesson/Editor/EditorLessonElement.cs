@@ -89,8 +89,8 @@ namespace CardsApp.Lesson.Editor
         {
             // Dots, underscores and hyphens are passed to RemoveAllPunctuationMarks, so picture
             // IDs like "cat_01" keep those characters.
-            var punctuation = requiredPicturesInputField.text.RemoveAllPunctuationMarks(new char[] { '.', '_', '-' });
-            var picturesID = punctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).ToList();
+            var textWithoutPunctuation = requiredPicturesInputField.text.RemoveAllPunctuationMarks(new char[] { '.', '_', '-' });
+            var picturesID = textWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).ToList();
             // The whole list is replaced on each edit, so duplicate IDs in the text stay
             // duplicated.
             settingsElement.CustomPicturesRequired = new System.Collections.Generic.List<string>(picturesID);
