@@ -103,14 +103,14 @@ namespace CardsApp.Lesson.Editor
 
             for (int i = 0; i < leftover; i++)
             {
-                string random = element.CustomPicturesRequired[Random.Range(0, size)];
+                string randomPicture = element.CustomPicturesRequired[Random.Range(0, size)];
                 if (element.IsFact)
                 {
-                    factRequiredPictures.Enqueue(random);
+                    factRequiredPictures.Enqueue(randomPicture);
                 }
                 else
                 {
-                    testRequiredPictures.Enqueue(random);
+                    testRequiredPictures.Enqueue(randomPicture);
                 }
             }
         }
