@@ -47,11 +47,11 @@ namespace CardsApp.Lesson.Editor
 
         private DataForGenerateLesson BuildData()
         {
-            var punctuationFacts = factsRequiredInputField.text.RemoveAllPunctuationMarks();
-            var punctuationTests = testsRequiredInputField.text.RemoveAllPunctuationMarks();
+            var factsWithoutPunctuation = factsRequiredInputField.text.RemoveAllPunctuationMarks();
+            var testsWithoutPunctuation = testsRequiredInputField.text.RemoveAllPunctuationMarks();
 
-            string[] requiredFacts = punctuationFacts.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-            string[] requiredTests = punctuationTests.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            string[] requiredFacts = factsWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            string[] requiredTests = testsWithoutPunctuation.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
             // Elements come out in list order, the order they were added.
             SettingsElement[] requiredElements = elements.Select(element => element.Build()).ToArray();
 
