@@ -45,8 +45,8 @@ namespace CL.Blocks.Graph.GraphConfigurations
                 // drop the rest.
                 try
                 {
-                    var builtCompanyPreferences = jToken.ToObject<SensorPreferenceOnGraph>();
-                    builtPreferences.Add(builtCompanyPreferences);
+                    var builtPreference = jToken.ToObject<SensorPreferenceOnGraph>();
+                    builtPreferences.Add(builtPreference);
                 }
                 catch (Exception ex)
                 {
