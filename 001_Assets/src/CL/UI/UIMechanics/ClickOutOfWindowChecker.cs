@@ -53,11 +53,11 @@ namespace CL.UI.UIMechanics
             bool isHovered = false;
             foreach (var limits in rectLimits)
             {
-                var list = limits.limits;
+                var corners = limits.limits;
                 // Corner 0 is bottom-left, 1 is top-left and 3 is bottom-right; the bounds are
                 // strict, so a point on an edge is outside.
-                isHovered = list[0].x < mousePosition.x && list[0].y < mousePosition.y &&
-                            list[1].y > mousePosition.y && list[3].x > mousePosition.x;
+                isHovered = corners[0].x < mousePosition.x && corners[0].y < mousePosition.y &&
+                            corners[1].y > mousePosition.y && corners[3].x > mousePosition.x;
                 if (isHovered)
                 {
                     break;
