@@ -30,11 +30,11 @@ public abstract class LoaderContent<T>
 		{
 			Statistics.statistics.SendInThreadPoolWithCustomParsing(
 				new Statistics.ApiCall<BaseResponse<T[]>>($"{URL}{product}", Statistics.HttpMethod.GET,
-					(json) =>
+					(response) =>
 					{
 						// Union drops items equal to ones already gathered, so content shared by
 						// several products is reported once.
-						dataList = dataList.Union(json.data).ToArray();
+						dataList = dataList.Union(response.data).ToArray();
 						// The callback fires only after the last product's response, so with an
 						// empty product array it never fires.
 						if (--callbackCounter == 0)
