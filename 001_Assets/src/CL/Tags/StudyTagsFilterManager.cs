@@ -25,9 +25,9 @@ namespace CL.Tags
 
         protected void Start()
         {
-            foreach (var b in filters)
+            foreach (var filterButton in filters)
             {
-                b.CreateListOfFilterTags();
+                filterButton.CreateListOfFilterTags();
             }
         }
 
