@@ -33,8 +33,8 @@ namespace ClosureTree
             if (node.children.Count == 0)
                 return way;
 
-            foreach (var i in node.children)
-                GetAllChildren(i.Value, way);
+            foreach (var child in node.children)
+                GetAllChildren(child.Value, way);
 
             return way;
         }
