@@ -38,9 +38,9 @@ namespace CL.Preferences
                 preference);
         }
 
-        private (bool, SensorPreferenceOnGraph) TryGetPreference(SensorDataForPreferences preferences)
+        private (bool, SensorPreferenceOnGraph) TryGetPreference(SensorDataForPreferences preferenceKey)
         {
-            return (PreferencesForSensors.TryGetValue(preferences, out var preference), preference);
+            return (PreferencesForSensors.TryGetValue(preferenceKey, out var preference), preference);
         }
 
         /// <summary>
