@@ -85,9 +85,9 @@ namespace CL.GraphRendering.VisualGraphTools.WindowBackgroundTools
         {
             // Input is in whole seconds; for example, "15" becomes 15000 ms. Zero, negative and
             // non-numeric text are rejected.
-            if (int.TryParse(newValue, out int parsedInt) && parsedInt > 0)
+            if (int.TryParse(newValue, out int parsedSeconds) && parsedSeconds > 0)
             {
-                var parsedMS = parsedInt * 1000;
+                var parsedMS = parsedSeconds * 1000;
                 currentCustomRangeMS = (true, parsedMS);
                 onRangeChosen(parsedMS);
             }
