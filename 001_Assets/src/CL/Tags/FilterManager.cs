@@ -210,11 +210,11 @@ namespace CL.Tags
 			}
 		}
 
-		private void FindResetedTagAndSetClosedStateInActiveTagList(FilterButton<T, D> resetedFilterButtonButton)
+		private void FindResetedTagAndSetClosedStateInActiveTagList(FilterButton<T, D> resetedFilterButton)
 		{
 			if (activeFilterVariantsList.Count > 0)
 			{
-				activeFilterVariantsList.Find(activeTag => activeTag.Id == resetedFilterButtonButton.Id).SetClosedState();
+				activeFilterVariantsList.Find(activeTag => activeTag.Id == resetedFilterButton.Id).SetClosedState();
 			}
 		}
 
