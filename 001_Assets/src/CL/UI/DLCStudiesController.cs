@@ -46,9 +46,9 @@ namespace CL.UI
         public List<StudiesTabEntryData> GetStudiesForDLC(string dlcId)
         {
             var studies = new List<StudiesTabEntryData>();
-            var DLCRepository = ClDlcRepositoryContainer.Instance.GetStudiesOfDLC(dlcId);
+            var dlcStudies = ClDlcRepositoryContainer.Instance.GetStudiesOfDLC(dlcId);
             
-            foreach (var studyData in DLCRepository)
+            foreach (var studyData in dlcStudies)
             {
                 var localStudy = studyData.GetStudyWithContentPriority(false);
 
