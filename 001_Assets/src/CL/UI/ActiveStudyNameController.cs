@@ -25,10 +25,10 @@ namespace CL.UI
 
         private void OnEnable()
         {
-            foreach (var item in studyNameInputFields)
+            foreach (var inputField in studyNameInputFields)
             {
                 // Typing in any field copies the text into all the other fields.
-                item.onValueChanged.AddListener(UpdateNameOnInputFieldChanged);
+                inputField.onValueChanged.AddListener(UpdateNameOnInputFieldChanged);
             }
         }
 
@@ -43,10 +43,10 @@ namespace CL.UI
 
         private void OnDisable()
         {
-            foreach (var item in studyNameInputFields)
+            foreach (var inputField in studyNameInputFields)
             {
                 // This clears every listener on these fields, not only the one added in OnEnable.
-                item.onValueChanged.RemoveAllListeners();
+                inputField.onValueChanged.RemoveAllListeners();
             }
         }
 
@@ -71,11 +71,11 @@ namespace CL.UI
         private void SetNameTexts(string newName)
         {
             nameOfCurrentStudy = newName;
-            foreach (var item in studyNameInputFields)
+            foreach (var inputField in studyNameInputFields)
             {
                 // This must not raise onValueChanged. If it did, each field would call
                 // SetNameTexts again for every other field.
-                item.SetTextWithoutNotify(nameOfCurrentStudy);
+                inputField.SetTextWithoutNotify(nameOfCurrentStudy);
             }
         }
     }
