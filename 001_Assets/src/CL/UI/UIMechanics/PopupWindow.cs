@@ -27,13 +27,13 @@ namespace CL.UI.UIMechanics
         {
             // The flag is true when the content was hidden before the call, so the return value
             // means the window is now open.
-            var stateWasOpen = !content.activeSelf;
-            if (!stateWasOpen)
+            var isNowOpen = !content.activeSelf;
+            if (!isNowOpen)
                 TurnOffWindow();
             else
                 TurnOnWindow();
 
-            return stateWasOpen;
+            return isNowOpen;
         }
 
         public virtual void TurnOnWindow()
