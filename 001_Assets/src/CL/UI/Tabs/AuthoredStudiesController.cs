@@ -30,8 +30,8 @@ namespace CL.UI.Tabs
                 // entry does not empty the list.
                 try
                 {
-                    var draftPriority = studyData.GetStudyWithDraftPriority(false);
-                    myStudies.Add(new StudiesTabEntryData(draftPriority.Label, draftPriority.ID, studyData.author, StudiesTabEntryData.StudyTabType.Authored, draftPriority.Tags, false));
+                    var study = studyData.GetStudyWithDraftPriority(false);
+                    myStudies.Add(new StudiesTabEntryData(study.Label, study.ID, studyData.author, StudiesTabEntryData.StudyTabType.Authored, study.Tags, false));
                 }
                 catch (NullReferenceException exception)
                 {
