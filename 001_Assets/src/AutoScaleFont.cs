@@ -12,7 +12,7 @@ public class AutoScaleFont : MonoBehaviour
     {
         get
         {
-            return (float)Screen.width / (float)designedForSize;
+            return (float)Screen.width / designedForSize;
         }
     }
 

@@ -22,7 +22,7 @@ public class AutoScaleImage : MonoBehaviour
     {
         get
         {
-            return (float)Screen.width / (float)designedForSize;
+            return (float)Screen.width / designedForSize;
         }
     }
 

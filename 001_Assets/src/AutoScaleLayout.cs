@@ -11,7 +11,7 @@ public class AutoScaleLayout : MonoBehaviour
     {
         get
         {
-            return (float)Screen.width / (float)designedForSize;
+            return (float)Screen.width / designedForSize;
         }
     }
 
