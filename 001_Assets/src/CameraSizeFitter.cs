@@ -9,7 +9,7 @@ public class CameraSizeFitter : MonoBehaviour
 		// When the screen is wider than the rink, its height fits exactly. Otherwise the size is
 		// scaled up so that its width fits: a rink at 2.0 shown on a 1.5 screen gets 1.33 times
 		// half its height.
-		float screenAspect = (float)Screen.width / (float)Screen.height;
+		float screenAspect = (float)Screen.width / Screen.height;
 		float rinkAspect = rink.bounds.size.x / rink.bounds.size.y;
 		if (screenAspect >= rinkAspect)
 		{

@@ -23,7 +23,7 @@ public class CanvasScalerController : MonoBehaviour
         {
             // Wider than 1.75 (e.g. 1920x1080 is about 1.78) matches height; narrower screens
             // match width.
-            thisCanvasScaler.matchWidthOrHeight = (float)Screen.width / (float)Screen.height > TWO_TO_ONE ? 1f : 0f;
+            thisCanvasScaler.matchWidthOrHeight = (float)Screen.width / Screen.height > TWO_TO_ONE ? 1f : 0f;
         }
     }
 }
