@@ -53,7 +53,7 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
         }
 
         // The next serial number is one above the current maximum. Example: keys {3, 7} give 8.
-        uint newKey = (uint)(supportCaсheDict.Count > 0 ? supportCaсheDict.Keys.Max() : 0);
+        uint newKey = supportCaсheDict.Count > 0 ? supportCaсheDict.Keys.Max() : 0;
         uint sizeNewCash = 0;
 
         if (newKey == maxSerialNumberPictureInCashe)
