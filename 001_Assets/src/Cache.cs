@@ -54,20 +54,20 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
 
         // The next serial number is one above the current maximum. Example: keys {3, 7} give 8.
         uint newKey = supportCaсheDict.Count > 0 ? supportCaсheDict.Keys.Max() : 0;
-        uint sizeNewCash = 0;
+        uint newSerialNumber = 0;
 
         if (newKey == maxSerialNumberPictureInCashe)
         {
             RebuildingCacheDueMaxUint();
-            sizeNewCash = cacheSize;
+            newSerialNumber = cacheSize;
         }
         else
         {
-            sizeNewCash = ++newKey;
+            newSerialNumber = ++newKey;
         }
 
         caсhe.Add(id, obj);
-        supportCaсheDict.Add(sizeNewCash, id);
+        supportCaсheDict.Add(newSerialNumber, id);
     }
 
     public void Clear()
