@@ -141,18 +141,18 @@ public class CropTexture : MonoBehaviour
 
 	private void GetRT()
 	{
-		includedDragRT = (RectTransform)((Component) includeDragObject).transform;
-		mainImageRT = (RectTransform)((Component) image).transform;
-		includedRT = (RectTransform)((Component) included).transform;
-		notIncludedRT = (RectTransform)((Component) notIncluded).transform;
+		includedDragRT = (RectTransform)includeDragObject.transform;
+		mainImageRT = (RectTransform)image.transform;
+		includedRT = (RectTransform)included.transform;
+		notIncludedRT = (RectTransform)notIncluded.transform;
 	}
 
 	public void ShowCropInstrument(bool show)
 	{
-		((Component) image).gameObject.SetActive(show);
-		((Component) centerX).gameObject.SetActive(show);
-		((Component) centerY).gameObject.SetActive(show);
-		((Component) width).gameObject.SetActive(show);
+		image.gameObject.SetActive(show);
+		centerX.gameObject.SetActive(show);
+		centerY.gameObject.SetActive(show);
+		width.gameObject.SetActive(show);
 		rotateButHolder.SetActive(show);
 	}
 	
