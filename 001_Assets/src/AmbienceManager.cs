@@ -77,14 +77,14 @@ public class AmbienceManager : MonoBehaviour
             return;
         }
 
-        float val = System.Convert.ToSingle(data.CurrentValue);
+        float sensorValue = System.Convert.ToSingle(data.CurrentValue);
         if (isAbsolute)
         {
             // With isAbsolute, a reading of -3.5 drives the animators as 3.5.
-            val = Mathf.Abs(val);
+            sensorValue = Mathf.Abs(sensorValue);
         }
 
-        SetTriggerAnimations(val);
+        SetTriggerAnimations(sensorValue);
     }
 
     private void SetTriggerAnimations(float value)
