@@ -106,10 +106,10 @@ public class DebugSaveController : Window
 				SaveManager.Instance.InternalSaves.Select(name =>
 					new FileChooseGui.SaveFileReference(name, false, SetFileName)).ToList();
 			
-			var eref = SaveManager.Instance.ExternalSaves.Select(name =>
+			var externalReferences = SaveManager.Instance.ExternalSaves.Select(name =>
 				new FileChooseGui.SaveFileReference(name, true, SetFileName)).ToList();
 			
-			references.AddRange(eref);
+			references.AddRange(externalReferences);
 			
 			return references;
 		}
