@@ -304,8 +304,7 @@ public class CardGUI : BaseCardGUI
             FactsController.Instance.AddCardToSave(_factCard);
         }
 
-        CardsState tmpState = CardsState.Listened;
-        ChangeStateCard(tmpState);
+        ChangeStateCard(CardsState.Listened);
         InstallStateForCard(_factCard.state, shadowDeck.sprite);
         UpdateUnListenCardCounter();
     }
