@@ -1185,8 +1185,7 @@ public class CardsAppSchoolController : ContentController
     {
         // An Id below zero shows an empty field, the same as a lesson that was never saved.
         // Otherwise the Id is written in invariant digits.
-        string text = id < 0 ? "" : id.ToString(CultureInfo.InvariantCulture);
-        lessonId.text = text;
+        lessonId.text = id < 0 ? "" : id.ToString(CultureInfo.InvariantCulture);
     }
 
     public void SetLessonLabelToInputField(string label)
