@@ -115,11 +115,11 @@ public class ArduinoSerialController : MonoBehaviour
                 port.WriteTimeout = 200;
                 port.ReadTimeout = 200;
                 port.Write(HANDSHAKE_REQUEST);
-                String ss = port.ReadLine();
+                String handshakeReply = port.ReadLine();
                 // Open message is queued only after the reply is checked, so Update reports a
                 // connection only for an accepted port.
-                responses.Enqueue(ss);
-                if (ss != HANDSHAKE_RESPONSE)
+                responses.Enqueue(handshakeReply);
+                if (handshakeReply != HANDSHAKE_RESPONSE)
                 {
                     throw new Exception(UNKNOWN_RESPONSE);
                 }
