@@ -231,9 +231,9 @@ public class CodeLineGUI : DataBinded, IBreakable
         group.interactable = true;
         group.alpha = 1;
 
-        var txt = _data.view.GetComponentInChildren<Text>().rectTransform;
-        txt.anchorMin = new Vector2(0.068f, 0.5f);
-        txt.anchorMax = new Vector2(0.64f, 0.5f);
+        var labelRect = _data.view.GetComponentInChildren<Text>().rectTransform;
+        labelRect.anchorMin = new Vector2(0.068f, 0.5f);
+        labelRect.anchorMax = new Vector2(0.64f, 0.5f);
     }
 
     private void SetRepeatValue()
