@@ -64,9 +64,9 @@ public class CollectData
     {
         if (obj == null) return false;
 
-        var z = obj as CollectData;
+        var other = obj as CollectData;
 
-        return z != null && quest == z.quest;
+        return other != null && quest == other.quest;
     }
 
     public override int GetHashCode()
