@@ -60,12 +60,12 @@ public abstract class Construction : Method {
         get {
             // A positive result is the number of blocks still needed; a negative one is how many
             // are too many. For example, 0 with min 1 gives 1, and 3 with max 1 gives -2.
-            int this_method_count = methods == null ? 0 : methods.Count;
-            if (this_method_count < MinMethods) {
-                return MinMethods - this_method_count; //нужно
+            int methodCount = methods == null ? 0 : methods.Count;
+            if (methodCount < MinMethods) {
+                return MinMethods - methodCount; //нужно
             }
-            if (this_method_count > MaxMethods) {
-                return MaxMethods - this_method_count; //лишнее
+            if (methodCount > MaxMethods) {
+                return MaxMethods - methodCount; //лишнее
             }
             return 0;
         }
