@@ -170,11 +170,11 @@ public class ContentVersionController : Persistable
 
     event System.Action updatePersistables = () => { };
 
-    void TryUpdatePersistables(BaseResponse<MongoDbData> vData)
+    void TryUpdatePersistables(BaseResponse<MongoDbData> versionResponse)
     {
         // Content is refetched only when the server version is strictly greater; an equal or lower
         // version just marks this controller updated.
-        if (vData.data.version > GetContentVersion())
+        if (versionResponse.data.version > GetContentVersion())
         {
             foreach (var persistable in FilterPersistable())
             {
@@ -192,10 +192,10 @@ public class ContentVersionController : Persistable
             DownloadLinkedPersistables();
 
             SetUpdated();
-            Debug.Log("Content version: " + GetContentVersion() + " remote: " + vData.data.version + " >> UPDATE CONTENT");
+            Debug.Log("Content version: " + GetContentVersion() + " remote: " + versionResponse.data.version + " >> UPDATE CONTENT");
 
             // The new version is saved after the downloads are started, not after they finish.
-            SetContentValue(vData.data.version);
+            SetContentValue(versionResponse.data.version);
             return;
         }
 
