@@ -39,7 +39,7 @@ public class DateTimeDeclension : MonoBehaviour
         {
             string digitVariation = "";
             // Last decimal digit of digit; for example, 21 gives 1 and 34 gives 4.
-            var lastDigit = digit.ToString().Select(num => Convert.ToInt32(num.ToString())).Last();
+            var lastDigit = digit.ToString().Select(digitChar => Convert.ToInt32(digitChar.ToString())).Last();
             if (lastDigit == 1)
                 digitVariation = mainDict[firstSetting.Key][1];
             if (lastDigit >= 2 && lastDigit <= 4)
