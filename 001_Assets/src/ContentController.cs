@@ -395,13 +395,13 @@ public class ContentController : MonoBehaviour, IExtractFirstFrame
         {
             // Reminders go out 15 minutes before a lesson; if that moment is already past, one
             // fires 3 seconds from now with the real minutes left.
-            var des = lesson.Data.time.Subtract(new TimeSpan(0, 0, 15, 0, 0));
+            var reminderTime = lesson.Data.time.Subtract(new TimeSpan(0, 0, 15, 0, 0));
             MobileNotificationController.Instance.CreateNotification(LanguageControl.languagecontrol.GetbyIndex(LESSON_TITLE),
-                LanguageControl.languagecontrol.GetbyIndex(LESSON_BODY) + " " + (des > now? 15 : lesson.Data.time.Subtract(now).Minutes).ToString()
+                LanguageControl.languagecontrol.GetbyIndex(LESSON_BODY) + " " + (reminderTime > now? 15 : lesson.Data.time.Subtract(now).Minutes).ToString()
                                                                         + " " + LanguageControl.languagecontrol.GetbyIndex(LESSON_BODY_2) + " " + lesson.Data.label
                                                                         + " " + LanguageControl.languagecontrol.GetbyIndex(LESSON_BODY_3) + " " + lesson.Data.class_name
                                                                         + " " + LanguageControl.languagecontrol.GetbyIndex(LESSON_BODY_4) + " "  + lesson.Data.name,
-                des > now ? des : DateTime.Now.Add(new TimeSpan(0,0,0,3,0)), NotificationType.LessonStart);
+                reminderTime > now ? reminderTime : DateTime.Now.Add(new TimeSpan(0,0,0,3,0)), NotificationType.LessonStart);
         }
     }
 
