@@ -568,10 +568,10 @@ public class Code : Window
 
         Method.Data DataMethod = (Method.Data)data;
 
-        int n = lines.IndexOf(DataMethod.GetMethod);
-        if (n != -1)
+        int lineIndex = lines.IndexOf(DataMethod.GetMethod);
+        if (lineIndex != -1)
         {
-            lines[n].RunTimer = null;
+            lines[lineIndex].RunTimer = null;
         }
 
         lines.Remove(DataMethod.GetMethod);
@@ -613,15 +613,15 @@ public class Code : Window
     {
         // Drops every line of the unavailable class, then stops and refreshes through
         // OnUserUpdate.
-        List<Method> temp = new List<Method>();
+        List<Method> remainingLines = new List<Method>();
         foreach (var line in lines)
         {
             if (line.Class != cl)
             {
-                temp.Add(line);
+                remainingLines.Add(line);
             }
         }
-        lines = temp;
+        lines = remainingLines;
 
         OnUserUpdate();
     }
