@@ -101,12 +101,12 @@ public class ContentFilter : OnlyHddSavable
                 return;
             }
             
-            var temp = new Hashtable();
+            var filterTable = new Hashtable();
             foreach (var data in FilterData)
             {
-                temp.Add(data.Key.ToString(), data.Value);
+                filterTable.Add(data.Key.ToString(), data.Value);
             }
-            info.AddValue("FilterData", temp, typeof(Hashtable));
+            info.AddValue("FilterData", filterTable, typeof(Hashtable));
             info.AddValue("Name", Name, typeof(string));
         }
         
@@ -119,10 +119,10 @@ public class ContentFilter : OnlyHddSavable
             
             // Hashtable order is not guaranteed, so FilterData may come back in a different order
             // than it was saved; lookups go by key, so only order-dependent code would notice.
-            var temp = info.GetValue("FilterData", typeof(Hashtable)) as Hashtable;
-            FilterData = new KeyValuePair<ContentType, bool>[temp.Count];
+            var filterTable = info.GetValue("FilterData", typeof(Hashtable)) as Hashtable;
+            FilterData = new KeyValuePair<ContentType, bool>[filterTable.Count];
             var i = 0;
-            foreach (DictionaryEntry data in temp)
+            foreach (DictionaryEntry data in filterTable)
             {
                 FilterData[i++] = new KeyValuePair<ContentType, bool>(Enum.Parse<ContentType>(data.Key.ToString()),
                     (bool) data.Value);
