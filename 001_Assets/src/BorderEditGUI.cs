@@ -115,14 +115,14 @@ public class BorderEditGUI : DataBinded
     /// A comma is taken as the decimal separator and written back into the field, e.g. "2,5"
     /// becomes "2.5" and parses as 2.5; on failure value is def and false is returned.
     /// </summary>
-    private bool ParseInput(InputField text, float def, out float value)
+    private bool ParseInput(InputField field, float def, out float value)
     {
-        if (text.text.Contains(","))
-            text.text = text.text.Replace(",", ".");
+        if (field.text.Contains(","))
+            field.text = field.text.Replace(",", ".");
 
         try
         {
-            value = float.Parse(text.text, CultureInfo.InvariantCulture);
+            value = float.Parse(field.text, CultureInfo.InvariantCulture);
             return true;
         }
         catch (Exception e)
@@ -163,11 +163,11 @@ public class BorderEditGUI : DataBinded
         TaskEditor.Instance.ChangeBreakers();
     }
 
-    private void ChekInput(InputField text, float def, out float value)
+    private void ChekInput(InputField field, float def, out float value)
     {
-        if (!ParseInput(text, def, out value))
+        if (!ParseInput(field, def, out value))
         {
-            text.text = def.ToString(CultureInfo.InvariantCulture);
+            field.text = def.ToString(CultureInfo.InvariantCulture);
         }
     }
 
