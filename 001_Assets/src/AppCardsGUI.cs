@@ -248,9 +248,9 @@ public class AppCardsGUI : CardGUI, IQuestMessageDataHolder
         CardsAppPurchaseController.Instance.Show();
     }
 
-    protected override async void EarnedStateFact(int num)
+    protected override async void EarnedStateFact(int lockIndex)
     {
-        ClosedStateFact(num);
+        ClosedStateFact(lockIndex);
         await UniRx.Async.UniTask.Delay(100);
     }
 
@@ -339,9 +339,9 @@ public class AppCardsGUI : CardGUI, IQuestMessageDataHolder
         interactableGUI.TryToFind();
     }
 
-    protected override void ClosedStateFact(int num)
+    protected override void ClosedStateFact(int lockIndex)
     {
-        base.ClosedStateFact(num);
+        base.ClosedStateFact(lockIndex);
         StateGreyEffectsForFact(false);
         ShowUnListenCardBackground(false);
     }

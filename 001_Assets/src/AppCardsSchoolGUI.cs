@@ -100,7 +100,7 @@ public class AppCardsSchoolGUI : CardGUI, IQuickAddToLesson
     {
     }
 
-    protected override void ClosedStateFact(int num)
+    protected override void ClosedStateFact(int lockIndex)
     {
     }
 

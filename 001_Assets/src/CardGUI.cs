@@ -235,12 +235,12 @@ public class CardGUI : BaseCardGUI
         goldFrame.SetActive(quantity >= 6 || !allCardThemes);
     }
 
-    protected virtual void ClosedStateFact(int num)
+    protected virtual void ClosedStateFact(int lockIndex)
     {
         DisableFrames();
         shadowDeck.gameObject.SetActive(true);
         fact.gameObject.SetActive(false);
-        ChangeLockOnCard(num);
+        ChangeLockOnCard(lockIndex);
     }
 
     /// <summary>
@@ -248,12 +248,12 @@ public class CardGUI : BaseCardGUI
     /// another second the particles. Only the first particle's end calls OnClickUnLockFact, so the
     /// card opens once.
     /// </summary>
-    protected virtual async void EarnedStateFact(int num)
+    protected virtual async void EarnedStateFact(int lockIndex)
     {
         // Replaces the previous source, which BaseShow has already cancelled, so only the latest
         // sequence can be stopped by OnDestroy.
         cancellationTokenSource = new CancellationTokenSource();
-        ClosedStateFact(num);
+        ClosedStateFact(lockIndex);
         if (await UniTaskExtension.DelayOrCancelling(1000, cancellationTokenSource))
         {
             effects.SetActive(true);
@@ -529,11 +529,11 @@ public class CardGUI : BaseCardGUI
         CardsViewBase.Instance.ChangeStateCardAfterListeningForgottenCard();
     }
 
-    public virtual void ChangeLockOnCard(int num = 0)
+    public virtual void ChangeLockOnCard(int lockIndex = 0)
     {
         LockActiveSelf(false);
-        // num must be a valid index into locksCard.
-        locksCard[num].SetActive(true);
+        // lockIndex must be a valid index into locksCard.
+        locksCard[lockIndex].SetActive(true);
     }
 
     protected void LockActiveSelf(bool active)
