@@ -513,9 +513,9 @@ public class CropTexture : MonoBehaviour
 
 		// The typed size is capped by the edge limit and then by the image's longer side. Values
 		// under MIN_SIZE_SIDE are raised to it only on EndEditSideSize.
-		int valueVal = widthValue > limitSizeByImage ? limitSizeByImage : widthValue;
+		int cappedSize = widthValue > limitSizeByImage ? limitSizeByImage : widthValue;
 
-		if (valueVal > mainMaxSize)
+		if (cappedSize > mainMaxSize)
 		{
 			SetSizesIncluded((int)mainMaxSize);
 
@@ -524,8 +524,8 @@ public class CropTexture : MonoBehaviour
 		}
 		else
 		{
-			SetSizesIncluded(valueVal);
-			this.width.text = valueVal.ToString();
+			SetSizesIncluded(cappedSize);
+			this.width.text = cappedSize.ToString();
 		}
 
 		if (includeDragObject.AbroadArea)
@@ -536,14 +536,14 @@ public class CropTexture : MonoBehaviour
 	{
 		int valueField = Convert.ToInt32(this.width.text);
 
-		int valueVal = MIN_SIZE_SIDE;
+		int sideSize = MIN_SIZE_SIDE;
 
 		// Any typed size at or below MIN_SIZE_SIDE becomes MIN_SIZE_SIDE.
 		if (valueField > MIN_SIZE_SIDE)
-			valueVal = valueField;
+			sideSize = valueField;
 
-		this.width.text = valueVal.ToString(CultureInfo.InvariantCulture);
-		SetSizesIncluded(valueVal);
+		this.width.text = sideSize.ToString(CultureInfo.InvariantCulture);
+		SetSizesIncluded(sideSize);
 	}
 
 	public void SetCenterX(int x) => this.centerX.text = x.ToString(CultureInfo.InvariantCulture);
