@@ -67,10 +67,10 @@ public class CardsAppLessonsContainer
             lessons = new List<CardsAppLessonData>();
         }
         
-        foreach (var l in lessons)
+        foreach (var savedLesson in lessons)
         {
             // Add throws on a duplicate id in saved data.
-            Lessons.Add(l.Id, LessonResponseData.FromHddData(l.Id, new CardsAppLessonData(l,l.Id)));
+            Lessons.Add(savedLesson.Id, LessonResponseData.FromHddData(savedLesson.Id, new CardsAppLessonData(savedLesson,savedLesson.Id)));
         }
     }
 
