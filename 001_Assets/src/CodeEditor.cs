@@ -103,9 +103,9 @@ public class CodeEditor : Window
 
         SetNavigationButtons();
 
-        foreach (var c in conditions)
+        foreach (var condition in conditions)
         {
-            var id = c.type;
+            var id = condition.type;
             var cl = Class.findById(id);
             if (cl == null)
             {
@@ -116,7 +116,7 @@ public class CodeEditor : Window
             _classes.Add(cl);
             // Dictionary.Add throws on a duplicate key, so two conditions of the same type in one
             // lesson would fail here.
-            _methods.Add(id, cl.GetMethods(c));
+            _methods.Add(id, cl.GetMethods(condition));
         }
 
         Show();
@@ -354,8 +354,8 @@ public class CodeEditor : Window
         {
             // No lesson is active: the first running quest is used only to refresh the quest
             // label.
-            var cont = QuestController.Instance.RunningQuests.First();
-            QuestGUI.Instance.QuestLabel = LanguageControl.languagecontrol.GetbyIndex(cont.Quest.Data.name);
+            var runningQuest = QuestController.Instance.RunningQuests.First();
+            QuestGUI.Instance.QuestLabel = LanguageControl.languagecontrol.GetbyIndex(runningQuest.Quest.Data.name);
         }
         else
         {
