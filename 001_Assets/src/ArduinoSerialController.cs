@@ -112,8 +112,8 @@ public class ArduinoSerialController : MonoBehaviour
                     port = new SerialPort(@"\\.\" + portName, baudRate);
                 }
                 port.Open();
-                port.WriteTimeout = 200;
-                port.ReadTimeout = 200;
+                port.WriteTimeout = WRITE_TIME_OUT;
+                port.ReadTimeout = READ_TIME_OUT;
                 port.Write(HANDSHAKE_REQUEST);
                 String handshakeReply = port.ReadLine();
                 // Open message is queued only after the reply is checked, so Update reports a
