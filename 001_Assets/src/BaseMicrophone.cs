@@ -75,7 +75,7 @@ public class BaseMicrophone : MonoBehaviour
 		// rate, so 16000 Hz is used; otherwise its highest rate.
 		Microphone.GetDeviceCaps("", out var minFreq, out var maxFreq);
 		// Records without looping for up to 300 seconds.
-		this.recording = Microphone.Start("", loop: false, 300, (minFreq == 0 && maxFreq == 0) ? 16000 : maxFreq);
+		this.recording = Microphone.Start("", loop: false, MAX_RECORD_LENGTH, (minFreq == 0 && maxFreq == 0) ? DEFAULT_FREQUENCY_MICRO : maxFreq);
 	}
 
 	public virtual void StopRecordMicro()
