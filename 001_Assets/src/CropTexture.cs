@@ -591,7 +591,7 @@ public class CropTexture : MonoBehaviour
 				setSize();
 			}
 
-			if (this.includedRT.rect.width < 100)
+			if (this.includedRT.rect.width < MIN_SIZE_SIDE)
 			{
 				sizeSide += 1;
 				setSize();
