@@ -77,16 +77,16 @@ public static class AndroidHelper
 	/// </summary>
 	private static void RequserStoragePermissionFor33SDK()
 	{
-		List<string> list = new List<string>();
+		List<string> missingPermissions = new List<string>();
 		if (!Permission.HasUserAuthorizedPermission("android.permission.READ_MEDIA_IMAGES"))
 		{
-			list.Add("android.permission.READ_MEDIA_IMAGES");
+			missingPermissions.Add("android.permission.READ_MEDIA_IMAGES");
 		}
 		if (!Permission.HasUserAuthorizedPermission("android.permission.READ_MEDIA_VIDEO"))
 		{
-			list.Add("android.permission.READ_MEDIA_VIDEO");
+			missingPermissions.Add("android.permission.READ_MEDIA_VIDEO");
 		}
-		RequestPermissions(list.ToArray(), ReadPermissionDenied, ReadPermissionDeniedForever);
+		RequestPermissions(missingPermissions.ToArray(), ReadPermissionDenied, ReadPermissionDeniedForever);
 		static void ReadPermissionDenied(string permission)
 		{
 			Debug.LogError("Time to display messagebox: Access denied ONCE. You can try again");
