@@ -24,12 +24,12 @@ public class ChangeCameraOnCanvas : MonoBehaviour
 	{
 		// The first enabled camera found is used; with several enabled cameras, which one wins
 		// depends on search order.
-		Camera[] array = FindObjectsOfType<Camera>();
-		for (int i = 0; i < array.Length; i++)
+		Camera[] cameras = FindObjectsOfType<Camera>();
+		for (int i = 0; i < cameras.Length; i++)
 		{
-			if (array[i].enabled)
+			if (cameras[i].enabled)
 			{
-				base.GetComponent<Canvas>().worldCamera = array[i];
+				base.GetComponent<Canvas>().worldCamera = cameras[i];
 				break;
 			}
 		}
