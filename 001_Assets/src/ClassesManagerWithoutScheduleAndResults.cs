@@ -545,9 +545,9 @@ public class ClassesManagerWithoutScheduleAndResults : MonoBehaviour
     void AddNewClass(OwnerClassData newClass)
     {
         // The list is re-assigned after the add so the view rebuilds with the new class.
-        var list = classesView.DataElements;
-        list.Add(newClass);
-        classesView.DataElements = list;
+        var classElements = classesView.DataElements;
+        classElements.Add(newClass);
+        classesView.DataElements = classElements;
         if (AllClasses == null)
             AllClasses = new List<OwnerClassData>();
 
