@@ -78,15 +78,15 @@ public abstract class Construction : Method {
             if (methods == null || methods.Count == 0) {
                 return null;
             }
-            List<string> list = new List<string> ();
+            List<string> childCommands = new List<string> ();
             foreach (Method method in this.methods) {
                 // If any child lacks a command the whole construction has none, and no command is
                 // sent.
                 if (method.Command == null)
                     return null;
-                list.Add (method.Command);
+                childCommands.Add (method.Command);
             }
-            return ConstructCommand (list);
+            return ConstructCommand (childCommands);
         }
     }
 
