@@ -45,15 +45,15 @@ public class CaptionTranslate : MonoBehaviour
 
     public virtual void UpdateText()
     {        
-        string text = dictionaryIndex.GetLocalization();
+        string localizedText = dictionaryIndex.GetLocalization();
 
         if (thisText != null)
         {
-            thisText.text = text;
+            thisText.text = localizedText;
         }
         if (tmpText != null)
         {
-            tmpText.text = text;
+            tmpText.text = localizedText;
         }
     }        
 }
