@@ -1336,9 +1336,9 @@ public class CardsAppSchoolController : ContentController
     }
 
     private void SetTooltipBackButton() {
-        var text = windowsTree.GetBackButtonToolTipText();
-        backButtonTooltip.SetCardNameToToolTip(text);
-        SearchLessonsController.Instance.SetTooltipBackButton(text);
+        var tooltipText = windowsTree.GetBackButtonToolTipText();
+        backButtonTooltip.SetCardNameToToolTip(tooltipText);
+        SearchLessonsController.Instance.SetTooltipBackButton(tooltipText);
     }
 
     /// <summary>
