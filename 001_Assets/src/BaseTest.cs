@@ -275,16 +275,16 @@ public class BaseTest
     protected void BaseSayRight(Action<bool> afterSay)
     {
         AudioManager.instance.Play("Right answer");
-        var text = string.IsNullOrEmpty(testData.Right) ? TagRepository.Instance.TagById("testRightSpeech").tags.GetRandomElement() : testData.Right;
-        TestController.Instance.IRAPlaySpeech(text, afterSay);
+        var rightSpeech = string.IsNullOrEmpty(testData.Right) ? TagRepository.Instance.TagById("testRightSpeech").tags.GetRandomElement() : testData.Right;
+        TestController.Instance.IRAPlaySpeech(rightSpeech, afterSay);
     }
 
     protected void BaseSayWrong(Action<SpeechCashe.SpeechCacheObject> beforeSay, Action<bool> afterSay)
     {
         AudioManager.instance.Play("Wrong answer");
-        var text = testData.Wrong.Count <= 0 || !testData.Wrong.Exists(speech => !string.IsNullOrEmpty(speech)) ?
+        var wrongSpeech = testData.Wrong.Count <= 0 || !testData.Wrong.Exists(speech => !string.IsNullOrEmpty(speech)) ?
             TagRepository.Instance.TagById("testWrongSpeech").tags.GetRandomElement() : testData.Wrong.GetRandomElement();
-        TestController.Instance.IRAPlaySpeech(text, afterSay, beforeSay);
+        TestController.Instance.IRAPlaySpeech(wrongSpeech, afterSay, beforeSay);
     }
 
     #region PlaySounds
