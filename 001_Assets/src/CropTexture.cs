@@ -101,10 +101,10 @@ public class CropTexture : MonoBehaviour
 													  scaledSizeSide);
 			// The copied block is square, so width and height of the new texture both equal
 			// scaledSizeSide.
-			Texture2D texture2D = new Texture2D(scaledSizeSide, scaledSizeSide, TextureFormat.ARGB32, false);
-			texture2D.SetPixels(0, 0, texture2D.width, texture2D.height, colors);
-			texture2D.Apply();
-			return texture2D.EncodeToPNG();
+			Texture2D croppedTexture = new Texture2D(scaledSizeSide, scaledSizeSide, TextureFormat.ARGB32, false);
+			croppedTexture.SetPixels(0, 0, croppedTexture.width, croppedTexture.height, colors);
+			croppedTexture.Apply();
+			return croppedTexture.EncodeToPNG();
 		}
 	}
 
