@@ -74,11 +74,11 @@ public class BaseCardsAppDeckListView<T> : ListView where T : DeckSelector
 
         protected void ConfigureGrid()
         {
-            var rekt = (RectTransform)viewPort.transform;
+            var viewPortRect = (RectTransform)viewPort.transform;
             var padding = group.padding;
             // Spacing is added once because n cells need only n-1 gaps, e.g. width 500, cell 100,
             // spacing 20 fits 4 columns.
-            var windowSize = rekt.rect.size.x - padding.left - padding.right + group.spacing.x;
+            var windowSize = viewPortRect.rect.size.x - padding.left - padding.right + group.spacing.x;
 
             var oneElementWidth = group.cellSize.x + group.spacing.x;
 
