@@ -425,7 +425,7 @@ public class FactGUI : MonoBehaviour {
         {
             // Slides play in list order while repetition counts down, so the counter shows the
             // slides left, e.g. 4, 3, 2, 1 for four slides.
-            var index = (int)repetitions - repetition;
+            var index = repetitions - repetition;
             var slide = Fact.slides[index];
             var isSilentSlide = data.SilentSlides.Contains(slide);
             yield return StartCoroutine(PlaySlide(slide, data.CachedTexts, isSilentSlide, repetition));
