@@ -32,7 +32,7 @@ public class IntegratedVideoPlayer : MonoBehaviour
     /// <summary>
     /// Length in seconds from frames, e.g. 750 frames at 25 fps gives 30 seconds.
     /// </summary>
-    public float Duration => (float)videoPlayer.frameCount / videoPlayer.frameRate;
+    public float Duration => videoPlayer.frameCount / videoPlayer.frameRate;
     public double Time => videoPlayer.time;
     /// <summary>
     /// Playback position as a 0..1 fraction, e.g. 12 s into a 30 s clip gives 0.4.
