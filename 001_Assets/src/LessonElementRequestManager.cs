@@ -988,12 +988,12 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
                         Debug.LogError($"Not create custom image link: {imageName}");
                         successCallback(null);
                     });
-            Statistics.statistics.SendInThreadPoolWithCustomParsing(apiCall, (System.Func<string, BaseResponse<CreateCustomFileLinkResponse>>)(resp =>
+            Statistics.statistics.SendInThreadPoolWithCustomParsing(apiCall, resp =>
             {
                 // Whatever the parser returns is wrapped as a successful response, so an empty or
                 // broken link reaches the callback and is checked there.
                 return BaseResponse<CreateCustomFileLinkResponse>.WrapOk(parseResponse(resp));
-            }));
+            });
         });
     }
 
