@@ -40,7 +40,7 @@ public class LessonLoadingContentGUI : MonoBehaviour
 
             // The total count covers all custom images and sounds, while the progress value is
             // only the number still missing.
-            customContentCount = (int)lessonData.AllCustomImagesInLesson().Count + lessonData.CustomSoundsInLesson.Count();
+            customContentCount = lessonData.AllCustomImagesInLesson().Count + lessonData.CustomSoundsInLesson.Count();
             loadingCustomImagesGUI.StartLoading(
                 customContentCount,
                 LanguageControl.languagecontrol.GetbyIndex(IMAGES));
