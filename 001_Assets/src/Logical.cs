@@ -85,7 +85,7 @@ public abstract class Logical : Construction
         {
             if (methodData is EmptyMethod)
             {
-                ((Method)methodData).SetErrorMetodForRun(this);
+                methodData.SetErrorMetodForRun(this);
                 return false;
             }
         }
