@@ -297,12 +297,12 @@ public class FactsController : Persistable, IUploadedContentRepository
         {
             return false;
         }
-        int num = factCardByTag[tag].FindIndex(delegate(FactCard fact)
+        int cardIndex = factCardByTag[tag].FindIndex(delegate(FactCard fact)
         {
             return fact._id == id;
         });
         // Available means the state is above Unavailable: only cards of an unowned DLC are not.
-        return num >= 0 && factCardByTag[tag][num].state > CardsState.Unavailable;
+        return cardIndex >= 0 && factCardByTag[tag][cardIndex].state > CardsState.Unavailable;
     }
 
     public bool HasFact(Fact fact)
@@ -311,17 +311,17 @@ public class FactsController : Persistable, IUploadedContentRepository
         // A picture counts as present when it is in the bundled resource list with a value of -1
         // or more, or when it exists on disk. A file found on disk is also registered in
         // PictureList.
-        bool flag = PictureRepository.Instance.FromResourcesPictureList.Dictionary.ContainsKey(fact.image) && PictureRepository.Instance.FromResourcesPictureList.Dictionary[fact.image] > -1;
-        if (!flag && PictureRepository.Instance.PictureExistHdd(fact.image))
+        bool hasPicture = PictureRepository.Instance.FromResourcesPictureList.Dictionary.ContainsKey(fact.image) && PictureRepository.Instance.FromResourcesPictureList.Dictionary[fact.image] > -1;
+        if (!hasPicture && PictureRepository.Instance.PictureExistHdd(fact.image))
         {
-            flag = true;
+            hasPicture = true;
             PictureRepository.Instance.PictureList.OnUpdate(fact.image, 0);
         }
-        if (flag)
+        if (hasPicture)
         {
             result = SoundResourceLoader.Instance.HasSpeechInResourcesOrHdd(fact.speech, LanguageControl.languagecontrol.Language);
         }
-        return flag && result;
+        return hasPicture && result;
     }
 
     public HashSet<string> AllPicturesInAllFacts
@@ -584,10 +584,10 @@ public class FactsController : Persistable, IUploadedContentRepository
     {
         // The card is looked up only under its first tag. This throws if the fact has no tags or
         // that tag has no entry.
-        int num = factCardByTag[fact.tags[0]].FindIndex((FactCard fct) => fct._id == fact._id);
-        if (num >= 0)
+        int cardIndex = factCardByTag[fact.tags[0]].FindIndex((FactCard fct) => fct._id == fact._id);
+        if (cardIndex >= 0)
         {
-            return factCardByTag[fact.tags[0]][num];
+            return factCardByTag[fact.tags[0]][cardIndex];
         }
         return null;
     }
@@ -854,10 +854,10 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     public FactCard GetUnknownFact(string id)
     {
-        int num = UnknownListFactIndex(id);
-        if (num >= 0)
+        int unknownIndex = UnknownListFactIndex(id);
+        if (unknownIndex >= 0)
         {
-            return unknownFactsFromServer[num];
+            return unknownFactsFromServer[unknownIndex];
         }
         return null;
     }
@@ -899,8 +899,8 @@ public class FactsController : Persistable, IUploadedContentRepository
     public void CheckContentLoadingAll()
     {
         // The set is copied first because removing from it while iterating would throw.
-        Fact[] array = LoadingFacts.ToArray();
-        foreach (Fact fact in array)
+        Fact[] loadingFacts = LoadingFacts.ToArray();
+        foreach (Fact fact in loadingFacts)
         {
             RemoveSpecificFactFromLoading(fact);
         }
