@@ -23,13 +23,13 @@ public static class FloatShortener
 		// Returns whichever is shorter: full precision or the capped format. A maxDigitsAfterPoint
 		// of 1 or less gives one digit, 3 or more gives three. Example: 1.23456 with 2 gives
 		// "1.23", while 1.5 stays "1.5".
-		string text = value.ToString("G29");
+		string fullText = value.ToString("G29");
 		string format = ((maxDigitsAfterPoint <= 1) ? "0.#" : ((maxDigitsAfterPoint == 2) ? "0.##" : "0.###"));
-		string text2 = value.ToString(format);
-		if (text.Length >= text2.Length)
+		string cappedText = value.ToString(format);
+		if (fullText.Length >= cappedText.Length)
 		{
-			return text2;
+			return cappedText;
 		}
-		return text;
+		return fullText;
 	}
 }
