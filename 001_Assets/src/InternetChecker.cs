@@ -56,13 +56,13 @@ public static class InternetChecker
 
 	public static async void CheckInternetWithCallback(Action<bool> callback, GameObject warningWindow = null)
 	{
-		bool flag = await CheckInternet();
-		if (!flag && warningWindow != null)
+		bool isConnected = await CheckInternet();
+		if (!isConnected && warningWindow != null)
 		{
 			warningWindow.SetActive(value: true);
 		}
 		LoadingProgress.isOn = false;
-		callback(flag);
+		callback(isConnected);
 	}
 
 	public static async Task<bool> CheckInternet()
