@@ -51,14 +51,14 @@ public class PlacedImagesTest : BasePlacedImagesTest
         testData.CorrectImages.Shuffle();   //Перемешиваем список правильных ответов (ничего не меняем)
         for (int j = 0; j < count; j++) //Проходим по всем ответам для расстановки
         {
-            int val = testData.PlacedImages[j];
+            int placedImage = testData.PlacedImages[j];
             // Equal values can swap, so the first free match is fine; every value must be present in
             // CorrectImages.
             int myCorectImageAnswerPosition = -1; //ищем индекс элемента, который должен заменить текущий - здесь равные элементы в PropStrings здесь не важны, т.к. все равно они будут взаимозаменяемыми
             for (int k = 0; k < count && myCorectImageAnswerPosition < 0; k++)
-                if (!used[k] && testData.CorrectImages[k] == val) myCorectImageAnswerPosition = k;
+                if (!used[k] && testData.CorrectImages[k] == placedImage) myCorectImageAnswerPosition = k;
             used[myCorectImageAnswerPosition] = true;
-            tempArray[myCorectImageAnswerPosition] = val;  //помещаем на место которое заменит текущий элемент
+            tempArray[myCorectImageAnswerPosition] = placedImage;  //помещаем на место которое заменит текущий элемент
         }
         // PlacedImages is rewritten into the order of the shuffled CorrectImages.
         testData.PlacedImages.ReWrite(tempArray);   //в качестве результата присваиваем список правильных ответов на местах заменяемых элементов
