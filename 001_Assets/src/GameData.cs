@@ -93,12 +93,12 @@ public class GameData : IComparable
     /// Orders saves by how far along they are, so a positive result means this save is ahead. Keys
     /// are checked in order: stage, then map and level (skipped for the Cards build), then theme
     /// count, then per-test pass counts, then quest versions. Passing null or any object that is
-    /// not a GameData throws on obj.stage.
+    /// not a GameData throws on other.stage.
     /// </summary>
     public int CompareTo(object data)
     {
-        GameData obj = data as GameData;
-        int returnState = stage.CompareTo(obj.stage);
+        GameData other = data as GameData;
+        int returnState = stage.CompareTo(other.stage);
         if (returnState != 0)
             return returnState;
 
@@ -106,14 +106,14 @@ public class GameData : IComparable
         {
             if (string.IsNullOrEmpty(currentMap))
             {
-                if (string.IsNullOrEmpty(obj.currentMap))
+                if (string.IsNullOrEmpty(other.currentMap))
                     return 0;
                 else
                     return -1;
             }
             else
             {
-                if (string.IsNullOrEmpty(obj.currentMap))
+                if (string.IsNullOrEmpty(other.currentMap))
                     return 1;
 
                 // The repository is looked up by this save's map only, so the other save's map is
@@ -122,7 +122,7 @@ public class GameData : IComparable
 
                 if (current.Maps.Count > 0)
                 {
-                    returnState = CompareMapsAndLevels(obj, current);
+                    returnState = CompareMapsAndLevels(other, current);
                     if (returnState != 0)
                         return returnState;
                 }
@@ -130,13 +130,13 @@ public class GameData : IComparable
         }
 
 
-        returnState = themsProgress.Count.CompareTo(obj.themsProgress.Count);
+        returnState = themsProgress.Count.CompareTo(other.themsProgress.Count);
         if (returnState != 0)
             return returnState;
 
         // Takes the first test whose pass count differs from the matching entry in the other save.
         // A test that the other save has not answered counts as zero passes there.
-        foreach (var step in testCompleations.Select((test) => test.quantity.CompareTo(obj.testCompleations.FirstOrDefault( (_test) => _test.itemId == test.itemId)?.quantity ?? 0)).Where((currentTestCompare) => currentTestCompare != 0))
+        foreach (var step in testCompleations.Select((test) => test.quantity.CompareTo(other.testCompleations.FirstOrDefault( (_test) => _test.itemId == test.itemId)?.quantity ?? 0)).Where((currentTestCompare) => currentTestCompare != 0))
         {
             returnState = step;
             break;
@@ -145,11 +145,11 @@ public class GameData : IComparable
         if (returnState != 0)
             return returnState;
 
-        returnState = CompareQuests(obj);
+        returnState = CompareQuests(other);
         if (returnState != 0)
             return returnState;
 
-        return stage.CompareTo(obj.stage);
+        return stage.CompareTo(other.stage);
     }
     /// <summary>
     /// An empty level counts as behind a set level. When both are set, map order is compared first,
