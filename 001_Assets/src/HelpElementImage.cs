@@ -53,9 +53,9 @@ public abstract class HelpElementImage : HelpElement
         
         while (A >= 0)
         {
-            Color t = image.color;
-            t.a = A;
-            image.color = t;
+            Color color = image.color;
+            color.a = A;
+            image.color = color;
             yield return null;
             A -= 0.1f;
         }
@@ -67,9 +67,9 @@ public abstract class HelpElementImage : HelpElement
        
         while (A <= 1f)
         {
-            Color t = image.color;
-            t.a = A;
-            image.color = t;
+            Color color = image.color;
+            color.a = A;
+            image.color = color;
             yield return null;
             A += 0.1f;
         }
