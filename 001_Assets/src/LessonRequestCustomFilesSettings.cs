@@ -128,14 +128,14 @@ public class LessonRequestCustomFilesSettings : OnlyHddSavable
 
             // Picks the first saved string that mentions all three keys; if none does, First
             // throws and the catch enables everything.
-            var str = objects.First(st => st.Contains(myImages) && st.Contains(programImages) && st.Contains(myVideos));
+            var settingsJson = objects.First(st => st.Contains(myImages) && st.Contains(programImages) && st.Contains(myVideos));
 
-            var myImagesValue = JObject.Parse(str)[myImages];
-            var programVideosValue = JObject.Parse(str)[programImages];
-            var myVideosValue = JObject.Parse(str)[myVideos];
-            var foldersValue = JObject.Parse(str)[folders];
-            var roboSpeechesValue = JObject.Parse(str)[roboSpeeches];
-            var microSpeechesValue = JObject.Parse(str)[microSpeeches];
+            var myImagesValue = JObject.Parse(settingsJson)[myImages];
+            var programVideosValue = JObject.Parse(settingsJson)[programImages];
+            var myVideosValue = JObject.Parse(settingsJson)[myVideos];
+            var foldersValue = JObject.Parse(settingsJson)[folders];
+            var roboSpeechesValue = JObject.Parse(settingsJson)[roboSpeeches];
+            var microSpeechesValue = JObject.Parse(settingsJson)[microSpeeches];
 
             // A missing key gives null, and a null flag defaults to shown.
             ActivationImages[myImages] = (bool?)myImagesValue ?? true;
