@@ -153,13 +153,12 @@ public class FactsController : Persistable, IUploadedContentRepository
                     continue;
                 }
                 var cardsData = SaveController.Instance.GameDataContainer.GetCard(fact._id);
-                Fact fact2 = fact;
                 int version = cardsData?.version ?? 0;
                 // A pack card whose files are not on disk becomes Unavailable when it has no save
                 // entry, or Listened when it does. Every other card takes its saved state, or
                 // Closed when it has none.
                 CardsState state = ((!string.IsNullOrEmpty(fact.dlc) && !HasFact(fact)) ? ((cardsData == null) ? CardsState.Unavailable : CardsState.Listened) : (cardsData?.state ?? CardsState.Closed));
-                var factCard = new FactCard(fact2, version, state);
+                var factCard = new FactCard(fact, version, state);
                 AddFactToTagDictionary(factCard);
                 AddFactToDlcDictionary(factCard);
             }
