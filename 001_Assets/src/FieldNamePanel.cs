@@ -105,10 +105,10 @@ public class FieldNamePanel :
 
     private void SetPanelPosition()
     {
-        int b = keyboardBodyHeight + keyboardInputHeight; //высота клавиатуры + высота разрешения инпута
+        int keyboardHeight = keyboardBodyHeight + keyboardInputHeight; //высота клавиатуры + высота разрешения инпута
         // Local y is measured from the screen centre, hence the Screen.height / 2 offset.
-        int bottomY = b - Screen.height / 2; // координата y панели выше клавиатуры
-        int screenUpper = Screen.height - b; // расстояние от высоты клавиатуры до верха экрана
+        int bottomY = keyboardHeight - Screen.height / 2; // координата y панели выше клавиатуры
+        int screenUpper = Screen.height - keyboardHeight; // расстояние от высоты клавиатуры до верха экрана
         if (screenUpper < nameFieldHeight) // если высота разрешения инпута больше расстояния от высоты клавиатуры до верха экрана
         {
             SetPanelHeight(screenUpper); // подрезаем высоту панели
