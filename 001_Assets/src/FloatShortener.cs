@@ -15,7 +15,7 @@ public static class FloatShortener
 			// value always has a value here; the ?? only unwraps it.
 			return GetShortStringFromFloat(value ?? default(float), maxDigitsAfterPoint);
 		}
-		return LanguageControl.languagecontrol.GetbyIndex("newcl_label_1356");
+		return LanguageControl.languagecontrol.GetbyIndex(NO_VALUE_LABEL);
 	}
 
 	public static string GetShortStringFromFloat(float value, int maxDigitsAfterPoint = 3)
@@ -24,7 +24,7 @@ public static class FloatShortener
 		// of 1 or less gives one digit, 3 or more gives three. Example: 1.23456 with 2 gives
 		// "1.23", while 1.5 stays "1.5".
 		string fullText = value.ToString("G29");
-		string format = ((maxDigitsAfterPoint <= 1) ? "0.#" : ((maxDigitsAfterPoint == 2) ? "0.##" : "0.###"));
+		string format = ((maxDigitsAfterPoint <= 1) ? format_1 : ((maxDigitsAfterPoint == 2) ? format_2 : format_3));
 		string cappedText = value.ToString(format);
 		if (fullText.Length >= cappedText.Length)
 		{
