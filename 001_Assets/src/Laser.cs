@@ -84,8 +84,7 @@ public class Laser : MonoBehaviour
 
     IEnumerator DelayedDestroy(GameObject objectToDestroy)
     {
-        GameObject temporary = objectToDestroy;
-        yield return new CustomWaitForSeconds(0.5f, () => Destroy(temporary));
+        yield return new CustomWaitForSeconds(0.5f, () => Destroy(objectToDestroy));
     }
 
     IEnumerator FireLaser()
