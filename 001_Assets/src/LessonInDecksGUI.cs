@@ -54,8 +54,8 @@ public class LessonInDecksGUI : DataBinded
 
     protected void SetLessonResult()
     {
-        LessonPlayerController.LessonResult temp = LessonPlayerController.LessonResult.NoComplete;
-        String text = "";
+        LessonPlayerController.LessonResult result = LessonPlayerController.LessonResult.NoComplete;
+        String resultLabel = "";
 
         var isQuestPracticeType = lessonInDecksData.lesson.QuestPracticeType;
         
@@ -72,26 +72,26 @@ public class LessonInDecksGUI : DataBinded
             // complete and ends the scan; an empty list stays NoComplete.
             if (elem.Attempts.Count < 1 || elem.Attempts.Any(attempt => !attempt.Complete))
             {
-                temp = LessonPlayerController.LessonResult.HalfComplete;
+                result = LessonPlayerController.LessonResult.HalfComplete;
                 break;
             }
             else
-                temp = LessonPlayerController.LessonResult.FullComplete;
+                result = LessonPlayerController.LessonResult.FullComplete;
         }
         
-        switch (temp)
+        switch (result)
         {
             case LessonPlayerController.LessonResult.NoComplete:
-                text = LanguageControl.languagecontrol.GetbyIndex(NOT_COMPLETE_LESSON);
+                resultLabel = LanguageControl.languagecontrol.GetbyIndex(NOT_COMPLETE_LESSON);
                 break;
             case LessonPlayerController.LessonResult.HalfComplete:
-                text = LanguageControl.languagecontrol.GetbyIndex(NOT_FULL_COMPLETE_LESSON);
+                resultLabel = LanguageControl.languagecontrol.GetbyIndex(NOT_FULL_COMPLETE_LESSON);
                 break;
             case LessonPlayerController.LessonResult.FullComplete:
-                text = LanguageControl.languagecontrol.GetbyIndex(COMPLETE_LESSON);
+                resultLabel = LanguageControl.languagecontrol.GetbyIndex(COMPLETE_LESSON);
                 break;
         }
-        lessonResult.text = text; 
+        lessonResult.text = resultLabel; 
     }
 
     public void StartLesson()
