@@ -165,8 +165,7 @@ public abstract class Logical : Construction
     public void PrintCondition(Sprite sprite, string header, bool checkValue)
     {
 
-        string res = string.Format("{0}  {1}  {2} ({3})", firstValue, FullLabel, secondValue, checkValue ? TRUE : FALSE);
-        Terminal.Instance.Print(sprite, header, res);
+        Terminal.Instance.Print(sprite, header, string.Format("{0}  {1}  {2} ({3})", firstValue, FullLabel, secondValue, checkValue ? TRUE : FALSE));
         
     }
 
