@@ -255,7 +255,7 @@ public class IntegratedVideoPlayer : MonoBehaviour
         float counter = 0;
 
         float direction = 1 + counter / 10;
-        Func<float> deltaTime = forward ? (Func<float>)(() => direction) : (() => -direction);
+        Func<float> deltaTime = forward ? () => direction : () => -direction;
 
         while (buttonRewindClamped && videoPlayer.isPlaying)
         {
