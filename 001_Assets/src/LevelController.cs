@@ -39,7 +39,7 @@ public class LevelController : MonoBehaviour
 
     public bool IsCurrentLevelLast => Source.IsCurrentLevelLast;
 
-    private static ILevelSource Source => LevelMap.Instance != null ? LevelMap.Instance : (ILevelSource)LevelDesignMap.Instance;
+    private static ILevelSource Source => LevelMap.Instance != null ? LevelMap.Instance : LevelDesignMap.Instance;
 
     private void Awake()
     {
