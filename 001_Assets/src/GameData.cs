@@ -36,8 +36,7 @@ public class GameData : IComparable
 
     public static GameData GetStart(string productName)
     {
-        GameData result = new GameData(productName);
-        return result;
+        return new GameData(productName);
     }
 
     [JsonIgnore]
