@@ -23,10 +23,9 @@ public class ItemTemplate : Item
 		}
 	}
 
-	private string GetPath(string s)
+	private string GetPath(string itemId)
     {
-		string path_full = "items" + '/' + s;
-		return path_full;
+		return "items" + '/' + itemId;
     }
 
 	/// <summary>
