@@ -388,31 +388,31 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     public async UniTask<List<Fact>> FilterByWords(List<string> partsOfWord)
     {
-        List<Fact> list = await FilterByPartOfWord(partsOfWord);
-        list.AddRange(FactsByThemeInWords(partsOfWord));
-        return list.Distinct().ToList();
+        List<Fact> foundFacts = await FilterByPartOfWord(partsOfWord);
+        foundFacts.AddRange(FactsByThemeInWords(partsOfWord));
+        return foundFacts.Distinct().ToList();
     }
 
     private async UniTask<List<Fact>> FilterByPartOfWord(List<string> partsOfWord)
     {
-        List<Fact> list = new List<Fact>();
+        List<Fact> foundFacts = new List<Fact>();
 
         await UniTask.Run(delegate
         {
             if (ProductFilter.ProductFilterPredicate == null)
             {
-                list = _facts.items.Where(delegate(Fact fact)
+                foundFacts = _facts.items.Where(delegate(Fact fact)
                 {
                     return fact.AnyWordStartByPartOfWord(partsOfWord);
                 }).ToList();
                 return;
             }
-            list = _facts.items.Where(delegate(Fact fact)
+            foundFacts = _facts.items.Where(delegate(Fact fact)
             {
                 return ProductFilter.ProductFilterPredicate(fact.dlc) && fact.AnyWordStartByPartOfWord(partsOfWord);
             }).ToList();
         });
-        return list;
+        return foundFacts;
     }
 
     public List<Fact> FactsByThemeInWords(List<string> partsOfWord)
@@ -446,25 +446,25 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     public async UniTask<List<FactCard>> FilterByWordsInAvailable(List<string> partsOfWord)
     {
-        List<FactCard> list = await FilterByPartOfWordInAvailable(partsOfWord);
-        list.AddRange(AvailableFactsByThemeInWords(partsOfWord));
-        return list.Distinct().ToList();
+        List<FactCard> foundCards = await FilterByPartOfWordInAvailable(partsOfWord);
+        foundCards.AddRange(AvailableFactsByThemeInWords(partsOfWord));
+        return foundCards.Distinct().ToList();
     }
 
     public async UniTask<List<FactCard>> FilterByPartOfWordInAvailable(List<string> partsOfWord)
     {
-        List<FactCard> list = new List<FactCard>();
+        List<FactCard> foundCards = new List<FactCard>();
         await UniTask.Run(delegate
         {
             // Only cards that are strictly past Listened are searched.
-            list = (from fact in factCardByTag.Values.SelectMany((List<FactCard> theme) => theme)
+            foundCards = (from fact in factCardByTag.Values.SelectMany((List<FactCard> theme) => theme)
                 where fact.state > CardsState.Listened
                 select fact).Where(delegate(FactCard fact)
             {
                 return fact.AnyWordStartByPartOfWord(partsOfWord);
             }).ToList();
         });
-        return list;
+        return foundCards;
     }
 
     public List<FactCard> AvailableFactsByThemeInWords(List<string> partsOfWord)
@@ -644,8 +644,8 @@ public class FactsController : Persistable, IUploadedContentRepository
         List<FactCard> factCards = new List<FactCard>();
         foreach (string tag in themes)
         {
-            List<FactCard> value;
-            foreach (FactCard item in (factCardByTag.TryGetValue(tag, out value) ? value : new List<FactCard>()).Where((FactCard fact) => !factCards.Contains(fact)))
+            List<FactCard> tagCards;
+            foreach (FactCard item in (factCardByTag.TryGetValue(tag, out tagCards) ? tagCards : new List<FactCard>()).Where((FactCard fact) => !factCards.Contains(fact)))
             {
                 factCards.Add(item);
             }
@@ -884,12 +884,12 @@ public class FactsController : Persistable, IUploadedContentRepository
             Debug.Log("Not Found Facts by dlc: " + dlc);
             return;
         }
-        List<FactCard> list = factCardByDLC[dlc];
-        if (list.Count < 1)
+        List<FactCard> dlcCards = factCardByDLC[dlc];
+        if (dlcCards.Count < 1)
         {
             return;
         }
-        foreach (FactCard factCard in list)
+        foreach (FactCard factCard in dlcCards)
         {
             AddFactToLoading(factCard, true);
         }
