@@ -585,8 +585,8 @@ public class FactGUI : MonoBehaviour {
 
         // Silent slides show the text of the voiced slide sharing their picture; with no match
         // Find returns the default tuple, whose text is null.
-        string text = cachedTexts.Count > 0 ? cachedTexts.Find(cache => cache.picture == picture).text : string.Empty;
-        SetFactText(text);
+        string slideText = cachedTexts.Count > 0 ? cachedTexts.Find(cache => cache.picture == picture).text : string.Empty;
+        SetFactText(slideText);
     }
 
     protected IEnumerator ShowOrHidePictureWithAnimation(bool show) {
