@@ -255,21 +255,21 @@ public class FactRequestManager : OnePictureRequestManager<SerializablePicturesD
 	public void SetupAndShowPlayerWindow(Sprite sprite, string factText,  string speechId, string videoPath, string label)
 	{
 		ShowRequestPlayer();
-		string text = factText;
-		bool microId = CheckMicroAndFilterRequestId(ref text);
-		SetPlayerText(text);
+		string filteredText = factText;
+		bool microId = CheckMicroAndFilterRequestId(ref filteredText);
+		SetPlayerText(filteredText);
 		SetVideoPath(videoPath);
 		SetFactImageInPlayer(sprite);
-		SetCreateSpeechId(speechId, microId ? "" : text);
+		SetCreateSpeechId(speechId, microId ? "" : filteredText);
 		// Text is shown only when the card is not hidden and there is text after filtering;
 		// otherwise the big picture replaces the text box.
-		ChooseFactPlayerFormat(!label.Equals(HIDDEN) && !string.IsNullOrEmpty(text));
+		ChooseFactPlayerFormat(!label.Equals(HIDDEN) && !string.IsNullOrEmpty(filteredText));
 		bool isBroken = sprite == ContentController.Instance.BrokenVideo;
 		ShowPlayVideoButton(!string.IsNullOrEmpty(imageData.VideoPath) && !isBroken);
 		bool onlyImage = string.IsNullOrEmpty(speechId) && string.IsNullOrEmpty(videoPath);
 		// Enlarge and shrink buttons appear only for a card with neither voice nor video.
 		ActiveScaleFunction(onlyImage);
-        EventProcessor.Instance.AddEvent(UserEventType.EventType.SeenCustomFact, text);
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.SeenCustomFact, filteredText);
 		// With a playable video, the voice plays first and the video starts only if the voice was
 		// heard in full; an interrupted voice leaves the video unplayed.
 		if (!string.IsNullOrEmpty(videoPath) && !isBroken)
