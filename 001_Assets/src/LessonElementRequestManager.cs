@@ -499,8 +499,7 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
 
     protected virtual JobsPairResponse ParseRoboVoiceResponse(string response)
     {
-        var value = JsonConvert.DeserializeObject<JobsPair>(response);
-        return new JobsPairResponse(value);
+        return new JobsPairResponse(JsonConvert.DeserializeObject<JobsPair>(response));
     }
 
     public virtual void SetStateSoundsButs()
