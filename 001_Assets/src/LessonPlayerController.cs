@@ -507,10 +507,10 @@ public class LessonPlayerController : MonoBehaviour
 	public void QuestPracticeChangeSliderValue()
 	{
 		var questPracticeIndexes = PlayingLesson.QuestPracticeElementsIndexes();
-		int value = questPracticeIndexes.FindIndex(index => index == CurrentLessonElementIndex) + 1;
-		questPracticeSlider.fillAmount = 1f / questPracticeIndexes.Count * value;
+		int elementNumber = questPracticeIndexes.FindIndex(index => index == CurrentLessonElementIndex) + 1;
+		questPracticeSlider.fillAmount = 1f / questPracticeIndexes.Count * elementNumber;
 		var maxValue = PlayingLesson.QuestPracticeElementsCount;
-		questPracticeProgressText.text = $"{value}/{maxValue}";
+		questPracticeProgressText.text = $"{elementNumber}/{maxValue}";
 	}
 
 	public void ShowMainQuestPracticeElement(bool pupilSlide)
