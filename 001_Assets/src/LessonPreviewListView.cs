@@ -728,8 +728,8 @@ public class LessonPreviewListView : CardsAppCurrentLessonView
 
 					scrollRect.enabled = false;
 					// Only the moving element animates, toward the target slot's position.
-					var data = viewElementsDownCast[finalIndex].transform.position;
-					viewElement.SwapElement(dummyElementOne, data, () =>
+					var targetPosition = viewElementsDownCast[finalIndex].transform.position;
+					viewElement.SwapElement(dummyElementOne, targetPosition, () =>
 					{
 						CallbackAfterMotion(callback);
 						scrollRect.enabled = true;
