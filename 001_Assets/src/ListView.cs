@@ -88,9 +88,9 @@ public class ListView : MonoBehaviour
             return;
 
         // Converts a slider fraction to a starting index, e.g. 0.5 of 10 gives 5.
-        var n = (int)(_slider.value * maxPosition);
-        var delta = n % columns;
-        Position = n + delta;
+        var startIndex = (int)(_slider.value * maxPosition);
+        var delta = startIndex % columns;
+        Position = startIndex + delta;
     }
 
     public virtual int Position
