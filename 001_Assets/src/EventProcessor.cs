@@ -119,10 +119,10 @@ public class EventProcessor : Persistable
             foreach (FileInfo session in files)
             {
                 // запись данных в выбранном файле в перменную
-                string seria = File.ReadAllText(session.FullName);
+                string sessionText = File.ReadAllText(session.FullName);
                 string sessionName = System.IO.Path.GetFileNameWithoutExtension(session.FullName);
                 string sessionDate = day.Name;
-                MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(seria));
+                MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(sessionText));
 
                 SendSession(sessionName, sessionDate, stream);
             }
