@@ -776,15 +776,15 @@ public class FactsController : Persistable, IUploadedContentRepository
                                            where filteredByPurchases.All((FactCard card) => card._id != fact._id)
                                            select fact));
         }
-        Dictionary<string, FactCard> dict = new Dictionary<string, FactCard>();
+        Dictionary<string, FactCard> cardsById = new Dictionary<string, FactCard>();
         foreach (var factCard in filteredByPurchases.Where(delegate(FactCard factCard)
         {
-            return !dict.ContainsKey(factCard._id);
+            return !cardsById.ContainsKey(factCard._id);
         }))
         {
-            dict.Add(factCard._id, factCard);
+            cardsById.Add(factCard._id, factCard);
         }
-        return dict;
+        return cardsById;
     }
 
     public List<FactCard> FactsByDlc(string dlc)
@@ -1006,11 +1006,11 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     private void UpdateFactInEntities(Fact factCard)
     {
-        CardsData ans = SaveController.Instance.GameDataContainer.GetCard(factCard._id);
-        if (ans == null)
-            ans = new CardsData(CardsState.Closed, factCard.tags, "01/01/2000 12:00:00 AM", factCard._id, factCard.version, 0);
-        UpdateFactCardByTag((CardsDataSnapshot)ans);
-        UpdateFactCardByDlc(factCard.dlc, ans);
+        CardsData cardsData = SaveController.Instance.GameDataContainer.GetCard(factCard._id);
+        if (cardsData == null)
+            cardsData = new CardsData(CardsState.Closed, factCard.tags, "01/01/2000 12:00:00 AM", factCard._id, factCard.version, 0);
+        UpdateFactCardByTag((CardsDataSnapshot)cardsData);
+        UpdateFactCardByDlc(factCard.dlc, cardsData);
     }
 
     public void ChangeStateCard(Fact fact, CardsState cardsState)
