@@ -87,15 +87,15 @@ public class Geyser : MonoBehaviour, IConfigurable
     {
         // Config is "idle" or "idle-fountain" in seconds; each value fixes both its minimum and
         // maximum, so timing becomes fixed.
-        var arr = config.Split(COFIG_DIVIDER);
+        var configParts = config.Split(COFIG_DIVIDER);
         // float.Parse uses the invariant culture here, like ObjectMovement.
-        var time = float.Parse(arr[0], CultureInfo.InvariantCulture);
+        var time = float.Parse(configParts[0], CultureInfo.InvariantCulture);
         idleTimeMin = time;
         idleTimeMax = time;
 
-        if (arr.Length < 2)
+        if (configParts.Length < 2)
             return;
-        time = float.Parse(arr[1], CultureInfo.InvariantCulture);
+        time = float.Parse(configParts[1], CultureInfo.InvariantCulture);
         FountainTimeMin = time;
         FountainTimeMax = time;
     }
