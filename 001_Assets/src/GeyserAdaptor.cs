@@ -12,14 +12,14 @@ public class GeyserAdaptor : MonoBehaviour, IConfigurable
     {
         // Config is "geyserConfig,scale"; the first part goes to the geyser and the optional
         // second sets the X and Y scale.
-        var arr = config.Split(COFIG_DIVIDER);
+        var configParts = config.Split(COFIG_DIVIDER);
         
-        _geyser.Configure(arr[0]);
+        _geyser.Configure(configParts[0]);
 
-        if (arr.Length < 2)
+        if (configParts.Length < 2)
             return;
         
-        var scale = float.Parse(arr[1], CultureInfo.InvariantCulture);
+        var scale = float.Parse(configParts[1], CultureInfo.InvariantCulture);
         _transform.localScale = new Vector3(scale, scale, _transform.localScale.z);
     }
 
