@@ -135,24 +135,23 @@ public abstract partial class LessonElementRequestManager<T> : MonoBehaviour, IE
 
     /// <summary>
     /// Reverses createRequestId. It returns true and strips the trailing marker in place when the
-    /// id ends with it. For example, "cat_MicroVoiceCreated" (21 chars, marker 18) gives ind 3 and
+    /// id ends with it. For example, "cat_MicroVoiceCreated" (21 chars, marker 18) gives markerIndex 3 and
     /// leaves "cat". Null or empty ids return false and are left unchanged.
     /// </summary>
     public static bool CheckMicroAndFilterRequestId(ref string requestId)
     {
         if (string.IsNullOrEmpty(requestId)) return false;
 
-        string mrkr = MICRO_VOICE_CREATING_MARKER;
-        string fact = requestId;
+        string marker = MICRO_VOICE_CREATING_MARKER;
 
-        // A negative ind means the id is shorter than the marker, so the comparison is skipped.
+        // A negative markerIndex means the id is shorter than the marker, so the comparison is skipped.
         // Without that check Substring would throw.
-        int ind = requestId.Length - mrkr.Length;
-        var result = ind > -1 && mrkr == fact.Substring(ind);
+        int markerIndex = requestId.Length - marker.Length;
+        var result = markerIndex > -1 && marker == requestId.Substring(markerIndex);
 
         if (result)
         {
-            requestId = requestId.Substring(0, ind);
+            requestId = requestId.Substring(0, markerIndex);
         }
 
         return result;
