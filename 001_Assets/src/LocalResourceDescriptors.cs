@@ -73,10 +73,10 @@ public class LocalResourceDescriptors
 
     public List<string> GetLocalSpeechesList(Language language)
     {
-        var cur = AudioResources;
-        if (cur == null) return null;
+        var resources = AudioResources;
+        if (resources == null) return null;
 
-        return cur
+        return resources
             .Where(descriptors => descriptors.Value.TypeSpeech && descriptors.Value.GetDescriptorByLanguage(language).hasResource)
             .Select(descriptors => descriptors.Value._id)
             .ToList();
@@ -84,10 +84,10 @@ public class LocalResourceDescriptors
 
     public List<string> GetLocalSpeechesList(Language language, IEnumerable<string> dlcs)
     {
-        var cur = AudioResources;
-        if (cur == null) return null;
+        var resources = AudioResources;
+        if (resources == null) return null;
 
-        return cur
+        return resources
             .Where(descriptors => descriptors.Value.TypeSpeech
                 && descriptors.Value.GetDescriptorByLanguage(language).hasResource
                 && (string.IsNullOrEmpty(descriptors.Value.dlc) || dlcs.Contains(descriptors.Value.dlc)))
