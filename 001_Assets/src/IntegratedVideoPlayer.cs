@@ -158,10 +158,10 @@ public class IntegratedVideoPlayer : MonoBehaviour
         SetActivePlayingButtons(false);
 
         //Clear texture
-        RenderTexture rt = RenderTexture.active;
+        RenderTexture previousTarget = RenderTexture.active;
         RenderTexture.active = videoPlayer.targetTexture;
         GL.Clear(true, true, Color.clear);
-        RenderTexture.active = rt;
+        RenderTexture.active = previousTarget;
         // Play then Pause leaves the player prepared and paused rather than stopped.
         PlayVideo();
         PauseVideo();
