@@ -165,12 +165,12 @@ public class Item : Interactable
 	{
 		get
 		{
-			var col = GetComponent<BoxCollider2D>();
-			if (col == null)
+			var boxCollider = GetComponent<BoxCollider2D>();
+			if (boxCollider == null)
 			{
 				return false;
 			}
-			float radius = col.size.x;
+			float radius = boxCollider.size.x;
 			Collider2D[] triggers = Physics2D.OverlapCircleAll(transform.position, radius);
 			return triggers.ToList().Exists(collider => collider.GetComponent<GarbageItem>());
 		}
