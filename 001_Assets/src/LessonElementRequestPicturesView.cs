@@ -54,8 +54,7 @@ public class LessonElementRequestPicturesView : LessonLogoListView
         set
         {
             RemoveEmptyFolders(value);
-            var tempElements = OrderByCustomMarkup(value);
-            _dataElements = tempElements;
+            _dataElements = OrderByCustomMarkup(value);
 
             SetUp(0);
             CountCurrentNumPages();
