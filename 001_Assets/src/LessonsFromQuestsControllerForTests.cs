@@ -61,8 +61,7 @@ public class LessonsFromQuestsControllerForTests : LessonsFromQuestsController
 
     public SaveLessonResponse ParseLessonResponseObj(string json)
     {
-        JObject jsonObject = (JObject)JsonConvert.DeserializeObject(json);
-        return new SaveLessonResponse(jsonObject);
+        return new SaveLessonResponse((JObject)JsonConvert.DeserializeObject(json));
     }
 
     /// <summary>
