@@ -396,8 +396,7 @@ public class GameData : IComparable
     }
     public void AddTestToCompleations(string id, int count, string dataTime, bool minimizeCoolDown)
     {
-        var testData = new TestCompletionData(id, count, dataTime, minimizeCoolDown, true, 1);
-        testCompleations.Add(testData);
+        testCompleations.Add(new TestCompletionData(id, count, dataTime, minimizeCoolDown, true, 1));
     }
     #endregion
     #region Craft
