@@ -28,7 +28,7 @@ public static class InternetChecker
 
 	private static readonly List<string> All_INTERNET_GIANTS = new List<string>
 	{
-		"https://yandex.ru", "https://google.com", "https://amazon.com", "https://baidu.com"
+		CHECK_RUSSIAN_INTERNET_URL, CHECK_WORLD_INTERNET_URL, CHECK_AMAZON_INTERNET_URL, CHECK_CHINESE_INTERNET_URL
 	};
 
 	private const int CHECK_INTERNET_TIMEOUT = 20000;
@@ -49,9 +49,9 @@ public static class InternetChecker
 		}
 		if (VersionController.Instance.Version == Version.JapanSchool)
 		{
-			return "https://secondary-service.example";
+			return CHECK_WELRATO_CONNECT;
 		}
-		return "https://primary-service.example";
+		return CHECK_GALVITRA_CONNECT;
 	}
 
 	public static async void CheckInternetWithCallback(Action<bool> callback, GameObject warningWindow = null)
@@ -96,7 +96,7 @@ public static class InternetChecker
 		try
 		{
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(GetUrlForDrasavoConnectChecking());
-			httpWebRequest.Timeout = 20000;
+			httpWebRequest.Timeout = CHECK_INTERNET_TIMEOUT;
 			WebResponse webResponse = await httpWebRequest.GetResponseAsync().ConfigureAwait(continueOnCapturedContext: false);
 			response = (HttpWebResponse)webResponse;
 			connect = true;
@@ -130,12 +130,12 @@ public static class InternetChecker
 		// Tries the sites one at a time, 200 ms apart, and stops at the first that answers.
 		foreach (string giantUrl in All_INTERNET_GIANTS)
 		{
-			await Task.Delay(200).ConfigureAwait(continueOnCapturedContext: false);
+			await Task.Delay(DELAY_BETWEEN_GIANTS_REQUESTS).ConfigureAwait(continueOnCapturedContext: false);
 			HttpWebResponse response = null;
 			try
 			{
 				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(giantUrl);
-				httpWebRequest.Timeout = 20000;
+				httpWebRequest.Timeout = CHECK_INTERNET_TIMEOUT;
 				WebResponse webResponse = await httpWebRequest.GetResponseAsync().ConfigureAwait(continueOnCapturedContext: false);
 				response = (HttpWebResponse)webResponse;
 				connect = true;
@@ -163,7 +163,7 @@ public static class InternetChecker
 
 	private static async void SetIsNotDefinedState()
 	{
-		await Task.Delay(1000).ConfigureAwait(continueOnCapturedContext: false);
+		await Task.Delay(DEFINED_STATES_LIFE_LENGTH).ConfigureAwait(continueOnCapturedContext: false);
 		internetState = InternetState.IsNotDefined;
 	}
 }
