@@ -22,15 +22,15 @@ public static class HandlerRecognizerErrors
 	{
 		// Checked first with Contains, because this error can arrive with extra text, unlike the
 		// exact matches below.
-		if (message != null && message.Contains("androidRecognizerNotAvailable"))
+		if (message != null && message.Contains(ANDROID_RECOGNIZER_NOT_AVAILABLE_ERROR))
 		{
 			return HandleNotAvailableError();
 		}
 		return message switch
 		{
-			"unsupportedLanguage" => HandleUnsupportedLanguageError(), 
-			"recognizerBusy" => HandleBusyError(), 
-			"noError" => (errorType: ErrorTypes.CanSkip, extraMessage: string.Empty), 
+			UNSUPPORTED_LANGUAGE_ERROR => HandleUnsupportedLanguageError(), 
+			RECOGNIZE_BUSY_ERROR => HandleBusyError(), 
+			NO_ERROR => (errorType: ErrorTypes.CanSkip, extraMessage: string.Empty), 
 			"" => (errorType: ErrorTypes.CanSkip, extraMessage: string.Empty), 
 			null => (errorType: ErrorTypes.CanSkip, extraMessage: string.Empty), 
 			_ => (errorType: ErrorTypes.UndefinedType, extraMessage: message), 
