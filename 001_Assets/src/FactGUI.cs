@@ -116,7 +116,7 @@ public class FactGUI : MonoBehaviour {
             } else {
                 // Quest ids are captured before completion so a change in the running list
                 // afterwards can be read as a finished quest.
-                List<string> tmpRunningQuests = QuestController.Instance.RunningQuests.Select(qst => qst.Quest.Id).ToList();
+                List<string> questIdsBefore = QuestController.Instance.RunningQuests.Select(qst => qst.Quest.Id).ToList();
                 QuestController.Instance.ExecuteInRunningQuests<ListenCardsQuest>((quest) => quest.Complete(factListenData));
                 // The state is read from the list entry before ChangeStateCard marks the card
                 // Listened, so the forgotten check sees the old state.
@@ -130,7 +130,7 @@ public class FactGUI : MonoBehaviour {
                 ThemeViewController.Instance.ReloadCard(FactsController.Instance.GetFactCard(Fact));
                 // SequenceEqual is order-sensitive: any removal, addition or reordering of running
                 // quests counts as completed and ends the slideshow.
-                bool questsCompleted = !tmpRunningQuests.SequenceEqual(QuestController.Instance.RunningQuests.Select(qst => qst.Quest.Id));
+                bool questsCompleted = !questIdsBefore.SequenceEqual(QuestController.Instance.RunningQuests.Select(qst => qst.Quest.Id));
                 
                 // A forgotten card or a finished quest stops the slideshow; otherwise the next
                 // card starts at once in the same window.
