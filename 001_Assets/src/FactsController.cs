@@ -417,7 +417,7 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     public List<Fact> FactsByThemeInWords(List<string> partsOfWord)
     {
-        List<Fact> collection = new List<Fact>();
+        List<Fact> themeFacts = new List<Fact>();
         // Parts of four characters or fewer are ignored for theme matching. For each longer part,
         // only the first theme whose localised name starts with it is added, then the loop breaks.
         using (IEnumerator<string> enumerator = (from part in partsOfWord
@@ -436,12 +436,12 @@ public class FactsController : Persistable, IUploadedContentRepository
                              return false;
                          }))
                 {
-                    collection.AddRange(factCardByTag[item.Key]);
+                    themeFacts.AddRange(factCardByTag[item.Key]);
                     break;
                 }
             }
         }
-        return collection.Distinct().ToList();
+        return themeFacts.Distinct().ToList();
     }
 
     public async UniTask<List<FactCard>> FilterByWordsInAvailable(List<string> partsOfWord)
@@ -469,7 +469,7 @@ public class FactsController : Persistable, IUploadedContentRepository
 
     public List<FactCard> AvailableFactsByThemeInWords(List<string> partsOfWord)
     {
-        List<FactCard> collection = new List<FactCard>();
+        List<FactCard> themeCards = new List<FactCard>();
         using (IEnumerator<string> enumerator = (from part in partsOfWord
             where !string.IsNullOrEmpty(part) && part.Length > 3
             select part).GetEnumerator())
@@ -486,12 +486,12 @@ public class FactsController : Persistable, IUploadedContentRepository
                              return false;
                          }))
                 {
-                    collection.AddRange(factCardByTag[item.Key].Where((FactCard fact) => fact.state > CardsState.Listened));
+                    themeCards.AddRange(factCardByTag[item.Key].Where((FactCard fact) => fact.state > CardsState.Listened));
                     break;
                 }
             }
         }
-        return collection.Distinct().ToList();
+        return themeCards.Distinct().ToList();
     }
 
     public Fact GetFactByImage(string image)
