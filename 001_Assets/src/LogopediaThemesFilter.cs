@@ -76,7 +76,7 @@ public class LogopediaThemesFilter : LogopediaContentFilter
         foreach (ThemeModelData data in elements)
         {
             if (data.CardData != null)
-                factsFiltred.Add((Fact)data.CardData.Card);
+                factsFiltred.Add(data.CardData.Card);
             else
                 testsFiltred.Add(data.TestData);
         }
