@@ -74,7 +74,7 @@ public class MicrophoneRecorder : BaseMicrophone, ISaveRecordingFile
 		}
 		// Trims the 300 s buffer to the elapsed time: 4 s at 16000 Hz keeps 64000 samples per
 		// channel. Multi-channel clips may need channels times as many.
-		int sampleCount = (int)((Time.time - startRecordingTime) * (float)recording.frequency);
+		int sampleCount = (int)((Time.time - startRecordingTime) * recording.frequency);
 		AudioClip audioClip = AudioClip.Create(recording.name, sampleCount, recording.channels, recording.frequency, stream: false);
 		float[] samples = new float[sampleCount];
 		recording.GetData(samples, 0);
