@@ -49,7 +49,7 @@ public class PreloaderContent : MonoBehaviour
         }
         Application.targetFrameRate = 30;
         Input.multiTouchEnabled = false;
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         QualitySettings.vSyncCount = 1;
 
         Resolution maxResolution = Screen.currentResolution;
