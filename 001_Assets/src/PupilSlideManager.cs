@@ -512,7 +512,7 @@ public class PupilSlideManager : OnePictureRequestManager<SerializablePicturesDa
         SetStateSoundsButs();
         // Captures from the webcam go into a subfolder named after the student id. An id below
         // zero means no student, and files then go to the base folder.
-        webCamManager.SetUpOutPathFolder(PictureRepository.Instance.externalPathCustomImage + (LessonPlayerController.Instance.CurrentStudentId >= 0 ? (object)LessonPlayerController.Instance.CurrentStudentId : (object)string.Empty));
+        webCamManager.SetUpOutPathFolder(PictureRepository.Instance.externalPathCustomImage + (LessonPlayerController.Instance.CurrentStudentId >= 0 ? (object)LessonPlayerController.Instance.CurrentStudentId : string.Empty));
         EventProcessor.Instance.AddEvent(UserEventType.EventType.SeenPupilSlide, question);
     }
 
