@@ -52,8 +52,8 @@ public class QuestPracticeLessonElementGUI : LessonElementPlayerGUI
 	{
 		base.SetFactContent(card);
 		activeDataBinded = card;
-		// Throws when the fact card has no tags; a non-string first tag gives an empty deck name.
-		hiddenDeckQuestPractice.SetData((card._factCard.tags[0] as string) ?? string.Empty);
+		// Throws when the fact card has no tags; a null first tag gives an empty deck name.
+		hiddenDeckQuestPractice.SetData(card._factCard.tags[0] ?? string.Empty);
 	}
 
 	protected override void SetFactRequestContent(LessonElementFactRequestGUI factRequest)
