@@ -33,7 +33,7 @@ public class QuestPracticePleerLessonView : CardsAppPleerLessonView
 			_dataElements = value;
 			// Rounds up so a partial page counts, e.g. 7 facts on 3 slots give 3 pages. Zero slots
 			// would divide by zero.
-			TotalPages = Mathf.CeilToInt((float)value.Count / (float)viewElements.Count);
+			TotalPages = Mathf.CeilToInt((float)value.Count / viewElements.Count);
 			SetUp();
 		}
 	}
