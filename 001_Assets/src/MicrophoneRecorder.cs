@@ -149,9 +149,9 @@ public class MicrophoneRecorder : BaseMicrophone, ISaveRecordingFile
 
 	public void SaveClipToFile()
 	{
-		string text = SoundResourceLoader.Instance.GetCustomVoiceOverPath(FileExplorerManager.CreateDateFilename(".wav"));
-		SaveWav.Save(text, recording);
+		string filePath = SoundResourceLoader.Instance.GetCustomVoiceOverPath(FileExplorerManager.CreateDateFilename(".wav"));
+		SaveWav.Save(filePath, recording);
 		// Throws if SaveRecordingFile was never set.
-		SaveRecordingFile(text, File.ReadAllBytes(text));
+		SaveRecordingFile(filePath, File.ReadAllBytes(filePath));
 	}
 }
