@@ -70,24 +70,24 @@ public class QuestPracticePleerLessonView : CardsAppPleerLessonView
 		ShowBrowsingButtons();
 		// First data index on this page, e.g. page 2 with 3 slots starts at 6; slots past the end
 		// of the data are cleared.
-		int num = page * viewElements.Count;
+		int dataIndex = page * viewElements.Count;
 		for (int i = 0; i < viewElements.Count; i++)
 		{
 			QuestPracticeLessonElementGUI questPracticeLessonElementGUI = viewElements[i] as QuestPracticeLessonElementGUI;
-			if (_dataElements.Count <= num)
+			if (_dataElements.Count <= dataIndex)
 			{
 				questPracticeLessonElementGUI.SetData(null);
 			}
 			else
 			{
-				object obj = _dataElements[num];
-				string elementID = (obj as SerializablePicturesData)._id;
+				object elementData = _dataElements[dataIndex];
+				string elementID = (elementData as SerializablePicturesData)._id;
 				ContentContainer contentContainer = factsContainer.First((ContentContainer container) => container.Data._id == elementID);
-				questPracticeLessonElementGUI.SetData(obj);
+				questPracticeLessonElementGUI.SetData(elementData);
 				questPracticeLessonElementGUI.SetPositionElement(contentContainer.PositionInLesson);
 				questPracticeLessonElementGUI.SetHiddenDeckState(contentContainer.IsViewed);
 			}
-			num++;
+			dataIndex++;
 		}
 	}
 
@@ -110,10 +110,10 @@ public class QuestPracticePleerLessonView : CardsAppPleerLessonView
 		currentPage = num;
 		// The labels wrap: on the first page the back label shows the last page, and on the last
 		// page the forward label shows page 1.
-		string num2 = ((currentPage > 0) ? num.ToString() : (TotalPages.ToString() + " <<"));
+		string numberPageBack = ((currentPage > 0) ? num.ToString() : (TotalPages.ToString() + " <<"));
 		string thisPage = (num + 1).ToString();
 		string numberPageForward = ((currentPage + 1 != TotalPages) ? (num + 2).ToString() : ">> 1");
-		pagesController.ChangePage(num2, thisPage, numberPageForward);
+		pagesController.ChangePage(numberPageBack, thisPage, numberPageForward);
 	}
 
 	public override void NextPage()
