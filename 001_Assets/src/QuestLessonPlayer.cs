@@ -96,8 +96,8 @@ public class QuestLessonPlayer : BaseLessonPlayer
 	/// </summary>
 	protected virtual void AfterFinishFact()
 	{
-		int num = LessonPlayerController.PlayingLesson.QuestPracticeElementsIndexes().Find((int index) => LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Count == 0 || (LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Count > 0 && !LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Last().Complete));
-		LessonPlayerController.Instance.SetCurrentLessonElement(num);
+		int elementIndex = LessonPlayerController.PlayingLesson.QuestPracticeElementsIndexes().Find((int index) => LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Count == 0 || (LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Count > 0 && !LessonPlayerController.Instance.PassedElementsLesson[index].Attempts.Last().Complete));
+		LessonPlayerController.Instance.SetCurrentLessonElement(elementIndex);
 		RestartCurrentElement();
 	}
 
