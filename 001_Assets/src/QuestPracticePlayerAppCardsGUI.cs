@@ -6,10 +6,10 @@ public class QuestPracticePlayerAppCardsGUI : PupilLessonElementGUI
 	{
 		FactCard factCard = data as FactCard;
 		Show(factCard);
-		bool flag = factCard != null;
-		ShowDataWindow(flag);
+		bool hasFactCard = factCard != null;
+		ShowDataWindow(hasFactCard);
 		// Throws when a fact card has no tags.
-		string deckName = (flag ? factCard.tags[0] : string.Empty);
+		string deckName = (hasFactCard ? factCard.tags[0] : string.Empty);
 		SetDeckMarker(deckName);
 	}
 
