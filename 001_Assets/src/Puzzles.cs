@@ -831,8 +831,8 @@ public abstract class PagedDataView<D, M> : MonoBehaviour where M : DataHolderGU
     {
         // The upper bound is kept at zero or more, so an empty list still gives page 0 rather than
         // a negative clamp range.
-        int num = Mathf.Max(0, TotalPages - 1);
-        index = Mathf.Clamp(index, 0, num);
+        int lastPage = Mathf.Max(0, TotalPages - 1);
+        index = Mathf.Clamp(index, 0, lastPage);
         this.Page = index;
         
         // When the first page is shown, the previous label is the last page number with a wrap
