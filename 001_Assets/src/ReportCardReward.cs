@@ -9,11 +9,11 @@ public class ReportCardReward : DataBinded
 	public override void SetData(object data)
 	{
 		// Non-string data gives null, and no image is then loaded.
-		string text = data as string;
+		string imageId = data as string;
 		base.SetData(data);
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(imageId))
 		{
-			GetImage(text);
+			GetImage(imageId);
 		}
 	}
 
