@@ -275,12 +275,12 @@ public class Rewards : MonoBehaviour
         window.SetActive(true);
         // Item i uses rewardBoxes[i] and images[i], so there must be at least as many slots as
         // rewards. Owned items are skipped, except "book".
-        for (var index1 = 0; index1 < rewards.Count; index1++)
+        for (var i = 0; i < rewards.Count; i++)
         {
-            if (SaveController.Instance.CheckThingInSave(rewards[index1].item) &&
-                rewards[index1].item != "book") continue;
-            rewardBoxes[index1].SetActive(true);
-            StartCoroutine(LoadImage(rewards[index1].item, images[index1]));
+            if (SaveController.Instance.CheckThingInSave(rewards[i].item) &&
+                rewards[i].item != "book") continue;
+            rewardBoxes[i].SetActive(true);
+            StartCoroutine(LoadImage(rewards[i].item, images[i]));
         }
         
         if (VersionController.Instance.Build == Build.Taldania || LevelController.isArcade)
