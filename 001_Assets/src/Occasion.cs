@@ -49,9 +49,9 @@ public class Occasion
         }
 
         var dateTime = DateTime.Parse(time);
-        var dateTime1 = DateTime.Parse(occasion.time);
+        var otherDateTime = DateTime.Parse(occasion.time);
         
-        return Math.Abs(dateTime.Subtract(dateTime1).TotalSeconds) < SENSETIVITY;
+        return Math.Abs(dateTime.Subtract(otherDateTime).TotalSeconds) < SENSETIVITY;
     }
 
     /// <summary>
