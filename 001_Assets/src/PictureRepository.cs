@@ -1274,9 +1274,9 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
 
     private void UpdateFromLinks(SpamController.UpdateList changes)
     {
-        foreach (string str in changes.update)
+        foreach (string link in changes.update)
         {
-            UpdateFromLink(str);
+            UpdateFromLink(link);
         }
     }
     private async void UpdateFromLink(string notConvertName)
@@ -1293,17 +1293,17 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
 
     private void DeleteFromLinks(SpamController.UpdateList changes)
     {
-        foreach (string str in changes.delete)
+        foreach (string link in changes.delete)
         {
-            SafeTaskRunner.Run(() => System.IO.File.Delete(_generalPath + LinkToFilename(str)));
+            SafeTaskRunner.Run(() => System.IO.File.Delete(_generalPath + LinkToFilename(link)));
         }
     }
 
     private void CreateFromLinks(SpamController.UpdateList changes)
     {
-        foreach (string str in changes.create)
+        foreach (string link in changes.create)
         {
-            DownloadForLink(str);
+            DownloadForLink(link);
         }
     }
     private void DownloadForLink(string picName)
