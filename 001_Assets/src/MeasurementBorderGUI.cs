@@ -38,8 +38,7 @@ public class MeasurementBorderGUI : DataBinded
         {
             if (TaskEditor.Instance.IsEditMode)
             {
-                int temp = (int)_borderData.value;
-                ChangeTextForSoundTask(temp);
+                ChangeTextForSoundTask((int)_borderData.value);
             }
             else
                 ChangeTextForSoundTask(6);
