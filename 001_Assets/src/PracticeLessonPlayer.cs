@@ -34,10 +34,10 @@ public class PracticeLessonPlayer : QuestLessonPlayer
             return true;
         
         int attemptCount = LessonPlayerController.Instance.PassedElementsLesson[element].Attempts.Count;
-        var temp = allTestDatas.Find(data => data.Item1 == element);
+        var elementTestData = allTestDatas.Find(data => data.Item1 == element);
         // When no test data matches the element, the limit is null and the lifted comparison
         // yields false, so no attempts remain.
-        int? countAttemptBeforeFailureInTest = temp.Item2?.AttemptsBeforeFailure();
+        int? countAttemptBeforeFailureInTest = elementTestData.Item2?.AttemptsBeforeFailure();
         return attemptCount < countAttemptBeforeFailureInTest;
     }
 
