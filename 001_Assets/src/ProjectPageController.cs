@@ -312,14 +312,14 @@ public class ProjectPageController : MonoBehaviour
         if (energySlider == null)
             return;
 
-        int temp = SaveController.Instance.Energy;
-        energySlider.value = temp;
+        int energy = SaveController.Instance.Energy;
+        energySlider.value = energy;
         bool nextState = HasAllItems && FullEnergy;
         SetupNextButton(nextState);
         // Energy above the slider max is consumed from the rewards, e.g. 12 held with a max of 10
         // consumes 2.
-        if (temp > energySlider.maxValue)
-            Rewards.Instance.ConsumeEnergy(temp - (int)energySlider.maxValue);
+        if (energy > energySlider.maxValue)
+            Rewards.Instance.ConsumeEnergy(energy - (int)energySlider.maxValue);
 
         // An open quiz is closed once all items and full energy make the next step available.
         if (TestController.Instance.TestGuiView.isActiveAndEnabled && HasAllItems && FullEnergy)
