@@ -32,15 +32,15 @@ public class QuestController : MonoBehaviour
     public ValueTuple<bool, Quest> TryGetHighPriorityQuest(string type)
     {
         QuestController.RunningQuestContainer highPriorityQuestContainer = this.GetHighPriorityQuestContainer();
-        bool item = highPriorityQuestContainer != null &&
+        bool isTypeMatch = highPriorityQuestContainer != null &&
                     highPriorityQuestContainer.Quest.Type == type;
         if (highPriorityQuestContainer == null)
         {
-            return new ValueTuple<bool, Quest>(item, null);
+            return new ValueTuple<bool, Quest>(isTypeMatch, null);
         }
         else
         {
-            return new ValueTuple<bool, Quest>(item, highPriorityQuestContainer.Quest);
+            return new ValueTuple<bool, Quest>(isTypeMatch, highPriorityQuestContainer.Quest);
         }
     }
 
@@ -1336,13 +1336,13 @@ public class QuestController : MonoBehaviour
     /// </summary>
     public string GetFromArtefacts4()
     {
-        int value = UnityEngine.Random.Range(0, Artefacts4.Count);
+        int stepsLeft = UnityEngine.Random.Range(0, Artefacts4.Count);
         string error = "error";
-        foreach (string tmp_id in Artefacts4)
+        foreach (string partId in Artefacts4)
         {
-            if (value-- == 0)
-                return tmp_id;
-            error = tmp_id;
+            if (stepsLeft-- == 0)
+                return partId;
+            error = partId;
         }
         return error;
     }
