@@ -31,7 +31,6 @@ public class NauraLinuxSensorState<T> : NauraWinSensorState<T>
         var valueByteArr = new byte[bytesAmount];
         serialPort.Read(valueByteArr, 0, bytesAmount);
 
-        var readingValue = ConvertCurrentValueAnswer(valueByteArr);
-        return readingValue;
+        return ConvertCurrentValueAnswer(valueByteArr);
     }
 }
