@@ -428,8 +428,7 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
         // Only the digits of both names are compared, so "\\.\COM3" matches a stored "COM3".
         // "COM3" and "COM13" stay distinct. The first sensor on that port wins, which matters for
         // multi-channel sensors that share one port.
-        var list = SensorsController.ManagedInstance.Sensors.Values.Where(value => value.SensorData.specificData != null).Select(sensor => sensor.SensorData.GetSpecificData<NauraSensorData>()).FirstOrDefault(data => string.Join("", data.comPort.ToCharArray().Where(char.IsDigit)).Equals(string.Join("", portName.ToCharArray().Where(char.IsDigit))));
-        return list;
+        return SensorsController.ManagedInstance.Sensors.Values.Where(value => value.SensorData.specificData != null).Select(sensor => sensor.SensorData.GetSpecificData<NauraSensorData>()).FirstOrDefault(data => string.Join("", data.comPort.ToCharArray().Where(char.IsDigit)).Equals(string.Join("", portName.ToCharArray().Where(char.IsDigit))));
     }
 
     protected virtual SerialPort CreatePort(string port)
