@@ -142,8 +142,7 @@ public abstract class PacketGraphRenderer : GraphRendererReal
            return (false, 0);
         }
 
-        var result = valuesHolder.TryScroll(toFuture ? 1 : -1);
-        return result;
+        return valuesHolder.TryScroll(toFuture ? 1 : -1);
     }
     
     public void ScrollToTime(long absTime)
