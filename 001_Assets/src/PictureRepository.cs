@@ -999,8 +999,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
             return cachePicture;
         }
 
-        PictureCacheObject customPicture = await GetCustomPicture(id, maskableGraphic);
-        return customPicture; // потом идем в асинхронный метод подгрузки
+        return await GetCustomPicture(id, maskableGraphic); // потом идем в асинхронный метод подгрузки
     }
     
     private async UniTask<Sprite> GetSpriteFromResources(string path)
