@@ -167,8 +167,8 @@ public class PupilManagerBase : MonoBehaviour
 
     protected void SetTextShowButton(bool pupilsContains)
     {
-        string localize = pupilsContains ? PUPILS_AND_SCHOOLS : CONNECT_TO_SCHOOL;
-        showPupilsButText.text = localize.GetLocalization();
+        string labelKey = pupilsContains ? PUPILS_AND_SCHOOLS : CONNECT_TO_SCHOOL;
+        showPupilsButText.text = labelKey.GetLocalization();
     }
 
     public virtual void SetClickActionShowButton(bool internetConnect)
