@@ -862,8 +862,7 @@ public abstract class PagedDataView<D, M> : MonoBehaviour where M : DataHolderGU
 
     private void TryActivatePageSwitchButtons()
     {
-        var activate = TotalPages > 1;
-        pageSwitchButtons.SetActive(activate);
+        pageSwitchButtons.SetActive(TotalPages > 1);
     }
 }
 public class ScrollButtonsForDataView : MonoBehaviour, IScrollElementDataView
