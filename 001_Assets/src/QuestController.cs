@@ -901,8 +901,7 @@ public class QuestController : MonoBehaviour
         //Показ кнопки "к тестам" если есть тесты за стадию
         if (VersionController.Instance.testsByStage)
             TestsRepository.Instance.AddTestToTestsByStage();
-        EventProcessor processor = EventProcessor.Instance;
-        processor.AddEvent(UserEventType.EventType.QuestStageChanged, Stage.ToString());
+        EventProcessor.Instance.AddEvent(UserEventType.EventType.QuestStageChanged, Stage.ToString());
         OnStageReady();
     }
 
