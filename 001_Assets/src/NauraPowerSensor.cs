@@ -46,9 +46,9 @@ public class NauraPowerSensor : NauraSensor
     protected override void SetNewProcessedAndRawValues(List<float> values)
     {
         // Only the first sample of the batch is used; further samples are ignored.
-        float val = values[0];
+        float rawValue = values[0];
 
-        pressure.Value = ParsePower(val);
+        pressure.Value = ParsePower(rawValue);
         SetAdditionalValues(pressure.Value);
 
         currentValue = pressure.Value;
