@@ -106,7 +106,7 @@ public class MicrophoneRecorder : BaseMicrophone, ISaveRecordingFile
 
 	private IEnumerator AutoStopRecordMicro()
 	{
-		yield return new WaitForSecondsRealtime(300f);
+		yield return new WaitForSecondsRealtime(MAX_RECORD_LENGTH_FLOAT);
 		StopRecordMicro();
 	}
 
