@@ -32,6 +32,6 @@ public class RequestInfoView : ListView
 	private void ShowScrollBar()
 	{
 		// Shown only for more than 5 items, matching SCROLL_BAR_SHOW_BORDER.
-		_slider.gameObject.SetActive(_dataElements.Count > 5);
+		_slider.gameObject.SetActive(_dataElements.Count > SCROLL_BAR_SHOW_BORDER);
 	}
 }
