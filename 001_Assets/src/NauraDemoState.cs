@@ -83,10 +83,10 @@ public class NauraDemoState : ISensorsState
                     return;
                 }
 
-                var ss = SensorsController.TypedInstance.CurrentSensor;
+                var currentSensor = SensorsController.TypedInstance.CurrentSensor;
                 // The emulator value goes through the regular sensor pipeline as a single-sample
                 // list.
-                ss.SetNewValues(new System.Collections.Generic.List<float>() { SensorEmulatorController.Instance.Value }, ss.ActiveHardwarePort);
+                currentSensor.SetNewValues(new System.Collections.Generic.List<float>() { SensorEmulatorController.Instance.Value }, currentSensor.ActiveHardwarePort);
 
                 GetCurrentValue();
             },
