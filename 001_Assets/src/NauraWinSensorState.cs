@@ -272,8 +272,8 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
 
                 if (values.Count > 0)
                 {
-                    var type_sensor = SensorsController.TypedInstance.CurrentSensor;
-                    type_sensor.SetNewValues(values, type_sensor.ActiveHardwarePort);
+                    var currentSensor = SensorsController.TypedInstance.CurrentSensor;
+                    currentSensor.SetNewValues(values, currentSensor.ActiveHardwarePort);
                 }
                 // Each reply schedules the next read, so polling continues until an error reply
                 // disconnects the sensor or the token is cancelled. A reply without numbers is
