@@ -691,13 +691,13 @@ public class QuestController : MonoBehaviour
         // Only open quests that FindQuestData can locate among active scenes are started. Their
         // NPC ids are recorded so that the NPC who gave the finished quest skips Ok() when it also
         // hands out the next one.
-        foreach (string qst in quest.Data.openQuests.Where((string qst) => !string.IsNullOrEmpty(qst)))
+        foreach (string questId in quest.Data.openQuests.Where((string questId) => !string.IsNullOrEmpty(questId)))
         {
-            NPCData fordqnpcdata;
-            if (FindQuestData(qst, out fordqnpcdata) != null)
+            NPCData nextQuestNpcData;
+            if (FindQuestData(questId, out nextQuestNpcData) != null)
             {
-                nextQuestNpcs.Add(fordqnpcdata._id);
-                nextQuests.Add(new QuestProgressData(qst));
+                nextQuestNpcs.Add(nextQuestNpcData._id);
+                nextQuests.Add(new QuestProgressData(questId));
             }
         }
 
@@ -821,8 +821,8 @@ public class QuestController : MonoBehaviour
 
     public void SetStageForAllStagedGui(int stage)
     {
-        foreach (StagedGUI obj in currentStagedGuiObject)
-            obj.OnStageChanged(stage);
+        foreach (StagedGUI stagedGui in currentStagedGuiObject)
+            stagedGui.OnStageChanged(stage);
     }
 
     /// <summary>
@@ -1498,8 +1498,8 @@ public class QuestController : MonoBehaviour
 
     public void SkipCurrentSay()
     {
-        Action<bool> tmp;
-        SkipCurrentSayWithCallback(out tmp, false);
+        Action<bool> ignoredCallback;
+        SkipCurrentSayWithCallback(out ignoredCallback, false);
     }
 
     /// <summary>
