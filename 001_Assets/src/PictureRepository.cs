@@ -623,12 +623,12 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
     }
     public string FoundFullPathToCustomFile(string filename)
     {
-        string woo = PathToCustomFile(filename);
-        if(!System.IO.File.Exists(woo))
+        string customFilePath = PathToCustomFile(filename);
+        if(!System.IO.File.Exists(customFilePath))
         {
             return FullPathToLessonFile(filename);
         }
-        else return (LOCAL_PATH_EXTENSION + woo);
+        else return (LOCAL_PATH_EXTENSION + customFilePath);
     }
 
     public string PathToCustomFile(string filename)
