@@ -435,13 +435,13 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
     {
         SerialPort newSerialPort;
 
-        var nsd = GetSavedSerialPort(port);
+        var savedSensorData = GetSavedSerialPort(port);
 
-        if (nsd != null)
+        if (savedSensorData != null)
         {
             // A port kept by an existing sensor is reused, not reopened. Its baud rate is put back
             // to command mode because STARTRespond switched it to the reading rate.
-            newSerialPort = nsd.serialPort;
+            newSerialPort = savedSensorData.serialPort;
             newSerialPort.BaudRate = commandModeBaud;
         }
         else
@@ -588,10 +588,10 @@ public class NauraWinSensorState<T> : ISensorsState where T : ISensorAssignment,
         catch (Exception e)
         {
             Debug.LogWarning($"Calling port {port} error: {e.Message}");
-            SerialPort sp = serialPort;
-            if (sp == null)
-                sp = GetSavedSerialPort(port)?.serialPort;
-            ClosePort(sp);
+            SerialPort portToClose = serialPort;
+            if (portToClose == null)
+                portToClose = GetSavedSerialPort(port)?.serialPort;
+            ClosePort(portToClose);
             SensorsController.ManagedInstance.TryRemovePortAfterDelay(port, 500);
         }
     }
