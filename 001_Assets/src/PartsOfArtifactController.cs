@@ -50,12 +50,12 @@ public class PartsOfArtifactController : MonoBehaviour
         if (SaveController.Instance.GetGameDataFromSave.activePartsOfArtifact
             .Any(part => part._id == scene))
         {
-            var cur = SaveController.Instance.GetGameDataFromSave.activePartsOfArtifact
+            var savedParts = SaveController.Instance.GetGameDataFromSave.activePartsOfArtifact
                 .FindAll(part => part._id == scene);
 
             for (var i = 0; i < parts.Count; i++)
             {
-                if (!cur.Any(part => part.version == i))
+                if (!savedParts.Any(part => part.version == i))
                 {
                     continue;
                 }
@@ -64,7 +64,7 @@ public class PartsOfArtifactController : MonoBehaviour
                 // extra rotation from the sprite's position.
                 spriteTransform.Rotate(new Vector3(spriteTransform.position.x, spriteTransform.position.y, UnityEngine.Random.Range(0, 360)));
                 parts[i].SetActive(true);
-                parts[i].GetComponent<PartsOfArtifactData>().id = cur.Find(part => part.version == i).label;
+                parts[i].GetComponent<PartsOfArtifactData>().id = savedParts.Find(part => part.version == i).label;
             }
         }
     }
