@@ -60,14 +60,14 @@ public class MainMenuController : MonoBehaviour
 
     public void ChangeButtonsInteractivity(bool state)
     {
-        foreach(var b in menuButtons)
+        foreach(var menuButton in menuButtons)
         {
             // Looks for the Button on the object first, then in its children; neither found
             // throws.
-            Button bt = b.GetComponent<Button>();
-            if(bt==null)
-                bt = b.GetComponentInChildren<Button>();
-            bt.interactable = state;
+            Button button = menuButton.GetComponent<Button>();
+            if(button==null)
+                button = menuButton.GetComponentInChildren<Button>();
+            button.interactable = state;
         }
     }
 }
