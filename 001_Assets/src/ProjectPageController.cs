@@ -264,8 +264,8 @@ public class ProjectPageController : MonoBehaviour
         else
             SpeechCashe.speechCashe.Play("maincontrol_speech_73", null);
 
-        foreach (var el in absentItems)
-            el.ShowAbsence();
+        foreach (var absentItem in absentItems)
+            absentItem.ShowAbsence();
     }
 
     /// <summary>
