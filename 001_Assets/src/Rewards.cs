@@ -237,12 +237,12 @@ public class Rewards : MonoBehaviour
         {
             // The card id is the text after FACT_REWARD_DELIMITER, for example "Card:42" gives
             // "42".
-            var c = FactsController.Instance.GetFactCardById(rewards[index].item.Split(Convert.ToChar(FACT_REWARD_DELIMITER))[1]);
-            if (c != null)
+            var factCard = FactsController.Instance.GetFactCardById(rewards[index].item.Split(Convert.ToChar(FACT_REWARD_DELIMITER))[1]);
+            if (factCard != null)
             {
                 // A card that is already owned becomes 30 energy instead, with the quest energy
                 // pop-up.
-                if (SaveController.Instance.GameDataContainer.GetCard(c._id) != null)
+                if (SaveController.Instance.GameDataContainer.GetCard(factCard._id) != null)
                 {
                     rewards = new List<QuestData.Reward>()
                     {
@@ -261,7 +261,7 @@ public class Rewards : MonoBehaviour
                 }
                 else
                 {
-                    FactRewardShow(c);
+                    FactRewardShow(factCard);
                 }
             }
             else
