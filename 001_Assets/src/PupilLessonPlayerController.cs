@@ -384,12 +384,12 @@ public class PupilLessonPlayerController : LessonPlayerController
     const string NPC_NAME = "norlalin";
     const string LOCK_ELEMENT = "interface_speech_120";
     const string LOCK_ELEMENT_2 = "interface_speech_121";
-    bool lockedBool = false;
+    bool sayFirstLockLine = false;
     public void SayLockedElement()
     {
         // Alternates between the two lines on each call.
-        lockedBool = !lockedBool;
-        QuestController.GetNPC(NPC_NAME).Say(lockedBool ? LOCK_ELEMENT : LOCK_ELEMENT_2);
+        sayFirstLockLine = !sayFirstLockLine;
+        QuestController.GetNPC(NPC_NAME).Say(sayFirstLockLine ? LOCK_ELEMENT : LOCK_ELEMENT_2);
     }
 
     #region Report
