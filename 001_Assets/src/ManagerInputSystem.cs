@@ -57,18 +57,18 @@ public class ManagerInputSystem : MonoBehaviour
             }
         }
 
-        string text = "Have Touch: " + HaveTouch + "\nIs Switched To Mouse: " + IsSwitchedToMouse + "\nDevices:\n";
+        string debugInfo = "Have Touch: " + HaveTouch + "\nIs Switched To Mouse: " + IsSwitchedToMouse + "\nDevices:\n";
         var devices = playerInput.devices;
         foreach (var device in devices)
         {
-            text += device.displayName + ", added: " + device.added + ", enabled: " + device.enabled + "\n";
+            debugInfo += device.displayName + ", added: " + device.added + ", enabled: " + device.enabled + "\n";
         }
-        text += "\nHave mouse: current = " + (Mouse.current != null) + ", from player input = " + (playerInput.GetDevice<Mouse>() != null) + "\n\n";
-        text += "Have TouchScreen: current = " + (Touchscreen.current != null) + ", from player input = " + (playerInput.GetDevice<Touchscreen>() != null) + "\n";
+        debugInfo += "\nHave mouse: current = " + (Mouse.current != null) + ", from player input = " + (playerInput.GetDevice<Mouse>() != null) + "\n\n";
+        debugInfo += "Have TouchScreen: current = " + (Touchscreen.current != null) + ", from player input = " + (playerInput.GetDevice<Touchscreen>() != null) + "\n";
 
-        text += "\nPlayer input scheme: " + playerInput.currentControlScheme;
+        debugInfo += "\nPlayer input scheme: " + playerInput.currentControlScheme;
 
-        debugText.text = text;
+        debugText.text = debugInfo;
     }
 
     private void Awake()
