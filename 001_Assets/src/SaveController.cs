@@ -452,10 +452,10 @@ public class SaveController : EncodedPersistable
             int index = checkDailyQuests.Select(qst => DateTime.ParseExact(qst.receivedQuestTime, "MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture).Add(new TimeSpan(0, 0, qst.coolDown, 0, 0))).ToList().FindIndex(time => time <= currentDataTime);
             if (index > -1)
             {
-                DailyQuestProgressData get = checkDailyQuests.ToList()[index];
-                if (QuestController.ContainsNPC(get.npcId))
+                DailyQuestProgressData dueQuest = checkDailyQuests.ToList()[index];
+                if (QuestController.ContainsNPC(dueQuest.npcId))
                 {
-                    quest = get;
+                    quest = dueQuest;
                     if (QuestController.Instance.RunningQuests.Count == 0)
                         QuestController.Instance.ChangeState();
                     return true;
