@@ -12,7 +12,7 @@ public class SaveWav : MonoBehaviour
     private const int RESCALE_FACTOR = 32767;
     private const ushort ONE = 1;
     private const int BPS = 16;
-    private const byte EMPTY_BYTE = (byte) 0;
+    private const byte EMPTY_BYTE = 0;
 
     public static void Save(string filepath, AudioClip clip)
     {
@@ -34,8 +34,8 @@ public class SaveWav : MonoBehaviour
     private static FileStream CreateEmpty(string filepath)
     {
         var fileStream = new FileStream(filepath, FileMode.Create);
-        for (var index = 0; index < 44; ++index)
-            fileStream.WriteByte((byte) 0);
+        for (var index = 0; index < HEADER_SIZE; ++index)
+            fileStream.WriteByte(EMPTY_BYTE);
 
         return fileStream;
     }
