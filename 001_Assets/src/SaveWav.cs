@@ -64,35 +64,22 @@ public class SaveWav : MonoBehaviour
         var channels = clip.channels;
         var samples = clip.samples;
         fileStream.Seek(0L, SeekOrigin.Begin);
-        var bytes1 = Encoding.UTF8.GetBytes("RIFF");
-        fileStream.Write(bytes1, 0, 4);
+        fileStream.Write(Encoding.UTF8.GetBytes("RIFF"), 0, 4);
         // The RIFF size is the file length minus 8, e.g. a 1000-byte file stores 992.
-        var bytes2 = BitConverter.GetBytes(fileStream.Length - 8L);
-        fileStream.Write(bytes2, 0, 4);
-        var bytes3 = Encoding.UTF8.GetBytes("WAVE");
-        fileStream.Write(bytes3, 0, 4);
-        var bytes4 = Encoding.UTF8.GetBytes("fmt ");
-        fileStream.Write(bytes4, 0, 4);
-        var bytes5 = BitConverter.GetBytes(16);
-        fileStream.Write(bytes5, 0, 4);
-        var bytes6 = BitConverter.GetBytes((ushort) 1);
-        fileStream.Write(bytes6, 0, 2);
-        var bytes7 = BitConverter.GetBytes(channels);
-        fileStream.Write(bytes7, 0, 2);
-        var bytes8 = BitConverter.GetBytes(frequency);
-        fileStream.Write(bytes8, 0, 4);
+        fileStream.Write(BitConverter.GetBytes(fileStream.Length - 8L), 0, 4);
+        fileStream.Write(Encoding.UTF8.GetBytes("WAVE"), 0, 4);
+        fileStream.Write(Encoding.UTF8.GetBytes("fmt "), 0, 4);
+        fileStream.Write(BitConverter.GetBytes(16), 0, 4);
+        fileStream.Write(BitConverter.GetBytes((ushort) 1), 0, 2);
+        fileStream.Write(BitConverter.GetBytes(channels), 0, 2);
+        fileStream.Write(BitConverter.GetBytes(frequency), 0, 4);
         // Byte rate at 16 bits: 44100 Hz stereo gives 44100 * 2 * 2 = 176400.
-        var bytes9 = BitConverter.GetBytes(frequency * channels * 2);
-        fileStream.Write(bytes9, 0, 4);
-        var bytes10 = BitConverter.GetBytes((ushort) (channels * 2));
-        fileStream.Write(bytes10, 0, 2);
-        var bytes11 = BitConverter.GetBytes(16);
-        fileStream.Write(bytes11, 0, 2);
-        var bytes12 = Encoding.UTF8.GetBytes("data");
-        fileStream.Write(bytes12, 0, 4);
+        fileStream.Write(BitConverter.GetBytes(frequency * channels * 2), 0, 4);
+        fileStream.Write(BitConverter.GetBytes((ushort) (channels * 2)), 0, 2);
+        fileStream.Write(BitConverter.GetBytes(16), 0, 2);
+        fileStream.Write(Encoding.UTF8.GetBytes("data"), 0, 4);
         // Data size is samples * channels * 2 bytes.
-        var bytes13 = BitConverter.GetBytes(samples * channels * 2);
-        fileStream.Write(bytes13, 0, 4);
+        fileStream.Write(BitConverter.GetBytes(samples * channels * 2), 0, 4);
         fileStream.Flush();
         fileStream.Close();
     }
