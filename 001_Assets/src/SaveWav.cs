@@ -44,18 +44,18 @@ public class SaveWav : MonoBehaviour
     {
         // GetData fills the whole buffer; it is sized samples * channels so all interleaved data
         // of a multi-channel clip is read.
-        var array1 = new float[clip.samples * clip.channels];
-        clip.GetData(array1, 0);
-        var array2 = new short[array1.Length];
-        var numArray = new byte[array1.Length * 2];
-        for (var index = 0; index < array1.Length; ++index)
+        var samples = new float[clip.samples * clip.channels];
+        clip.GetData(samples, 0);
+        var intData = new short[samples.Length];
+        var bytesData = new byte[samples.Length * 2];
+        for (var index = 0; index < samples.Length; ++index)
         {
             // Samples in -1..1 are scaled to 16-bit, e.g. 0.5 becomes 16383.
-            array2[index] = (short) (array1[index] * 32767f);
-            BitConverter.GetBytes(array2[index]).CopyTo(numArray, index * 2);
+            intData[index] = (short) (samples[index] * RESCALE_FACTOR);
+            BitConverter.GetBytes(intData[index]).CopyTo(bytesData, index * 2);
         }
 
-        fileStream.Write(numArray, 0, numArray.Length);
+        fileStream.Write(bytesData, 0, bytesData.Length);
     }
 
     private static void WriteHeader(Stream fileStream, AudioClip clip)
@@ -70,13 +70,13 @@ public class SaveWav : MonoBehaviour
         fileStream.Write(Encoding.UTF8.GetBytes("WAVE"), 0, 4);
         fileStream.Write(Encoding.UTF8.GetBytes("fmt "), 0, 4);
         fileStream.Write(BitConverter.GetBytes(16), 0, 4);
-        fileStream.Write(BitConverter.GetBytes((ushort) 1), 0, 2);
+        fileStream.Write(BitConverter.GetBytes(ONE), 0, 2);
         fileStream.Write(BitConverter.GetBytes(channels), 0, 2);
         fileStream.Write(BitConverter.GetBytes(frequency), 0, 4);
         // Byte rate at 16 bits: 44100 Hz stereo gives 44100 * 2 * 2 = 176400.
         fileStream.Write(BitConverter.GetBytes(frequency * channels * 2), 0, 4);
         fileStream.Write(BitConverter.GetBytes((ushort) (channels * 2)), 0, 2);
-        fileStream.Write(BitConverter.GetBytes(16), 0, 2);
+        fileStream.Write(BitConverter.GetBytes(BPS), 0, 2);
         fileStream.Write(Encoding.UTF8.GetBytes("data"), 0, 4);
         // Data size is samples * channels * 2 bytes.
         fileStream.Write(BitConverter.GetBytes(samples * channels * 2), 0, 4);
