@@ -91,17 +91,17 @@ public class SearchTestsController : SearchContentController
 		List<TestData> themeList = TestsRepository.Instance.TestsByThemeInWords(words);
 		List<TestData.TestTypes> availableTestTypes = CardsAppSchoolTestController.Instance.GetAvaibleTestTypes((TestData test) => CurrentSearchingThemes().All((string theme) => (!CheckThemeHavingNesteds(theme)) ? test.Tags.Contains(theme) : CheckNestedsThemeInRoot(test.Tags, theme)) && (themeList.Contains(test) || filterByWord(test)));
 		testTypesData = new List<SearchTestsTypeGUI.SearchTestsTypeGUIData>();
-		string[][] array = TagRepository.Instance.TagById("testTypeData").tags.Select((string tagStr) => tagStr.Split(',')).ToArray();
-		foreach (string[] array2 in array)
+		string[][] typeTagFields = TagRepository.Instance.TagById("testTypeData").tags.Select((string tagStr) => tagStr.Split(',')).ToArray();
+		foreach (string[] typeFields in typeTagFields)
 		{
 			// Throws if the first field is not an integer.
-			int indexTestType = Convert.ToInt32(array2[0]);
-			TestData.TestTypes item = TestRequestManager.TestTypeByInt(indexTestType);
-			if (availableTestTypes.Contains(item))
+			int indexTestType = Convert.ToInt32(typeFields[0]);
+			TestData.TestTypes tagTestType = TestRequestManager.TestTypeByInt(indexTestType);
+			if (availableTestTypes.Contains(tagTestType))
 			{
 				// The name is field 1 and the tooltip field 2, the reverse of their order in the
 				// constructor.
-				testTypesData.Add(new SearchTestsTypeGUI.SearchTestsTypeGUIData(array2[2], array2[1], delegate
+				testTypesData.Add(new SearchTestsTypeGUI.SearchTestsTypeGUIData(typeFields[2], typeFields[1], delegate
 				{
 					OnClickNewPlayerType(indexTestType);
 				}));
@@ -136,9 +136,9 @@ public class SearchTestsController : SearchContentController
 		float y = contentRectTransform.sizeDelta.y;
 		int top = contentLayoutGroup.padding.top;
 		top += Mathf.CeilToInt(contentLayoutGroup.cellSize.y);
-		top += Mathf.CeilToInt((float)testTypesData.Count * contentLayoutGroup.cellSize.y + (float)testTypesData.Count * contentLayoutGroup.spacing.y);
+		top += Mathf.CeilToInt(testTypesData.Count * contentLayoutGroup.cellSize.y + testTypesData.Count * contentLayoutGroup.spacing.y);
 		// When the list fits, the slider is disabled and reset to 1.
-		contentSlider.interactable = (float)top >= y;
+		contentSlider.interactable = top >= y;
 		if (!contentSlider.interactable)
 		{
 			contentSlider.value = 1f;
@@ -217,10 +217,10 @@ public class SearchTestsController : SearchContentController
 		CooldownSearch();
 		var currentSearchingThemes = CurrentSearchingThemes();
 		// NotValidType stands for "all types".
-		bool flag = testType == TestData.TestTypes.NotValidType;
+		bool isAllTypes = testType == TestData.TestTypes.NotValidType;
 		// Nothing typed, no theme and all types: drop the stored filter and show every test that
 		// passes only the additional filter.
-		if (emptyInputField && !currentSearchingThemes.Any() && flag)
+		if (emptyInputField && !currentSearchingThemes.Any() && isAllTypes)
 		{
 			ResetTestFilter();
 			CardsAppSchoolTestController.Instance.FilterTests((KeyValuePair<string, TestData> data) => logopediaFilterForTests(data.Value));
@@ -228,7 +228,7 @@ public class SearchTestsController : SearchContentController
 		}
 		var words = ContainsPartOfWordData.FindAllWordInSearchRequest(filterInputField.text.Trim(), ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
 		Func<KeyValuePair<string, TestData>, bool> filterByWord = (KeyValuePair<string, TestData> pair) => pair.Value.AnyWordStartByPartOfWord(words);
-		var filterByType = (!flag) ? ((Func<KeyValuePair<string, TestData>, bool>)((KeyValuePair<string, TestData> pair) => pair.Value.TestType == testType)) : ((Func<KeyValuePair<string, TestData>, bool>)((KeyValuePair<string, TestData> _) => true));
+		var filterByType = (!isAllTypes) ? ((Func<KeyValuePair<string, TestData>, bool>)((KeyValuePair<string, TestData> pair) => pair.Value.TestType == testType)) : ((Func<KeyValuePair<string, TestData>, bool>)((KeyValuePair<string, TestData> _) => true));
 		// With a current theme open, word-named themes are not looked up; only word and type
 		// filters apply.
 		if (!string.IsNullOrEmpty(ThemeViewSchoolController.Instance.CurrentTheme))
