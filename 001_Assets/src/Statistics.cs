@@ -753,7 +753,7 @@ public class Statistics : MonoBehaviour
 
             AddHeaders(request, headers);
 
-            using (HttpWebResponse response = (await request.GetResponseAsync(tokenSource.Token)) as HttpWebResponse)
+            using (HttpWebResponse response = await request.GetResponseAsync(tokenSource.Token))
             {
                 using (var stream = response.GetResponseStream())
                 {
@@ -804,7 +804,7 @@ public class Statistics : MonoBehaviour
             AddHeaders(request, headers);
 
 
-            using (HttpWebResponse response = (await request.GetResponseAsync(tokenSource.Token)) as HttpWebResponse)
+            using (HttpWebResponse response = await request.GetResponseAsync(tokenSource.Token))
             {
                 using (var stream = response.GetResponseStream())
                 {
@@ -857,7 +857,7 @@ public class Statistics : MonoBehaviour
 
             AddHeaders(request, headers);
 
-            using (HttpWebResponse response = await request.GetResponseAsync(tokenSource.Token) as HttpWebResponse)
+            using (HttpWebResponse response = await request.GetResponseAsync(tokenSource.Token))
             {
                 using (BufferedStream stream = new BufferedStream(response.GetResponseStream(), RES_BUFFER_SIZE))
                 {
@@ -966,7 +966,7 @@ public class Statistics : MonoBehaviour
                 dataStream.Close();
             }
 
-            using (WebResponse response = await request.GetResponseAsync() as WebResponse)
+            using (WebResponse response = await request.GetResponseAsync())
             {
                 response?.Close();
             }
