@@ -275,7 +275,7 @@ public class ThemeViewController : CardsViewFabric<CardGUI>
     /// </summary>
     protected void CalculateTotalPages()
     {
-        TotalPages = Mathf.CeilToInt((float)showDataLogic.CountCorrectElements(ModelsInTheme, avaiablesContent)/(float)_deckListView.ViewElementsCount);
+        TotalPages = Mathf.CeilToInt((float)showDataLogic.CountCorrectElements(ModelsInTheme, avaiablesContent)/_deckListView.ViewElementsCount);
     }
 
     protected ThemeViewSchoolController.DisplayerDataElments showDataLogic;
