@@ -223,8 +223,8 @@ public class TaskEditor : MonoBehaviour
     /// </summary>
     /// <param name="showWindowIndex"></param>
     public void BrowsingEditorWindowByIndex(int showWindowIndex) {
-        int activeWindowIndex = this.editorWindows.FindIndex((GameObject obj) => {
-            return obj.activeSelf;
+        int activeWindowIndex = this.editorWindows.FindIndex((GameObject window) => {
+            return window.activeSelf;
         });
         // Hides the active window and logs leaving it. An index outside the range (-1) then leaves
         // every window hidden.
@@ -347,8 +347,8 @@ public class TaskEditor : MonoBehaviour
         }
     }
 
-    private void SetTaskTypeSprite(GameObject obj, string type) {
-        obj.GetComponent<Image>().sprite = Resources.Load<Sprite>("image/description_image/" + type);
+    private void SetTaskTypeSprite(GameObject flowChartImage, string type) {
+        flowChartImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("image/description_image/" + type);
     }
         
     /// <summary>
@@ -363,13 +363,13 @@ public class TaskEditor : MonoBehaviour
         foreach (var expression in SettingsController.GameSettings.customTexts.Where(expression => expression.type == TextType.speech.ToString()).ToList()) {
             // Only the first list item with a matching id is updated. The break stops after it
             // whether it was hidden or shown.
-            foreach (var temp in this.speechChooseList.CurrentSpeeches.Where(item2 => item2.Id == expression._id)) {
+            foreach (var speechItem in this.speechChooseList.CurrentSpeeches.Where(speech => speech.Id == expression._id)) {
                 if (expression.language != SettingsController.GameSettings._language.ToString()) {
-                    temp.gameObject.SetActive(false);
+                    speechItem.gameObject.SetActive(false);
                     break;
                 }
-                temp.gameObject.SetActive(true);
-                temp.deleteSound.interactable = true;
+                speechItem.gameObject.SetActive(true);
+                speechItem.deleteSound.interactable = true;
                 break;
             }
             if (SettingsController.GameSettings.customTasks.Count == 0) {
@@ -749,9 +749,9 @@ public class TaskEditor : MonoBehaviour
     }
 
     public void ResetCustomTask() {
-        var temp = this.customTask.location;
+        var location = this.customTask.location;
         this.customTask = CustomTaskData.GetEmpty();
-        this.customTask.location = temp;
+        this.customTask.location = location;
     }
 
     public void ChoseScene(string scene) {
@@ -939,14 +939,14 @@ public class TaskEditor : MonoBehaviour
     /// SetUpWindow3 ensures.
     /// </summary>
     private List<MeasurementBorderGUI.BorderData> GetCurrentBordersData() {
-        List<MeasurementBorderGUI.BorderData> list = new List<MeasurementBorderGUI.BorderData>();
+        List<MeasurementBorderGUI.BorderData> bordersData = new List<MeasurementBorderGUI.BorderData>();
         for (int i = 0; i < this._descriptionData.borders.Count; i++) {
-            list.Add(new MeasurementBorderGUI.BorderData() {
+            bordersData.Add(new MeasurementBorderGUI.BorderData() {
                 label = LanguageControl.languagecontrol.GetbyIndex(this._descriptionData.borders[i]),
                 value = customTask.taskData.measurementBorders[i],
             });
         }
-        return list;
+        return bordersData;
     }
 
 
@@ -955,17 +955,17 @@ public class TaskEditor : MonoBehaviour
     /// entries as the descriptor speeches.
     /// </summary>
     private List<SpeechEditGUI.SpeechData> GetCurrentTaskSpeechData() {
-        List<SpeechEditGUI.SpeechData> list = new List<SpeechEditGUI.SpeechData>();
+        List<SpeechEditGUI.SpeechData> speechesData = new List<SpeechEditGUI.SpeechData>();
         for (int i = 0; i < this._descriptionData.speeches.Count; i++)
         {
-            list.Add(new SpeechEditGUI.SpeechData()
+            speechesData.Add(new SpeechEditGUI.SpeechData()
             {
                 label = LanguageControl.languagecontrol.GetbyIndex(this._descriptionData.speeches[i]),
                 id = customTask.taskData.speeches[i],
                 value = LanguageControl.languagecontrol.GetbyIndex(customTask.taskData.speeches[i]),
             });
         }
-        return list;
+        return speechesData;
     }
     
     public void SaveBorders() {
@@ -1207,8 +1207,8 @@ public class TaskEditor : MonoBehaviour
         if (!this.ChooseSpeechWindowShowed) {
             return;
         }
-        foreach (var temp in this.speechChooseList.CurrentSpeeches.Where(temp => temp.warning.activeSelf)) {
-            temp.warning.SetActive(false);
+        foreach (var speechItem in this.speechChooseList.CurrentSpeeches.Where(speechItem => speechItem.warning.activeSelf)) {
+            speechItem.warning.SetActive(false);
         }
         this.speechChooseWindow.SetActive(false);
     }
