@@ -259,12 +259,12 @@ public static class StringExtension
         int totalLength = 0;
 
         Font myFont = inputText.font;
-        foreach (var item in message.ToCharArray())
+        foreach (var symbol in message.ToCharArray())
         {
             // The glyph must be in the font atlas before GetCharacterInfo can report its advance
             // for this size and style.
-            myFont.RequestCharactersInTexture(item.ToString(), inputText.fontSize, inputText.fontStyle);
-            myFont.GetCharacterInfo(item, out UnityEngine.CharacterInfo characterInfo, inputText.fontSize);
+            myFont.RequestCharactersInTexture(symbol.ToString(), inputText.fontSize, inputText.fontStyle);
+            myFont.GetCharacterInfo(symbol, out UnityEngine.CharacterInfo characterInfo, inputText.fontSize);
             totalLength += characterInfo.advance;
         }
 
