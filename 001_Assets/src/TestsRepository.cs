@@ -339,14 +339,14 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 			Debug.Log("Not Found Tests by dlc: " + dlc);
 			return;
 		}
-		List<TestData> list = TestsByDlc[dlc];
-		if (list.Count < 1)
+		List<TestData> dlcTests = TestsByDlc[dlc];
+		if (dlcTests.Count < 1)
 		{
 			return;
 		}
-		foreach (TestData item in list)
+		foreach (TestData test in dlcTests)
 		{
-			AddTestToLoading(item, afterPurchase: true);
+			AddTestToLoading(test, afterPurchase: true);
 		}
 	}
 
@@ -369,8 +369,8 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	public void CheckContentLoadingAll()
 	{
 		// Copies the set first, because each removal changes LoadingTests during the loop.
-		TestData[] array = LoadingTests.ToArray();
-		foreach (TestData test in array)
+		TestData[] loadingTests = LoadingTests.ToArray();
+		foreach (TestData test in loadingTests)
 		{
 			RemoveSpecificTestFromLoading(test);
 		}
@@ -412,8 +412,8 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 
 	public void RemoveBySpeech(string speech)
 	{
-		TestData[] array = FiltredLoadingFacts((TestData test) => HasSpeechInTest(test, speech));
-		foreach (TestData testData in array)
+		TestData[] foundTests = FiltredLoadingFacts((TestData test) => HasSpeechInTest(test, speech));
+		foreach (TestData testData in foundTests)
 		{
 			Debug.Log("Remove Test + id " + testData._id + " by speech: " + speech);
 			RemoveSpecificTestFromLoading(testData);
@@ -422,8 +422,8 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 
 	public void RemoveByPicture(string picture)
 	{
-		TestData[] array = FiltredLoadingFacts((TestData test) => test.Images.Contains(picture));
-		foreach (TestData testData in array)
+		TestData[] foundTests = FiltredLoadingFacts((TestData test) => test.Images.Contains(picture));
+		foreach (TestData testData in foundTests)
 		{
 			Debug.Log("Remove Test + id " + testData._id + " by picture: " + picture);
 			RemoveSpecificTestFromLoading(testData);
@@ -489,7 +489,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	{
 		Language currentLanguage = LanguageControl.languagecontrol.Language;
 		bool result = false;
-		bool flag = false;
+		bool hasPictures = false;
 		foreach (string image in data.Images)
 		{
 			if (string.IsNullOrEmpty(image))
@@ -498,21 +498,21 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 			}
 			if (PictureRepository.Instance.FromResourcesPictureList.Dictionary.ContainsKey(image) && PictureRepository.Instance.FromResourcesPictureList.Dictionary[image] > -1)
 			{
-				flag = true;
+				hasPictures = true;
 				continue;
 			}
 			if (PictureRepository.Instance.PictureExistHdd(image))
 			{
 				PictureRepository.Instance.PictureList.OnUpdate(image, 0);
-				flag = true;
+				hasPictures = true;
 				continue;
 			}
-			// One missing picture ends the check. An item with no pictures at all leaves the flag
+			// One missing picture ends the check. An item with no pictures at all leaves hasPictures
 			// false and is never reported as present.
-			flag = false;
+			hasPictures = false;
 			break;
 		}
-		if (flag)
+		if (hasPictures)
 		{
 			// The question clip is always required. The right-answer clip and each idle or wrong
 			// clip are checked only when present, and empty lists or empty names pass.
@@ -593,21 +593,21 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 		{
 			AvailableTests = AvailableTests.OrderByDescending<KeyValuePair<string, TestData>, KeyValuePair<string, TestData>>((KeyValuePair<string, TestData> test) => test, new TestsComparatorDictionary()).ToDictionary((KeyValuePair<string, TestData> _test) => _test.Key, (KeyValuePair<string, TestData> _test) => _test.Value).Shuffle();
 			AvailableTestsStageSort = AvailableTestsStageSort.OrderByDescending<KeyValuePair<string, TestData>, KeyValuePair<string, TestData>>((KeyValuePair<string, TestData> test) => test, new TestsComparatorDictionary()).ToDictionary((KeyValuePair<string, TestData> _test) => _test.Key, (KeyValuePair<string, TestData> _test) => _test.Value).Shuffle();
-			List<string> list = TestsByTag.Keys.ToList();
-			for (int j = 0; j < list.Count; j++)
+			List<string> tags = TestsByTag.Keys.ToList();
+			for (int j = 0; j < tags.Count; j++)
 			{
-				TestsByTag[list[j]].Sort(new TestsComparatorList());
-				TestsByTag[list[j]].Shuffle();
+				TestsByTag[tags[j]].Sort(new TestsComparatorList());
+				TestsByTag[tags[j]].Shuffle();
 			}
 		}
 		else
 		{
 			AvailableTests = AvailableTests.Shuffle();
 			AvailableTestsStageSort = AvailableTestsStageSort.Shuffle();
-			List<string> list2 = TestsByTag.Keys.ToList();
-			for (int j = 0; j < list2.Count; j++)
+			List<string> tags = TestsByTag.Keys.ToList();
+			for (int j = 0; j < tags.Count; j++)
 			{
-				TestsByTag[list2[j]].Shuffle();
+				TestsByTag[tags[j]].Shuffle();
 			}
 		}
 	}
@@ -625,10 +625,10 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 
 	public TestData GetUnknownTest(string id)
 	{
-		int num = UnknownListTestIndex(id);
-		if (num >= 0)
+		int index = UnknownListTestIndex(id);
+		if (index >= 0)
 		{
-			return unknownTestsFromServer[num];
+			return unknownTestsFromServer[index];
 		}
 		return null;
 	}
@@ -687,19 +687,19 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	/// </summary>
 	public IEnumerable<TestData> GetTestsByTags(List<string> themes)
 	{
-		List<TestData> list = new List<TestData>();
+		List<TestData> tests = new List<TestData>();
 		foreach (string key in themes)
 		{
 			List<TestData> value;
 			List<TestData> source = (TestsByTag.TryGetValue(key, out value) ? value : new List<TestData>());
 			foreach (TestData item in from test in source
-				where !list.Contains(test)
+				where !tests.Contains(test)
 				select test)
 			{
-				list.Add(item);
+				tests.Add(item);
 			}
 		}
-		return list;
+		return tests;
 	}
 
 	/// <summary>
@@ -770,7 +770,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	/// </summary>
 	public List<TestData> TestsByThemeInWords(List<string> partsOfWord)
 	{
-		List<TestData> list = new List<TestData>();
+		List<TestData> tests = new List<TestData>();
 		foreach (string partOfWord in from part in partsOfWord
 			where !string.IsNullOrEmpty(part) && part.Length > 3
 			select part)
@@ -779,11 +779,11 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				where TestsByTag.ContainsKey(deck.Key) && LanguageControl.languagecontrol.GetbyIndex(deck.Value).StartsWith(partOfWord, StringComparison.OrdinalIgnoreCase)
 				select deck)
 			{
-				list.AddRange(TestsByTag[item.Key]);
+				tests.AddRange(TestsByTag[item.Key]);
 				break;
 			}
 		}
-		return list.Distinct().ToList();
+		return tests.Distinct().ToList();
 	}
 
 	/// <summary>
@@ -821,7 +821,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 
 	public List<TestData> AvailableTestsByThemeInWords(List<string> partsOfWord)
 	{
-		List<TestData> list = new List<TestData>();
+		List<TestData> tests = new List<TestData>();
 		foreach (string partOfWord in from part in partsOfWord
 			where !string.IsNullOrEmpty(part) && part.Length > 3
 			select part)
@@ -830,13 +830,13 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				where TestsByTag.ContainsKey(deck.Key) && LanguageControl.languagecontrol.GetbyIndex(deck.Value).StartsWith(partOfWord, StringComparison.OrdinalIgnoreCase)
 				select deck)
 			{
-				list.AddRange(from test in TestsByTag[item.Key]
+				tests.AddRange(from test in TestsByTag[item.Key]
 					where AvailableTests.ContainsKey(test._id)
 					select test);
 				break;
 			}
 		}
-		return list.Distinct().ToList();
+		return tests.Distinct().ToList();
 	}
 
 	public override string Path => _externalPath;
@@ -870,10 +870,10 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	/// </summary>
 	public List<MongoDbData> GetResourceKeys()
 	{
-		List<MongoDbData> list = new List<MongoDbData>();
+		List<MongoDbData> resourceKeys = new List<MongoDbData>();
 		foreach (TestData test in _tests.items)
 		{
-			list.AddRange(from testImage in test.Images
+			resourceKeys.AddRange(from testImage in test.Images
 				where !string.IsNullOrEmpty(testImage)
 				select new MongoDbData
 				{
@@ -881,7 +881,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 					version = test.version
 				});
 		}
-		return list;
+		return resourceKeys;
 	}
 
 	public override void DownLoad()
@@ -903,8 +903,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				// an item returned by two products is kept once when TestData equality treats the
 				// copies as equal.
 				tests.items = tests.items.Union(json.data.items).ToList();
-				int num = callbackCounter - 1;
-				callbackCounter = num;
+				callbackCounter--;
 				if (callbackCounter == 0)
 				{
 					Parse(JsonUtility.ToJson(tests));
@@ -918,8 +917,7 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				}
 			}, delegate
 			{
-				int num = callbackCounter - 1;
-				callbackCounter = num;
+				callbackCounter--;
 			}), (string resp) => CheckData(resp) ? BaseResponse<TestsObject>.WrapOk(JsonUtility.FromJson<TestsObject>(resp)) : BaseResponse<TestsObject>.WrapNoOk(null));
 		}
 	}
