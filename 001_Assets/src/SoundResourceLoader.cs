@@ -718,8 +718,8 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
 
         foreach (var language in VersionController.Instance.availableLanguages)
         {
-            var list = downloadedDescriptors.GetSpeechesList(language);
-            foreach (var speechId in list)
+            var speechIds = downloadedDescriptors.GetSpeechesList(language);
+            foreach (var speechId in speechIds)
             {
                 // Keys include the language, so the same id is tracked separately for each
                 // language.
@@ -1758,10 +1758,10 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
             JsonConvert.SerializeObject(new PutIdsLink(ids)),
             resp =>
             {
-                var list = new List<Pair>();
+                var speeches = new List<Pair>();
                 try
                 {
-                    list = resp.data;
+                    speeches = resp.data;
                 }
                 catch (Exception e)
                 {
@@ -1774,7 +1774,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
                     return;
                 }
 
-                DownloadWaitingForUpdateSpeeches(list, language);
+                DownloadWaitingForUpdateSpeeches(speeches, language);
             }),
             resp => BaseResponse<List<Pair>>.WrapOk(JsonUtilityWrapper.GetJsonList<Pair>(resp)));
     }
@@ -2079,8 +2079,7 @@ public class SoundResourceLoader : MonoBehaviour, IContentLoader, IManagerDownlo
     {
         var imDoneWithCustomSpeeches = (WaitingForUpdateCustomSpeeches == null || WaitingForUpdateCustomSpeeches.Count == 0);
 
-        var val = dataSaved && imDoneWithCustomSpeeches;
-        return val;
+        return dataSaved && imDoneWithCustomSpeeches;
     }
 
     public void PrintUpdatingState()
