@@ -181,14 +181,13 @@ public abstract class SearchContentController : MonoBehaviour
 		IFolderController folderController = LibraryFoldersImageController.IFolderController;
 		// Folders found by text come first, then folders by explicit id; ids that are not found
 		// give null and are removed next.
-		List<FolderEntity> list = folderController.FindFoldersByPartsOfWord(fieldText).ToList();
-		string[] array = customMarkup;
-		foreach (string folderID in array)
+		List<FolderEntity> folders = folderController.FindFoldersByPartsOfWord(fieldText).ToList();
+		foreach (string folderID in customMarkup)
 		{
-			list.Add(folderController.FindFolderByID(folderID));
+			folders.Add(folderController.FindFolderByID(folderID));
 		}
-		list.RemoveAll((FolderEntity folder) => folder == null);
-		return list;
+		folders.RemoveAll((FolderEntity folder) => folder == null);
+		return folders;
 	}
 
 	protected async void CooldownSearch()
