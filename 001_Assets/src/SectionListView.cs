@@ -90,8 +90,8 @@ public class SectionListView : ListView
 
         //amount of hidden in upper part of list
         float reversPosition = 1 - _slider.value;
-        int num = (int)(reversPosition * _dataElements.Count - minPullLoadObjects * (reversPosition));
-        SetUp(num >= 0 ? num : 0);
+        int hiddenCount = (int)(reversPosition * _dataElements.Count - minPullLoadObjects * (reversPosition));
+        SetUp(hiddenCount >= 0 ? hiddenCount : 0);
     }
 
     private void ShowSlider()
