@@ -24,14 +24,14 @@ public class ShduchenLessonLoadingContentGUI : LessonLoadingContentGUI
 	public void SetUpNotLoadingLessonContent(MediaLessonResponseData lessonData, Action successLoading = null)
 	{
 		lessonWithMedia = lessonData;
-		var (flag, num) = ShowNotLoadingLessonContent();
-		if (flag)
+		var (hasUnloadedMedia, unloadedCount) = ShowNotLoadingLessonContent();
+		if (hasUnloadedMedia)
 		{
 			this.successLoading = successLoading;
 			// The progress total is all lesson media, while the info shows only the missing count.
 			customContentCount = lessonData.content.media.GetAllMediaCount();
 			loadingCustomImagesGUI.StartLoading(customContentCount);
-			loadingCustomImagesGUI.SetLoadingInfo(num);
+			loadingCustomImagesGUI.SetLoadingInfo(unloadedCount);
 			LinkDownloadSources();
 		}
 	}
@@ -51,12 +51,12 @@ public class ShduchenLessonLoadingContentGUI : LessonLoadingContentGUI
 	/// </summary>
 	protected override (bool, int) ShowNotLoadingLessonContent()
 	{
-		var (list, list2) = SearchLessonById.Instance.GetListsUnloadedMedia(lessonWithMedia);
-		bool foundUnLoadContent = list.Count > 0 || list2.Count > 0;
+		var (pictures, sounds) = SearchLessonById.Instance.GetListsUnloadedMedia(lessonWithMedia);
+		bool foundUnLoadContent = pictures.Count > 0 || sounds.Count > 0;
 		Array.ForEach(lessonNotLoadedObjects, delegate (GameObject obj)
 		{
 			obj.SetActive(foundUnLoadContent);
 		});
-		return (foundUnLoadContent, list.Count + list2.Count);
+		return (foundUnLoadContent, pictures.Count + sounds.Count);
 	}
 }
