@@ -162,8 +162,8 @@ public class SpamController : Persistable
 
     protected override void AfterDownload()
     {
-        UpdateList list = _persistentData.GetUpdateList(previousVitrinesContainer);
-        PictureRepository.Instance.UpDateLinks(list);
+        UpdateList updateList = _persistentData.GetUpdateList(previousVitrinesContainer);
+        PictureRepository.Instance.UpDateLinks(updateList);
     }
 
     public struct UpdateList
