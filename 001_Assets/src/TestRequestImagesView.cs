@@ -64,10 +64,10 @@ public class TestRequestImagesView : ListView
 
     private void UpdateElementsIndex()
     {
-        var temp = ViewElementsDownCast;
+        var imageViews = ViewElementsDownCast;
         for (var i = 0; i < _dataElements.Count; i++)
         {
-            temp[i].SetImageIndex(i);
+            imageViews[i].SetImageIndex(i);
         }
     }
 
