@@ -5,11 +5,11 @@ using UnityEngine;
 public static class UintExtension {
 	
 	public static ( uint, uint ) GetIdenticalDischarges( uint first, uint second ) {
-		uint[] array = GetIdenticalDischarges( new [] {
+		uint[] padded = GetIdenticalDischarges( new [] {
 			first,
 			second
 		} );
-		return (array[0], array[1]);
+		return (padded[0], padded[1]);
 	}
 	
 	/// <summary>
