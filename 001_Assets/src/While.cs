@@ -378,7 +378,7 @@ public class While : Construction
         // The trailing placeholder is removed first so it is not saved; it is restored before
         // returning.
         PrepareForRun();
-        var obj = new CodeSaveObject
+        var saveObject = new CodeSaveObject
         {
             commandType = nameof(While),
             className = Class.Id,
@@ -387,13 +387,13 @@ public class While : Construction
         };
         // Slot 0 holds the condition and slot 1 holds the branch; the restore code reads the same
         // layout.
-        obj.methods[0] = new CodeSaveObject[1];
-        obj.methods[0][0] = Logical.GetSaveObject();
-        obj.methods[1] = new CodeSaveObject[TrueBranch.Count];
+        saveObject.methods[0] = new CodeSaveObject[1];
+        saveObject.methods[0][0] = Logical.GetSaveObject();
+        saveObject.methods[1] = new CodeSaveObject[TrueBranch.Count];
         for (int i = 0; i < TrueBranch.Count; ++i)
         {
             // Branch entries store only class and method ids, with no nested methods.
-            obj.methods[1][i] = new CodeSaveObject
+            saveObject.methods[1][i] = new CodeSaveObject
             {
                 commandType = "",
                 className = TrueBranch[i].Class.id,
@@ -402,7 +402,7 @@ public class While : Construction
             };
         }
         RestoreEmpty();
-        return obj;
+        return saveObject;
     }
     public override void RestoreFromSaveObject(CodeSaveObject saveObject)
     {
