@@ -701,8 +701,7 @@ public class TaskEditor : MonoBehaviour
     public DescriptionData GetMyDescription(CustomTaskData data) {
         // Throws when no descriptor matches the task type. The first match is used when there are
         // several.
-        var return_ = this._descriptions.Where(description => description.type == data.taskData.type).ToArray()[0];
-        return return_;
+        return this._descriptions.Where(description => description.type == data.taskData.type).ToArray()[0];
     }
 
     /// <summary>
