@@ -12,8 +12,7 @@ public static class TestDataExtension
         {
             case TestData.TestTypes.ComboTest:
             case TestData.TestTypes.ExampleTest:
-                int length = data.ComboExampleRequireData().Length;
-                return length;
+                return data.ComboExampleRequireData().Length;
             case TestData.TestTypes.RightNowTest:
                 // Rounds half the idle count up: 5 idle entries give 3 tries and 4 give 2. Zero
                 // idle entries give 0.
