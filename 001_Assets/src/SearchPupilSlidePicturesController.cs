@@ -14,12 +14,12 @@ public class SearchPupilSlidePicturesController : SearchFactsPicturesController
 			return;
 		}
 		CooldownSearch();
-		string text = filterInputField.text.Trim();
-		if (!string.IsNullOrEmpty(text))
+		string searchText = filterInputField.text.Trim();
+		if (!string.IsNullOrEmpty(searchText))
 		{
-			HashSet<string> images = CustomMarkup.Instance.GetPicturesByTag(text);
-			List<FolderEntity> folders = GetFolders(text, images.ToArray());
-			List<string> allWord = ContainsPartOfWordData.FindAllWordInSearchRequest(text, ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
+			HashSet<string> images = CustomMarkup.Instance.GetPicturesByTag(searchText);
+			List<FolderEntity> folders = GetFolders(searchText, images.ToArray());
+			List<string> allWord = ContainsPartOfWordData.FindAllWordInSearchRequest(searchText, ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
 			if (allWord.Any())
 			{
 				// Tag matches come first, then pictures of available tests and facts found by the
