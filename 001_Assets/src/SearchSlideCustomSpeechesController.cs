@@ -13,10 +13,10 @@ public class SearchSlideCustomSpeechesController : SearchFactCustomSpeechesContr
 			return;
 		}
 		CooldownSearch();
-		string text = filterInputField.text.Trim();
-		if (!string.IsNullOrEmpty(text))
+		string searchText = filterInputField.text.Trim();
+		if (!string.IsNullOrEmpty(searchText))
 		{
-			HashSet<string> speechesByTag = CustomMarkup.Instance.GetSpeechesByTag(text);
+			HashSet<string> speechesByTag = CustomMarkup.Instance.GetSpeechesByTag(searchText);
 			PupilSlideManager.Instance.SetUpSpeechesByInputList(speechesByTag);
 		}
 		else
