@@ -13,10 +13,10 @@ public class SearchTestCustomSpeechesController : SearchFactCustomSpeechesContro
 			return;
 		}
 		CooldownSearch();
-		string text = filterInputField.text.Trim();
-		if (!string.IsNullOrEmpty(text))
+		string searchText = filterInputField.text.Trim();
+		if (!string.IsNullOrEmpty(searchText))
 		{
-			HashSet<string> speechesByTag = CustomMarkup.Instance.GetSpeechesByTag(text);
+			HashSet<string> speechesByTag = CustomMarkup.Instance.GetSpeechesByTag(searchText);
 			TestRequestManager.Instance.SetUpSpeechesByInputList(speechesByTag);
 		}
 		else
