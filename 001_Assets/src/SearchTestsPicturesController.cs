@@ -13,12 +13,12 @@ public class SearchTestsPicturesController : SearchFactsPicturesController
 			return;
 		}
 		CooldownSearch();
-		string text = filterInputField.text.Trim();
-		if (!string.IsNullOrEmpty(text))
+		string searchText = filterInputField.text.Trim();
+		if (!string.IsNullOrEmpty(searchText))
 		{
-			HashSet<string> images = CustomMarkup.Instance.GetPicturesByTag(text);
-			List<FolderEntity> folders = GetFolders(text, images.ToArray());
-			List<string> allWord = ContainsPartOfWordData.FindAllWordInSearchRequest(text, ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
+			HashSet<string> images = CustomMarkup.Instance.GetPicturesByTag(searchText);
+			List<FolderEntity> folders = GetFolders(searchText, images.ToArray());
+			List<string> allWord = ContainsPartOfWordData.FindAllWordInSearchRequest(searchText, ContainsPartOfWordData.LOGOPEDIA_WORDS_TO_MERGE_PREPOSITIONS);
 			if (allWord.Any())
 			{
 				// When a picture filter is set, only word-matched images passing it are merged;
