@@ -215,21 +215,21 @@ public class ThemeViewController : CardsViewFabric<CardGUI>
 
         _dataElements = value;
 
-        // Full pages and the leftover count. For example, 14 elements with 6 per view give a = 2
-        // full pages and b = 2, so a third page holds elements 12 and 13.
-        var a = _dataElements.Count / _deckListView.ViewElementsCount;
-        var b = _dataElements.Count % _deckListView.ViewElementsCount;
+        // Full pages and the leftover count. For example, 14 elements with 6 per view give
+        // fullPages = 2 and leftover = 2, so a third page holds elements 12 and 13.
+        var fullPages = _dataElements.Count / _deckListView.ViewElementsCount;
+        var leftover = _dataElements.Count % _deckListView.ViewElementsCount;
 
-        for(int i = 0; i < a; i++) {
+        for(int i = 0; i < fullPages; i++) {
             ModelsInTheme.Add(i, _dataElements.GetRange(i * _deckListView.ViewElementsCount, _deckListView.ViewElementsCount).ConvertAll(ObjectToThemeModelData));
             SetFirstEmptyPage(i);
         }
 
-        if(b > 0) {
-            // The leftover page takes the last b elements. When a is 0 the whole list is shorter
-            // than one view and starts at index 0.
-            ModelsInTheme.Add(a, _dataElements.GetRange(a > 0 ? _dataElements.Count - b : 0, b).ConvertAll(ObjectToThemeModelData));
-            SetFirstEmptyPage(a);
+        if(leftover > 0) {
+            // The leftover page takes the last leftover elements. When fullPages is 0 the whole
+            // list is shorter than one view and starts at index 0.
+            ModelsInTheme.Add(fullPages, _dataElements.GetRange(fullPages > 0 ? _dataElements.Count - leftover : 0, leftover).ConvertAll(ObjectToThemeModelData));
+            SetFirstEmptyPage(fullPages);
         }
 
         SetUp();
