@@ -388,21 +388,21 @@ public class ThemeViewSchoolController : ThemeViewController
 
             if (avaibleFacts || avaibleTest)
             {
-                foreach (var list in modelsInTheme.Values)
+                foreach (var pageModels in modelsInTheme.Values)
                 {
-                    count = list.Count(model => !model.EmptyModel && (avaibleAll ||
+                    count = pageModels.Count(model => !model.EmptyModel && (avaibleAll ||
                                                                        (model.CardData == null && avaibleTest) ||
                                                                        (model.TestData == null && avaibleFacts)));
-                    count -= list.Count(model => !model.EmptyModel && !string.IsNullOrEmpty(model.Theme) &&
+                    count -= pageModels.Count(model => !model.EmptyModel && !string.IsNullOrEmpty(model.Theme) &&
                                                  filterThemeData(model));
                     result += count;
                 }
             }
             else
             {
-                foreach (var list in modelsInTheme.Values)
+                foreach (var pageModels in modelsInTheme.Values)
                 {
-                    count = list.Count(model => !model.EmptyModel);
+                    count = pageModels.Count(model => !model.EmptyModel);
                     result += count;
                 }
             }
