@@ -890,8 +890,8 @@ public class ThemeViewController : CardsViewFabric<CardGUI>
         if(!cardsWindowIsShowed)
             return;
 
-        bool hasFreezewTheme = ModelsInTheme.Values.Any((list) => { return list.Any((data) => { return data.CardData != null && FactsController.Instance.CheckForgottenFact(CurrentTheme, data.CardData.Card._id); }); });
-        bool containsTagInDecks = deckViewDownCast.DecksByPages.Values.Any(list => list.Any(deck => SaveController.Instance.GetGameDataFromSave.themsProgress.Any(theme => theme.itemId == deck) && 
+        bool hasFreezewTheme = ModelsInTheme.Values.Any((pageModels) => { return pageModels.Any((data) => { return data.CardData != null && FactsController.Instance.CheckForgottenFact(CurrentTheme, data.CardData.Card._id); }); });
+        bool containsTagInDecks = deckViewDownCast.DecksByPages.Values.Any(pageDecks => pageDecks.Any(deck => SaveController.Instance.GetGameDataFromSave.themsProgress.Any(theme => theme.itemId == deck) && 
             FactsController.Instance.HasLostFactFromTag(deck))) && !hasFreezewTheme;
         ContentController.Instance.ExitThemeNotification(containsTagInDecks, false);
         // A forgotten fact on the current page suppresses both arrow hints. Otherwise nearby pages
