@@ -134,12 +134,12 @@ public class WindowSelectLessonControl : MonoBehaviour
         // operators.
         if (lesson.conditions != null && lesson.conditions.Count > 0)
         {
-            var hs = lesson.conditions[0].Exclude;
-            if(hs != null)
+            var commandsToExclude = lesson.conditions[0].Exclude;
+            if(commandsToExclude != null)
             {
-                foreach (var item in hs)
+                foreach (var command in commandsToExclude)
                 {
-                    excludeCommands.Add(item);
+                    excludeCommands.Add(command);
                 }
             }
         }
@@ -148,12 +148,12 @@ public class WindowSelectLessonControl : MonoBehaviour
 
         if (lesson.conditions != null && lesson.conditions.Count > 1)
         {
-            var hs = lesson.conditions[1].Exclude;
-            if(hs != null)
+            var operatorsToExclude = lesson.conditions[1].Exclude;
+            if(operatorsToExclude != null)
             {
-                foreach (var item in hs)
+                foreach (var operatorName in operatorsToExclude)
                 {
-                    excludeOperators.Add(item);
+                    excludeOperators.Add(operatorName);
                 }
             }
         }
