@@ -435,8 +435,7 @@ public class SearchTestsController : SearchContentController
 
 	public void OnClickNewPlayerType(int type)
 	{
-		TestData.TestTypes type2 = TestRequestManager.TestTypeByInt(type);
-		SetCurrentPlayerType(type2);
+		SetCurrentPlayerType(TestRequestManager.TestTypeByInt(type));
 		Search();
 	}
 
