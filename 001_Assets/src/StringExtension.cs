@@ -303,8 +303,7 @@ public static class StringExtension
 
         for (int i = 1; i < inputString.Length; i++)
         {
-            char characters = inputString[i];
-            result += char.ToLower(characters);
+            result += char.ToLower(inputString[i]);
         }
 
         return result;
