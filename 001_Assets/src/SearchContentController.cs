@@ -193,7 +193,7 @@ public abstract class SearchContentController : MonoBehaviour
 	protected async void CooldownSearch()
 	{
 		coolDownSearch = true;
-		await UniTask.Delay(350, ignoreTimeScale: false, PlayerLoopTiming.Update, default(CancellationToken));
+		await UniTask.Delay(COOLDOWN_SEARCH, ignoreTimeScale: false, PlayerLoopTiming.Update, default(CancellationToken));
 		coolDownSearch = false;
 	}
 
