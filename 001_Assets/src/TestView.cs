@@ -182,7 +182,7 @@ public class TestView : MonoBehaviour
 
     protected SequenseTestButton[] currentSequenceTestButtons; // switch on current test GUI view
     protected PlaceForDropTestButton[] currentPlaceForDropSequence; // switch on current test GUI view
-    public int DraggableSequenceElement { get; private set; } = -1; // draggable element index in sequence test
+    public int DraggableSequenceElement { get; private set; } = RESET_DRAGGABLE_SEQUENCE_ELEMENT; // draggable element index in sequence test
     public const int RESET_DRAGGABLE_SEQUENCE_ELEMENT = -1;
     protected const int MULTIPLIER_SPACING_TEST_GRID = 3;
 
