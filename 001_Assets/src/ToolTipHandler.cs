@@ -8,7 +8,7 @@ using UnityEngine.UI;
 public class ToolTipHandler : WindowPointerHandler
 {
     [SerializeField]
-    protected int maxSymbolsInLine = 100;  /// Выше 120 делать не стоит, сбои форматирования
+    protected int maxSymbolsInLine = DEFAULT_MAX_SYMBOLS_IN_LINE;  /// Выше 120 делать не стоит, сбои форматирования
 
     [SerializeField]
     protected Text toolTipText;
