@@ -196,7 +196,7 @@ public class TestRequestManager : LessonElementRequestManager<SerializablePictur
 
     private void SetQuestPlaceHolderText() => testQuestPlaceHolder.text = CurrentQuestPlaceHolderText;
 
-    protected override int minQuantitySymbols => 5;
+    protected override int minQuantitySymbols => MIN_QUANTITY_SYMBOLS;
     protected override int maxQuantitySymbols => MAX_QUANTITY_SYMBOLS_TEST_QUEST;
     protected override string requestType => "TestRequest";
 
