@@ -377,9 +377,9 @@ public class SearchTestsController : SearchContentController
 		{
 			return true;
 		}
-		foreach (string item in TagRepository.Instance.ThemesTree.GetNestedThemes(rootTheme).Select((ClosureTree.Node<string> node) => node.Data))
+		foreach (string nestedTheme in TagRepository.Instance.ThemesTree.GetNestedThemes(rootTheme).Select((ClosureTree.Node<string> node) => node.Data))
 		{
-			if (nestedsTheme.Contains(item))
+			if (nestedsTheme.Contains(nestedTheme))
 			{
 				return true;
 			}
