@@ -19,9 +19,9 @@ public class ThemesTree : ClosureTree.Tree<string>
 			// An empty _id marks a tag that does not exist, so it gets no children.
 			if (!string.IsNullOrEmpty(tagData._id))
 			{
-				foreach (string item in tagData.tags)
+				foreach (string childTag in tagData.tags)
 				{
-					AddChild(node, item);
+					AddChild(node, childTag);
 				}
 			}
 		}
@@ -39,11 +39,11 @@ public class ThemesTree : ClosureTree.Tree<string>
 	{
 		// The root node comes before the top-level themes so that they have a parent.
 		base.Root = GetOrAddNode("root");
-		foreach (string item in from tagData in TagRepository.Instance.TagsByIds(VersionController.ALL_FACT_TAGS)
+		foreach (string topTheme in from tagData in TagRepository.Instance.TagsByIds(VersionController.ALL_FACT_TAGS)
 			from tag in tagData.tags
 			select tag)
 		{
-			AddChild(base.Root, item);
+			AddChild(base.Root, topTheme);
 		}
 	}
 
