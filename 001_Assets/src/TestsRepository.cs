@@ -68,11 +68,11 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 			{
 				return allPicturesInTests;
 			}
-			foreach (string item in _tests.items.SelectMany((TestData test) => from image in test.Images
+			foreach (string picture in _tests.items.SelectMany((TestData test) => from image in test.Images
 				where !string.IsNullOrEmpty(image) && !allPicturesInTests.Contains(image)
 				select image))
 			{
-				allPicturesInTests.Add(item);
+				allPicturesInTests.Add(picture);
 			}
 			return allPicturesInTests;
 		}
@@ -85,11 +85,11 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 	{
 		get
 		{
-			foreach (string item in AvailableTests.Values.SelectMany((TestData test) => from image in test.Images
+			foreach (string picture in AvailableTests.Values.SelectMany((TestData test) => from image in test.Images
 				where !string.IsNullOrEmpty(image) && !allPicturesInAvailableTests.Contains(image)
 				select image))
 			{
-				allPicturesInAvailableTests.Add(item);
+				allPicturesInAvailableTests.Add(picture);
 			}
 			return allPicturesInAvailableTests;
 		}
@@ -248,12 +248,12 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				AvailableTestsByStageProgress.Add(newStage.Key, newStage.Value);
 			}
 		}
-		foreach (TestData item in from testList in AvailableTestsByStageProgress.Values
+		foreach (TestData stageTest in from testList in AvailableTestsByStageProgress.Values
 			from test in testList
 			where !AvailableTestsStageSort.ContainsKey(test._id)
 			select test)
 		{
-			AvailableTestsStageSort.Add(item._id, item);
+			AvailableTestsStageSort.Add(stageTest._id, stageTest);
 		}
 	}
 
@@ -359,9 +359,9 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				Debug.Log("Not Found Tests by dlc: " + dLC);
 				continue;
 			}
-			foreach (TestData item in TestsByDlc[dLC])
+			foreach (TestData dlcTest in TestsByDlc[dLC])
 			{
-				AddTestToLoading(item, afterPurchase: false);
+				AddTestToLoading(dlcTest, afterPurchase: false);
 			}
 		}
 	}
@@ -692,11 +692,11 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 		{
 			List<TestData> value;
 			List<TestData> source = (TestsByTag.TryGetValue(key, out value) ? value : new List<TestData>());
-			foreach (TestData item in from test in source
+			foreach (TestData tagTest in from test in source
 				where !tests.Contains(test)
 				select test)
 			{
-				tests.Add(item);
+				tests.Add(tagTest);
 			}
 		}
 		return tests;
