@@ -33,7 +33,7 @@ namespace Assets.Scripts.CL.UI
         }
     }
 
-    public class CustomTableСell : MonoBehaviour
+    public class CustomTableCell : MonoBehaviour
     {
         public int width = 100;
 
