@@ -128,7 +128,7 @@ namespace Assets.Scripts.CL.UI
             closeButton.onClick.AddListener(() =>
             {
                 // Passes the column index X, so the callback deletes by column, not by row.
-                data.RowElementInfo.СloseCellAction.Invoke(data.CellCoordinates.X);
+                data.RowElementInfo.CloseCellAction.Invoke(data.CellCoordinates.X);
             });
         }
     }

@@ -13,11 +13,11 @@ namespace Assets.Scripts.CL.UI
         /// <summary>
         /// Defaults to a no-op so Invoke is safe before a real callback is set.
         /// </summary>
-        public Action<int> СloseCellAction { get; private set; } = (a) => { };
+        public Action<int> CloseCellAction { get; private set; } = (a) => { };
 
         public SensorTableRowElementInputFieldData() : base()
         {
-            СloseCellAction = (a)=> { };
+            CloseCellAction = (a)=> { };
             WithCloseButton = false;
             IsHeader = false;
         }
@@ -35,7 +35,7 @@ namespace Assets.Scripts.CL.UI
         /// </summary>
         public void SetCloseCellAction(Action<int> closeCellAction)
         {
-            СloseCellAction = closeCellAction;
+            CloseCellAction = closeCellAction;
             WithCloseButton = true;
         }
 
