@@ -26,11 +26,11 @@ namespace Assets.Scripts.CL.UI
         /// This parameter name begins with a Cyrillic letter, so callers using a named argument
         /// must use that exact spelling.
         /// </summary>
-        public TemplateUnitGUIData(Sprite img, string name,  BlockData сustomBlockData) : base(name)
+        public TemplateUnitGUIData(Sprite img, string name,  BlockData customBlockData) : base(name)
         {
             this.UnitImage = img;
             this.IsCustom = true;
-            this.CustomBlockData = сustomBlockData; 
+            this.CustomBlockData = customBlockData; 
         }
     }
 }
