@@ -7,7 +7,7 @@ namespace CL.UI.ButtonGUIUpdaters
     /// <summary>
     /// Forwards the button's active state to the linked popup window as its interaction state.
     /// </summary>
-    public class PopupWindowInterаctionUpdater : Assets.Scripts.CL.ButtonUpdater
+    public class PopupWindowInteractionUpdater : Assets.Scripts.CL.ButtonUpdater
     {
         /// <summary>
         /// Keeps references saved in scenes under either of the older field names.
