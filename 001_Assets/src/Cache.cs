@@ -6,8 +6,8 @@ using UnityEngine;
 
 public sealed class Cache<T, M> where T : struct, ICacheObject<M>
 {
-    private readonly Dictionary<string, T> caсhe;
-    private readonly Dictionary<uint, string> supportCaсheDict;
+    private readonly Dictionary<string, T> cache;
+    private readonly Dictionary<uint, string> supportCacheDict;
     private readonly uint cacheSize;
     private readonly Action<T> killAction;
 
@@ -15,8 +15,8 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
     
     public Cache(uint cacheSize, Action<T> killAction)
     {
-        caсhe = new Dictionary<string, T>();
-        supportCaсheDict = new Dictionary<uint, string>();
+        cache = new Dictionary<string, T>();
+        supportCacheDict = new Dictionary<uint, string>();
         this.cacheSize = cacheSize;
         // A null kill action becomes a no-op so that calls need no null check.
         this.killAction = killAction ?? new Action<T>((_) => { });
@@ -25,35 +25,35 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
     public (bool result, T outObj) Get(string id, M usingObject)
     {
         T t;
-        var result = caсhe.TryGetValue(id, out t);
+        var result = cache.TryGetValue(id, out t);
         if (result)
         {
             // A cache hit also registers usingObject as a user of the entry.
-            caсhe[id].AddUsingObject(usingObject);
+            cache[id].AddUsingObject(usingObject);
         }
         return (result, t);
     }
     public void Put(string id, T obj, M usingObject)
     {
         // For an id already present, the new object is discarded and only the user is registered.
-        if (caсhe.ContainsKey(id))
+        if (cache.ContainsKey(id))
         {
-            caсhe[id].AddUsingObject(usingObject);
+            cache[id].AddUsingObject(usingObject);
             return;
         }
 
-        var endlessCounter = caсhe.Count;
+        var endlessCounter = cache.Count;
         // Evicts until there is room. If a pass removes nothing because every entry is in use, the
         // loop stops and the cache grows past cacheSize.
-        while (caсhe.Count >= cacheSize)
+        while (cache.Count >= cacheSize)
         {
             KillObject();
-            if (endlessCounter == caсhe.Count) break;
-            endlessCounter = caсhe.Count;
+            if (endlessCounter == cache.Count) break;
+            endlessCounter = cache.Count;
         }
 
         // The next serial number is one above the current maximum. Example: keys {3, 7} give 8.
-        uint newKey = supportCaсheDict.Count > 0 ? supportCaсheDict.Keys.Max() : 0;
+        uint newKey = supportCacheDict.Count > 0 ? supportCacheDict.Keys.Max() : 0;
         uint newSerialNumber = 0;
 
         if (newKey == maxSerialNumberPictureInCashe)
@@ -66,17 +66,17 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
             newSerialNumber = ++newKey;
         }
 
-        caсhe.Add(id, obj);
-        supportCaсheDict.Add(newSerialNumber, id);
+        cache.Add(id, obj);
+        supportCacheDict.Add(newSerialNumber, id);
     }
 
     public void Clear()
     {
         // Every entry is released through killAction before clearing, whether or not it is in use.
-        foreach (var caсheElement in caсhe)  killAction(caсheElement.Value);
+        foreach (var cacheElement in cache)  killAction(cacheElement.Value);
         
-        caсhe.Clear();
-        supportCaсheDict.Clear();
+        cache.Clear();
+        supportCacheDict.Clear();
     }
 
     /// <summary>
@@ -85,10 +85,10 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
     /// </summary>
     public bool UpdateObjectInCache(string id, T obj)
     {
-        if (caсhe.ContainsKey(id))
+        if (cache.ContainsKey(id))
         {
-            killAction(caсhe[id]);
-            caсhe[id] = obj;
+            killAction(cache[id]);
+            cache[id] = obj;
             return true;
         }
         return false;
@@ -97,7 +97,7 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
     private void KillObject()
     {
         // Only entries not in use can be evicted.
-        var killingCandidatesKeys = supportCaсheDict.Where(elem => caсhe[elem.Value].IsUsedNow == false).Select(elem => elem.Key).ToArray();
+        var killingCandidatesKeys = supportCacheDict.Where(elem => cache[elem.Value].IsUsedNow == false).Select(elem => elem.Key).ToArray();
 
         if (killingCandidatesKeys.Length == 0)
         {
@@ -106,25 +106,25 @@ public sealed class Cache<T, M> where T : struct, ICacheObject<M>
         }
 
         var minNumber = killingCandidatesKeys.Min();
-        var minKeyElement = supportCaсheDict[minNumber];
+        var minKeyElement = supportCacheDict[minNumber];
 
-        killAction(caсhe[minKeyElement]);
-        caсhe.Remove(minKeyElement);
-        supportCaсheDict.Remove(minNumber);
+        killAction(cache[minKeyElement]);
+        cache.Remove(minKeyElement);
+        supportCacheDict.Remove(minNumber);
     }
 
     public void ClearingCacheAllUnusedObjects()
     {
         // The keys are collected into an array first because the dictionaries are changed during
         // the loop.
-        Array.ForEach(supportCaсheDict
-            .Where(elem => caсhe[elem.Value].IsUsedNow == false).Select(elem => elem.Key).ToArray(), 
+        Array.ForEach(supportCacheDict
+            .Where(elem => cache[elem.Value].IsUsedNow == false).Select(elem => elem.Key).ToArray(), 
             number =>
         {
-            var khey = supportCaсheDict[number];
-            killAction(caсhe[khey]);
-            caсhe.Remove(khey);
-            supportCaсheDict.Remove(number);
+            var khey = supportCacheDict[number];
+            killAction(cache[khey]);
+            cache.Remove(khey);
+            supportCacheDict.Remove(number);
         });
     }
 
