@@ -209,7 +209,7 @@ public class EventProcessor : Persistable
             }
         }
 
-        СloudLog(eventRecord.TypeString + "_" + eventRecord.Target);
+        CloudLog(eventRecord.TypeString + "_" + eventRecord.Target);
 
         record.Add(eventRecord);
     }
@@ -307,7 +307,7 @@ public class EventProcessor : Persistable
         }
     }
 
-    private void СloudLog(String ev)
+    private void CloudLog(String ev)
     {
     }
 
