@@ -9,7 +9,7 @@ public static class InternetChecker
 	public enum InternetState
 	{
 		IsNotDefined,
-		BeingСhecked,
+		BeingChecked,
 		NoInternet,
 		HasInternet
 	}
@@ -70,7 +70,7 @@ public static class InternetChecker
 		int awaitCounter = 50;
 		// Waits up to 49 times 200 ms, about 10 s, for another check that is already running, then
 		// gives up with false.
-		while (internetState == InternetState.BeingСhecked)
+		while (internetState == InternetState.BeingChecked)
 		{
 			awaitCounter--;
 			if (awaitCounter == 0)
@@ -91,7 +91,7 @@ public static class InternetChecker
 		bool connect = false;
 		// Marks the check as running before any await, so callers arriving meanwhile wait instead
 		// of starting their own check.
-		internetState = InternetState.BeingСhecked;
+		internetState = InternetState.BeingChecked;
 		HttpWebResponse response = null;
 		try
 		{
