@@ -803,7 +803,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         }
 
         ParseBasePicturesList(_textAsset.text);
-        СheckActualAvailabilityPictures();
+        CheckActualAvailabilityPictures();
     }
 
     public override void Parse(string json)
@@ -839,7 +839,7 @@ public class PictureRepository: Persistable, IContentLoader, IManagerDownloadRep
         }
     }
 
-    protected virtual void СheckActualAvailabilityPictures()
+    protected virtual void CheckActualAvailabilityPictures()
     {
     }
 

@@ -32,14 +32,14 @@ namespace Tests
 
             JSONRepository.Instance.Load(_dataPath + "\\image\\pictures.json", null, Parse);
 
-            СheckActualAvailabilityPictures();
+            CheckActualAvailabilityPictures();
         }
 
         /// <summary>
         /// Keeps only pictures present on disk, with keys normalized to PNG, in both lists, then
         /// saves.
         /// </summary>
-        protected override void СheckActualAvailabilityPictures()
+        protected override void CheckActualAvailabilityPictures()
         {
             var picturesActualOnHdd = PictureList.Dictionary
                 .Where(picture => PictureExistHdd(ChangeExtensionToPNG(picture.Key)))
