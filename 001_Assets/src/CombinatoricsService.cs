@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class СombinatoricsService
+public static class CombinatoricsService
 {
     /// <summary>
     /// Вычищает факториал
