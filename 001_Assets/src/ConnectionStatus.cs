@@ -319,9 +319,9 @@ public class ConnectionStatus : MonoBehaviour
         /// Tag rows from the server come first; the type must match as well, so one errorID can map
         /// to different labels for Login and RestoreKey. Requires Instance to be set.
         /// </summary>
-        public static string ConvertErrorToMessage(string errorID, ExсeptionType exсeptionType = ExсeptionType.Default)
+        public static string ConvertErrorToMessage(string errorID, ExсeptionType exceptionType = ExсeptionType.Default)
         {
-            ExceptionByTags exceptionByTags = Instance.exceptionsByServer.FirstOrDefault(exception => exception.type == exсeptionType && exception.errorID.Equals(errorID));
+            ExceptionByTags exceptionByTags = Instance.exceptionsByServer.FirstOrDefault(exception => exception.type == exceptionType && exception.errorID.Equals(errorID));
             if (exceptionByTags != null)
             {
                 // The contacts field holds the word "managers" for the sales contacts; any other
@@ -538,7 +538,7 @@ public class ConnectionStatus : MonoBehaviour
 
                         var dataLines = data.Split(',');
 
-                        type = GetExсeptionType(dataLines[0]);
+                        type = GetExceptionType(dataLines[0]);
                         errorID = dataLines.Length > 1 ?  dataLines[1]: UNKNOWN_ERROR;
                         // Must be set before labelID, which uses it to pick the product-suffixed
                         // key. Only the exact lowercase "true" counts.
@@ -560,7 +560,7 @@ public class ConnectionStatus : MonoBehaviour
         /// <summary>
         /// Unknown or empty type names fall back to Default.
         /// </summary>
-        static ExсeptionType GetExсeptionType(string type)
+        static ExсeptionType GetExceptionType(string type)
         {
                 switch (type)
                 {
