@@ -53,7 +53,7 @@ public class CodeElement : MonoBehaviour
     public virtual string Label { get { return LanguageControl.languagecontrol.GetbyIndex(LabelId); } }
     public Sprite Sprite { get { return sprite; } }
 
-    protected CodeElement.Data daz;
+    protected CodeElement.Data latestData;
 
     public Data GetData(System.Action<Binder> OnSelect)
     {
@@ -70,14 +70,14 @@ public class CodeElement : MonoBehaviour
         // stop updating.
         OnChange = _data.Change;
 
-        daz = _data;
+        latestData = _data;
 
         return _data;
     }
 
     public Data GetExistingData()
     {
-        return daz;
+        return latestData;
     }
 
     public virtual Sprite GetCurrentSprite()
