@@ -15,7 +15,7 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Baloon
 {
     /// <summary>
-    /// The maps of levels (D1, E7, E8) and the VR screen's lab entry (E2), from each screen's own
+    /// The maps of levels and the VR screen's lab entry, from each screen's own
     /// component.
     /// </summary>
     [Collection("Baloon")]

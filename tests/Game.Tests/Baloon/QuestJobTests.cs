@@ -11,7 +11,7 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Baloon
 {
     /// <summary>
-    /// The station's quests (E3, E4): an NPC's quest runs, is completed, its rewards go to the save
+    /// The station's quests: an NPC's quest runs, is completed, its rewards go to the save
     /// and the quest that ends a stage moves the game to the next stage.
     /// </summary>
     [Collection("Baloon")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests.Baloon
 {
     /// <summary>
-    /// The robot over its serial link (F3): the program's controller finds the robot on the test's
+    /// The robot over its serial link: the program's controller finds the robot on the test's
     /// pseudo-terminal, shakes hands and sends the commands of the blocks.
     /// </summary>
     [Collection("Baloon")]

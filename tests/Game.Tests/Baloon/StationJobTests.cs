@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests.Baloon
 {
     /// <summary>
-    /// The station's crafting projects (E5): a step is built from the items collected, for energy.
+    /// The station's crafting projects: a step is built from the items collected, for energy.
     /// </summary>
     [Collection("Baloon")]
     public class StationJobTests : IDisposable

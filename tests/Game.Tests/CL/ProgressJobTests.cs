@@ -9,7 +9,7 @@ using static Game.Tests.CL.ClJobTests;
 namespace Game.Tests.CL
 {
     /// <summary>
-    /// A pupil's study saved as progress and continued later (I3), through the lab canvas.
+    /// A pupil's study saved as progress and continued later, through the lab canvas.
     /// </summary>
     [Collection("CL")]
     public class ProgressJobTests

@@ -11,7 +11,7 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Cards
 {
     /// <summary>
-    /// Buying a paid pack in the cards app's market (G5), with the store stand-in that answers
+    /// Buying a paid pack in the cards app's market, with the store stand-in that answers
     /// unpaid and the game server stand-in on 127.0.0.1.
     /// </summary>
     [Collection("Cards")]

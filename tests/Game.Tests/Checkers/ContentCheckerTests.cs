@@ -12,8 +12,8 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Checkers
 {
     /// <summary>
-    /// The content checkers and the test doubles (J1, J2) against the game server stand-in, and the
-    /// rules of the debug tools (J3).
+    /// The content checkers and the test doubles against the game server stand-in, and the
+    /// rules of the debug tools.
     /// </summary>
     [Collection("Checkers")]
     public class ContentCheckerTests : IDisposable

@@ -15,7 +15,7 @@ using Xunit;
 namespace Game.Tests.Sensors
 {
     /// <summary>
-    /// The classroom sync (C8): the teacher's settings reach a pupil's PC, whose main menu polls the
+    /// The classroom sync: the teacher's settings reach a pupil's PC, whose main menu polls the
     /// server and applies them.
     /// </summary>
     [Collection("Sensors")]

@@ -14,7 +14,7 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Sensors
 {
     /// <summary>
-    /// The teacher's task editor (C7): the task types come from the loaded descriptions, and a custom
+    /// The teacher's task editor: the task types come from the loaded descriptions, and a custom
     /// task is created, edited and deleted with the lab's task list shown after each step.
     /// </summary>
     [Collection("Sensors")]

@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The account and platform jobs of the start (A4, A5, B4): server messages of the sign-up
+    /// The account and platform jobs of the start: server messages of the sign-up
     /// window, the home edition's login window, the offline licence check against the server time
     /// kept in the settings, and the subtitles.
     /// </summary>

@@ -17,7 +17,7 @@ using static Game.Tests.Start.StartWorld;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// Platform jobs off Windows: logging out (A7), the analytics session (B8) and the exit.
+    /// Platform jobs off Windows: logging out, the analytics session and the exit.
     /// </summary>
     [Collection("Start")]
     public class PlatformJobTests : IDisposable
