@@ -27,7 +27,7 @@ using Xunit;
 namespace Game.Tests.CL
 {
     /// <summary>
-    /// The jobs of the CL lab (area I), each through the lab's own classes.
+    /// The jobs of the CL lab, each through the lab's own classes.
     /// </summary>
     [Collection("CL")]
     public class ClJobTests : IDisposable
