@@ -17,11 +17,11 @@ public class TornadoAdaptor : MonoBehaviour, IMovable, IConfigurable
     {
         // Config is "horizontal,vertical"; without a vertical part the vertical movement is left
         // unconfigured.
-        var arr = config.Split(COFIG_DIVIDER);
-        _horizontal.Configure(arr[0]);
-        if (arr.Length < 2)
+        var configParts = config.Split(COFIG_DIVIDER);
+        _horizontal.Configure(configParts[0]);
+        if (configParts.Length < 2)
             return;
-        _vertical.Configure(arr[1]);
+        _vertical.Configure(configParts[1]);
         // Must follow the vertical Configure, since sleep is derived from both periods.
         _vertical.ConfigureSleep(_horizontal.Period);
     }
