@@ -45,10 +45,10 @@ public class PrefabListView : ListView
                 {
                     tempPrefab = itemPrefab.Prefab;
                 }
-                GameObject temp = Instantiate(tempPrefab, holder.content);
+                GameObject instance = Instantiate(tempPrefab, holder.content);
                 // Every prefab used needs a DataBinded component.
-                temp.GetComponent<DataBinded>().SetData(data);
-                prefabList.Add(temp);
+                instance.GetComponent<DataBinded>().SetData(data);
+                prefabList.Add(instance);
             }
         } }
 
