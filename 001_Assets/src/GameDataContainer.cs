@@ -256,14 +256,11 @@ public class GameDataContainer
     }
     
     /// <summary>
-    /// Looks for a card whose id equals the theme name and returns its level, or 0 when none
-    /// matches.
+    /// Counts the cards in the save tagged with the theme, as AddThemeProgres would have counted
+    /// them one by one.
     /// </summary>
     private int GetOpenCardsCount(string theme) {
-        return Cards
-            .Where(data => data._id == theme)
-            .Select(data => data.version)
-            .FirstOrDefault();
+        return Cards.Count(data => data.tags.Contains(theme));
     }
 
     #endregion

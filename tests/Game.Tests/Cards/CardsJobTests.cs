@@ -187,6 +187,29 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AnUnlockedDeckStartsWithTheCardsAlreadyHeldUnderItsTheme()
+        {
+            world.Singletons(BuildConfig.Cards);
+            var save = Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
+            new GameObject("Rewards").AddComponent<Rewards>();
+            var inactive = new GameObject("Content");
+            inactive.SetActive(false);
+            var content = inactive.AddComponent<ContentController>();
+            EngineLoop.Run(2);
+            save.GetGameDataFromSave.energy = 150;
+            save.GameDataContainer.SetNewCardsList(new List<CardsData>
+            {
+                new CardsData(CardsState.Earned, new List<string> { "animals" }, "", "cat", 3, 0),
+                new CardsData(CardsState.Earned, new List<string> { "animals", "pets" }, "", "dog", 1, 0),
+                new CardsData(CardsState.Earned, new List<string> { "plants" }, "", "oak", 1, 0),
+            });
+
+            content.UnlockTheme("animals");
+
+            Assert.Equal(2, save.GetGameDataFromSave.GetThemeProgress("animals"));
+        }
+
+        [Fact]
         public void BuyingEnergyIsRefusedByTheStoreThatDoesNotSell()
         {
             world.Singletons(BuildConfig.Cards);
