@@ -12,12 +12,4 @@ public class HelpElementMoveNext : HelpElementMove
         base.Prepare();
         initial = previous.moveTo;
     }
-
-    void Start()
-    {
-    }
-
-    void Update()
-    {
-    }
 }

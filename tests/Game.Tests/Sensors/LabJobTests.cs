@@ -150,6 +150,39 @@ namespace Game.Tests.Sensors
             Assert.Equal(2, calls);
         }
 
+        [Fact]
+        public void TheVideoHelpsChainedMoveGoesOnFromThePreviousMoveAndEndsThePlay()
+        {
+            var music = new GameObject("music");
+            music.SetActive(false);
+            music.AddComponent<BGMusic>().videoHelpMusic = AudioClip.Create("help", 300, 1, 300, false);
+            music.SetActive(true);
+            var first = Move<HelpElementMove>("first", new Vector2(10, 0));
+            var next = Move<HelpElementMoveNext>("next", new Vector2(10, 20));
+            next.previous = first;
+            var help = new GameObject("help");
+            help.SetActive(false);
+            var player = help.AddComponent<HelpPlayer>();
+            player.elements = new List<HelpElement> { first, next };
+            first.gameObject.SetActive(true);
+            next.gameObject.SetActive(true);
+            help.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => next.isPlaying, 120));
+            Assert.True(EngineLoop.RunUntil(() => !next.isPlaying, 120));
+            Assert.Equal(next.moveTo, next.GetComponent<RectTransform>().anchoredPosition);
+            Assert.Equal(0, player.currentElement);
+        }
+
+        private static T Move<T>(string name, Vector2 moveTo) where T : HelpElementMove
+        {
+            var element = new GameObject(name, typeof(RectTransform));
+            element.SetActive(false);
+            var move = element.AddComponent<T>();
+            move.moveTo = moveTo;
+            return move;
+        }
+
         /// <summary>
         /// The light lab's tile starts its mission: once the mission's speech has played the lab's
         /// scene is loaded, and there the scene's sensor check runs the demo sensor of the lab's type.
