@@ -123,6 +123,23 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void TheFineTuningRowsStandInTheOrderTheLessonTakesThem()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var row = Wired<CardsApp.Lesson.Editor.EditorLessonElement>("Row", null, ("title", new GameObject("Title").AddComponent<TMPro.TextMeshProUGUI>()));
+            var window = Wired<CardsApp.Lesson.Editor.FineTuningLessonWindow>("Fine tuning", null, ("elementPrefab", row));
+            var rows = (Transform)typeof(CardsApp.Lesson.Editor.FineTuningLessonWindow)
+                .GetField("elementsContent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            Child(rows.gameObject, "Add button");
+
+            window.OnClickAddElement();
+            window.OnClickAddElement();
+            window.OnClickAddElement();
+
+            Assert.Equal(new[] { "Element_0", "Element_1", "Element_2", "Add button" }, rows.Cast<Transform>().Select(child => child.name));
+        }
+
+        [Fact]
         public void TheElementEditorsSwitchesAreKeptInTheSettingsAndReadBackOnTheNextStart()
         {
             world.Singletons(BuildConfig.CardsMaster);

@@ -66,9 +66,8 @@ namespace CardsApp.Lesson.Editor
         private void CreateElement()
         {
             // The new row goes just before the last existing child, which keeps that trailing
-            // child at the end of the container; with fewer than two children the index is
-            // negative.
-            var indexForLast = elementsContent.childCount - 2;
+            // child at the end of the container; with no children the index is negative.
+            var indexForLast = elementsContent.childCount - 1;
             var element = Instantiate(elementPrefab, elementsContent);
             element.name = $"Element_{elements.Count}";
             element.transform.SetSiblingIndex(indexForLast);
