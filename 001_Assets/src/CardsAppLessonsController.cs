@@ -178,8 +178,8 @@ public class CardsAppLessonsController : EncodedPersistable
             Destroy(gameObject);
         }
 
-        // The Windows-style separator is used for every platform.
-        _externalPath = Application.persistentDataPath + MainLessonsPathWin;
+        // The forward slash works as the separator on every platform.
+        _externalPath = Application.persistentDataPath + MainLessonsPathLin;
     }
 
     private void Start()

@@ -94,6 +94,17 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void TheLessonsFileLiesInTheDataFolder()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var controller = Build<CardsAppLessonsController>("Lessons");
+            EngineLoop.Run(2);
+
+            Assert.Equal(Path.Combine(Application.persistentDataPath, "cardsAppLessons.json"), controller.Path);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "cardsAppLessons.json")));
+        }
+
+        [Fact]
         public void AGeneratedLessonSkipsARequiredFactNotFoundAndIsStillDelivered()
         {
             // The facts are built in the background and the generator runs on the engine's thread, as in the game.
