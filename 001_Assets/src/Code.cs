@@ -95,7 +95,7 @@ public class Code : Window
     void Awake()
     {
         State = new State();
-        _externalPath = Application.persistentDataPath + MainSavePathWin;
+        _externalPath = Application.persistentDataPath + MainSavePathLin;
     }
 
     private void OnEnable()

@@ -249,6 +249,15 @@ namespace Game.Tests.Baloon
             Assert.Equal("forward", code.State.Get("robot").item);
         }
 
+        [Fact]
+        public void TheProgramFileLiesInTheDataFolder()
+        {
+            Robot(out var controller);
+            var (_, code) = CodeWindow(controller);
+
+            Assert.Equal(System.IO.Path.Combine(Application.persistentDataPath, "RobotCode.json"), code.Path);
+        }
+
         /// <summary>
         /// A robot joined to the Artec board's controller, as its scene joins them.
         /// </summary>
