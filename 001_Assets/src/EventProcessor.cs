@@ -285,9 +285,6 @@ public class EventProcessor : Persistable
     private void EnterGameMobile()
     {
         InitializeGame();
-
-        AddEvent(UserEventType.EventType.In, GAME_ROOT_ID);
-        AddEvent(UserEventType.EventType.In, SceneManager.GetActiveScene().name);
     }
 
     public void ExitGameMobile()

@@ -59,7 +59,7 @@ namespace Game.Tests.Start
         /// <summary>
         /// A game session with what the player does in it, uploaded to the statistics bucket as the program quits; the upload's body.
         /// </summary>
-        private string UploadedSession(Action inSession)
+        private string UploadedSession(Action inSession, Action enter = null, Action exit = null)
         {
             var previousServerTime = TimeChecker.LastTimeFromServer;
             var previousBucket = S3StatWriter.BucketUrl;
@@ -68,9 +68,9 @@ namespace Game.Tests.Start
                 TimeChecker.LastTimeFromServer = DateTime.UtcNow;
                 S3StatWriter.BucketUrl = world.Server.BaseUrl + "/stats/";
 
-                EventProcessor.Instance.InitializeGame();
+                (enter ?? EventProcessor.Instance.InitializeGame)();
                 inSession();
-                EventProcessor.Instance.ExitGame();
+                (exit ?? EventProcessor.Instance.ExitGame)();
 
                 Assert.True(WaitFor(() => world.Server.Requests.Any(request => request.Method == "PUT")));
                 return world.Server.Requests.Single(request => request.Method == "PUT").Body;
@@ -110,6 +110,16 @@ namespace Game.Tests.Start
             var window = JObject.Parse(session).Descendants().OfType<JObject>().Single(record => (string)record["target"] == "SchoolData");
             Assert.Equal("Used", (string)window["type"]);
             Assert.False(string.IsNullOrEmpty((string)window["endTime"]));
+        }
+
+        [Fact]
+        public void ResumingOnMobileWithNoOpenSessionEntersTheGameOnce()
+        {
+            world.Singletons();
+
+            string session = UploadedSession(() => { }, enter: EventProcessor.Instance.InitializeGameMobile);
+
+            Assert.Single(JObject.Parse(session).DescendantsAndSelf().OfType<JObject>(), record => (string)record["target"] == "game");
         }
 
         [Fact]
