@@ -297,9 +297,6 @@ public class EventProcessor : Persistable
         }
         else
         {
-            AddEvent(UserEventType.EventType.Out, SceneManager.GetActiveScene().name);
-            AddEvent(UserEventType.EventType.Out, GAME_ROOT_ID);
-
             ExitGame();
         }
     }

@@ -123,6 +123,17 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void PausingOnMobileRecordsEachExitOnce()
+        {
+            world.Singletons();
+
+            string session = UploadedSession(() => { }, exit: EventProcessor.Instance.ExitGameMobile);
+
+            // The game's and the scene's Outs close their Ins; none is left over as a record of its own.
+            Assert.DoesNotContain(JObject.Parse(session).DescendantsAndSelf().OfType<JObject>(), record => (string)record["type"] == "Out");
+        }
+
+        [Fact]
         public void SoundOnAfterSoundOffReturnsToTheVolumeThePlayerSet()
         {
             world.Singletons();
