@@ -14,7 +14,7 @@ public class SaveManager : EncodedPersistable
     private GameData _gameData;
     private string _id;
     
-    private const string RESOURCE_PATH = "\\Resources\\saves\\";
+    private const string RESOURCE_PATH = "/Resources/saves/";
     private const string BASE_PATH_WIN = "\\saves\\";
     private const string BASE_PATH_LIN = "/saves/";
     private const string SUB_PATH = "saves/";

@@ -135,6 +135,26 @@ namespace Game.Tests.Checkers
         }
 
         [Fact]
+        public void TheFileNameShowsWhetherItIsTheChosenInternalSave()
+        {
+            world.Singletons();
+            Build<SaveManager>("Saves", true);
+            // A save put into the project's Resources saves folder.
+            Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources", "saves"));
+            File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "saves", "level1.json"), "{}");
+            var field = new GameObject("FileName").AddComponent<InputField>();
+            var fieldText = new GameObject("FileNameText").AddComponent<Text>();
+            Color external = Color.green, intern = Color.blue, plain = Color.black;
+            var window = Build<DebugSaveController>("DebugSave", false, ("filenameField", field), ("inputFieldText", fieldText),
+                ("externalColor", external), ("internalColor", intern), ("defaultColor", plain));
+            field.onValueChanged.AddListener(_ => window.SetInputTextColor());
+
+            var chosen = window.References.Find(reference => reference.IdWithoutExtension == "level1");
+            chosen.onClick(chosen);
+            Assert.Equal(intern, fieldText.color);
+        }
+
+        [Fact]
         public void TheEditorSceneFlagIsReadBackFromTheSettingsFileAndIsOffWithout()
         {
             world.Singletons();
