@@ -50,7 +50,7 @@ public class SaveManager : EncodedPersistable
         try
         {
             // Writes to the same file name as Path, in the external folder.
-            JSONRepository.Instance.Save(_externalPath + _id + EXTENSSION, Path, TextAsset);
+            JSONRepository.Instance.Save(EncodedJson, _externalPath + _id + EXTENSSION, TextAsset);
             callback(true);
         }
         catch (Exception e)

@@ -155,6 +155,22 @@ namespace Game.Tests.Checkers
         }
 
         [Fact]
+        public void AGameSavedOverTheChosenExternalSaveLoadsBack()
+        {
+            world.Singletons();
+            var saves = Build<SaveManager>("Saves", true);
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "saves", "level2.json"), "{}");
+
+            var game = GameData.GetStart("school");
+            game.stage = 3;
+
+            saves.SaveExternal("level2", game, _ => { });
+
+            GameData loaded = null;
+            Assert.True(WaitFor(() => { saves.LoadExternal("level2", data => loaded = data); return loaded?.stage == 3; }, 3000));
+        }
+
+        [Fact]
         public void TheEditorSceneFlagIsReadBackFromTheSettingsFileAndIsOffWithout()
         {
             world.Singletons();
