@@ -261,6 +261,42 @@ namespace Game.Tests.CL
             Assert.Contains(world.Server.Requests, request => request.Method == "GET" && link.EndsWith(request.Path));
             Assert.True(pictures.TempImageExistHdd("leaf.png"));
         }
+
+        [Fact]
+        public void AStudyWhosePictureIsGoneFromTheServerReportsTheFailure()
+        {
+            world.Singletons();
+            StartWorld.LoadingWindow();
+            NewComponent<ConnectionStatus>();
+            NewComponent<ValidationBrokenFiles>();
+            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            NewComponent<SoundResourceLoader>(("dictionary", new TextAsset("{}")), ("sounds", new TextAsset("")));
+            typeof(TemporaryStudyRepository).GetProperty(nameof(TemporaryStudyRepository.Instance)).SetValue(null, null);
+            var opening = NewComponent<TemporaryStudyRepository>();
+            EngineLoop.Run(1);
+            var study = new Study(-1, "Stems", "A study of stems", "",
+                new List<BlockData> { new BlockData(new List<string> { "stem.png" }, "image", new LocationOnCanvas(1, 1, 0, 0), new HashSet<string>()) },
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            long id;
+            using (var client = new HttpClient())
+            {
+                var saved = client.PostAsync(world.Server.BaseUrl + "/game/study", new StringContent(JsonConvert.SerializeObject(
+                    new { content = study, personal = true }), Encoding.UTF8, "application/json")).Result;
+                id = (long)JObject.Parse(saved.Content.ReadAsStringAsync().Result)["data"]["id"];
+                // As the server answers when the picture's file is gone from its upload link.
+                string path = "/game/studies/content/" + id + "/" + LanguageControl.languagecontrol.Language.ToString().ToLower();
+                var answer = JObject.Parse(client.GetStringAsync(world.Server.BaseUrl + path).Result);
+                answer["data"]["draft"]["media"]["images"] = new JArray(new JObject { ["key"] = "stem.png", ["value"] = world.Server.BaseUrl + GameServer.GameServerStandIn.UPLOADS + "1/stem.png" });
+                world.Server.SetContent(path, answer.ToString());
+            }
+            bool failed = false;
+
+            opening.GetStudyWithMedia(id, true, () => failed = true, found => { });
+
+            Assert.True(StartWorld.WaitFor(() => failed));
+            Assert.False(LoadingProgress.isOn);
+        }
     
 
         [Fact]

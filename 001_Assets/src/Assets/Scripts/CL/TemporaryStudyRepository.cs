@@ -148,7 +148,7 @@ namespace Assets.Scripts.CL
             // missing one shows a default connection error.
             if (getDraft && response.data.draft != null || !getDraft && response.data.content != null)
             {
-                DownloadStudyContent(response.data, onDownloadedResponse, isDraft: getDraft);
+                DownloadStudyContent(response.data, onDownloadedResponse, onFailedCallback, isDraft: getDraft);
             }
             else
             {
@@ -228,7 +228,7 @@ namespace Assets.Scripts.CL
             return new MediaStudyResponse((JObject) Newtonsoft.Json.JsonConvert.DeserializeObject(json));
         }
 
-        private void DownloadStudyContent(MediaStudyResponseData mediaResponse, Action<StudyResponseData> onDownloadedResponse, bool isDraft)
+        private void DownloadStudyContent(MediaStudyResponseData mediaResponse, Action<StudyResponseData> onDownloadedResponse, Action onFailedCallback, bool isDraft)
         {
             var (picturesToDownload, soundToDownload) = GetListsOfUnloadedMedia(mediaResponse, isDraft);
             // With nullable arithmetic a null picture list makes the count null, which never
@@ -271,9 +271,15 @@ namespace Assets.Scripts.CL
                 Debug.Log($"Successfully loaded all study content");
             };
             
-            PictureRepository.Instance.DownloadTempImages(picturesToDownload, onElementLoaded, onAllContentLoaded, FailedLoadingStudy);
+            Action onElementFailed = () =>
+            {
+                FailedLoadingStudy();
+                onFailedCallback?.Invoke();
+            };
+            
+            PictureRepository.Instance.DownloadTempImages(picturesToDownload, onElementLoaded, onAllContentLoaded, onElementFailed);
 
-            SoundResourceLoader.Instance.DownloadTempAudio(soundToDownload, onElementLoaded, onAllContentLoaded, FailedLoadingStudy);
+            SoundResourceLoader.Instance.DownloadTempAudio(soundToDownload, onElementLoaded, onAllContentLoaded, onElementFailed);
         }
         
 
