@@ -119,6 +119,35 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void AVideoEntryReusedWhileItsFrameIsTakenKeepsTheFrameOfItsNewVideo()
+        {
+            world.Singletons();
+            var pictures = NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
+            typeof(FileLibrary).GetProperty(nameof(FileLibrary.Instance)).SetValue(null, null);
+            var player = StartWorld.Wired<FileLibrary>("FileLibrary", null).MediaPlayer;
+            var entry = StartWorld.Wired<FileListEntryVideoGUI>("Entry", null, ("fileName", new GameObject("Name").AddComponent<TextMeshProUGUI>()));
+            var preview = (Unity.VectorGraphics.SVGImage)typeof(FileListEntryVideoGUI).GetField("previewImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(entry);
+            EngineLoop.Run(1);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(pictures.PathToCustomFile("pond.mp4")));
+            System.IO.File.WriteAllBytes(pictures.PathToCustomFile("pond.mp4"), new byte[] { 0 });
+            System.IO.File.WriteAllBytes(pictures.PathToCustomFile("stream.mp4"), new byte[] { 0 });
+            entry.Init(new FileListEntryData("pond.mp4", "", FileListEntryType.Video));
+            entry.AdditionalAsyncInit();
+            Assert.True(StartWorld.WaitFor(() => preview.sprite != null));
+            var pond = preview.sprite;
+            entry.Init(new FileListEntryData("stream.mp4", "", FileListEntryType.Video));
+            entry.AdditionalAsyncInit();
+            Assert.True(StartWorld.WaitFor(() => player.isPrepared));
+
+            // The list shows the pond again in the entry before the stream's frame is taken.
+            entry.Init(new FileListEntryData("pond.mp4", "", FileListEntryType.Video));
+            entry.AdditionalAsyncInit();
+
+            Assert.True(StartWorld.WaitFor(() => !player.enabled));
+            Assert.Same(pond, preview.sprite);
+        }
+
+        [Fact]
         public void ADlcStudySentToTheEditorIsEditedThenListedForTheModerator()
         {
             var closed = new GameObject("Save window");

@@ -53,11 +53,17 @@ namespace Assets.Scripts.CL
             // at a time.
             await WaitUnBlockedPlayer();
             ProcessExtractFirstFrame = true;
+            // The id is captured here because a reused entry may hold another file by the time the
+            // callback runs.
+            var fileID = data.fileID;
             // The flag is cleared even on error, and the sprite, possibly null, is cached all the
             // same.
             VideoPlayerUtility.CreateVideoPreview(FileLibrary.Instance.MediaPlayer, videoPath, (sprite, error) =>
             {
                 ProcessExtractFirstFrame = false;
+                // A frame taken for the file the entry held before is neither shown nor cached.
+                if (data.fileID != fileID)
+                    return;
                 SetSpriteToPreview(sprite);
                 PictureRepository.Instance.PutToCache(data.fileID, PictureRepository.PictureCacheObject.FromHddPicture(data.fileID, sprite, previewImage), previewImage);
             });
