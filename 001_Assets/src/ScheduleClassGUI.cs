@@ -97,8 +97,17 @@ public class ScheduleClassGUI : DataBinded, IExtractFirstFrame
         await WaitUnBlockedPlayer();
 
         ProcessExtractFirstFrame = true;
+        // The logo is captured here because the row may show another lesson by the time the
+        // callback runs.
+        var logo = lessonSchedule.content.Logo;
         VideoPlayerUtility.CreateVideoPreview(videoPlayer, PictureRepository.Instance.FullPathToCustomFile(lessonSchedule.content.Logo), (sprite, error) =>
         {
+            // A frame taken for the lesson the row showed before is neither shown nor cached.
+            if (lessonSchedule.content.Logo != logo)
+            {
+                ProcessExtractFirstFrame = false;
+                return;
+            }
             // A failed extraction shows the broken-video sprite, but the cache still receives the
             // sprite returned by the callback.
             SetLessonSprite(string.IsNullOrEmpty(error) ? sprite : ContentController.Instance.BrokenVideo);

@@ -250,6 +250,43 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AScheduleRowGivenAnotherLessonWhileItsVideoFrameIsTakenKeepsTheNewLessonsLogo()
+        {
+            world.Singletons(BuildConfig.CardsMaster);
+            var pictures = Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            var schedule = View<ClassesView>("Schedule");
+            typeof(ClassesManager).GetProperty(nameof(ClassesManager.Instance)).SetValue(null, null);
+            typeof(ClassesManagerWithoutScheduleAndResults).GetProperty(nameof(ClassesManagerWithoutScheduleAndResults.ClassesManager)).SetValue(null, null);
+            Build<ClassesManager>("Classes", ("managerMainCanvas", new GameObject("Canvas").AddComponent<Canvas>()),
+                ("managerMainBackSprite", new GameObject("Back").AddComponent<SpriteRenderer>()), ("scheduleView", schedule));
+            var row = Wired<ScheduleClassGUI>("Row", null);
+            var player = (UnityEngine.Video.VideoPlayer)typeof(ScheduleClassGUI).GetField("videoPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(row);
+            var logo = (Unity.VectorGraphics.SVGImage)typeof(ScheduleClassGUI).GetField("lessonLogo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(row);
+            EngineLoop.Run(1);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(pictures.PathToCustomFile("pond.mp4")));
+            ClassScheduleData Timed(string video)
+            {
+                System.IO.File.WriteAllBytes(pictures.PathToCustomFile(video), new byte[] { 0 });
+                var lesson = CardsAppLessonData.CreateNewLesson();
+                lesson.SetLogo(video);
+                return new ClassScheduleData(new Newtonsoft.Json.Linq.JObject { ["id"] = 1, ["position"] = 1, ["time"] = DateTime.MinValue,
+                    ["content"] = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.SerializeObject(lesson)) });
+            }
+            schedule.DataElements = new List<object> { Timed("pond.mp4") };
+            row.SetData(Timed("pond.mp4"));
+            Assert.True(StartWorld.WaitFor(() => logo.sprite != null));
+            var pond = logo.sprite;
+            row.SetData(Timed("stream.mp4"));
+            Assert.True(StartWorld.WaitFor(() => player.isPrepared));
+
+            // The schedule shows the pond's lesson again in the row before the stream's frame is taken.
+            row.SetData(Timed("pond.mp4"));
+
+            Assert.True(StartWorld.WaitFor(() => !player.enabled));
+            Assert.Same(pond, logo.sprite);
+        }
+
+        [Fact]
         public void APupilWithoutAnAccountWhoPausedBeforeAnsweringIsReportedAfterAnswering()
         {
             // The internet check and the report run in the background, as in the game.
