@@ -256,9 +256,9 @@ public class SearchTestsController : SearchContentController
 				}
 				else
 				{
-					// Unlike FilterTestsIncludeNested, selected themes here must be exact tags;
-					// nested themes are not expanded.
-					predicate = ((KeyValuePair<string, TestData> pair) => currentSearchingThemes.All((string theme) => pair.Value.Tags.Contains(theme)) && (filterByWord(pair) || themeList.Contains(pair.Value)) && filterByType(pair));
+					// As in FilterTestsIncludeNested, a selected theme with nested themes also
+					// matches tests tagged with a nested one.
+					predicate = ((KeyValuePair<string, TestData> pair) => currentSearchingThemes.All((string theme) => (!CheckThemeHavingNesteds(theme)) ? pair.Value.Tags.Contains(theme) : CheckNestedsThemeInRoot(pair.Value.Tags, theme)) && (filterByWord(pair) || themeList.Contains(pair.Value)) && filterByType(pair));
 					CardsAppSchoolTestController.Instance.FilterTests((KeyValuePair<string, TestData> pair) => predicate(pair) && logopediaFilterForTests(pair.Value));
 				}
 				filterTests = predicate;

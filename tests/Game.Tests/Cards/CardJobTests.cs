@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Game.Tests.Start;
+using Newtonsoft.Json;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -340,6 +341,69 @@ namespace Game.Tests.Cards
 
             // The blocked test's wait ended with the new data: no clock starts on the free test.
             Assert.False(lockOverlay.activeSelf);
+        }
+
+        [Fact]
+        public void AQuizSearchNamingANestedThemeOfTheChosenParentThemeFindsTheQuizzesOfTheNestedTheme()
+        {
+            // The search and its cooldown run on the engine's thread, as in the game.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.CardsMaster);
+            new GameObject("Quests").AddComponent<QuestController>();
+            Speaker(NPC.IRA_TEST_NPC);
+            typeof(SoundResourceLoader).GetProperty(nameof(SoundResourceLoader.Instance)).SetValue(null, null);
+            Build<SoundResourceLoader>("Sounds", ("dictionary", new TextAsset("{\"AudioResources\":{\"speech_cats\":{\"_id\":\"speech_cats\",\"data\":{\"Russian\":\"Cats\"}}}}")),
+                ("sounds", new TextAsset("")));
+            Build<PictureRepository>("Pictures", ("_textAsset", new TextAsset("{}")));
+            var tags = Build<TagRepository>("Tags");
+            EngineLoop.Run(2);
+            // Cats are a theme inside animals.
+            tags.Parse(JsonConvert.SerializeObject(new TagsObject
+            {
+                _id = "tags",
+                items = new List<TagData>
+                {
+                    new TagData { _id = "fact_tags_cards_app_school", tags = new List<string> { "animals" } },
+                    new TagData { _id = "fact_tags", tags = new List<string> { "animals" } },
+                    new TagData { _id = "animals", tags = new List<string> { "cats" } },
+                    new TagData { _id = "cats", tags = new List<string>(), sound = "speech_cats" }
+                }
+            }));
+            // One quiz tagged with both themes, one with cats only.
+            var repository = new GameObject("Tests repository");
+            repository.SetActive(false);
+            TestsRepository.Instance = repository.AddComponent<TestsRepository>();
+            foreach (var (id, themes) in new[] { ("is_cat_an_animal", new[] { "animals", "cats" }), ("is_cat", new[] { "cats" }) })
+            {
+                var test = new TestData(JsonUtility.FromJson<TestData>("{\"_id\":\"" + id + "\",\"type\":\"TrueOrFalse\",\"quest\":\"" + id + "_quest\",\"label\":\"" + id + "_label\",\"right\":\"\",\"wrong\":[],\"idle\":[]," +
+                    "\"images\":[\"cat.svg\"],\"correctImages\":[],\"placedImages\":[],\"tags\":[\"" + string.Join("\",\"", themes) + "\"]}"));
+                TestsRepository.Instance.AvailableTests.Add(id, test);
+                foreach (var theme in themes)
+                {
+                    if (!TestsRepository.Instance.TestsByTag.ContainsKey(theme))
+                    {
+                        TestsRepository.Instance.TestsByTag.Add(theme, new List<TestData>());
+                    }
+                    TestsRepository.Instance.TestsByTag[theme].Add(test);
+                }
+            }
+            // The school edition's theme screen with no theme open, its quiz controller and the quiz panel.
+            var screen = new GameObject("Cards screen");
+            screen.SetActive(false);
+            typeof(CardsViewBase).GetProperty(nameof(CardsViewBase.Instance)).SetValue(null, screen.AddComponent<ThemeViewSchoolController>());
+            typeof(TestController).GetProperty(nameof(TestController.Instance)).SetValue(null, screen.AddComponent<CardsAppSchoolTestController>());
+            Build<LessonManageGUIController>("Lesson panels");
+            Wired<LessonManageGUI>("Quiz panel", null, ("guiType", LessonManageGUI.GUIType.Test));
+            // The search with animals chosen in its first theme slot and "cats" typed.
+            var slot = Wired<SearchTestsDeckGUI>("Theme slot", null);
+            var search = Wired<SearchTestsController>("Search", null, ("selectedThemes", new List<SearchTestsDeckGUI> { slot }));
+            EngineLoop.Run(2);
+            slot.SetData(new SearchDeckGUI.SearchDeckGUIData("animals"));
+            ((UnityEngine.UI.InputField)typeof(SearchContentController).GetField("filterInputField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(search)).text = "cats";
+
+            search.Search();
+
+            Assert.Equal(new[] { "is_cat", "is_cat_an_animal" }, CardsAppSchoolTestController.Instance.CurrentTestsForUser.Keys.OrderBy(id => id));
         }
 
         [Fact]
