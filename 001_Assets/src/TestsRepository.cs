@@ -917,7 +917,20 @@ public class TestsRepository : Persistable, IUploadedContentRepository
 				}
 			}, delegate
 			{
+				// The last request failed: what the other products answered is still handed on;
+				// with nothing answered the local catalogue is kept.
 				callbackCounter--;
+				if (callbackCounter == 0 && tests.items.Count > 0)
+				{
+					Parse(JsonUtility.ToJson(tests));
+					if (VersionController.Instance.EditorVersion)
+					{
+						ResetVersion();
+					}
+					SetUpdated();
+					Save();
+					AfterDownload();
+				}
 			}), (string resp) => CheckData(resp) ? BaseResponse<TestsObject>.WrapOk(JsonUtility.FromJson<TestsObject>(resp)) : BaseResponse<TestsObject>.WrapNoOk(null));
 		}
 	}
