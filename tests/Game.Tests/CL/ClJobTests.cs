@@ -587,6 +587,18 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void TheCursorImageFrozenIsNotFreeAndUnfrozenIsFreeAgain()
+        {
+            var freezer = NewComponent<global::CL.UI.NclCursorFreezer>();
+
+            freezer.FreezeCursorImage();
+            Assert.False(freezer.IsCursorFree);
+
+            freezer.UnfreezeCursorImage();
+            Assert.True(freezer.IsCursorFree);
+        }
+
+        [Fact]
         public void ASensorPutOnAGraphAfterTheSettingsSwitchIsTurnedToNotSlopedIsDrawnNotSloped()
         {
             // The graph's loads run on the engine's thread, as in the game: xunit does not wait on those still pending at the end.

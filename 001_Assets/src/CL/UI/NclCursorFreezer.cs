@@ -27,12 +27,12 @@ namespace CL.UI
 
         public void UnfreezeCursorImage()
         {
-            IsCursorFree = false;
+            IsCursorFree = true;
         }
      
         public void FreezeCursorImage()
         {
-            IsCursorFree = true;
+            IsCursorFree = false;
         }
     }
 }
