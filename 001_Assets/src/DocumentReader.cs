@@ -50,7 +50,7 @@ public class PdfReader : DocumentReader
     /// <summary>
     /// Copies pixel by pixel with GetPixel and SetPixel, which is slow for large pages.
     /// System.Drawing rows run from the top and Texture2D rows from the bottom, so row y lands on
-    /// row y of the texture as it is.
+    /// row Height - 1 - y of the texture.
     /// </summary>
     private Texture2D ImageToTexture(System.Drawing.Image image)
     {
@@ -62,7 +62,7 @@ public class PdfReader : DocumentReader
             for (int x = 0; x < bitmap.Width; x++)
             {
                 var color = bitmap.GetPixel(x, y);
-                texture.SetPixel(x, y, new Color32(color.R, color.G, color.B, color.A));
+                texture.SetPixel(x, bitmap.Height - 1 - y, new Color32(color.R, color.G, color.B, color.A));
             }
             
             texture.Apply();
