@@ -620,6 +620,43 @@ namespace Game.Tests.CL
             Assert.False(renderer.IsSloped);
         }
 
+        [Fact]
+        public void ASoundSensorsSavedOscilloscopeSettingsWriteTheirPacketSize()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            StartWorld.LoadingWindow();
+            // A sound sensor in oscilloscope mode as the device reports it: 20000 Hz, packets of 1000.
+            var sensor = new GarvoTro.SDKSensor(GarvoTro.GarvoTroApi.GarvoTroDeviceType.Serial, 0, new GarvoTro.GarvoTroSensorState().SdkConnector,
+                System.Threading.CancellationToken.None, _ => { });
+            SetField(sensor, "sdkParams", new GarvoTro.SDKParams("{\"id\":\"M501\",\"params\":[" +
+                "{\"id\":\"NoiseLevel\",\"value\":\"0\",\"readonly\":false,\"valueList\":[\"0\",\"1\"]}," +
+                "{\"id\":\"MinFreq\",\"value\":\"10\",\"readonly\":true},{\"id\":\"MaxFreq\",\"value\":\"50000\",\"readonly\":true}," +
+                "{\"id\":\"Freq\",\"value\":\"20000\",\"readonly\":false},{\"id\":\"PacketSize\",\"value\":\"1000\",\"readonly\":false}]}"));
+            var sent = new ConcurrentQueue<string>();
+            Application.LogCallback listener = (message, _, _) =>
+            {
+                if (message.StartsWith("Gonna set parameters"))
+                    sent.Enqueue(message);
+            };
+            Application.logMessageReceivedThreaded += listener;
+            try
+            {
+                // The page's saved settings: the same frequency, packets of 500.
+                SoundSensorConfigWindow.SetParametersFromPreferencesAndLaunch(sensor,
+                    new SoundSensorPreferenceOnPage("1", true, "20000", "500"));
+
+                Assert.True(WaitFor(() => !sent.IsEmpty, 3000));
+                Assert.Contains("{\"id\":\"PacketSize\",\"value\":\"500\"", sent.Single());
+                Assert.True(WaitFor(() => !LoadingProgress.isOn));
+            }
+            finally
+            {
+                Application.logMessageReceivedThreaded -= listener;
+            }
+        }
+
         /// <summary>
         /// The lab a graph is shown in: the loading window, the lab canvas, the CL settings and the
         /// sensors' standard preferences, read from the program's data folder.

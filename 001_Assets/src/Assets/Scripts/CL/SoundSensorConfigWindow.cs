@@ -160,10 +160,10 @@ namespace Assets.Scripts.CL
 
             var freqIsAlreadySet = CheckIfFrequencyAlreadySet(freq, sensor);
 
-            if (!int.TryParse(preference.FreqParam, out var packetSize))
+            if (!int.TryParse(preference.PacketSizeParam, out var packetSize))
                 return;
 
-            var packetSizeIsAlreadySet = CheckIfFrequencyAlreadySet(packetSize, sensor);
+            var packetSizeIsAlreadySet = CheckIfPacketSizeAlreadySet(packetSize, sensor);
 
             ConfigurePacketMode(modeAlreadySet, freqIsAlreadySet, packetSizeIsAlreadySet, freq, packetSize, sensor, true, () =>
             {
