@@ -657,6 +657,35 @@ namespace Game.Tests.CL
             }
         }
 
+        [Fact]
+        public void ASoundSensorPutOnAStreamGraphJoinsTheSensorAlreadyOnIt()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            // The sensors connect once the lab's sensor-to-graph link has started.
+            world.Singletons();
+            NewComponent<SensorGraphConnector>();
+            EngineLoop.Frame();
+            SensorsController.ManagedInstance.SetConnectedSensor(Sensors.SensorsControllerTests.HardwareSensor(SensorType.Temperature, "77", "COM4", "T101"));
+            SensorsController.ManagedInstance.SetConnectedSensor(Sensors.SensorsControllerTests.HardwareSensor(SensorType.Sound, "88", "COM3"));
+            try
+            {
+                var components = NewGraphComponents(world);
+                new GameObject("database").AddComponent<DataRepository>();
+                // A temperature sensor put on the graph first makes it a stream graph.
+                components.TryAttachLiveSensor(new SensorDataForWidget("77", 0));
+
+                // Then a sound sensor measuring the noise level (not in oscilloscope mode).
+                components.TryAttachLiveSensor(new SensorDataForWidget("88", 0));
+
+                Assert.Equal(2, components.GetSensorFunctionality().RealGraphRenderers.Count());
+            }
+            finally
+            {
+                SensorsController.ManagedInstance.HardStopReading();
+            }
+        }
+
         /// <summary>
         /// The lab a graph is shown in: the loading window, the lab canvas, the CL settings and the
         /// sensors' standard preferences, read from the program's data folder.

@@ -227,11 +227,13 @@ namespace Assets.Scripts.CL
                 }
             }
 
-            // Sound is skipped here because its callback already attaches it. A packet-mode graph
-            // ignores non-sound live sensors.
-            if (CurrentMode == Mode.Stream && sensorData.Code != SensorData.CODE_SOUND)
+            // While the mode is Unset, sound is attached by its window's callback, not here. A graph
+            // whose mode is set takes a sound sensor in that same mode; a packet-mode graph ignores
+            // non-sound live sensors.
+            if (CurrentMode == Mode.Stream && (sensorData.Code != SensorData.CODE_SOUND || !sensorData.PacketMode)
+                || CurrentMode == Mode.Packet && sensorData.Code == SensorData.CODE_SOUND && sensorData.PacketMode)
             {
-                graphToolsController.Init(true);
+                graphToolsController.Init(CurrentMode == Mode.Stream);
                 EnableFunctionality();
                 Attach(sensorData);
             }
