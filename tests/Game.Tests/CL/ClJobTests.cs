@@ -314,6 +314,25 @@ namespace Game.Tests.CL
             Assert.Same(pupils, search.GetDataFilteredBySearch(pupils));
         }
 
+        [Fact]
+        public void TheReportsOfAStudyListedForTheFirstTimeNameTheirPupils()
+        {
+            using var world = new StartWorld();
+            world.Singletons();
+            var list = StartWorld.Wired<ReportListView>("reports", null, ("viewElements", new List<ReportEntryGUI>()),
+                ("model", StartWorld.Wired<ReportEntryGUI>("entry", null)), ("parentTransform", new GameObject("list").transform));
+            var controller = StartWorld.Wired<ReportListController>("report list", null, ("reportList", list),
+                ("label", new GameObject("header").AddComponent<TextMeshProUGUI>()));
+            var report = new ReportResponseData(JObject.Parse("{\"student\":42,\"research\":17,\"name\":\"Anna\",\"time\":\"2024-03-01T10:00:00\"}"));
+
+            // Filtered by the study only: the pupil's name is shown, the study is named in the header.
+            controller.SetReportHeaderAndShowReportList(new CloudReportRequest(17, 0, 7, 0, 100), new[] { report });
+
+            var text = (TMP_Text)typeof(Assets.Scripts.CL.ListViews.ViewElementGUI<ReportResponseData>)
+                .GetField("labelText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list.ViewElements.Single());
+            Assert.Equal("Anna " + report.time, text.text);
+        }
+
         /// <summary>
         /// The lab canvas as its scene holds it: a grid rect, its scrolled content and the
         /// auto-scroller, the blocks' root, and the table of contents the blocks update.
