@@ -40,13 +40,12 @@ namespace Assets.Scripts.CL
 
             SendEvent(UserEventType.EventType.ChooseFileReport, "Choose file report");
 
-            // The name is split at dots. The part before the first dot selects the unpacked
-            // folder, and the part after it decides the report kind.
-            var fileNameArray = Path.GetFileName(filePath).Split('.');
-            var fileNameWithoutExtension = fileNameArray[0];
-            var extension = fileNameArray[1];
+            // The name without its last extension selects the unpacked folder, and the extension
+            // decides the report kind.
+            var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
+            var extension = Path.GetExtension(filePath);
 
-            if (FileReporter.REPORT_SINGLE_FILE_EXTENSION.Contains(extension))
+            if (extension == FileReporter.REPORT_SINGLE_FILE_EXTENSION)
             {
                 await LoadSingleFileReport(filePath);
                 return;
