@@ -68,6 +68,22 @@ namespace Game.Tests.CL
             Assert.Equal((42L, id), (reports.data.Single().student, reports.data.Single().research));
             Assert.Equal("Leaves", reports.data.Single().result.Label);
         }
+
+        [Fact]
+        public void AStudySavedLocallyAsNewThenRemovedLeavesItsPictureUnused()
+        {
+            var (_, _, studies) = StudyOnTheLab();
+            // A study opened from the server, saved on the device as a new one.
+            var study = new Study(57, "Roots", "A study of roots", "",
+                new List<BlockData> { new BlockData(new List<string> { "root.png" }, "image", new LocationOnCanvas(1, 1, 0, 0), new HashSet<string>()) },
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            studies.SaveStudyLocally(study, true, null);
+
+            studies.RemoveStudy(study.ID);
+
+            Assert.True(study.ID < 0);
+            Assert.False(studies.IsVisualFileUsedInStudies("root.png", out _));
+        }
         /// <summary>
         /// A pupil's picture sent by the lab's media manager to the server's upload link.
         /// </summary>

@@ -418,13 +418,13 @@ namespace Assets.Scripts.CL
 
         private void SaveStudyLocally(Study study, bool asNew)
         {
-            repositoryMedia.OnStudyAdded(study);
             if (asNew)
             {
                 // A study saved as new gets its id from Container.CurrentIdOfLocalStudy, not from
                 // the server.
                 study.SetID(Container.CurrentIdOfLocalStudy);
             }
+            repositoryMedia.OnStudyAdded(study);
             Container.AddOrUpdateStudy(study, true, "");
 
             CanvasCL.Instance.UpdateStudyOnField(study);
