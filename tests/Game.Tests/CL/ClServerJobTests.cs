@@ -84,6 +84,26 @@ namespace Game.Tests.CL
             Assert.True(study.ID < 0);
             Assert.False(studies.IsVisualFileUsedInStudies("root.png", out _));
         }
+
+        [Fact]
+        public void AStudyUploadedAsNewThenRemovedLeavesItsPictureUnused()
+        {
+            var (canvas, _, studies) = StudyOnTheLab();
+            var study = new Study(-1, "Roots", "A study of roots", "",
+                new List<BlockData> { new BlockData(new List<string> { "root.png" }, "image", new LocationOnCanvas(1, 1, 0, 0), new HashSet<string>()) },
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+            bool saved = false, removed = false;
+            studies.UploadNewStudy(study, () => saved = true);
+            Assert.True(StartWorld.WaitFor(() => saved));
+            studies.OnStudyDeleted += () => removed = true;
+            typeof(ClDlcRepositoryContainer).GetProperty(nameof(ClDlcRepositoryContainer.Instance)).SetValue(null, null);
+            NewComponent<ClDlcRepositoryContainer>().controllers = new Dictionary<string, DlcStudyRepository>();
+
+            studies.RemoveStudy(canvas.CurrentStudyID);
+
+            Assert.True(StartWorld.WaitFor(() => removed));
+            Assert.False(studies.IsVisualFileUsedInStudies("root.png", out _));
+        }
         /// <summary>
         /// A pupil's picture sent by the lab's media manager to the server's upload link.
         /// </summary>

@@ -365,6 +365,8 @@ namespace Assets.Scripts.CL
                 {
                     UnityEngine.Debug.Log("Study uploaded");
                     SendEvent(UserEventType.EventType.UploadStudy, string.Format("Save and upload study {0}", study.ID));
+                    // The media index keeps the study under the id the server gave it.
+                    study.SetID(response.data.id);
                     repositoryMedia.OnStudyAdded(study);
 
                     // The server reply replaces the local draft, so the study takes the
