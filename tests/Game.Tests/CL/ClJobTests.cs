@@ -474,28 +474,7 @@ namespace Game.Tests.CL
 
             // The teacher's machine: a fresh data folder; the pictures are only in the .clrep.
             using var teacher = new StartWorld();
-            teacher.Singletons();
-            StartWorld.LoadingWindow();
-            var labCanvas = NewLabCanvas();
-            SetField(labCanvas, "visibilityController", StartWorld.Wired<MainWindowVisibilityController>("visibility", null,
-                ("editModeObjects", new List<GameObject>()), ("playModeObjects", new List<GameObject>()), ("reportModeObjects", new List<GameObject>()),
-                ("demoModeObjects", new List<GameObject>()), ("editModeButtonsWithGUIUpdates", new List<ButtonWithExtendedGUIUpdate>())));
-            SetField(labCanvas, "activeStudyNameController", StartWorld.Wired<global::CL.UI.ActiveStudyNameController>("name", null,
-                ("studyNameInputFields", new TMP_InputField[0])));
-            UnityEngine.Object.FindObjectOfType<ScrollRect>().verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
-            NewComponent<ClDlcRepositoryContainer>().controllers = new Dictionary<string, DlcStudyRepository>();
-            NewComponent<ValidationBrokenFiles>();
-            NewComponent<PictureRepository>(("_textAsset", new TextAsset("{}")));
-            new GameObject("database").AddComponent<DataRepository>();
-            NewComponent<FileExplorerManager>();
-            NewComponent<BlockClickManager>();
-            var tabs = ((EnterWindowTabButtonsType[])Enum.GetValues(typeof(EnterWindowTabButtonsType))).Select(t => NewEnterWindowTab(t).tab).ToList();
-            NewComponent<EnterWindowTabsManager>(("enterWindow", new GameObject("enter window")), ("laboratoryModeButton", tabs[0]),
-                ("projectWorkButton", tabs[1]), ("pupilsReportsButton", tabs[2]), ("demoModeButton", tabs[3]), ("helpButton", tabs[4]));
-            NewComponent<StudyRebuilder>(("textPrefab", StartWorld.Wired<TextComponents>("text", null)),
-                ("mediaPrefab", StartWorld.Wired<MediaComponents>("media", null)));
-            StartWorld.Wired<SoundResourceLoader>("sounds", null);
-            var reports = StartWorld.Wired<ReportController>("reports", null);
+            var reports = TeachersReports(teacher, out _);
             global::SFB.StandaloneFileBrowser.NextPaths = new[] { copied };
             reports.ChooseFileReport();
 
@@ -510,13 +489,30 @@ namespace Game.Tests.CL
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             using var teacher = new StartWorld();
+            var reports = TeachersReports(teacher, out var name);
+            // A report without pictures, saved by the pupil as one file and renamed on the way.
+            var report = Path.Combine(folder, "Anna.Leaves" + FileReporter.REPORT_SINGLE_FILE_EXTENSION);
+            File.WriteAllText(report, JsonConvert.SerializeObject(new FileReport(new Study(17, "Leaves", "A study of leaves", "", new List<BlockData>(),
+                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()), 42)));
+            global::SFB.StandaloneFileBrowser.NextPaths = new[] { report };
+
+            reports.ChooseFileReport();
+
+            Assert.True(WaitFor(() => name.NameOfCurrentStudy == "Leaves", 3000));
+        }
+
+        /// <summary>
+        /// The teacher's lab that opens a pupil's report file: its canvas, study name, blocks and report controller.
+        /// </summary>
+        private static ReportController TeachersReports(StartWorld teacher, out global::CL.UI.ActiveStudyNameController name)
+        {
             teacher.Singletons();
             StartWorld.LoadingWindow();
             var labCanvas = NewLabCanvas();
             SetField(labCanvas, "visibilityController", StartWorld.Wired<MainWindowVisibilityController>("visibility", null,
                 ("editModeObjects", new List<GameObject>()), ("playModeObjects", new List<GameObject>()), ("reportModeObjects", new List<GameObject>()),
                 ("demoModeObjects", new List<GameObject>()), ("editModeButtonsWithGUIUpdates", new List<ButtonWithExtendedGUIUpdate>())));
-            var name = StartWorld.Wired<global::CL.UI.ActiveStudyNameController>("name", null, ("studyNameInputFields", new TMP_InputField[0]));
+            name = StartWorld.Wired<global::CL.UI.ActiveStudyNameController>("name", null, ("studyNameInputFields", new TMP_InputField[0]));
             SetField(labCanvas, "activeStudyNameController", name);
             UnityEngine.Object.FindObjectOfType<ScrollRect>().verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
             NewComponent<ClDlcRepositoryContainer>().controllers = new Dictionary<string, DlcStudyRepository>();
@@ -533,16 +529,7 @@ namespace Game.Tests.CL
             StartWorld.Wired<SoundResourceLoader>("sounds", null);
             // The report controller of an earlier test's (destroyed) scene would refuse the new one.
             typeof(ReportController).GetProperty(nameof(ReportController.Instance)).SetValue(null, null);
-            var reports = StartWorld.Wired<ReportController>("reports", null);
-            // A report without pictures, saved by the pupil as one file and renamed on the way.
-            var report = Path.Combine(folder, "Anna.Leaves" + FileReporter.REPORT_SINGLE_FILE_EXTENSION);
-            File.WriteAllText(report, JsonConvert.SerializeObject(new FileReport(new Study(17, "Leaves", "A study of leaves", "", new List<BlockData>(),
-                new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty()), 42)));
-            global::SFB.StandaloneFileBrowser.NextPaths = new[] { report };
-
-            reports.ChooseFileReport();
-
-            Assert.True(WaitFor(() => name.NameOfCurrentStudy == "Leaves", 3000));
+            return StartWorld.Wired<ReportController>("reports", null);
         }
 
         [Fact]
