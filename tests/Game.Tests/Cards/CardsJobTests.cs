@@ -212,29 +212,17 @@ namespace Game.Tests.Cards
             Assert.Equal(0, save.GetGameDataFromSave.GetThemeProgress("animals"));
             Assert.False(save.ConsumeEnergy(30));
             Assert.Equal(20, save.Energy);
-        }
 
-        [Fact]
-        public void AnUnlockedDeckStartsWithTheCardsAlreadyHeldUnderItsTheme()
-        {
-            world.Singletons(BuildConfig.Cards);
-            var save = Build<SaveController>("Save", ("productNames", new List<string> { "cards" }));
-            new GameObject("Rewards").AddComponent<Rewards>();
-            var inactive = new GameObject("Content");
-            inactive.SetActive(false);
-            var content = inactive.AddComponent<ContentController>();
-            EngineLoop.Run(2);
+            // A deck unlocked while cards tagged with its theme are held starts from their count.
             save.GetGameDataFromSave.energy = 150;
             save.GameDataContainer.SetNewCardsList(new List<CardsData>
             {
-                new CardsData(CardsState.Earned, new List<string> { "animals" }, "", "cat", 3, 0),
-                new CardsData(CardsState.Earned, new List<string> { "animals", "pets" }, "", "dog", 1, 0),
+                new CardsData(CardsState.Earned, new List<string> { "animals", "pets" }, "", "cat", 3, 0),
+                new CardsData(CardsState.Earned, new List<string> { "pets" }, "", "dog", 1, 0),
                 new CardsData(CardsState.Earned, new List<string> { "plants" }, "", "oak", 1, 0),
             });
-
-            content.UnlockTheme("animals");
-
-            Assert.Equal(2, save.GetGameDataFromSave.GetThemeProgress("animals"));
+            content.UnlockTheme("pets");
+            Assert.Equal(2, save.GetGameDataFromSave.GetThemeProgress("pets"));
         }
 
         [Fact]

@@ -110,12 +110,14 @@ namespace Game.Tests.Checkers
         }
 
         [Fact]
-        public void TheFileNameShowsWhetherItIsTheChosenExternalSave()
+        public void TheFileNameShowsWhetherItIsTheChosenExternalOrInternalSave()
         {
             world.Singletons();
             var saves = Build<SaveManager>("Saves", true);
-            // A save put into the saves folder.
+            // A save put into the saves folder, and one into the project's Resources saves folder.
             File.WriteAllText(Path.Combine(Application.persistentDataPath, "saves", "level2.json"), "{}");
+            Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources", "saves"));
+            File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "saves", "level1.json"), "{}");
             var field = new GameObject("FileName").AddComponent<InputField>();
             var fieldText = new GameObject("FileNameText").AddComponent<Text>();
             Color external = Color.green, intern = Color.blue, plain = Color.black;
@@ -132,25 +134,9 @@ namespace Game.Tests.Checkers
             field.text = "level3";
             Assert.Equal(plain, fieldText.color);
             Assert.Contains("level2.json", saves.ExternalSaves);
-        }
 
-        [Fact]
-        public void TheFileNameShowsWhetherItIsTheChosenInternalSave()
-        {
-            world.Singletons();
-            Build<SaveManager>("Saves", true);
-            // A save put into the project's Resources saves folder.
-            Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources", "saves"));
-            File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "saves", "level1.json"), "{}");
-            var field = new GameObject("FileName").AddComponent<InputField>();
-            var fieldText = new GameObject("FileNameText").AddComponent<Text>();
-            Color external = Color.green, intern = Color.blue, plain = Color.black;
-            var window = Build<DebugSaveController>("DebugSave", false, ("filenameField", field), ("inputFieldText", fieldText),
-                ("externalColor", external), ("internalColor", intern), ("defaultColor", plain));
-            field.onValueChanged.AddListener(_ => window.SetInputTextColor());
-
-            var chosen = window.References.Find(reference => reference.IdWithoutExtension == "level1");
-            chosen.onClick(chosen);
+            var chosenInternal = window.References.Find(reference => reference.IdWithoutExtension == "level1");
+            chosenInternal.onClick(chosenInternal);
             Assert.Equal(intern, fieldText.color);
         }
 

@@ -53,7 +53,10 @@ namespace Assets.Scripts.CL
             studentName.show = showStudentName;
             studyLabel.show = showStudyLabel;
             // The list sets the columns after the entries are filled, so a shown entry's text is built again.
-            if (data != null) InitEntryGUI();
+            if (data != null)
+            {
+                InitEntryGUI();
+            }
         }
     }
 }
