@@ -861,8 +861,8 @@ public class CardsAppLessonsController : EncodedPersistable
     }
 
     /// <summary>
-    /// The fork route is requested only so the server records the view. The response is not used
-    /// and nothing is shown on failure, beyond logging.
+    /// The fork route is requested only so the server records the view. The response is not used;
+    /// no internet or an unreachable server is shown as in the other requests.
     /// </summary>
     private void GetForkLesson(CardsAppLessonData lesson)
     {
@@ -873,8 +873,8 @@ public class CardsAppLessonsController : EncodedPersistable
             {
                 if (!internetConnect)
                 {
-                    // Without internet this returns silently and leaves the progress indicator on.
                     Debug.LogError("Not fork lesson. Not internet connection. Lesson id: " + lesson.Id);
+                    LoadingProgress.instance.RedProgramMessageShow(ConnectionStatus.ConvertErrorToMessage("not internet connection"));
                     return;
                 }
 

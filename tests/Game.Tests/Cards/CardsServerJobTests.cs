@@ -83,6 +83,35 @@ namespace Game.Tests.Cards
         }
 
         [Fact]
+        public void AViewedAlienLessonClosedOfflineSaysThereIsNoInternet()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            world.Singletons(BuildConfig.CardsMaster);
+            var red = new GameObject("RedMessage");
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(red.transform);
+            red.SetActive(false);
+            Build<LoadingProgress>("LoadingProgress", ("image", new GameObject("Image")), ("redMessage", red),
+                ("greenMessage", new GameObject("GreenMessage")), ("transpatent", new GameObject("Transparent")));
+            Build<ConnectionStatus>("Connection");
+            var controller = Build<CardsAppLessonsController>("Lessons", ("lessonsHistory", new GameObject("History").AddComponent<LessonHistory>()));
+            EngineLoop.Run(3);
+            // Another author's lesson of two elements, both viewed.
+            var lesson = CardsAppLessonData.CreateNewLesson();
+            lesson.AddElementToLesson(LessonRuleTests.Fact("cat", "animals"), -1, false);
+            lesson.AddElementToLesson(LessonRuleTests.Fact("dog", "animals"), -1, false);
+            lesson.SetId(7);
+            PreloaderScene.Set(controller, "currentLessonResponseData", new LessonResponseData(lesson));
+            controller.ViewNewAlienLessonElement(0);
+            controller.ViewNewAlienLessonElement(1);
+            world.Server.Stop();
+
+            controller.GetForkCurrentLesson();
+
+            Assert.True(StartWorld.WaitFor(() => red.activeSelf));
+            Assert.False(LoadingProgress.isOn);
+        }
+
+        [Fact]
         public void AClassIsCreatedAndAPupilAddedToIt()
         {
             world.Singletons(BuildConfig.CardsMaster);

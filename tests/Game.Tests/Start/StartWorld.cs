@@ -44,9 +44,11 @@ namespace Game.Tests.Start
             NtpTimeService.NtpServerInteraction.Host = "127.0.0.1";
             NtpTimeService.NtpServerInteraction.Port = Server.SntpPort;
             S3ImagesBucketReader.BucketUrl = Server.BaseUrl + GameServerStandIn.IMAGES_BUCKET;
-            // A new run of the program: no server time yet, no main control of an earlier scene.
+            // A new run of the program: no server time yet, no main control of an earlier scene, no
+            // connection checked yet.
             TimeChecker.LastTimeFromServer = default;
             MainControl.mainControl = null;
+            typeof(InternetChecker).GetField("internetState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, InternetChecker.InternetState.IsNotDefined);
         }
 
         /// <summary>
