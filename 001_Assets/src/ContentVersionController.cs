@@ -194,8 +194,9 @@ public class ContentVersionController : Persistable
             SetUpdated();
             Debug.Log("Content version: " + GetContentVersion() + " remote: " + versionResponse.data.version + " >> UPDATE CONTENT");
 
-            // The new version is saved after the downloads are started, not after they finish.
-            SetContentValue(versionResponse.data.version);
+            // The new version is saved once every download has finished, so content left unfinished
+            // is fetched again at the next start.
+            CheckUpdatedOtherLink(() => SetContentValue(versionResponse.data.version));
             return;
         }
 
