@@ -4,9 +4,6 @@ using UnityEngine;
 [Serializable]
 public class InternationalDoubleValueTO : InternationalValueTO
 {
-    [SerializeField]
-    internal string language;
-
     /// <summary>
     /// Adds a password next to the value and language.
     /// </summary>

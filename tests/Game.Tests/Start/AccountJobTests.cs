@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Authorization;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -67,6 +68,29 @@ namespace Game.Tests.Start
             Assert.True(message.activeSelf);
             Assert.Equal(LanguageControl.languagecontrol.GetbyIndex("authorization_label_34"), message.GetComponentInChildren<Text>().text);
             Assert.True(StartWorld.WaitFor(() => !message.activeSelf && restore.interactable));
+        }
+
+        [Fact]
+        public void ALoginChangedWithThePasswordIsSentWithTheLanguage()
+        {
+            world.Singletons();
+            StartWorld.Build<AudioManager>("Audio", ("sounds", new List<Sound>()));
+            var email = new GameObject("Email").AddComponent<InputField>();
+            email.text = "pupil@example.com";
+            var password = new GameObject("Password").AddComponent<InputField>();
+            password.text = "secret-1";
+            var signUp = StartWorld.Build<SignUpInternational>("SignUp", ("eMailChangeLoginWithPassword", email),
+                ("passwordChangeLoginWithPassword", password), ("loginWithPassword", new GameObject("Login").AddComponent<Button>()),
+                ("changeLoginWindowWithPassword", new GameObject("ChangeLoginWindow")));
+            // An earlier test's connection check is kept for a second: the server is found again first.
+            Assert.True(StartWorld.WaitFor(() => InternetChecker.CheckInternet().Result));
+
+            signUp.ChangeLoginWithPassword();
+
+            Assert.True(StartWorld.WaitFor(() => world.Server.Requests.Any(sent => sent.Path == "/game/change/username")));
+            var request = JsonConvert.DeserializeObject<Dictionary<string, string>>(world.Server.Requests.First(sent => sent.Path == "/game/change/username").Body);
+            Assert.Equal(GameSettings.InitialLanguage.ToString(), request["language"]);
+            Assert.Equal("secret-1", request["password"]);
         }
 
         [Fact]
