@@ -214,6 +214,51 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void AModeratorLeavingAStudyOpenedForModerationKeepsItsUpdate()
+        {
+            var (canvas, _, studies) = StudyOnTheLab();
+            // The lab scene's repositories and the settings a saved study reads.
+            foreach (var type in new[] { typeof(TemporaryStudyRepository), typeof(TagRepository), typeof(StudyTagsHolder), typeof(global::CL.Preferences.LockedDigitizationPreferencesOnPages),
+                typeof(global::CL.Preferences.LockedOscillographPreferencesOnPages), typeof(global::CL.Preferences.LockedSoundPreferencesOnPages) })
+            {
+                type.GetProperty("Instance").SetValue(null, null);
+                new GameObject(type.Name).AddComponent(type);
+            }
+            EngineLoop.Run(1);
+            // The save window as its prefab holds it, never opened, sharing the study's name with the lab.
+            var name = StartWorld.Wired<global::CL.UI.ActiveStudyNameController>("name", null, ("studyNameInputFields", new TMP_InputField[0]));
+            SetField(canvas, "activeStudyNameController", name);
+            var tags = StartWorld.Wired<StudyChosenTagList>("tags", null, ("viewElements", new List<ChosenStudyTagGUI>()),
+                ("viewElementsSetter", StartWorld.Wired<ViewElementsSetterUnderParent>("setter", null)),
+                ("freeTagsList", StartWorld.Wired<StudyTagList>("free tags", null, ("viewElements", new List<StudyTagGUI>()))));
+            typeof(SaveStudyController).GetProperty(nameof(SaveStudyController.Instance)).SetValue(null, null);
+            StartWorld.Wired<SaveStudyController>("save window", null, new[] { "updateButtonLabel", "studyTitle", "publishButtonLabel", "rejectButtonLabel", "currentDlcLabelModerator" }
+                .Select(field => (field, (object)new GameObject(field).AddComponent<TextMeshProUGUI>()))
+                .Concat(new (string, object)[] { ("activeStudyNameController", name), ("studyChosenTagList", tags) }).ToArray());
+            var roles = typeof(Authorization.OfflineLicenseController).GetProperty("Roles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            roles.SetValue(null, new HashSet<string> { "ROLE_MODERATOR" });
+            try
+            {
+                // A moderator opens a study of the moderation list, then leaves it and answers "update" to the prompt.
+                var study = new Study(57, "Roots", "A study of roots", "", new List<BlockData>(),
+                    new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), RejectReason.Empty());
+                TemporaryStudyRepository.Instance.AddOrUpdateStudy(study, false, "");
+                typeof(CanvasCL).GetProperty(nameof(CanvasCL.Mode)).SetValue(null, new EditMode(ModeIntention.Edit_ContentModeration));
+                canvas.SetStudyOnField(study);
+                bool left = false;
+
+                SaveStudyController.Instance.UpdateStudyFromPopUp(() => left = true);
+
+                Assert.True(StartWorld.WaitFor(() => left));
+                Assert.True(studies.ContainsStudy(57));
+            }
+            finally
+            {
+                roles.SetValue(null, new HashSet<string>());
+            }
+        }
+
+        [Fact]
         public void APictureUploadedIsListedOnAnotherDeviceCopiedFromThePupilAndDeleted()
         {
             world.Singletons();

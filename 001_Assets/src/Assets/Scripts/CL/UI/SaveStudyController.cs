@@ -120,11 +120,11 @@ namespace Assets.Scripts.CL.UI
                 role = new EditorRole(this);
             }
 
-            // A moderator wraps whatever creator role was chosen and delegates to it.
-            // ModeratorRole.Init tolerates a null inner role, but its save and update do not.
+            // A moderator wraps whatever creator role was chosen, or the user role when none was
+            // chosen yet, and delegates to it.
             if (Authorization.OfflineLicenseController.IsUserModerator)
             {
-                role = new ModeratorRole(role);
+                role = new ModeratorRole(role ?? new UserRole(this));
             }
             
             role.Init();
