@@ -810,6 +810,36 @@ namespace Game.Tests.CL
         }
 
         [Fact]
+        public void TheAutomaticRangeSwitchedForTheGraphsSecondAxisTurnsOnThatAxisCurve()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            using var world = new StartWorld();
+            world.Singletons();
+            NewGraphLab();
+            var (block, first) = NewStreamGraphWithAMeasurement();
+            // A second curve on the graph, from a recording of its own.
+            var graph = block.GetComponentInChildren<GraphFunctionalityStream>(true);
+            DataRepository.Instance = null;
+            var (repository, measurement) = RecordMeasurement(DateTimeOffset.Now.ToUnixTimeMilliseconds() - 5000, new[] { 30f, 32f, 31f });
+            var (_, metadata) = repository.TryGetMetadataForMeasurement(repository.CurrentSessionID, measurement);
+            Assert.True(graph.AttachLoadedMeasurement(new LoadedMeasurementInfoData(metadata, repository.CurrentSessionID)).IsCompletedSuccessfully);
+            var second = graph.RealGraphRenderers.Single(renderer => renderer != first);
+
+            // The user opens the second vertical axis's list, picks the second curve, then turns on the range's automatic switch.
+            var axis = block.GetComponentInChildren<SecondVerticalAxisDropdownHandler>(true);
+            axis.gameObject.SetActive(false);
+            axis.gameObject.SetActive(true);
+            axis.OnNewIndexInDropdownChosen(graph.GetAllRenderers().ToList().IndexOf(second) + 1);
+            var rangeSetter = block.GetComponentInChildren<global::CL.GraphRendering.VisualGraphTools.WindowAxisTools.OrdinataRangeSetter>(true);
+            var automatic = (Toggle)typeof(global::CL.GraphRendering.VisualGraphTools.WindowAxisTools.OrdinataRangeSetter)
+                .GetField("dynamicRangeToggle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rangeSetter);
+            automatic.onValueChanged.AddListener(rangeSetter.OnDynamicToggleSwitched);
+            automatic.isOn = true;
+
+            Assert.Equal((false, true), (first.DynamicValueRangeEnabled, second.DynamicValueRangeEnabled));
+        }
+
+        [Fact]
         public void AGraphsSlicePutOnASensorTableFillsItsColumnAndItsButtons()
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);

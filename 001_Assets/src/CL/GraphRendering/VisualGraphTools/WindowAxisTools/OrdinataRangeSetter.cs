@@ -38,6 +38,12 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
         private float currentMinForSecondAxis;
         private float currentMaxForSecondAxis;
 
+        /// <summary>
+        /// Renderer whose dynamic-range mode dynamicRangeToggle shows: the one chosen last, on
+        /// either axis.
+        /// </summary>
+        private GraphRendererBase dynamicRangeRenderer;
+
         private GraphToolsController toolsController;
 
         private const string ENABLE_SECOND_AXIS_LABEL = "newcl_label_1481";
@@ -86,6 +92,7 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
             var min = range.x;
             var max = range.y;
             bool isDynamicRangeEnabled = renderer.DynamicValueRangeEnabled;
+            dynamicRangeRenderer = renderer;
             if (isFirst)
             {
                 chosenRenderer = (true, renderer);
@@ -259,17 +266,17 @@ namespace CL.GraphRendering.VisualGraphTools.WindowAxisTools
         }
 
         /// <summary>
-        /// Acts only on the first-axis renderer, whatever the second-axis toggle shows.
+        /// Acts on the renderer whose mode the toggle shows, the one chosen last on either axis.
         /// </summary>
         public void OnDynamicToggleSwitched(bool isOn)
         {
             if (isOn)
             {
-                chosenRenderer.renderer.EnableDynamicValueRange();
+                dynamicRangeRenderer.EnableDynamicValueRange();
             }
             else
             {
-                chosenRenderer.renderer.DisableDynamicValueRange();
+                dynamicRangeRenderer.DisableDynamicValueRange();
             }
         }
 
