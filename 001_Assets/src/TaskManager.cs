@@ -102,10 +102,12 @@ public class TaskManager : SceneSensorConnector
                 currentTask = checkMode;
                 break;
             default:
-                // With no current task this picks the first unskipped task; FindIndex returns -1
-                // when nothing matches, and indexing with -1 then throws.
+                // With no current task, or one gone from the reloaded list, this picks the first
+                // unskipped task; FindIndex returns -1 when nothing matches, and indexing with -1
+                // then throws.
                 if (currentTask == null) currentTaskNum = tasks.FindIndex(task => task != null && !task.isSkip);
                 else currentTaskNum = tasks.FindIndex(task => task._taskData._id == currentTask._taskData._id);
+                if (currentTaskNum < 0) currentTaskNum = tasks.FindIndex(task => task != null && !task.isSkip);
                 currentTask = tasks[currentTaskNum];
                 break;
         }
