@@ -10,7 +10,7 @@ public class SendFeedback : MonoBehaviour
 {
     public bool SendMessageShowed => messageWindow.activeSelf;
 
-    public static SendFeedback Instance { get; private set; }
+    public static SendFeedback Instance { get; protected set; }
 
     [SerializeField] protected InputField _email;
     [SerializeField] protected InputField _subject;
