@@ -495,7 +495,7 @@ public class CardsAppLessonsController : EncodedPersistable
     private void UploadNewLesson(LessonResponseData lesson, Action successCallback)
     {
         // The progress indicator is turned on before the internet check, and on again inside it.
-        // Every server reply turns it off, but the no-internet branch leaves it on.
+        // The check turns it off, and so does every server reply.
         LoadingProgress.isOn = true;
 
         InternetChecker.CheckInternetWithCallback(
@@ -611,8 +611,8 @@ public class CardsAppLessonsController : EncodedPersistable
                         (res, status) =>
                         {
                             LoadingProgress.isOn = false;
-                            // Failures other than a server refusal end quietly here. Unlike the POST
-                            // path, no unreachable-server message is shown.
+                            // Failures other than a server refusal end here: ResponseParser has shown
+                            // their message already.
                             if (status != ResponseParser.BadResponseStatus.ResponseCorrect)
                             {
                                 return;

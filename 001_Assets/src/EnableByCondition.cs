@@ -50,7 +50,7 @@ public class EnableByCondition : MonoBehaviour {
         bool isSamePlatform = condition.platform == Platform.All || condition.platform == VersionController.Instance.Platform;
         bool isSameBuild = condition.build == Build.All || condition.build == VersionController.Instance.Build;
         bool isSameSync = condition.sync == Sync.All || condition.sync == VersionController.Instance.Sync;
-        // Sensor state has no None wildcard, so it must match exactly.
+        // Sensor state has no All wildcard, so it must match exactly.
         bool isSameSensors = condition.sensorStateName == VersionController.Instance.BaseSensorState;
         return isSameVersion && isSamePlatform && isSameBuild && isSameSync && isSameSensors;
     }

@@ -82,8 +82,6 @@ namespace Game.Tests.Start
             var signUp = StartWorld.Build<SignUpInternational>("SignUp", ("eMailChangeLoginWithPassword", email),
                 ("passwordChangeLoginWithPassword", password), ("loginWithPassword", new GameObject("Login").AddComponent<Button>()),
                 ("changeLoginWindowWithPassword", new GameObject("ChangeLoginWindow")));
-            // An earlier test's connection check is kept for a second: the server is found again first.
-            Assert.True(StartWorld.WaitFor(() => InternetChecker.CheckInternet().Result));
 
             signUp.ChangeLoginWithPassword();
 

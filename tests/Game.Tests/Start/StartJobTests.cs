@@ -134,29 +134,46 @@ namespace Game.Tests.Start
         [Fact]
         public void ANewerContentVersionIsDownloadedFromTheServer()
         {
-            ContentScene();
-
-            ContentVersionController.Instance.DownLoad();
-
-            Assert.True(StartWorld.WaitFor(() => ContentVersionController.Instance.IsUpdated));
-            Assert.Equal("measure the light", Assert.Single(DescriptionController.Instance.Descriptions).description);
-            Assert.Contains(world.Server.Requests, sent => sent.Path == DescriptionController.URL);
-            Assert.True(StartWorld.WaitFor(() => StoredContentVersion(ContentVersionController.Instance.Path) == 7));
-            Assert.True(StartWorld.WaitFor(() => File.Exists(DescriptionController.Instance.Path)
-                                                 && File.ReadAllText(DescriptionController.Instance.Path).Contains("measure the light")));
-        }
-
-        [Fact]
-        public void TheNewContentVersionIsKeptOnlyOnceTheContentIsDownloaded()
-        {
-            ContentScene();
+            world.Server.ContentVersion = 7;
+            world.Server.SetContent(DescriptionController.URL,
+                "{\"_id\":\"descriptions\",\"version\":7,\"items\":[{\"_id\":\"task_1\",\"description\":\"measure the light\"}]}");
+            // Settings uploaded earlier from another device of the user.
+            using (var client = new HttpClient())
+            {
+                var upload = client.PostAsync(world.Server.BaseUrl + "/game/settings", new StringContent(
+                    JsonConvert.SerializeObject(new SaveSettingsRequest(EncodedPersistable.Encode("{}"), "")), Encoding.UTF8, "application/json"));
+                Assert.True(StartWorld.WaitFor(() => upload.IsCompleted));
+            }
+            world.Singletons();
+            var content = new GameObject("Content");
+            content.SetActive(false);
+            PreloaderScene.Set(content.AddComponent<ContentVersionController>(), "persistablesDependentContentVersion", new List<Persistable>());
+            content.AddComponent<DescriptionController>();
+            content.AddComponent<DLCInfoRepositoryContainer>();
+            content.AddComponent<GameStagesControllersContainer>();
+            content.AddComponent<SceneControllersContainer>();
+            content.AddComponent<ProjectsControllersContainer>();
+            content.AddComponent<LevelMapRepositoryContainer>();
+            content.SetActive(true);
+            // This build's scene holds no quest, stage, project, DLC or level controllers.
+            DLCInfoRepositoryContainer.Instance.controllers = new Dictionary<string, DLCInfoRepository>();
+            GameStagesControllersContainer.Instance.controllers = new Dictionary<string, GameStages>();
+            SceneControllersContainer.Instance.controllers = new Dictionary<string, QuestSceneController>();
+            ProjectsControllersContainer.Instance.controllers = new Dictionary<string, ProjectController>();
+            LevelMapRepositoryContainer.Instance.controllers = new Dictionary<string, LevelMapRepository>();
+            EngineLoop.Run(2);
 
             ContentVersionController.Instance.DownLoad();
 
             // The descriptions are asked for, and the app closes before their answer is handled.
             Assert.True(StartWorld.WaitFor(() => world.Server.Requests.Any(sent => sent.Path == DescriptionController.URL)));
             Assert.DoesNotContain("content version", ContentVersionController.Instance.Json);
+            Assert.True(StartWorld.WaitFor(() => ContentVersionController.Instance.IsUpdated));
+            Assert.Equal("measure the light", Assert.Single(DescriptionController.Instance.Descriptions).description);
+            Assert.Contains(world.Server.Requests, sent => sent.Path == DescriptionController.URL);
             Assert.True(StartWorld.WaitFor(() => StoredContentVersion(ContentVersionController.Instance.Path) == 7));
+            Assert.True(StartWorld.WaitFor(() => File.Exists(DescriptionController.Instance.Path)
+                                                 && File.ReadAllText(DescriptionController.Instance.Path).Contains("measure the light")));
         }
 
         [Fact]
@@ -241,42 +258,6 @@ namespace Game.Tests.Start
             control.DownLoad();
 
             Assert.Equal(world.Server.BaseUrl + "/updates/school/Taldania-1.1.0.zip", Assert.Single(Application.OpenedUrls));
-        }
-
-        /// <summary>
-        /// A newer content version on the server, and the start's singletons and content controllers
-        /// as the Preloader scene holds them.
-        /// </summary>
-        private void ContentScene()
-        {
-            world.Server.ContentVersion = 7;
-            world.Server.SetContent(DescriptionController.URL,
-                "{\"_id\":\"descriptions\",\"version\":7,\"items\":[{\"_id\":\"task_1\",\"description\":\"measure the light\"}]}");
-            // Settings uploaded earlier from another device of the user.
-            using (var client = new HttpClient())
-            {
-                var upload = client.PostAsync(world.Server.BaseUrl + "/game/settings", new StringContent(
-                    JsonConvert.SerializeObject(new SaveSettingsRequest(EncodedPersistable.Encode("{}"), "")), Encoding.UTF8, "application/json"));
-                Assert.True(StartWorld.WaitFor(() => upload.IsCompleted));
-            }
-            world.Singletons();
-            var content = new GameObject("Content");
-            content.SetActive(false);
-            PreloaderScene.Set(content.AddComponent<ContentVersionController>(), "persistablesDependentContentVersion", new List<Persistable>());
-            content.AddComponent<DescriptionController>();
-            content.AddComponent<DLCInfoRepositoryContainer>();
-            content.AddComponent<GameStagesControllersContainer>();
-            content.AddComponent<SceneControllersContainer>();
-            content.AddComponent<ProjectsControllersContainer>();
-            content.AddComponent<LevelMapRepositoryContainer>();
-            content.SetActive(true);
-            // This build's scene holds no quest, stage, project, DLC or level controllers.
-            DLCInfoRepositoryContainer.Instance.controllers = new Dictionary<string, DLCInfoRepository>();
-            GameStagesControllersContainer.Instance.controllers = new Dictionary<string, GameStages>();
-            SceneControllersContainer.Instance.controllers = new Dictionary<string, QuestSceneController>();
-            ProjectsControllersContainer.Instance.controllers = new Dictionary<string, ProjectController>();
-            LevelMapRepositoryContainer.Instance.controllers = new Dictionary<string, LevelMapRepository>();
-            EngineLoop.Run(2);
         }
 
         private static GameSettings ReadSavedSettings(string path)
